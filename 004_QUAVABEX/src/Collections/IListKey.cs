@@ -1,0 +1,7 @@
+namespace QUAVABEX.Collections {
+	public interface IListKey<T> {
+		int IndexOfKey (T item);
+		bool ContainsKey (T item);
+		bool RemoveWithKey (T item);
+	}
+}

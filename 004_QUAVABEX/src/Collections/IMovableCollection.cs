@@ -1,0 +1,5 @@
+namespace QUAVABEX.Collections {
+    public interface IMovableCollection {
+        void Move (int oldIndex, int newIndex);
+    }
+}

@@ -1,0 +1,6 @@
+namespace QUAVABEX.DataModel {
+
+    public interface ISelfFactory {
+        ISelfFactory CreateInstanceInternal ();
+    }
+}

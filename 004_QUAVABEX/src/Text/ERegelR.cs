@@ -1,0 +1,8 @@
+namespace QUAVABEX.Text
+{
+    public enum ERegelR
+    {
+        Immer7,
+        NurImAnlaut7
+    }
+}

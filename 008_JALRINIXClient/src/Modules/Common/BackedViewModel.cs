@@ -1,0 +1,46 @@
+using System.Runtime.CompilerServices;
+using Prism.Mvvm;
+using QUAVABEX.DataModel;
+using QUAVABEX.Common;
+using JALRINIX.Client.DataAccess;
+using JALRINIX.Client.DataAccess.Model;
+using JALRINIX.Client.Services;
+using JALRINIX.Common;
+using JALRINIX.Common.Model.Poco;
+using JALRINIX.Common.Model;
+using JALRINIX.Contracts;
+using ViewModelBase = Prism.Mvvm.BindableBase;
+
+#pragma warning disable 1591 // Missing XML comment for publicly visible type or member
+
+namespace JALRINIX.Client.Modules.Common {
+    /// <summary>ViewModel-Basisklasse, die ein Poco-Objekt kapselt und dessen berechnete Felder aktualisiert.</summary>
+    /// <typeparam name="T">Poco Klasse</typeparam>
+    public class BackedViewModel<T> : ViewModelBase {
+        private bool _isInUpdateCalcFields = false;
+
+        public T Poco { get; }
+        /// <summary>
+        /// This call runs before the derived constructor has set its own fields, so derived
+        /// constructors call UpdateCalcedFields again.
+        /// </summary>
+        public BackedViewModel(T data) {
+            Poco = data;
+            UpdateCalcedFields();
+        }
+
+        public void UpdateCalcedFields() {
+            // The recalculation itself may set properties that call back here. The flag makes
+            // those nested calls return at once, so the steps below run only once per outer call.
+            if(_isInUpdateCalcFields) return; // rekursive Aufrufe abfangen
+            _isInUpdateCalcFields = true;
+            UpdateCalcedFields_ManualPre();
+            UpdateCalcedFields_Generated();
+            UpdateCalcedFields_ManualPost();
+            _isInUpdateCalcFields = false;
+        }
+        public virtual void UpdateCalcedFields_Generated() { }
+        public virtual void UpdateCalcedFields_ManualPre() { }
+        public virtual void UpdateCalcedFields_ManualPost() { }
+    }
+}

@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using JALRINIX.Contracts.SyncService.Service;
+using JALRINIX.Contracts.SyncService.Exceptions;
+using JALRINIX.Contracts.SyncService.Data;
+using JALRINIX.Contracts.ERP.Data;
+using Microsoft.Extensions.Logging;
+
+namespace JALRINIX.Clients.SyncService
+{
+    public class ArtikelServiceBaseClient : JALRINIX.Contracts.SyncService.Service.IArtikelService, IDisposable
+    {
+        #region Private Felder
+        IArtikelService _remoteService;
+        readonly ILogger _logger;
+        readonly EndpointAddress _address;
+        readonly Binding _binding;
+        readonly bool _useClientCreationErrorHandler;
+        readonly bool _useLostConnectionHandler;
+        readonly EventHandler _onOpened;
+        readonly EventHandler _onClosed;
+        readonly EventHandler _onFaulted;
+        #endregion
+
+        #region Schnittstellenimplementierung IArtikelService
+        #region Service Schnittstellen Implementierungen
+        /// <summary>
+        /// FindErpInfoByKey.
+        /// </summary>
+        /// <exception cref="ErpSystemQueryException">Tritt dieser Fehler auf, konnten bei der letzten Abfrage nicht alle angeforderten Daten aus dem ERP-System ELO<3 geladen werden. Details findest Sie in der Fehler Eigenschaft Message.</exception>
+        public List<ArtikelDtoV1> FindErpInfoByKey(List<int> pzns)
+        {
+            //die Exceptions Fangsequenz muss von der spezialisierten nach der allgemeinen Exception erfolgen, sonst unerreichbarer Code!
+            try
+            {
+                return RemoteService.FindErpInfoByKey(pzns);
+            }
+            catch (FaultException<ErpSystemQueryException> uex)
+            {
+                _logger.LogDebug(uex, "Beim remote Aufruf von ArtikelServiceBaseClient.FindErpInfoByKey ist ein erwarteter Fehler aufgetreten.");
+                throw uex.Detail;
+            }
+            catch (FaultException ex)
+            {
+                _logger.LogError(ex, "ArtikelServiceBaseClient.FindErpInfoByKey");
+                Close();
+                throw new Exception("Unbekannter Fehler am Server.", ex);
+            }
+            catch (CommunicationException cex)
+            {
+                _logger.LogError(cex, "ArtikelServiceBaseClient.FindErpInfoByKey");
+                Close();
+                throw;
+            }
+            catch (TimeoutException tex)
+            {
+                _logger.LogError(tex, "ArtikelServiceBaseClient.FindErpInfoByKey");
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// FindOneErpInfoByKey.
+        /// </summary>
+        /// <exception cref="ErpSystemQueryException">Tritt dieser Fehler auf, konnten bei der letzten Abfrage nicht alle angeforderten Daten aus dem ERP-System ELO<3 geladen werden. Details findest Sie in der Fehler Eigenschaft Message.</exception>
+        public ArtikelDtoV1 FindOneErpInfoByKey(int pzn)
+        {
+            //die Exceptions Fangsequenz muss von der spezialisierten nach der allgemeinen Exception erfolgen, sonst unerreichbarer Code!
+            try
+            {
+                return RemoteService.FindOneErpInfoByKey(pzn);
+            }
+            catch (FaultException<ErpSystemQueryException> uex)
+            {
+                _logger.LogDebug(uex, "Beim remote Aufruf von ArtikelServiceBaseClient.FindOneErpInfoByKey ist ein erwarteter Fehler aufgetreten.");
+                throw uex.Detail;
+            }
+            catch (FaultException ex)
+            {
+                _logger.LogError(ex, "ArtikelServiceBaseClient.FindOneErpInfoByKey");
+                Close();
+                throw new Exception("Unbekannter Fehler am Server.", ex);
+            }
+            catch (CommunicationException cex)
+            {
+                _logger.LogError(cex, "ArtikelServiceBaseClient.FindOneErpInfoByKey");
+                Close();
+                throw;
+            }
+            catch (TimeoutException tex)
+            {
+                _logger.LogError(tex, "ArtikelServiceBaseClient.FindOneErpInfoByKey");
+                throw;
+            }
+        }
+        #endregion
+        #endregion
+
+        #region private Eigenschaften
+        IArtikelService RemoteService => InitServiceClient();
+        #endregion
+
+        #region öffentliche Konstruktoren
+        /// <summary>
+        /// erweiterter Konstruktor
+        /// ist globaler Fehlerbehandler aktiviert, wird dieser aufgerufen, sobald der Client für den aufzurufende Dient ausfällt
+        /// bzw ausgefallen ist.
+        /// </summary>
+        /// <param name="logger"></param>
+        /// <param name="uri"></param>
+        public ArtikelServiceBaseClient(ILogger logger, string uri) : this(logger, uri, true, true)
+        {
+        }
+
+        /// <summary>
+        /// erweiterter Konstruktor
+        /// ist globaler Fehlerbehandler aktiviert, wird dieser aufgerufen, sobald der Client für den aufzurufende Dient ausfällt
+        /// bzw. ausgefallen ist.
+        /// </summary>
+        /// <param name="logger"></param>
+        /// <param name="uri"></param>
+        /// <param name="useClientCreationErrorHandler"></param>
+        /// <param name="useLostConnectionHandler"></param>
+        public ArtikelServiceBaseClient(ILogger logger, string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler) : this(logger, uri, useClientCreationErrorHandler, useLostConnectionHandler, false)
+        {
+        }
+
+        readonly object _lock = new object();
+
+        /// <summary>
+        /// erweiterter Konstruktor
+        /// ist globaler Fehlerbehandler aktiviert, wird dieser aufgerufen, sobald der Client für den aufzurufende Dient ausfällt
+        /// bzw. ausgefallen ist.
+        /// </summary>
+        /// <param name="logger"></param>
+        /// <param name="uri"></param>
+        /// <param name="useClientCreationErrorHandler"></param>
+        /// <param name="useLostConnectionHandler"></param>
+        /// <param name="tryCreateServiceClient"></param>
+        public ArtikelServiceBaseClient(ILogger logger, string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, bool tryCreateServiceClient, EventHandler onOpened = null, EventHandler onClosed = null, EventHandler onFaulted = null)
+        {
+            _useClientCreationErrorHandler = useClientCreationErrorHandler;
+            _useLostConnectionHandler = useLostConnectionHandler;
+            _onOpened = onOpened;
+            _onClosed = onClosed;
+            _onFaulted = onFaulted;
+
+            _logger = logger;
+            string key = "IArtikelService";
+            _address = new EndpointAddress($"{uri}{key.ToString()}");
+            _binding = new NetTcpBinding(SecurityMode.None) {ReceiveTimeout = new TimeSpan(1, 0, 0, 0), MaxReceivedMessageSize = 104857600};
+
+            _remoteService = null;
+            int retryLoop = 0;
+            while (tryCreateServiceClient)
+            {
+                try
+                {
+                    ((IClientChannel) InitServiceClient()).Open();
+                    tryCreateServiceClient = false;
+                }
+                catch (EndpointNotFoundException ex)
+                {
+                    _logger.LogError(ex, $"ArtikelServiceBaseClient.ArtikelServiceBaseClient: {key}");
+                    if (_useClientCreationErrorHandler)
+                    {
+                        tryCreateServiceClient = ServiceClientConfig.ClientCreationErrorHandler(ex, retryLoop++);
+                    }
+                    else
+                    {
+                        throw new AIT2WCFClientCreationException(ex, ".ctor");
+
+                    }
+                }
+            }
+        }
+        #endregion
+
+        #region  Lokale private Hilfsmethoden
+
+        internal IArtikelService InitServiceClient()
+        {
+            lock (_lock)
+            {
+                if (null == _remoteService)
+                {
+                    var factory = new ChannelFactory<IArtikelService>(_binding, _address);
+                    _remoteService = factory.CreateChannel();
+                    // eigene Event Handling
+                    if (null != _onOpened)
+                        ((IClientChannel) _remoteService).Opened += _onOpened;
+                    if (null != _onClosed)
+                        ((IClientChannel) _remoteService).Closed += _onClosed;
+                    if (null != _onFaulted)
+                        ((IClientChannel) _remoteService).Faulted += _onFaulted;
+                    // http://stackoverflow.com/questions/9569522/specify-receivetimeout-and-sendtimeout-using-a-wsshttpbinding
+                    ((IContextChannel) _remoteService).OperationTimeout = TimeSpan.MaxValue;
+                }
+                return _remoteService;
+            }
+        }
+
+        internal void Close()
+        {
+            lock (_lock)
+            {
+                if (null != _remoteService)
+                {
+                    try
+                    {
+                        if (((IContextChannel) _remoteService).State == CommunicationState.Faulted)
+                        {
+                            ((IContextChannel) _remoteService).Abort();
+                        }
+                        else
+                        {
+                            ((IContextChannel) _remoteService).Close();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        ((IContextChannel) _remoteService).Abort();
+                    }
+                    _remoteService = null;
+                }
+            }
+        }
+
+        #endregion //  Lokale private Hilfsmethoden
+
+        #region IDisposible
+
+        public void Dispose()
+        {
+            Close();
+        }
+
+        #endregion
+    }
+}

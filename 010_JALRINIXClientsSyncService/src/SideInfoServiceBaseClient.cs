@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using JALRINIX.Contracts.SyncService.Service;
+using JALRINIX.Contracts.SyncService.Exceptions;
+using JALRINIX.Contracts.SyncService.Data;
+using JALRINIX.Contracts.ERP.Data;
+using Microsoft.Extensions.Logging;
+
+namespace JALRINIX.Clients.SyncService
+{
+    public class SideInfoServiceBaseClient : JALRINIX.Contracts.SyncService.Service.ISideInfoService, IDisposable
+    {
+        #region Private Felder
+        ISideInfoService _remoteService;
+        readonly ILogger _logger;
+        readonly EndpointAddress _address;
+        readonly Binding _binding;
+        readonly bool _useClientCreationErrorHandler;
+        readonly bool _useLostConnectionHandler;
+        readonly EventHandler _onOpened;
+        readonly EventHandler _onClosed;
+        readonly EventHandler _onFaulted;
+        #endregion
+
+        #region Schnittstellenimplementierung ISideInfoService
+        #region Service Schnittstellen Implementierungen
+        /// <summary>
+        /// ReadAllGHLieferanten.
+        /// </summary>
+        public (SyncActionSupportEnum RdError, List<LieferantDtoV1> RdResult) ReadAllGHLieferanten()
+        {
+            //die Exceptions Fangsequenz muss von der spezialisierten nach der allgemeinen Exception erfolgen, sonst unerreichbarer Code!
+            try
+            {
+                return RemoteService.ReadAllGHLieferanten();
+            }
+            catch (FaultException ex)
+            {
+                _logger.LogError(ex, "SideInfoServiceBaseClient.ReadAllGHLieferanten");
+                Close();
+                throw new Exception("Unbekannter Fehler am Server.", ex);
+            }
+            catch (CommunicationException cex)
+            {
+                _logger.LogError(cex, "SideInfoServiceBaseClient.ReadAllGHLieferanten");
+                Close();
+                throw;
+            }
+            catch (TimeoutException tex)
+            {
+                _logger.LogError(tex, "SideInfoServiceBaseClient.ReadAllGHLieferanten");
+                throw;
+            }
+        }
+        #endregion
+        #endregion
+
+        #region private Eigenschaften
+        ISideInfoService RemoteService => InitServiceClient();
+        #endregion
+
+        #region öffentliche Konstruktoren
+        /// <summary>
+        /// erweiterter Konstruktor
+        /// ist globaler Fehlerbehandler aktiviert, wird dieser aufgerufen, sobald der Client für den aufzurufende Dient ausfällt
+        /// bzw ausgefallen ist.
+        /// </summary>
+        /// <param name="logger"></param>
+        /// <param name="uri"></param>
+        public SideInfoServiceBaseClient(ILogger logger, string uri) : this(logger, uri, true, true)
+        {
+        }
+
+        /// <summary>
+        /// erweiterter Konstruktor
+        /// ist globaler Fehlerbehandler aktiviert, wird dieser aufgerufen, sobald der Client für den aufzurufende Dient ausfällt
+        /// bzw. ausgefallen ist.
+        /// </summary>
+        /// <param name="logger"></param>
+        /// <param name="uri"></param>
+        /// <param name="useClientCreationErrorHandler"></param>
+        /// <param name="useLostConnectionHandler"></param>
+        public SideInfoServiceBaseClient(ILogger logger, string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler) : this(logger, uri, useClientCreationErrorHandler, useLostConnectionHandler, false)
+        {
+        }
+
+        readonly object _lock = new object();
+
+        /// <summary>
+        /// erweiterter Konstruktor
+        /// ist globaler Fehlerbehandler aktiviert, wird dieser aufgerufen, sobald der Client für den aufzurufende Dient ausfällt
+        /// bzw. ausgefallen ist.
+        /// </summary>
+        /// <param name="logger"></param>
+        /// <param name="uri"></param>
+        /// <param name="useClientCreationErrorHandler"></param>
+        /// <param name="useLostConnectionHandler"></param>
+        /// <param name="tryCreateServiceClient"></param>
+        public SideInfoServiceBaseClient(ILogger logger, string uri, bool useClientCreationErrorHandler, bool useLostConnectionHandler, bool tryCreateServiceClient, EventHandler onOpened = null, EventHandler onClosed = null, EventHandler onFaulted = null)
+        {
+            _useClientCreationErrorHandler = useClientCreationErrorHandler;
+            _useLostConnectionHandler = useLostConnectionHandler;
+            _onOpened = onOpened;
+            _onClosed = onClosed;
+            _onFaulted = onFaulted;
+
+            _logger = logger;
+            string key = "ISideInfoService";
+            _address = new EndpointAddress($"{uri}{key.ToString()}");
+            _binding = new NetTcpBinding(SecurityMode.None) {ReceiveTimeout = new TimeSpan(1, 0, 0, 0), MaxReceivedMessageSize = 104857600};
+
+            _remoteService = null;
+            int retryLoop = 0;
+            while (tryCreateServiceClient)
+            {
+                try
+                {
+                    ((IClientChannel) InitServiceClient()).Open();
+                    tryCreateServiceClient = false;
+                }
+                catch (EndpointNotFoundException ex)
+                {
+                    _logger.LogError(ex, $"SideInfoServiceBaseClient.SideInfoServiceBaseClient: {key}");
+                    if (_useClientCreationErrorHandler)
+                    {
+                        tryCreateServiceClient = ServiceClientConfig.ClientCreationErrorHandler(ex, retryLoop++);
+                    }
+                    else
+                    {
+                        throw new AIT2WCFClientCreationException(ex, ".ctor");
+
+                    }
+                }
+            }
+        }
+        #endregion
+
+        #region  Lokale private Hilfsmethoden
+
+        internal ISideInfoService InitServiceClient()
+        {
+            lock (_lock)
+            {
+                if (null == _remoteService)
+                {
+                    var factory = new ChannelFactory<ISideInfoService>(_binding, _address);
+                    _remoteService = factory.CreateChannel();
+                    // eigene Event Handling
+                    if (null != _onOpened)
+                        ((IClientChannel) _remoteService).Opened += _onOpened;
+                    if (null != _onClosed)
+                        ((IClientChannel) _remoteService).Closed += _onClosed;
+                    if (null != _onFaulted)
+                        ((IClientChannel) _remoteService).Faulted += _onFaulted;
+                    // http://stackoverflow.com/questions/9569522/specify-receivetimeout-and-sendtimeout-using-a-wsshttpbinding
+                    ((IContextChannel) _remoteService).OperationTimeout = TimeSpan.MaxValue;
+                }
+                return _remoteService;
+            }
+        }
+
+        internal void Close()
+        {
+            lock (_lock)
+            {
+                if (null != _remoteService)
+                {
+                    try
+                    {
+                        if (((IContextChannel) _remoteService).State == CommunicationState.Faulted)
+                        {
+                            ((IContextChannel) _remoteService).Abort();
+                        }
+                        else
+                        {
+                            ((IContextChannel) _remoteService).Close();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        ((IContextChannel) _remoteService).Abort();
+                    }
+                    _remoteService = null;
+                }
+            }
+        }
+
+        #endregion //  Lokale private Hilfsmethoden
+
+        #region IDisposible
+
+        public void Dispose()
+        {
+            Close();
+        }
+
+        #endregion
+    }
+}

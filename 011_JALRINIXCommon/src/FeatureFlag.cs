@@ -1,0 +1,14 @@
+namespace JALRINIX.Common
+{
+    /// <summary>
+    /// Values follow declaration order, so new members belong at the end.
+    /// </summary>
+    public enum FeatureFlag
+    {
+        Rueckstaende,
+        Rueckrufe,
+        FibuExport,
+        Aktionen,
+        DocArchive
+    }
+}

@@ -1,0 +1,22 @@
+namespace JALRINIX.Common.Model
+{
+    /// <summary>
+    /// The numbers are explicit, so existing values must not be renumbered.
+    /// </summary>
+    public enum AgendaArt
+    {
+        Manuell = 0,
+        RetoureAnlegen = 1,
+        Nachlieferung = 2,
+        Gutschrift = 3,
+        Lastschrift = 4,
+        RueckstandAbsageSAP = 5,
+        Retoure = 6,
+        RueckstandAnpassenERP = 7,
+        RetoureGutschreiben = 8,
+        FibuExport = 9,
+        AktionenBestellen = 10,
+        AktionenBestellenGesamtBestellung = 11,
+        RueckstandBestellenGesamtBestellung = 12
+    }
+}

@@ -1,0 +1,8 @@
+namespace JALRINIX.Common.Model
+{
+    public enum AktionenAlternativeTyp
+    {
+        Automatisch,
+        Manuell
+    }
+}

@@ -1,0 +1,10 @@
+namespace JALRINIX.Common.Model
+{
+    public enum AktionenBestellInfoTyp
+    {
+        Bestellt,
+        Unterwegs,
+        OffeneLieferung,
+        Geliefert
+    }
+}

@@ -1,0 +1,8 @@
+namespace JALRINIX.Common.Model
+{
+    public enum AktionenPlanungFreigabeArt
+    {
+        FreigabeExplizit,
+        FreigabePositionswechsel
+    }
+}

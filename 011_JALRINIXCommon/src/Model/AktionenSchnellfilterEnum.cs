@@ -1,0 +1,11 @@
+namespace JALRINIX.Common.Model
+{
+    public enum AktionenSchnellfilterEnum
+    {
+        Alle,
+        NichtFreigegeben,
+        Freigegeben,
+        MitWarnung,
+        Mindestmenge
+    }
+}

@@ -1,0 +1,10 @@
+namespace JALRINIX.Common.Model
+{
+    public enum AktionenSortEnum
+    {
+        Ekf,
+        Ende,
+        Aktion,
+        Alphabetisch
+    }
+}

@@ -1,0 +1,9 @@
+namespace JALRINIX.Common.Model
+{
+    public enum AktionenTab
+    {
+        Sammelrabatte,
+        Auftragsrabatte,
+        Abrufer
+    }
+}

@@ -1,0 +1,11 @@
+namespace JALRINIX.Common.Model
+{
+    public enum AlphascheinPositionMatchTyp
+    {
+        Expected,
+        Merge,
+        DisplayBelow,
+        MergedManually,
+        ExpectedManually
+    }
+}

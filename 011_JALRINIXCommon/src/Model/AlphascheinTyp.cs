@@ -1,0 +1,11 @@
+namespace JALRINIX.Common.Model
+{
+    public enum AlphascheinTyp
+    {
+        Expected,
+        Received,
+        InvoicePosition,
+        InvoicePositionGutschrift,
+        Manual
+    }
+}

@@ -1,0 +1,15 @@
+namespace JALRINIX.Common.Model
+{
+    /// <summary>
+    /// Aktiv-Status beschreibt ob ein Node im Archiv angezeigt werden soll
+    /// </summary>
+    public enum ArchiveNodeAktivStatus
+    {
+        /// <summary>
+        /// ReadOnly is a third state, besides shown and hidden.
+        /// </summary>
+        Aktiv = 1,
+        Ausgeblendet = 2,
+        ReadOnly = 3
+    }
+}

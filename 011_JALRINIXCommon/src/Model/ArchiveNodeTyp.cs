@@ -1,0 +1,28 @@
+namespace JALRINIX.Common.Model
+{
+    /// <summary>
+    /// Navigationstypen beschreiben die Funktionen die für einen bestimmten Knotentyp im Archiv zur Verfügung stehen müssen
+    /// </summary>
+    public enum ArchiveNodeTyp
+    {
+        /// <summary>
+        /// Numbers here are cast and compared as they stand, so do not renumber members; new node
+        /// types need a new value.
+        /// </summary>
+        Node = 1,
+        RekoLieferantNode = 2,
+        OtherLeaf = 3,
+        Fibu = 4,
+        Rueckruf = 5,
+        Agenda = 6,
+        Lieferschein = 7,
+        SammelLieferschein = 8,
+        Lastschrift = 9,
+        Gutschrift = 10,
+        Rechnung = 11,
+        Evidenz = 12,
+        Suchtgift = 13,
+        Gift = 14,
+        Alkohol = 15
+    }
+}

@@ -1,0 +1,20 @@
+namespace JALRINIX.Common.Model
+{
+    public enum ArtikelKodexEnum
+    {
+        /// <summary>
+        /// Values start at one, so zero is no box type.
+        /// </summary>
+        GreenBox = 1,
+        YellowBox = 2,
+        RedBox = 3,
+        NoBox = 4
+    }
+
+    public enum ArtikelLagerhinweisEnum
+    {
+        Kalt = 1,
+        Kuehl = 2,
+        Tiefgekuehlt = 3
+    }
+}

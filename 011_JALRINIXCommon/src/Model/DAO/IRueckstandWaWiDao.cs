@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using JALRINIX.Common.Model.Poco;
+using Obleza.DB.DAO;
+using Obleza.DB.DAO.Internal;
+
+namespace JALRINIX.Common.Model.DAO
+{
+    /// <summary>
+    /// <code>IRueckstandWaWiDao</code> definiert Datenzugriffsmethoden für das Pojo <code>RueckstandWaWiPoco</code>.<br />
+    /// Das Interface wird in der Klasse <see cref="RueckstandWaWiDao"/>
+    /// implementiert.
+    /// <para>Internal-Types dürfen nicht im Code der Anwendung verwendet werden!<br />
+    /// Diese Schnittstelle ist keine Datenbank-Schnittstelle und dient implizit nur als Unterstützung für die Verwendung der Datenbankobjekte!</para>
+    /// </summary>
+    public partial interface IRueckstandWaWiDao : IDataAccess<RueckstandWaWiPoco>,
+        IQueryRangeDataAccess<RueckstandWaWiPoco>, IQueryDataAccess<RueckstandWaWiPoco>, IReadDataAccess<RueckstandWaWiPoco>, IWriteDataAccess<RueckstandWaWiPoco>, IResetData
+    {
+        /// <summary>
+        /// Sucht nach Primärschlüsseln, die in der FK-Relation <code>FK_RueckstandWaWi_zuRueckstandKopf</code> stehen.
+        /// </summary>
+        /// <param name="foreignKey">FK.</param>
+        /// <param name="includeRelations">Auffüllen von Fremdreferenzen (<code>true</code> - Relationen auffüllen).</param>
+        /// <returns>Liste der gefundenen Datensätze.</returns>
+        ICollection<RueckstandWaWiPoco> FindByFKeyKopf(RueckstandKopfPoco foreignKey, bool includeRelations);
+
+    }
+}

@@ -1,0 +1,13 @@
+namespace JALRINIX.Common.Model
+{
+    public enum EvidenzArt
+    {
+        /// <summary>
+        /// The steps of ten leave room to add kinds between the ones already here.
+        /// </summary>
+        Nachlieferung = 10,
+        Gutschrift = 20,
+        Retoure = 30,
+        Lastschrift = 40
+    }
+}

@@ -1,0 +1,14 @@
+namespace JALRINIX.Common.Model
+{
+    /// <summary>
+    /// Values start at one, so zero is no period type.
+    /// </summary>
+    public enum KontraktPeriodeEnum
+    {
+        Auftrag = 1,
+
+        Gueltigkeitszeitraum = 2,
+
+        Einschreibung = 3
+    }
+}

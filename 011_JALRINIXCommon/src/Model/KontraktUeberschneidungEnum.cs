@@ -1,0 +1,13 @@
+namespace JALRINIX.Common.Model
+{
+    public enum KontraktUeberschneidungEnum
+    {
+        /// <summary>
+        /// Values start at one, so zero is no overlap rule.
+        /// </summary>
+        BestOf = 1,
+        OnlyThis = 2,
+        AddOn = 3,
+        FillUp = 4
+    }
+}

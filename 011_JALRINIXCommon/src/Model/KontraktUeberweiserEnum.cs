@@ -1,0 +1,12 @@
+namespace JALRINIX.Common.Model
+{
+    public enum KontraktUeberweiserEnum
+    {
+        /// <summary>
+        /// Values start at one, so zero is no setting.
+        /// </summary>
+        NichtBeruecksichtigten = 1,
+        Beruecksichtigen = 2,
+        BeruecksichtigenRabatt = 3,
+    }
+}

@@ -1,0 +1,12 @@
+namespace JALRINIX.Common.Model
+{
+    public enum RechnungTyp
+    {
+        /// <summary>
+        /// Expected is zero, so an invoice with no type set counts as expected.
+        /// </summary>
+        Expected = 0,
+        Invoiced = 1,
+        Manual = 2
+    }
+}

@@ -1,0 +1,11 @@
+namespace JALRINIX.Common.Services.IAktionenServiceData
+{
+    /// <summary>
+    /// Source for order distribution: sales (Absatz) or registration (Einschreibung).
+    /// </summary>
+    public enum MgOrderDistribution
+    {
+        Absatz = 0,
+        Einschreibung = 1,
+    }
+}

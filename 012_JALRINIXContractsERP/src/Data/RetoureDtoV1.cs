@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Runtime.Serialization;
+
+namespace JALRINIX.Contracts.ERP.Data;
+
+[DataContract]
+public class RetoureDtoV1
+{
+    [DataMember]
+    [Key]
+    public virtual string VorgangsNummer { get; set; }
+
+    [DataMember]
+    public virtual string ExterneNummer { get; set; }
+
+    [DataMember]
+    public virtual int LieferantGpNr { get; set; }
+
+    [DataMember]
+    public virtual string Lieferant { get; set; }
+
+    [DataMember]
+    public virtual string IDF { get; set; }
+
+    [DataMember]
+    public virtual string GHKennung { get; set; }
+
+    [DataMember]
+    public virtual List<RetourePositionDtoV1> Positionen { get; set; }
+}

@@ -1,0 +1,10 @@
+namespace JALRINIX.Import
+{
+    /// <summary>
+    /// Converts promotion data; receives all arguments after the command.
+    /// </summary>
+    public interface IDataConverter 
+    {
+        void Convert(string[] args);
+    }
+}
