@@ -451,7 +451,7 @@ namespace QUAVABEX.Search
                 // containers of space (2, 2).
                 if (Vector2D.Zero != remainingCapacity)
                 {
-                    var newCapCount   = (Capacities.GetValueOrDefault(remainingCapacity)?.Count ?? 0) + count;
+                    var newCapCount   = (DictionaryTools.GetValueOrDefault(Capacities, remainingCapacity)?.Count ?? 0) + count;
                     // True only when the leftover size did not exist before, meaning commodities
                     // have not yet seen it as a candidate and must have it added.
                     matchesPerfectly  = count == newCapCount;
@@ -531,7 +531,7 @@ namespace QUAVABEX.Search
             {
                 // Blacklisting records the size for this commodity weight so that the size is not
                 // re-added as a candidate when a leftover of that size appears later.
-                var newBlacklisted = Blacklisted.SetItem(commodity.Weight, Blacklisted.GetValueOrDefault(commodity.Weight, ImmutableHashSet<Vector2D>.Empty).Add(capacity.Space));
+                var newBlacklisted = Blacklisted.SetItem(commodity.Weight, DictionaryTools.GetValueOrDefault(Blacklisted, commodity.Weight, ImmutableHashSet<Vector2D>.Empty).Add(capacity.Space));
                 // The capacity key itself stays in place, so other commodities can still use it.
                 var newCommodities = Commodities.SetItem(commodityIdx, new Commodity(commodity.Weight, commodity.Count, commodity.Candidates.Remove(capacity.Space)));
                 return new BranchNode(this, Capacities, newCommodities, newBlacklisted, ImmutableArray<(Vector2D commodity, Vector2D capacity, int count)>.Empty);

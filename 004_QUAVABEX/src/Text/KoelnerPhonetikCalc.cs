@@ -73,7 +73,7 @@ namespace QUAVABEX.Text
 					{
 						// R gives 7 only with NICHT_VORHANDEN or at the first position. Otherwise
 						// it produces nothing.
-						if (eRegelR == ERegelR.NICHT_VORHANDEN || index == 0)
+						if (eRegelR == ERegelR.Immer7 || index == 0)
 						{ sb.Append("7"); }
 					}
 					else if (curChar.Equals('P'))

@@ -104,7 +104,7 @@ namespace QUAVABEX.Unity
                     }
                     // A null registerName gives the default registration, and a null lifetime
                     // manager leaves the choice to the container.
-                    container.RegisterType(interfaceType, cType, registerName, lifetimeManager?.Invoke(cType), injectionMembers);
+                    container.RegisterType(interfaceType, cType, registerName, (ITypeLifetimeManager)lifetimeManager?.Invoke(cType), injectionMembers);
                     logger?.LogDebug($"RegisterType {cType} für Interface {interfaceType} mit Name '{registerName}'.");
                 }
                 if (!interfaceTypes.Any())
