@@ -414,7 +414,7 @@ namespace QUAVABEX.Logging
                 var asm = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
                 startAssemblyName = asm.Location;
                 startAssemblyVersion = asm.GetName().Version.ToString();
-                startAssemblyBuildTime = asm.GetBuildDateTime(_loggerForLogger);
+                startAssemblyBuildTime = AssemblyTools.GetBuildDateTime(asm, _loggerForLogger);
             }
             catch (Exception)
             {
@@ -608,7 +608,8 @@ namespace QUAVABEX.Logging
             AddToLogBuffer("Beende Logging Task...");
             _stopOutputTask.Set();
             // weaken dependency from mscorlib
-            return WaitForSingleObject(_stoppedOutputTask.SafeWaitHandle, timeoutMS) == 0;
+            try { return WaitForSingleObject(_stoppedOutputTask.SafeWaitHandle, timeoutMS) == 0; }
+            catch (DllNotFoundException) { return _stoppedOutputTask.WaitOne(timeoutMS); } // kein kernel32 (Mono)
         }
 
         private void SetOutputBufferDirty()

@@ -30,7 +30,7 @@ namespace QUAVABEX.WCF.Behaviors
             {
                 foreach (var operation in endpoint.Contract.Operations)
                 {
-                    operation.OperationBehaviors.Add(new AutoExToFaultOpBehavior(_logger));
+                    operation.Behaviors.Add(new AutoExToFaultOpBehavior(_logger)); // Behaviors: dieselbe Sammlung, OperationBehaviors fehlt unter Mono
                 }
             }
         }
