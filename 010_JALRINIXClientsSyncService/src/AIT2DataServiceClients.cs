@@ -9,7 +9,7 @@ namespace JALRINIX.Clients.SyncService
 {
     public class AIT2DataServiceClients 
     {
-        public static void SetupContainer(IUnityContainer container, string uri, string registrationName)
+        public static void SetupContainer(IUnityContainer container, string uri, string registrationName = null)
         {
             container.RegisterType<JALRINIX.Contracts.SyncService.StatusService.IStatusService, StatusServiceBaseClient>(registrationName, new TransientLifetimeManager(), new InjectionConstructor(new ResolvedParameter<ILogger>(), uri));
             container.RegisterType<JALRINIX.Contracts.SyncService.Service.IAdminService, AdminServiceBaseClient>(registrationName, new TransientLifetimeManager(), new InjectionConstructor(new ResolvedParameter<ILogger>(), uri));
@@ -19,7 +19,7 @@ namespace JALRINIX.Clients.SyncService
             AsyncSetupContainer(container, registrationName);
         }
 
-        public static void AsyncSetupContainer(IUnityContainer container, string registrationName)
+        public static void AsyncSetupContainer(IUnityContainer container, string registrationName = null)
         {
             container.RegisterType<IStatusServiceClient, StatusServiceClient>(registrationName, new TransientLifetimeManager(), new InjectionConstructor(new ResolvedParameter<JALRINIX.Contracts.SyncService.StatusService.IStatusService>(registrationName)));
             container.RegisterType<IAdminServiceClient, AdminServiceClient>(registrationName, new TransientLifetimeManager(), new InjectionConstructor(new ResolvedParameter<JALRINIX.Contracts.SyncService.Service.IAdminService>(registrationName)));

@@ -196,7 +196,7 @@ namespace JALRINIX.Clients.SyncService
                     if (null != _onFaulted)
                         ((IClientChannel) _remoteService).Faulted += _onFaulted;
                     // http://stackoverflow.com/questions/9569522/specify-receivetimeout-and-sendtimeout-using-a-wsshttpbinding
-                    ((IContextChannel) _remoteService).OperationTimeout = TimeSpan.MaxValue;
+                    ((IContextChannel) _remoteService).OperationTimeout = TimeSpan.FromMilliseconds(int.MaxValue);
                 }
                 return _remoteService;
             }

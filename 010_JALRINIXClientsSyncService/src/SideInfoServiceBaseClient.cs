@@ -29,7 +29,7 @@ namespace JALRINIX.Clients.SyncService
         /// <summary>
         /// ReadAllGHLieferanten.
         /// </summary>
-        public (SyncActionSupportEnum RdError, List<LieferantDtoV1> RdResult) ReadAllGHLieferanten()
+        public (SyncActionSupportEnum, List<LieferantDtoV1>) ReadAllGHLieferanten()
         {
             //die Exceptions Fangsequenz muss von der spezialisierten nach der allgemeinen Exception erfolgen, sonst unerreichbarer Code!
             try
@@ -155,7 +155,7 @@ namespace JALRINIX.Clients.SyncService
                     if (null != _onFaulted)
                         ((IClientChannel) _remoteService).Faulted += _onFaulted;
                     // http://stackoverflow.com/questions/9569522/specify-receivetimeout-and-sendtimeout-using-a-wsshttpbinding
-                    ((IContextChannel) _remoteService).OperationTimeout = TimeSpan.MaxValue;
+                    ((IContextChannel) _remoteService).OperationTimeout = TimeSpan.FromMilliseconds(int.MaxValue);
                 }
                 return _remoteService;
             }

@@ -25,7 +25,7 @@ namespace JALRINIX.Clients.SyncService
         /// The returned value tuple is passed straight through; which enum value means the list is
         /// usable is decided by the service.
         /// </summary>
-        public (SyncActionSupportEnum, List<LieferantDtoV1> value) ReadAllGHLieferanten()
+        public (SyncActionSupportEnum, List<LieferantDtoV1>) ReadAllGHLieferanten()
         {
             invocationMutex.Wait();
             try

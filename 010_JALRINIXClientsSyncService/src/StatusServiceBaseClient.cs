@@ -151,7 +151,7 @@ namespace JALRINIX.Clients.SyncService
                     if (_onOpened is not null) ((IClientChannel)_remoteService).Opened += _onOpened;
                     if (_onClosed is not null) ((IClientChannel)_remoteService).Closed += _onClosed;
                     if (_onFaulted is not null) ((IClientChannel)_remoteService).Faulted += _onFaulted;
-                    ((IContextChannel)_remoteService).OperationTimeout = TimeSpan.MaxValue;
+                    ((IContextChannel)_remoteService).OperationTimeout = TimeSpan.FromMilliseconds(int.MaxValue);
                 }
 
                 return _remoteService;

@@ -10,6 +10,13 @@ namespace JALRINIX.Contracts.ERP.Data
     OfflineNoData,  //Loading data from sharefiles, retrying in short term
     Offline,  //Operates offline, retrying in mid term.
     WaitForFullUpdate,  //Operates with incomplete data due to initial update, retrying in short term.
-    Online  //Operates with actual and complete data, retrying in long term.
+    Online,  //Operates with actual and complete data, retrying in long term.
+    // Connection states checked by the ERP clients before each call (JALRINIX.Clients.ERP StatusHolder).
+    NotIntialized,
+    Intitializing,
+    NotConnected,
+    Connected,
+    Synching,
+    RedundandService
   }
 }

@@ -3,7 +3,6 @@ using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Xml;
-using Contracts = JALRINIX.Contracts.ERP;
 using QUAVABEX.WCF.Serialization;
 using Services = JALRINIX.Clients.ERP.Services;
 using Reflection = System.Reflection;
@@ -11,6 +10,7 @@ using JALRINIX.Clients.ERP.Exceptions;
 
 namespace JALRINIX.Clients.ERP.Service.v7
 {
+	using Contracts = JALRINIX.Contracts.ERP;
 	/// <summary>
 	/// Client to ApothekenInfoServcieQuery
 	/// </summary>

@@ -5,7 +5,6 @@ using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Xml;
 using Unity;
-using Contracts = JALRINIX.Contracts.ERP;
 using QUAVABEX.WCF.Serialization;
 using Services = JALRINIX.Clients.ERP.Services;
 using Reflection = System.Reflection;
@@ -13,6 +12,7 @@ using JALRINIX.Clients.ERP.Exceptions;
 
 namespace JALRINIX.Clients.ERP.Service.v8
 {
+	using Contracts = JALRINIX.Contracts.ERP;
 	/// <summary>
 	/// Client for the Wareneingangs service.
 	/// </summary>
