@@ -8,7 +8,6 @@ using System.Windows.Xps.Serialization;
 using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Documents;
-using QUAVABEX.Primitives.Extensions;
 using QUAVABEX.Threading;
 
 namespace ElroZo

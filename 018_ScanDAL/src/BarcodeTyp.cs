@@ -9,5 +9,11 @@ public enum BarcodeTyp
     SGVignette,
     SVNr,
     NAR,
-    HERNAR
+    HERNAR,
+
+    // Other names the callers use for the same kinds.
+    RezeptNr = RezeptId,
+    Medikament = RezeptId,
+    SG_Alt = SGVignette,
+    SVNR = SVNr
 }

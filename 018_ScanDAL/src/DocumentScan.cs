@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using QUAVABEX.Threading;
-using QUAVABEX.Util;
 using ScanDAL;
 using SoldaNia.norsaNex;
 
