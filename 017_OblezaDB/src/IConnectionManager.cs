@@ -10,6 +10,7 @@ namespace Obleza.DB
         , MSSQL_AkkaDB
         , ORACLE_AIT
         , MSSQL_HD
+        , OblezaDigital
     }
 
     /// <summary>

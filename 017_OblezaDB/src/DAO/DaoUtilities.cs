@@ -1,4 +1,3 @@
-using BaseTools;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using BaseTools;
 using System.Data.OleDb;
 using Microsoft.Extensions.Logging;
 

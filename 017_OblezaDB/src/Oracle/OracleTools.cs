@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Extensions.Logging;
-using BaseTools;
 
 
 namespace Obleza.DB.Oracle
