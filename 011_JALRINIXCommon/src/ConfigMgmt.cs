@@ -107,7 +107,7 @@ namespace JALRINIX.Common
         /// the detection message, and the connection is set only if the rewritten file now yields
         /// one.
         /// </summary>
-        public static string FindDBAndSetConnStrFromFile(ILogger logger)
+        public static string FindDBAndSetConnStrFromFile(ILogger logger = null)
         {
             var connStr = FindDBFromConfigFile();
             if (connStr != null)

@@ -1,14 +1,10 @@
 using ElroZo;
 using QUAVABEX.Collections;
 using QUAVABEX.LoggingMS;
-using QUAVABEX.Sentry;
 using QUAVABEX.Unity;
-using QUAVABEX.Unity.Container;
-using QUAVABEX.Util;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.DAO.Memory;
 using JALRINIX.Common.Model.DAO.MsSQL;
-using JALRINIX.Common.Module.BDE;
 using JALRINIX.Common.Module.DB;
 using JALRINIX.Common.Services;
 using JALRINIX.Common.Services.Impl;
@@ -26,12 +22,9 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
-using Helper;
-using JALRINIX.Common.Model.POCO;
 using Obleza.DB;
 using Obleza.DB.DAO;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.ERP.Services.Article;
 using Polly;
 using Sentry;
 using Sentry.Extensibility;
@@ -41,6 +34,7 @@ using Unity.Interception.ContainerIntegration;
 using Unity.Interception.Interceptors.InstanceInterceptors.InterfaceInterception;
 using Unity.Lifetime;
 using Unity.Registration;
+using Unity.Injection;
 using Unity.RegistrationByConvention;
 
 
@@ -53,7 +47,7 @@ namespace JALRINIX.Common
         {
             // All public types from the services assembly; implementations and interfaces are
             // paired by name.
-            List<Type> commonServiceTypes = Assembly.GetAssembly(typeof(IAlphascheinService)).ExportedTypes.ToList();
+            List<Type> commonServiceTypes = ExportedTypes(Assembly.GetAssembly(typeof(IAlphascheinService))).ToList();
 
             var containerControlledLifetime = new List<Type>
             {
@@ -73,7 +67,7 @@ namespace JALRINIX.Common
 
             // Drops the listed implementations from registration by convention; FibuExportService
             // is replaced by a mock below.
-            var types = commonServiceTypes.Where(t => t.Namespace == "JALRINIX.Common.Services.Impl" && getInterfaces(t).Any()).Remove(t => notToUseImplementation.Contains(t), out _);
+            var types = commonServiceTypes.Where(t => t.Namespace == "JALRINIX.Common.Services.Impl" && getInterfaces(t).Any()).Remove(t => notToUseImplementation.Contains(t), out int _);
 
             // Only LoginService is a container singleton; every other service gets a new instance
             // on each resolve.
@@ -117,10 +111,10 @@ namespace JALRINIX.Common
             // Obleza DB types and the connection factory are registered first, the same for both
             // data sources.
             ConfigureDAOsCommon(container, loggerFactory);
-            IEnumerable<Type> daoTypes = Assembly.GetAssembly(typeof(IAlphascheinDao)).ExportedTypes;
+            IEnumerable<Type> daoTypes = ExportedTypes(Assembly.GetAssembly(typeof(IAlphascheinDao)));
 
             container.RegisterGeneric(daoTypes, typeof(IDataAccess<>), "JALRINIX.Common.Model.Poco", "JALRINIX.Common.Model.DAO.MsSQL", "Poco", "Dao");
-            container.VerboseRegisterType(daoTypes, "JALRINIX.Common.Model.DAO.MsSQL", "Dao", "");
+            container.VerboseRegisterType(daoTypes, "JALRINIX.Common.Model.DAO.MsSQL", "Dao", "", injectionConstructor: null);
 
            
         }
@@ -128,12 +122,12 @@ namespace JALRINIX.Common
         public static void ConfigureMemorySource(IUnityContainer container, ILoggerFactory loggerFactory, IMemorySource memorySource)
         {
             ConfigureDAOsCommon(container, loggerFactory);
-            IEnumerable<Type> daoTypes = Assembly.GetAssembly(typeof(IAlphascheinDao)).ExportedTypes;
+            IEnumerable<Type> daoTypes = ExportedTypes(Assembly.GetAssembly(typeof(IAlphascheinDao)));
             // Settings still come from SQL even when the other data is served from memory.
             container.RegisterType<IDataAccess<EinstellungenPoco>, JALRINIX.Common.Model.DAO.MsSQL.EinstellungenDao>();
             container.RegisterInstance(memorySource);
             container.RegisterGeneric(daoTypes, typeof(IDataAccess<>), "JALRINIX.Common.Model.Poco", "JALRINIX.Common.Model.DAO.Memory", "Poco", "Dao");
-            container.VerboseRegisterType(daoTypes, "JALRINIX.Common.Model.DAO.Memory", "Dao", "");
+            container.VerboseRegisterType(daoTypes, "JALRINIX.Common.Model.DAO.Memory", "Dao", "", injectionConstructor: null);
         }
         /// <summary>
         /// Registers Obleza.DB classes as singletons mapped to their matching interface, except
@@ -164,6 +158,23 @@ namespace JALRINIX.Common
             container.RegisterInstance(typeof(OblezaDataSource), OblezaDataSource.OblezaDigital);
         }
 
+
+        /// <summary>
+        /// The public types of the assembly. Types that cannot be loaded on this runtime (the WPF
+        /// types of DocumentAttached where no WPF is installed) are left out instead of failing the
+        /// whole registration.
+        /// </summary>
+        private static IEnumerable<Type> ExportedTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.ExportedTypes;
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null && t.IsVisible);
+            }
+        }
 
         /// <summary>
         /// Currency and date services are not intercepted; every other service gets interface

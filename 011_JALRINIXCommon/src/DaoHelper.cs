@@ -150,7 +150,7 @@ namespace JALRINIX.Common
             return dao.GetPoco(reader);
         }
         
-        public static DaoColumnInfo<P, O> Columns<P, O>(this DaoBase<P, O> dao, Func<O, int?> checkNullOrdinal = null)
+        public static DaoColumnInfo<P, O> Columns<P, O>(DaoBase<P, O> dao, Func<O, int?> checkNullOrdinal = null)
         {
             return new DaoColumnInfo<P, O>(dao, checkNullOrdinal);
         }

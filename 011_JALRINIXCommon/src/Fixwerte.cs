@@ -1,4 +1,3 @@
-using JALRINIX.Common.Helpers;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using System;
@@ -289,6 +288,16 @@ namespace JALRINIX.Common
         /// Information dass im Updatedatenbankname dieses Suffix eingebunden werden muss
         /// </summary>
         public static String UPD_SUFFIX = "_Upd";
+
+        /// <summary>
+        /// Connection-String der Datenbank iDB für den normalen Programm-Benutzer.
+        /// </summary>
+        public static String GetConnString(int iDB) => GetConnString(iDB, false);
+
+        /// <summary>
+        /// Connection-String der Programm-Datenbank (NORM) für den normalen Programm-Benutzer.
+        /// </summary>
+        public static String GetConnString() => GetConnString(NORM, false);
 
         /// <summary>
         /// Liefert eine von der Datenbank unabhängige Connection-String für die PROG-Datenbank

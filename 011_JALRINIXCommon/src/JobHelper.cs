@@ -1,7 +1,7 @@
 using JALRINIX.Common.DB;
 using JALRINIX.Common.DB.FileStore;
 using JALRINIX.Common.Module.Logging;
-using JALRINIX.Common.Module.Logging.LoggerHelper;
+using static JALRINIX.Common.Module.Logging.LoggerHelper;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -203,7 +203,7 @@ namespace JALRINIX.Common
             }
         }
 
-        public static (bool Success, bool CheckedOk, string Message) VerarbeiteProgZip(DateTime dtLastChanged, long lContentLength, byte[] baNewFile, string strFileName, bool storeUpdateInTempFolder, Microsoft.Extensions.Logging.ILogger logger)
+        public static (bool Success, bool CheckedOk, string Message) VerarbeiteProgZip(DateTime dtLastChanged, long lContentLength, byte[] baNewFile, string strFileName, bool storeUpdateInTempFolder = false, Microsoft.Extensions.Logging.ILogger logger = null)
         {
             ZipInManager zip = new ZipInManager(baNewFile, "Info.txt");
             var infoFiles = zip.GetFilesFromFolder("");

@@ -16,7 +16,7 @@ namespace JALRINIX.Common.DB
 {
 	public static class DALH
 	{
-		public static T GetValue<T>(DbDataReader dr, string key)
+		public static T GetValue<T>(this DbDataReader dr, string key)
 		{
 			// Indexing by name throws when the column is not in the result set.
 			var value = dr[key];

@@ -35,7 +35,7 @@ namespace JALRINIX.Common.DB
         /// <summary>
         /// bGetToDelete is not used here. Returns null when the procedure yields no row.
         /// </summary>
-        public static DUpdateInfo GetLastUpdateInfoFromStore(char typ, SqlConnection cn, SqlTransaction st, bool bGetToDelete = false)
+        public static DUpdateInfo GetLastUpdateInfoFromStore(char typ, SqlConnection cn, SqlTransaction st = null, bool bGetToDelete = false)
         {
             using (var cmd = new SqlCommand())
             {

@@ -21,13 +21,13 @@ namespace JALRINIX.Common.DB
         public override IDokumentDBInfo CreateOrUpdateDokDB(DocumentStoreConnector connector, int Jahr, object entities)
         {
             _dokdbinfodao = entities as DokumentDBInfoDao;
-            var ddbinfo = _dokdbinfodao.ReadAll().FirstOrDefault(n => n.Jahr == Jahr);
+            var ddbinfo = _dokdbinfodao.ReadAll(true).FirstOrDefault(n => n.Jahr == Jahr);
             if (ddbinfo == null)
             {
                 _dokdbinfodao.CreateDokumentDB(Jahr);
 
                 // Re-read after creation so the row inserted by CreateDokumentDB is picked up.
-                ddbinfo = _dokdbinfodao.ReadAll().FirstOrDefault(n => n.Jahr == Jahr);
+                ddbinfo = _dokdbinfodao.ReadAll(true).FirstOrDefault(n => n.Jahr == Jahr);
             }
             if (ddbinfo != null)
             {
@@ -36,7 +36,7 @@ namespace JALRINIX.Common.DB
 
             // Read again after CreateOrUpdateDokDB_After, so the returned info reflects any change
             // it made.
-            ddbinfo = _dokdbinfodao.ReadAll().FirstOrDefault(n => n.Jahr == Jahr);
+            ddbinfo = _dokdbinfodao.ReadAll(true).FirstOrDefault(n => n.Jahr == Jahr);
             if (ddbinfo == null)
             {
                 throw new Exception("Dokumentarchiv nach Anlage nicht gefunden! Kontaktieren Sie bitte Ihre Bridalin-Kundenbetreuer*in!");

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using JALRINIX.Common.Model.DAO;
-using JALRINIX.Common.Model.DAO.Agenda;
-using JALRINIX.Common.Model.DAO.Export;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Contracts.SyncService.Data;
 

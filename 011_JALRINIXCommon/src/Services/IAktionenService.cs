@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
-using JALRINIX.Common.Model.DAO.Export;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Contracts.SyncService.Data;
 
@@ -82,7 +81,7 @@ namespace JALRINIX.Common.Services {
          IAktionenServiceData.MgOrderDistribution art,
          bool storeInDB,
          ImmutableDictionary<int, List<AbsatzstatistikPoco>> absatzstatistik,
-         ImmutableDictionary<int, (AktionenAlternativeInSessionPoco, List<AktionenAlternativeInSessionPoco>)> alternativenDictionary);
+         ImmutableDictionary<int, (AktionenAlternativeInSessionPoco Parent, List<AktionenAlternativeInSessionPoco> Children)> alternativenDictionary);
 
       /// <summary>
       /// Applies an update previously computed by CalculateRabatt.
@@ -93,7 +92,7 @@ namespace JALRINIX.Common.Services {
       /// All lookup tables are immutable dictionaries keyed by int, so the calculation cannot
       /// change the data it was given.
       /// </summary>
-      void CalculateEkf(AktionenSessionPoco session, AktionsModel aktionsModel, EinstellungenAktionenPoco ekfEinstellungen, ImmutableDictionary<int, List<AbsatzstatistikPoco>> absatzstatistik, ImmutableDictionary<int, List<AktionenBestellInfoPoco>> bestellInfos, ImmutableDictionary<int, (AktionenAlternativeInSessionPoco, List<AktionenAlternativeInSessionPoco>)> alternativen);
+      void CalculateEkf(AktionenSessionPoco session, AktionsModel aktionsModel, EinstellungenAktionenPoco ekfEinstellungen, ImmutableDictionary<int, List<AbsatzstatistikPoco>> absatzstatistik, ImmutableDictionary<int, List<AktionenBestellInfoPoco>> bestellInfos, ImmutableDictionary<int, (AktionenAlternativeInSessionPoco Parent, List<AktionenAlternativeInSessionPoco> Children)> alternativen);
 
       // Bestellungen
       List<AktionenBestellInfoPoco> GetBestellInfosBySession(AktionenSessionPoco session);

@@ -11,7 +11,7 @@ namespace JALRINIX.Common.Services {
    /// </summary>
    public interface IAlternativenService {
       // Standard
-      List<AktionenAlternativePoco> GetAlternativen(AktionenAlternativeTyp? typ);
+      List<AktionenAlternativePoco> GetAlternativen(AktionenAlternativeTyp? typ = null);
       bool UpdateAlternative(AktionenAlternativePoco poco);
       AktionenAlternativePoco InsertAlternative(AktionenAlternativePoco alternative);
       void DeleteAlternative(AktionenAlternativePoco alternative);

@@ -1,15 +1,9 @@
 using QUAVABEX.Logging;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Asys;
 using JALRINIX.Common.Model.Data;
-using JALRINIX.Common.Model.DAO.DB;
-using JALRINIX.Common.Model.Interfaces;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Query;
 using JALRINIX.Common.Services.Impl;
-using HD.Model;
 using JALRINIX.Services;
-using JALRINIX.Services.AutoPrint;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

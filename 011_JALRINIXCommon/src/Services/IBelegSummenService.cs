@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using Obleza.DB;
-using JALRINIX.Common.Model.Asys;
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
-using JALRINIX.Common.Model.DAO.SanodatDatabase.FK;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Services

@@ -1,8 +1,5 @@
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Asys;
 using JALRINIX.Common.Model.Data;
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
-using JALRINIX.Common.Model.DAO.SanodatDatabase.FK;
 using JALRINIX.Common.Model.Poco;
 using System.Threading;
 

@@ -1,31 +1,20 @@
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
 using JALRINIX.Services;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using JALRINIX.Common.Model.Interfaces;
 using System;
 using System.Threading;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
-using JALRINIX.Common.Model.DAO.Dms;
 using QUAVABEX.DataModel;
-using JALRINIX.Common.Model.Db;
 using JALRINIX.Common.Model.DAO.Memory;
-using QUAVABEX.Base.Json;
-using JALRINIX.Common.Model.DAO.DB.SanodatDatabase.EF;
 using JALRINIX.Common.Model.Poco;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using JALRINIX.Common.Model.DAO.DB;
-using JALRINIX.Services.Logging;
 using Obleza.DB;
-using Obleza.DB.Abstraction;
-using JALRINIX.Common.Model.REGULA;
 using Unity;
 using static JALRINIX.Common.Services.Impl.DocumentHelperService;
 using JALRINIX.Common.Services.Impl;
-using JALRINIX.Services.AutoPrint;
 
 namespace JALRINIX.Common.Services
 {

@@ -1,8 +1,6 @@
 using ScanDAL;
 
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
-using JALRINIX.Common.Model.DAO.SanodatDatabase.FK;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Services

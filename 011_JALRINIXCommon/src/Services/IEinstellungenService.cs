@@ -5,9 +5,6 @@ using System.Windows;
 using ScanDAL;
 
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Asys;
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
-using JALRINIX.Common.Wlso.Printing;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Model.Data;
 
@@ -75,7 +72,7 @@ namespace JALRINIX.Common.Services
         /// <param name="einstellungen"></param>
         /// <param name="isInNachtmodus"></param>
         [Obsolete("Nur für Tests und für kurz laufende Skripts!!! Auf keinen Fall in Produktion verwenden!")]
-        void Override(EinstellungenPoco einstellungen, bool? isInNachtmodus);
+        void Override(EinstellungenPoco einstellungen, bool? isInNachtmodus = null);
 
         /// <summary>
         /// Target folder for the accounting export files.

@@ -1,8 +1,4 @@
-using Obleza.AC2;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Asys;
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
-using JALRINIX.Common.Model.DAO.SanodatDatabase.FK;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services.Impl;
 using System;

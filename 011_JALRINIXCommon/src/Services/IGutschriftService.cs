@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Obleza.AC2;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Asys;
 using JALRINIX.Common.Model.Data;
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
-using JALRINIX.Common.Model.DAO.SanodatDatabase.FK;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Services

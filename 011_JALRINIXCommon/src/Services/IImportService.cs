@@ -1,7 +1,6 @@
 using System;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO.Memory;
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
 
 namespace JALRINIX.Common.Services
 {

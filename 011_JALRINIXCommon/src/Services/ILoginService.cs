@@ -37,7 +37,7 @@ namespace JALRINIX.Common.Services
         /// Reports whether the current user is a Sanodat user; the Wawi and system accounts are
         /// fixed user objects.
         /// </summary>
-        bool GetIsSanodatUser();
+        bool GetIsBridalinUser();
 
         UserPoco GetWawiUser();
 

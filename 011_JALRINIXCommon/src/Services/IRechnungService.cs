@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using QUAVABEX.DataModel;
-using Obleza.AC2;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Asys;
 using JALRINIX.Common.Model.Data;
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
-using JALRINIX.Common.Model.DAO.SanodatDatabase.FK;
-using JALRINIX.Common.Model.Interfaces;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Services
@@ -49,7 +44,7 @@ namespace JALRINIX.Common.Services
             BelegketteCache belegkette,
             IRechnungPoco[] startBelege);
 
-        (ICollection<TageslieferscheinPoco>, ICollection<GutschriftPoco>) FindVorgaenger(
+        (ICollection<TageslieferscheinPoco> tageslieferscheinPocos, ICollection<GutschriftPoco> gutschriftPocos) FindVorgaenger(
             ICollection<RechnungPoco> primaryKeys);
 
         void UpdateBemerkung(RechnungPoco poco);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.DAO.SanodatDatabase;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Services

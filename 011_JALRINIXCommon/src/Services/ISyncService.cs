@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Threading.Tasks;
-using JALRINIX.Common.Infrastructure;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Contracts.SyncService.Data;
 
@@ -84,7 +83,7 @@ namespace JALRINIX.Common.Services
             string checkRelationErrMsg,
             SynchronizedEntityEnum syncAction,
             string agendaCannotAutoExecErrMsg,
-            Action<ICollection<AgendaPoco>> preSyncCallback);
+            Action<ICollection<AgendaPoco>> preSyncCallback = null);
 
         /// <summary>
         /// Prüft, ob der Lieferant an sich vom Typ EPHARM_GH (diese EPharm-Variante unterstützt noch
@@ -97,6 +96,6 @@ namespace JALRINIX.Common.Services
         /// das ist in Zusammenhang mit einem ERP einmalig nach Installation der Fall.
         /// </summary>
         /// <returns>IstSAP, IstApogeeVariante, RekoLieferantenAlleEphGh</returns>
-        (bool IstSAP, bool IstApogeeVariante, List<ArchiveNodePoco>) IsEPharmGhAktiv();
+        (bool HasPharmGhPartner, bool IsEPharmGhAktiv, List<ArchiveNodePoco> PharmGhPartner) IsEPharmGhAktiv();
     }
 }

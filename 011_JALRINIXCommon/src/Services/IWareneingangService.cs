@@ -39,7 +39,7 @@ namespace JALRINIX.Common.Services
         /// Otherwise, keep the status as it is (else all other warenbegleitscheine are set to storniert or in some case are already storniert)
         /// </remarks>
         /// <returns>Touples with Item1=IsMovable and Item2=errorMsg</returns>
-        (bool Istmovable, string errMsg) CheckMoveableWareneingaenge(ICollection<WareneingangPoco> warenEingaenge);
+        (bool isPrevented, string preventDescription) CheckMoveableWareneingaenge(ICollection<WareneingangPoco> warenEingaenge);
 
         /// <summary>
         /// doCheckBefore runs CheckMoveableWareneingaenge first; skip it only when the caller

@@ -13,6 +13,10 @@ namespace JALRINIX.Contracts.SyncService.Data
         /// instead.
         /// </summary>
         Supported = 0x00, // 00000000
+        Yes = Supported,
+        None = Supported,
+        Auto = Supported,
+        ErpHCL = Supported,
 
         /// <summary>
         /// Bit 0x20 marks a temporary condition; the low bits give the concrete reason.
@@ -20,6 +24,20 @@ namespace JALRINIX.Contracts.SyncService.Data
         Unavailable = 0x20, // 00100000
         NotWhileNachtmodus = Unavailable | 0x01, // 00100001
         NoSettingsIncorrect = Unavailable | 0x02, // 00100010
+        Failed = Unavailable | 0x03, // 00100011
+        CallFailure = Failed,
+        NachtmodusAktiv = NotWhileNachtmodus,
+        NightModeActive = NotWhileNachtmodus,
+        NACHTMODUSAKTIV = NotWhileNachtmodus,
+        NightRunning = NotWhileNachtmodus,
+        CallNotSupportedInNightMode = NotWhileNachtmodus,
+        FlagPrevents = NotWhileNachtmodus,
+        AbrufenNichtMoeglich = NoSettingsIncorrect,
+        DISABLED = NoSettingsIncorrect,
+        ERPIncorrectlyConfigured = NoSettingsIncorrect,
+        NoSyncServiceEndpoint = NoSettingsIncorrect,
+        ConfigurationPrevents = NoSettingsIncorrect,
+        SyncNotActive = NoSettingsIncorrect,
 
         /// <summary>
         /// Bit 0x40 marks a permanent limitation of the ERP type or version.
@@ -30,7 +48,25 @@ namespace JALRINIX.Contracts.SyncService.Data
         /// <summary>
         /// 0x43 has both low bits set, so HasFlag(NoNotInThisErpType) is also true for it.
         /// </summary>
-        NoOpInThisErpType = NoNotPossible | 0x03 // 01000011
+        NoOpInThisErpType = NoNotPossible | 0x03, // 01000011
+        NotCompatible = NoNotInThisErpType,
+        ERPTypeNotSupported = NoNotInThisErpType,
+        PARAMETERERROR = NoNotInThisErpType,
+        WawiNichtUnterstuetzt = NoNotInThisErpType,
+        NotSupported = NoNotInThisErpVersion,
+        NOTSUPPORTED = NoNotInThisErpVersion,
+        ERPVersionNotSupported = NoNotInThisErpVersion,
+        ErpServerVersionTooOld = NoNotInThisErpVersion,
+        WawiNichtUnterstuetztAberUpdateVerfuegbar = NoNotInThisErpVersion,
+        ErpNoSaveData = NoOpInThisErpType,
+
+        /// <summary>
+        /// Fallback capabilities by WaWi type, used when the server cannot be asked. Bit 0x80
+        /// keeps them apart from the Unavailable and NoNotPossible checks.
+        /// </summary>
+        ErpWawiPrio = 0x81, // 10000001
+        WawiAll = 0x82, // 10000010
+        ErpAvsAktionCancel = 0x83 // 10000011
     }
 
     public static class SyncActionSupportEnumExtensions

@@ -24,10 +24,37 @@ namespace JALRINIX.Contracts.SyncService.Data
         AktionenBestellenPush = 15,
         Aktionen = 16,
         AktionenERP = 17,
+        AblaeufePruefen = 18,
+        BackorderErp = 19,
+        BackorderCancelErp = 20,
+        BackorderCancelErpPull = 21,
+        BatchRecallPull = 22,
+        EKAnritzErmittlungenAbrufen = 23,
+        ErhalteImportVorgaenge = 24,
+        Holidays = 25,
+        HolidayJurisdictions = 26,
+        Artikellizenzen = 27,
+        SapSubstitutionen = 28,
+        SapPreisgruppenArtikelPreise = 29,
+        ProductUpdate = 30,
+
+        // Names the callers use for the entities above
+        ReconSubscriber = RueckstaendeSAP,
+        GetRueckstaende = RueckstaendeERP,
+        BackorderErpPull = RueckstaendeERP,
+        AgendaEintraegeAbsagenSAP = RueckstaendePushSAP,
+        AgendaEintraegeERPAnpassen = RueckstaendePushERP,
+        BatchRecalls = Rueckrufe,
+        ErpRuecknahmeretoure = RetourenPush,
+        ErpGutschrift = RetourenGutschreibenPush,
+        AktionBestellung = AktionenBestellenPush,
+        SAPAktionen = Aktionen,
+        AktionenErpPull = AktionenERP,
         /// <summary>
         /// Value 100 lies outside the per-entity ranges.
         /// </summary>
         MatchAll = 100,
+        Matching = MatchAll,
 
         // Dynamic ePharmGH
         EPharmGH_HER_Documents = 400,
@@ -52,6 +79,17 @@ namespace JALRINIX.Contracts.SyncService.Data
         EPharmGH_PHO_Documents = 440,
         EPharmGH_PHO_Delivieries = 441,
         EPharmGH_RIC_Documents = 450,
-        EPharmGH_RIC_Delivieries = 451
+        EPharmGH_RIC_Delivieries = 451,
+
+        EPharmGhHerDocuments = EPharmGH_HER_Documents,
+        EPharmGhHerDeliveries = EPharmGH_HER_Delivieries,
+        EPharmGhJgmDocuments = EPharmGH_JGM_Documents,
+        EPharmGhJgmDeliveries = EPharmGH_JGM_Delivieries,
+        EPharmGhKwiDocuments = EPharmGH_KWI_Documents,
+        EPharmGhKwiDeliveries = EPharmGH_KWI_Delivieries,
+        EPharmGhPhoDocuments = EPharmGH_PHO_Documents,
+        EPharmGhPhoDeliveries = EPharmGH_PHO_Delivieries,
+        EPharmGhRicDocuments = EPharmGH_RIC_Documents,
+        EPharmGhRicDeliveries = EPharmGH_RIC_Delivieries
     }
 }

@@ -98,7 +98,7 @@ namespace JALRINIX.Common.DB.FileStore
         /// <summary>
         /// Exact match on Folder; nested folders are not included.
         /// </summary>
-        public List<ZipFileInfo> GetFilesFromFolder(string folder)
+        public List<ZipFileInfo> GetFilesFromFolder(string folder = "")
         {
             return ContainingFiles.Where(n => n.Folder == folder).ToList();
         }

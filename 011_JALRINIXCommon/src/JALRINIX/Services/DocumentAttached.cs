@@ -9,7 +9,6 @@ using JALRINIX.Common.Services;
 using ScanDAL;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Model.DAO.MsSQL;
-using JALRINIX.Common.Module.BDE;
 using System.Data.SqlClient;
 
 namespace JALRINIX.Services
@@ -71,7 +70,7 @@ namespace JALRINIX.Services
                 using (var conn = new SqlConnection(DocumentManagerConnector.ConnStr))
                 {
                     conn.Open();
-                    D.UpdateQueueDok(TemporaryReference, conn, rotation);
+                    ScanDataAccess.UpdateQueueDok(TemporaryReference, conn, rotation);
                 }
             }
             else if (DBDokument != null)

@@ -26,19 +26,19 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert die Agendaeinträge für eine Evidenz.
         /// </summary>
-        ICollection<AgendaPoco> FindByFKeyZuEvidenz(EvidenzPoco foreignKey, bool includeRelations);
+        ICollection<AgendaPoco> FindByFKeyZuEvidenz(EvidenzPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// Liefert die Agendaeinträge für ein SAP-Rückstand.
         /// </summary>
-        ICollection<AgendaPoco> FindByFKeyZuRueckstandSAP(RueckstandSAPPoco foreignKey, bool includeRelations);
+        ICollection<AgendaPoco> FindByFKeyZuRueckstandSAP(RueckstandSAPPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// Liefert die Agendaeinträge für ein WaWi-Rückstand.
         /// </summary>
-        ICollection<AgendaPoco> FindByFKeyZuRueckstandWaWi(RueckstandWaWiPoco foreignKey, bool includeRelations);
+        ICollection<AgendaPoco> FindByFKeyZuRueckstandWaWi(RueckstandWaWiPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// Liefert die Agendaeinträge für einen nachzubestellenden Rückstand.
         /// </summary>
-        ICollection<AgendaPoco> FindByFKeyZuRueckstandNachbestellen(RueckstandKopfPoco foreignKey, bool includeRelations);
+        ICollection<AgendaPoco> FindByFKeyZuRueckstandNachbestellen(RueckstandKopfPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// Liefert die Agendaeinträge für eine Retoure.
         /// </summary>
@@ -46,7 +46,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert die Agendaeinträge für einen Rückruf.
         /// </summary>
-        ICollection<AgendaPoco> FindByFKeyZuRueckruf(RueckrufPoco foreignKey, bool includeRelations);
+        ICollection<AgendaPoco> FindByFKeyZuRueckruf(RueckrufPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// Liefert die Agendaeinträge für einen FibuExport.
         /// </summary>
@@ -58,7 +58,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert alle Agendaeinträge, welche einer Aktionsinformations-Session (AIS) zugeordnet sind.
         /// </summary>
-        ICollection<AgendaPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations);
+        ICollection<AgendaPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations = true);
 
         /// <summary>
         ///  Findet alle Agendaeinträge für einen Zeitraum

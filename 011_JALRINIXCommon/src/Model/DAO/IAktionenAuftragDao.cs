@@ -13,7 +13,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert alle Aktionsaufträge, welche einer Aktionsinformations-Session (AIS) zugeordnet sind.
         /// </summary>
-        ICollection<AktionenAuftragPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations);
+        ICollection<AktionenAuftragPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// All die Aktionsaufträge löschen, welche einer Aktionsinformations-Session (AIS) zugeordnet sind.
         /// </summary>

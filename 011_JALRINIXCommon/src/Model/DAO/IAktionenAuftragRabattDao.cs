@@ -13,7 +13,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert alle Aktionsauftragsrabatte, welche einer Aktionsinformations-Session (AIS) zugeordnet sind.
         /// </summary>
-        ICollection<AktionenAuftragRabattPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations);
+        ICollection<AktionenAuftragRabattPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// Alle AktionenAuftragRabattPoco einer AIS zu einem AktionenAuftragPoco
         /// </summary>

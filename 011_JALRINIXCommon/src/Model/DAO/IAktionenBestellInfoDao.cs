@@ -13,7 +13,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert alle BestellInfos, welche einer Aktionsinformations-Session (AIS) zugeordnet sind.
         /// </summary>
-        ICollection<AktionenBestellInfoPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations);
+        ICollection<AktionenBestellInfoPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// All die BestellInfo löschen, welche einer Aktionsinformations-Session (AIS) zugeordnet sind.
         /// </summary>

@@ -13,7 +13,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert alle Produktverknüpfungen, welche einer Aktionsinformations-Session (AIS) zugeordnet sind.
         /// </summary>
-        ICollection<AktionenProduktVerknuepfungPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations);
+        ICollection<AktionenProduktVerknuepfungPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// All die Produktverknüpfungen löschen, welche einer Aktionsinformations-Session (AIS) zugeordnet sind.
         /// </summary>

@@ -24,7 +24,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert alle Alphascheine mit einer Gutschrift
         /// </summary>
-        ICollection<AlphascheinPoco> FindByFKeyGutschrift(GutschriftPoco foreignKey, bool includeRelations);
+        ICollection<AlphascheinPoco> FindByFKeyGutschrift(GutschriftPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// Liefert alle Alphascheine, deren Freigabe durch einen Alphaschein aufgehoben wurde.
         /// </summary>
@@ -99,7 +99,7 @@ namespace JALRINIX.Common.Model.DAO
         /// </summary>
         ICollection<AlphascheinPoco> FindExpectedFor(
             WareneingangPoco wareneingang,
-            bool? freigegeben);
+            bool? freigegeben = null);
 
         /// <summary>
         /// Findet den ersten Alphaschein einer Bestellung mit der angegebenen Bestellnummer
@@ -127,7 +127,7 @@ namespace JALRINIX.Common.Model.DAO
         /// Wenn null, nur die Relationen verwenden</param>
         /// <param name="includeRelations">Ob angehängte PocoInstanzen aufgefullt werden sollen</param>
         /// <returns>Ergebnis der Abfrage</returns>
-        IEnumerable<AlphascheinPoco> FindByKeyFast(IEnumerable<AlphascheinPoco> primaryKeys, bool includeRelations);
+        IEnumerable<AlphascheinPoco> FindByKeyFast(IEnumerable<AlphascheinPoco> primaryKeys, bool includeRelations = true);
 
         /// <summary>
         /// Findet die durch nur nicht abgerechnete Staffelscheine aufgefüllten Alpahscheine bzw. diese selbst.

@@ -15,17 +15,17 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert alle Matches zu einem Alphaschein.
         /// </summary>
-        ICollection<AlphascheinMatchPoco> FindByFKeyAlphaschein(AlphascheinPoco foreignKey, bool includeRelations);
+        ICollection<AlphascheinMatchPoco> FindByFKeyAlphaschein(AlphascheinPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// Liefert alle Matches einer AlphascheinPos.
         /// </summary>
-        ICollection<AlphascheinMatchPoco> FindByFKeyAlphascheinPosition(AlphascheinPositionPoco foreignKey, bool includeRelations);
+        ICollection<AlphascheinMatchPoco> FindByFKeyAlphascheinPosition(AlphascheinPositionPoco foreignKey, bool includeRelations = true);
 
         /// <summary>
         /// Liefert alle Matches einer Wareneingangsposition.
         /// </summary>
         ICollection<AlphascheinMatchPoco> FindByFKeyWareneingangPosition(WareneingangPositionPoco foreignKey,
-            bool includeRelations);
+            bool includeRelations = true);
 
         /// <summary>
         /// Liefert alle unmatchten Alphascheine und die zugeordneten Alphascheinpositionen für einen Reko-Lieferanten,

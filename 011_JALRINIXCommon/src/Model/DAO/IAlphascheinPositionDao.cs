@@ -13,7 +13,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liefert alle Positionen eines Alphascheinkopfes.
         /// </summary>
-        ICollection<AlphascheinPositionPoco> FindByFKeyKopf(AlphascheinPoco foreignKey, bool includeRelations);
+        ICollection<AlphascheinPositionPoco> FindByFKeyKopf(AlphascheinPoco foreignKey, bool includeRelations = true);
         /// <summary>
         /// Liefert alle Positionen, von welche ein bestimmten Benutzer die Freigabe machte.
         /// </summary>

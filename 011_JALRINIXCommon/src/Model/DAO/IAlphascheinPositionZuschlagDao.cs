@@ -30,7 +30,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{AlphascheinPositionZuschlagPoco}</returns>
-		ICollection<AlphascheinPositionZuschlagPoco> FindByFKeyPosition(AlphascheinPositionPoco foreignKey, bool includeRelations);
+		ICollection<AlphascheinPositionZuschlagPoco> FindByFKeyPosition(AlphascheinPositionPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>

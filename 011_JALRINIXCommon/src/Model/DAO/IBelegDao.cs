@@ -30,7 +30,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{BelegPoco}</returns>
-		ICollection<BelegPoco> FindByFKeyAlphaschein(AlphascheinPoco foreignKey, bool includeRelations);
+		ICollection<BelegPoco> FindByFKeyAlphaschein(AlphascheinPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -44,7 +44,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{BelegPoco}</returns>
-		ICollection<BelegPoco> FindByFKeyAgenda(AgendaPoco foreignKey, bool includeRelations);
+		ICollection<BelegPoco> FindByFKeyAgenda(AgendaPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -58,7 +58,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{BelegPoco}</returns>
-		ICollection<BelegPoco> FindByFKeyGutschrift(GutschriftPoco foreignKey, bool includeRelations);
+		ICollection<BelegPoco> FindByFKeyGutschrift(GutschriftPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -72,7 +72,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{BelegPoco}</returns>
-		ICollection<BelegPoco> FindByFKeyRechnung(RechnungPoco foreignKey, bool includeRelations);
+		ICollection<BelegPoco> FindByFKeyRechnung(RechnungPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -86,7 +86,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{BelegPoco}</returns>
-		ICollection<BelegPoco> FindByFKeyTageslieferschein(TageslieferscheinPoco foreignKey, bool includeRelations);
+		ICollection<BelegPoco> FindByFKeyTageslieferschein(TageslieferscheinPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -100,7 +100,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{BelegPoco}</returns>
-		ICollection<BelegPoco> FindByFKeyRueckruf(RueckrufPoco foreignKey, bool includeRelations);
+		ICollection<BelegPoco> FindByFKeyRueckruf(RueckrufPoco foreignKey, bool includeRelations = true);
 
 
 		/// <summary>
@@ -114,7 +114,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{BelegPoco}</returns>
-		ICollection<BelegPoco> FindByFKeyEvidenz(EvidenzPoco foreignKey, bool includeRelations);
+		ICollection<BelegPoco> FindByFKeyEvidenz(EvidenzPoco foreignKey, bool includeRelations = true);
 
 		/// <summary>
 		/// <para><see langword="method"/> FindByFKeyFibuExport</para>
@@ -127,7 +127,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{BelegPoco}</returns>
-		ICollection<BelegPoco> FindByFKeyFibuExport(FibuExportPoco foreignKey, bool includeRelations);
+		ICollection<BelegPoco> FindByFKeyFibuExport(FibuExportPoco foreignKey, bool includeRelations = true);
 
 		/// <summary>
 		/// <para><see langword="method"/> FindByFKeyArchiveNode</para>

@@ -44,13 +44,13 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{DokumentPoco}</returns>
-		ICollection<DokumentPoco> FindByFKeyOblezaDokument(OblezaDokumentPoco foreignKey, bool includeRelations);
+		ICollection<DokumentPoco> FindByFKeyOblezaDokument(OblezaDokumentPoco foreignKey, bool includeRelations = true);
 
 		/// <summary>
 		/// Sucht alle Dokumente, die zu den in der Datenübernahme inkludierten Belegen gehören.
 		/// </summary>
 		/// <param name="pk">Primary Key der Datenübernahme</param>
-		List<(BelegPoco, DokumentPoco)> FindDokumentsByFibuExport(FibuExportPoco pk);
+		List<(BelegPoco belegPoco, DokumentPoco dokumentPoco)> FindDokumentsByFibuExport(FibuExportPoco pk);
 		#endregion
 		/// <summary>
 		/// <para><see langword="method"/> FindDokumentsToDownloadFromEPharmGH</para>

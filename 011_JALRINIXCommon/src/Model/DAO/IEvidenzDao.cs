@@ -86,7 +86,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{EvidenzPoco}</returns>
-		ICollection<EvidenzPoco> FindByFKeyZuPosition(AlphascheinPositionPoco foreignKey, bool includeRelations);
+		ICollection<EvidenzPoco> FindByFKeyZuPosition(AlphascheinPositionPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -114,7 +114,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{EvidenzPoco}</returns>
-		ICollection<EvidenzPoco> FindByFKeyZuAlphaschein(AlphascheinPoco foreignKey, bool includeRelations);
+		ICollection<EvidenzPoco> FindByFKeyZuAlphaschein(AlphascheinPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -128,7 +128,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{EvidenzPoco}</returns>
-		ICollection<EvidenzPoco> FindByFKeyZuTageslieferschein(TageslieferscheinPoco foreignKey, bool includeRelations);
+		ICollection<EvidenzPoco> FindByFKeyZuTageslieferschein(TageslieferscheinPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -169,7 +169,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{EvidenzPoco}</returns>
-		ICollection<EvidenzPoco> FindByFKeyZuEvidenz(EvidenzPoco foreignKey, bool includeRelations);
+		ICollection<EvidenzPoco> FindByFKeyZuEvidenz(EvidenzPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -207,7 +207,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="von">Freigabe am von</param>
 		/// <param name="bis">Freigabe am bis</param>
 		/// <returns></returns>
-		ICollection<EvidenzPoco> FindEager(ArchiveNodePoco rekoLieferant, bool? freigegeben, DateTime? von, DateTime? bis);
+		ICollection<EvidenzPoco> FindEager(ArchiveNodePoco rekoLieferant, bool? freigegeben, DateTime? von = null, DateTime? bis = null);
 
 
 		/// <summary>
@@ -233,7 +233,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="von">Freigabe am von</param>
 		/// <param name="bis">Freigabe am bis</param>
 		/// <returns></returns>
-		ICollection<(ArchiveNodePoco, int)> Count(ArchiveNodePoco rekoLieferant, bool? freigegeben, DateTime? von, DateTime? bis);
+		ICollection<(ArchiveNodePoco, int)> Count(ArchiveNodePoco rekoLieferant, bool? freigegeben, DateTime? von = null, DateTime? bis = null);
 	}
 
 

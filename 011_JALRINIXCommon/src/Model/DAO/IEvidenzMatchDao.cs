@@ -28,7 +28,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{EvidenzMatchPoco}</returns>
-		ICollection<EvidenzMatchPoco> FindByFKeyEvidenz(EvidenzPoco foreignKey, bool includeRelations);
+		ICollection<EvidenzMatchPoco> FindByFKeyEvidenz(EvidenzPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -42,7 +42,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{EvidenzMatchPoco}</returns>
-		ICollection<EvidenzMatchPoco> FindByFKeyAlphascheinPosition(AlphascheinPositionPoco foreignKey, bool includeRelations);
+		ICollection<EvidenzMatchPoco> FindByFKeyAlphascheinPosition(AlphascheinPositionPoco foreignKey, bool includeRelations = true);
 		
 		
 		/// <summary>
@@ -56,7 +56,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{EvidenzMatchPoco}</returns>
-		ICollection<EvidenzMatchPoco> FindByFKeyEvidenzRetoure(EvidenzPoco foreignKey, bool includeRelations);
+		ICollection<EvidenzMatchPoco> FindByFKeyEvidenzRetoure(EvidenzPoco foreignKey, bool includeRelations = true);
 		#endregion
 
 		/// <summary>

@@ -28,7 +28,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="includeRelations"></param>
 		///
 		/// <returns>ICollection{FibuParameterPoco}</returns>
-		ICollection<FibuParameterPoco> FindByFKeyVertriebsweg(VertriebswegPoco foreignKey, bool includeRelations);
+		ICollection<FibuParameterPoco> FindByFKeyVertriebsweg(VertriebswegPoco foreignKey, bool includeRelations = true);
 		
 		#endregion
 	}

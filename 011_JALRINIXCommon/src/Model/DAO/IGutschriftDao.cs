@@ -127,7 +127,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// Gets Keys of Gutschriften which have a member (as PK) in given primaryKeys or which
 		/// have a member (as PK) in their 'StornoVonGutschriften'.
 		/// </summary>
-		ICollection<GutschriftPoco> FindKeysSammelfreigabe(ICollection<GutschriftPoco> primaryKeys, bool includeStorno);
+		ICollection<GutschriftPoco> FindKeysSammelfreigabe(ICollection<GutschriftPoco> primaryKeys, bool includeStorno = true);
 
 
 
@@ -162,7 +162,7 @@ namespace JALRINIX.Common.Model.DAO
 		/// <param name="von">Freigabe am von</param>
 		/// <param name="bis">Freigabe am bis</param>
 		/// <returns></returns>
-		ICollection<(ArchiveNodePoco, GutschriftTyp, int)> Count(ArchiveNodePoco rekoLieferant, GutschriftTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis);
+		ICollection<(ArchiveNodePoco, GutschriftTyp, int)> Count(ArchiveNodePoco rekoLieferant, GutschriftTyp[] typen, bool? freigegeben, DateTime? von = null, DateTime? bis = null);
 	}
 
 }

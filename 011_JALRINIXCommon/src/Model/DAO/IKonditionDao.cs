@@ -57,7 +57,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="includeRelations"></param>
         ///
         /// <returns>ICollection{KonditionPoco}</returns>
-        ICollection<KonditionPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations);
+        ICollection<KonditionPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations = true);
 
         #endregion
 

@@ -57,7 +57,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="includeRelations"></param>
         ///
         /// <returns>ICollection{KonditionStaffelPoco}</returns>
-        ICollection<KonditionStaffelPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations);
+        ICollection<KonditionStaffelPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations = true);
 
         #endregion
 

@@ -29,7 +29,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="includeRelations"></param>
         ///
         /// <returns>ICollection{KontraktPoco}</returns>
-        ICollection<KontraktPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations);
+        ICollection<KontraktPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations = true);
 
         #endregion
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {
@@ -29,7 +28,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="foreignKey">FK.</param>
         /// <param name="includeRelations">Auffüllen von Fremdreferenzen (<code>true</code> - Relationen auffüllen).</param>
         /// <returns>Liste der gefundenen Datensätze.</returns>
-        ICollection<KontraktPositionPoco> FindByFKeyTeilVonMg(MischgruppePoco foreignKey, bool includeRelations);
+        ICollection<KontraktPositionPoco> FindByFKeyTeilVonMg(MischgruppePoco foreignKey, bool includeRelations = true);
 
         /// <summary>
         /// Sucht nach Primärschlüsseln, die in der FK-Relation <code>FK_KontraktPos_user_freigegebenDurch</code> stehen.
@@ -45,7 +44,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="foreignKey">FK.</param>
         /// <param name="includeRelations">Auffüllen von Fremdreferenzen (<code>true</code> - Relationen auffüllen).</param>
         /// <returns>Liste der gefundenen Datensätze.</returns>
-        ICollection<KontraktPositionPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations);
+        ICollection<KontraktPositionPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations = true);
 
         /// <summary>
         /// Aktualisiert die EKF-Werte einer Menge von Kontraktpositionen.

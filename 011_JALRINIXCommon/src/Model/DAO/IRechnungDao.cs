@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {
@@ -108,7 +107,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="primaryKeys">Primärschlüssel.</param>
         /// /// <param name="includeStorno">Bezug wird auf Stornos ausgeweitet (<c>true</c> - mit Stornos als Freigabeobjekt berücksichtigen).</param>
         /// <returns>Freigegebene Belegnummern.</returns>
-        (ICollection<RechnungPoco> rechnungen, ICollection<int> freigabenummern) FindKeysSammelfreigabe(ICollection<RechnungPoco> primaryKeys, bool includeStorno);
+        (ICollection<RechnungPoco> keys, ICollection<int> freigegebeneNummern) FindKeysSammelfreigabe(ICollection<RechnungPoco> primaryKeys, bool includeStorno = true);
 
         /// <summary>
         /// Findet Rechnungen für eine Menge von freigegebenen Nummern.
@@ -126,6 +125,6 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="von">Von-Datum des Belegdatums (inkl.).</param>
         /// <param name="bis">Bis-Datum des Belegdatums (exkl.).</param>
         /// <returns>Anazhl der Rechnungen in der Kombination Reko-Lieferant und Typ.</returns>
-        ICollection<(ArchiveNodePoco rekoLieferant, RechnungTyp typ, int anzahl)> Count(ArchiveNodePoco rekoLieferant, RechnungTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis);
+        ICollection<(ArchiveNodePoco rekoLieferant, RechnungTyp typ, int anzahl)> Count(ArchiveNodePoco rekoLieferant, RechnungTyp[] typen, bool? freigegeben, DateTime? von = null, DateTime? bis = null);
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {
@@ -53,7 +52,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="foreignKey">FK.</param>
         /// <param name="includeRelations">Auffüllen von Fremdreferenzen (<code>true</code> - Relationen auffüllen).</param>
         /// <returns>Liste der gefundenen Datensätze.</returns>
-        ICollection<RechnungMatchPoco> FindByFKeyGutschrift(GutschriftPoco foreignKey, bool includeRelations);
+        ICollection<RechnungMatchPoco> FindByFKeyGutschrift(GutschriftPoco foreignKey, bool includeRelations = true);
 
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {
@@ -29,7 +28,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="foreignKey">FK.</param>
         /// <param name="includeRelations">Auffüllen von Fremdreferenzen (<code>true</code> - Relationen auffüllen).</param>
         /// <returns>Liste der gefundenen Datensätze.</returns>
-        ICollection<RueckstandKopfPoco> FindByFKeyZuRueckstandSession(RueckstandSessionPoco foreignKey, bool includeRelations);
+        ICollection<RueckstandKopfPoco> FindByFKeyZuRueckstandSession(RueckstandSessionPoco foreignKey, bool includeRelations = true);
 
         /// <summary>
         /// Looks up the Rueckstand heads for a session through the same relation as

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {

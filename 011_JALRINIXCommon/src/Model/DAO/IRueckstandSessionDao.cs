@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {

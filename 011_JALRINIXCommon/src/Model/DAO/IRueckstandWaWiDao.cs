@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {
@@ -21,7 +20,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="foreignKey">FK.</param>
         /// <param name="includeRelations">Auffüllen von Fremdreferenzen (<code>true</code> - Relationen auffüllen).</param>
         /// <returns>Liste der gefundenen Datensätze.</returns>
-        ICollection<RueckstandWaWiPoco> FindByFKeyKopf(RueckstandKopfPoco foreignKey, bool includeRelations);
+        ICollection<RueckstandWaWiPoco> FindByFKeyKopf(RueckstandKopfPoco foreignKey, bool includeRelations = true);
 
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {
@@ -82,7 +81,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="bis">Bis-Datum des Belegdatums (exkl.).</param>
         /// <param name="nurMitDifferenzen">Nur mit Differenzen (<c>true</c>) oder nur ohne Differenzen (<c>false</c>); <c>null</c> - alle.</param>
         /// <returns>Liste der gefundenen Tageslieferscheine.</returns>
-        ICollection<TageslieferscheinPoco> FindEager(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis, bool? nurMitDifferenzen);
+        ICollection<TageslieferscheinPoco> FindEager(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp[] typen, bool? freigegeben, DateTime? von = null, DateTime? bis = null, bool? nurMitDifferenzen = null);
 
         /// <summary>
         /// Findet Tageslieferscheine eagerly nach Primärschlüssel, inkl. Rechnungspositionen.
@@ -116,7 +115,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="primaryKeys">Primärschlüssel.</param>
         /// /// <param name="includeStorno">Bezug wird auf Stornos ausgeweitet (<c>true</c> - mit Stornos als Freigabeobjekt berücksichtigen).</param>
         /// <returns>Freigegebene Belegnummern.</returns>
-        (ICollection<TageslieferscheinPoco> tageslieferscheine, ICollection<int> freigabenummern) FindKeysSammelfreigabe(ICollection<TageslieferscheinPoco> primaryKeys, bool includeStorno);
+        (ICollection<TageslieferscheinPoco> keys, ICollection<int> freigegebeneNummern) FindKeysSammelfreigabe(ICollection<TageslieferscheinPoco> primaryKeys, bool includeStorno);
 
         /// <summary>
         /// Findet Tageslieferscheine für eine Menge von freigegebenen Nummern.
@@ -148,6 +147,6 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="von">Von-Datum des Belegdatums (inkl.).</param>
         /// <param name="bis">Bis-Datum des Belegdatums (exkl.).</param>
         /// <returns>Anzahl der Lieferscheine in der Kombination Reko-Lieferant und Typ.</returns>
-        ICollection<(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp typ, int anzahl)> Count(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis);
+        ICollection<(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp typ, int anzahl)> Count(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp[] typen, bool? freigegeben, DateTime? von = null, DateTime? bis = null);
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {
@@ -21,7 +20,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="foreignKey">FK.</param>
         /// <param name="includeRelations">Auffüllen von Fremdreferenzen (<code>true</code> - Relationen auffüllen).</param>
         /// <returns>Liste der gefundenen Datensätze.</returns>
-        ICollection<TageslieferscheinMatchPoco> FindByFKeyTageslieferschein(TageslieferscheinPoco foreignKey, bool includeRelations);
+        ICollection<TageslieferscheinMatchPoco> FindByFKeyTageslieferschein(TageslieferscheinPoco foreignKey, bool includeRelations = true);
 
         /// <summary>
         /// Sucht nach Primärschlüsseln, die in der FK-Relation <code>FK_TlMatch_TLPos</code> stehen.
@@ -37,7 +36,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="foreignKey">FK.</param>
         /// <param name="includeRelations">Auffüllen von Fremdreferenzen (<code>true</code> - Relationen auffüllen).</param>
         /// <returns>Liste der gefundenen Datensätze.</returns>
-        ICollection<TageslieferscheinMatchPoco> FindByFKeyAlphaschein(AlphascheinPoco foreignKey, bool includeRelations);
+        ICollection<TageslieferscheinMatchPoco> FindByFKeyAlphaschein(AlphascheinPoco foreignKey, bool includeRelations = true);
 
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB.DAO;
-using Obleza.DB.DAO.Internal;
 
 namespace JALRINIX.Common.Model.DAO
 {
@@ -19,6 +18,6 @@ namespace JALRINIX.Common.Model.DAO
         /// <param name="foreignKey">FK.</param>
         /// <param name="includeRelations">Auffüllen von Fremdreferenzen (<code>true</code> - Relationen auffüllen).</param>
         /// <returns>Liste der gefundenen Datensätze.</returns>
-        ICollection<WareneingangPositionPoco> FindByFKeyKopf(WareneingangPoco foreignKey, bool includeRelations);
+        ICollection<WareneingangPositionPoco> FindByFKeyKopf(WareneingangPoco foreignKey, bool includeRelations = true);
     }
 }

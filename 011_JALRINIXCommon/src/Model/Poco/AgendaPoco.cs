@@ -6,7 +6,6 @@ namespace JALRINIX.Common.Model.Poco
 	using System.Collections.Generic;
 	using System.ComponentModel.DataAnnotations;
 	using System.Runtime.Serialization;
-	using JALRINIX.Common.Model.Features;
 	using QUAVABEX.DataModel;
 
 	#region AgendaPoco
@@ -72,7 +71,7 @@ namespace JALRINIX.Common.Model.Poco
 		}
 
 		[DataMember]
-		public virtual JALRINIX.Common.Model.Poco.AgendaStatus Status
+		public virtual JALRINIX.Common.Model.AgendaStatus Status
 		{
 			get;
 			set;
@@ -114,7 +113,7 @@ namespace JALRINIX.Common.Model.Poco
 		}
 
 		[DataMember]
-		public virtual JALRINIX.Common.Model.Poco.AgendaArt Art
+		public virtual JALRINIX.Common.Model.AgendaArt Art
 		{
 			get;
 			set;

@@ -1,7 +1,4 @@
 using QUAVABEX.DataModel;
-using QUAVABEX.DataModel.ObjectProperties;
-using QUAVABEX.DataModel.ValueChange;
-using QUAVABEX.HashTools;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +6,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using static JALRINIX.Common.Model.ObjectDataTypes;
 
 namespace JALRINIX.Common.Model.Poco
 {

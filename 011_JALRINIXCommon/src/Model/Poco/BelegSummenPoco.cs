@@ -1,8 +1,8 @@
-using QUAVABEX.DataModel.Trait;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
+using QUAVABEX.DataModel;
 
 namespace JALRINIX.Common.Model.Poco
 {

@@ -1,4 +1,3 @@
-using QUAVABEX.DataModel.Trait;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -4,6 +4,7 @@ namespace JALRINIX.Common.Model.Poco
     using System.Collections.Generic;
     using System.ComponentModel.DataAnnotations;
     using System.Runtime.Serialization;
+    using QUAVABEX.DataModel;
 
     /// <summary>
     /// Datenklasse für den Dokumentestapel.

@@ -1,5 +1,4 @@
 using QUAVABEX.DataModel;
-using QUAVABEX.DataModel.Type;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -1,5 +1,4 @@
 using QUAVABEX.DataModel;
-using QUAVABEX.DataModel.Type;
 using JALRINIX.Common.Model.Poco;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using QUAVABEX.DataModel;
 namespace JALRINIX.Common.Model.Poco
 {
 	[DataContract]
-	public class GutschriftPoco : BasePoco, ISammelRechnungPositionPoco, IRechnungPositionPoco
+	public class GutschriftPoco : BasePoco, ISammelRechnungPositionPoco, IRechnungPositionPoco, IRekoElement
 	{
 		/// <summary>
 		/// This is a shared comparer for hash-based collections that should treat notes with the

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
     using System.Runtime.Serialization;
     using System.ComponentModel.DataAnnotations;
-using JALRINIX.Common.Contracts;
 using QUAVABEX.DataModel;
 namespace JALRINIX.Common.Model.Poco
 {
@@ -531,10 +530,10 @@ namespace JALRINIX.Common.Model.Poco
 						case RechnungPoco rp:
 							switch (rp.Typ)
 							{
-								case RechnungTyp.Predicted:
+								case RechnungTyp.Expected:
 									return true;
-								case RechnungTyp.Apportion:
-								case RechnungTyp.Planned:
+								case RechnungTyp.Invoiced:
+								case RechnungTyp.Manual:
 									return false;
 								default:
 									return false;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations;
 using QUAVABEX.DataModel;
-using QUAVABEX.Reporting.ReportingConfig;
 
 #nullable enable
 

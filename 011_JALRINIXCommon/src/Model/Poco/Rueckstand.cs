@@ -1,5 +1,4 @@
 using QUAVABEX.DataModel;
-using JALRINIX.Contracts.WaWi;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using QUAVABEX.Base;
 using QUAVABEX.DataModel;
-using PELRILOR.MIP.Support;
 using System.Collections.Immutable;
 using System.ServiceModel;
 using System.Runtime.Serialization;

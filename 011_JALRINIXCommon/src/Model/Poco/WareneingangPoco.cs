@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.Serialization;
+using QUAVABEX.DataModel;
 
 namespace JALRINIX.Common.Model.Poco
 {

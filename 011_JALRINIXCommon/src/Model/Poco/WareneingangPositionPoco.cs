@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
+using QUAVABEX.DataModel;
 
 namespace JALRINIX.Common.Model.Poco
 {

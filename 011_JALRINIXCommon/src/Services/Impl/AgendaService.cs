@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 
 using Obleza.DB;
-using JALRINIX.Common.Exceptions;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;

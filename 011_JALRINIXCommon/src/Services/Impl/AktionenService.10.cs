@@ -1,19 +1,12 @@
 using ElroZo;
-using QUAVABEX.Base;
 using QUAVABEX.Collections;
 using QUAVABEX.Logging;
-using QUAVABEX.Types;
 using JALRINIX.Clients.SyncService;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Settings;
 using JALRINIX.Contracts.ERP;
-using JALRINIX.Infrastructure.Model;
-using JALRINIX.Infrastructure.Service;
 using Obleza.DB;
-using Obleza.DB.Spalten;
-using Obleza.DB.Statement;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
@@ -26,9 +19,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
-using Coding = JALRINIX.Contracts.ERP.Coding;
-using DACInfo = ElroZo.DACInfo;
-using DruckenTurnus = JALRINIX.Common.Model.DruckenTurnus;
 
 namespace JALRINIX.Common.Services.Impl
 {
@@ -195,17 +185,17 @@ namespace JALRINIX.Common.Services.Impl
     private partial class TempModel
     {
       private readonly bool _isInitialModel;
-      private readonly DictionaryChangeAware<MischgruppePoco, (KonditionStaffelPoco KonditionStaffel, RabattGeplant Rabattstaffel)> _mgModel;
-      private readonly DictionaryChangeAware<KontraktPositionPoco, (KonditionStaffelPoco KonditionStaffel, RabattGeplant Rabattstaffel)> _kpModel;
+      private readonly DictionaryChangeAware<MischgruppePoco, (KonditionStaffelPoco Staffel, RabattGeplant rabattGeplant)> _mgModel;
+      private readonly DictionaryChangeAware<KontraktPositionPoco, (KonditionStaffelPoco Staffel, RabattGeplant rabattGeplant)> _kpModel;
       public ImmutableDictionary<AktionenAuftragPoco, ImmutableList<AktionenAuftragRabattPoco>> Auftrag2AuftragRabatte { get; }
 
-      private TempModel(bool isInitialModel, Dictionary<MischgruppePoco, (KonditionStaffelPoco KonditionStaffel, RabattGeplant Rabattstaffel)> mgModel, 
-        Dictionary<KontraktPositionPoco, (KonditionStaffelPoco KonditionStaffel, RabattGeplant Rabattstaffel)> kpModel, 
+      private TempModel(bool isInitialModel, Dictionary<MischgruppePoco, (KonditionStaffelPoco Staffel, RabattGeplant rabattGeplant)> mgModel, 
+        Dictionary<KontraktPositionPoco, (KonditionStaffelPoco Staffel, RabattGeplant rabattGeplant)> kpModel, 
         ImmutableDictionary<AktionenAuftragPoco, ImmutableList<AktionenAuftragRabattPoco>> auftrag2AuftragRabatte)
       {
         _isInitialModel = isInitialModel;
-        _mgModel = new DictionaryChangeAware<MischgruppePoco, (KonditionStaffelPoco KonditionStaffel, RabattGeplant Rabattstaffel)>(mgModel ?? throw new ArgumentNullException(nameof(mgModel)));
-        _kpModel = new DictionaryChangeAware<KontraktPositionPoco, (KonditionStaffelPoco KonditionStaffel, RabattGeplant Rabattstaffel)>(kpModel ?? throw new ArgumentNullException(nameof(kpModel)));
+        _mgModel = new DictionaryChangeAware<MischgruppePoco, (KonditionStaffelPoco Staffel, RabattGeplant rabattGeplant)>(mgModel ?? throw new ArgumentNullException(nameof(mgModel)));
+        _kpModel = new DictionaryChangeAware<KontraktPositionPoco, (KonditionStaffelPoco Staffel, RabattGeplant rabattGeplant)>(kpModel ?? throw new ArgumentNullException(nameof(kpModel)));
         Auftrag2AuftragRabatte = auftrag2AuftragRabatte ?? throw new ArgumentNullException(nameof(auftrag2AuftragRabatte));
       }
     }

@@ -5,10 +5,10 @@ using System.Data;
 using System.Data.SqlTypes;
 using System.Linq;
 using Microsoft.Extensions.Logging;
-using JALRINIX.Common.Dao;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
+using QUAVABEX.DataModel;
 
 namespace JALRINIX.Common.Services.Impl
 {

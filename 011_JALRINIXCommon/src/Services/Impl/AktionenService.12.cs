@@ -1,18 +1,10 @@
-using QUAVABEX.Base.Decorators;
 using QUAVABEX.Collections;
-using QUAVABEX.Errors;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Repositories;
-using JALRINIX.Common.Repositories.Exceptions;
-using JALRINIX.Common.Repositories.Filters.Impl;
-using JALRINIX.Common.Services.Exceptions.Database;
-using JALRINIX.Contracts.ERP.Commands.Billing;
 using JALRINIX.Contracts.SyncService;
-using JALRINIX.Contracts.SyncService.Command;
 using System;
 using System.Collections.Immutable;
 using System.Linq;
-using static JALRINIX.Common.Services.IAktionenServiceData;
+using JALRINIX.Common.Services.IAktionenServiceData;
 
 namespace JALRINIX.Common.Services.Impl
 {
@@ -79,12 +71,12 @@ namespace JALRINIX.Common.Services.Impl
             /// <summary>
             /// The key must already be in the model. This indexer read does not add missing keys.
             /// </summary>
-            public (KonditionStaffelPoco, RabattGeplant) Get(MischgruppePoco key)
+            public (KonditionStaffelPoco Staffel, RabattGeplant rabattGeplant) Get(MischgruppePoco key)
             {
                 return _mgModel[key];
             }
 
-            public (KonditionStaffelPoco, RabattGeplant) Get(KontraktPositionPoco key)
+            public (KonditionStaffelPoco Staffel, RabattGeplant rabattGeplant) Get(KontraktPositionPoco key)
 
             {
                 return _kpModel[key];

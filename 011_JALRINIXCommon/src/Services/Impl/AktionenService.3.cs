@@ -72,7 +72,7 @@ namespace JALRINIX.Common.Services.Impl
             }
         }
 
-        public async Task<(AktionenSessionPoco? session, SyncActionSupportEnum? refusal)> StartNewWithFreshAktionenData(DateTime syncDate) {
+        public async Task<(AktionenSessionPoco? session, SyncActionSupportEnum? retPushCap)> StartNewWithFreshAktionenData(DateTime syncDate) {
             AktionenSessionPoco? session = GetActiveSession();
             // A running session is a caller error and is thrown, not returned as a refusal,
             // because it lies outside the try below.

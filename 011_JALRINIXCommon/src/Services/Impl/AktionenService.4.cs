@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using Obleza.DB;
 using QUAVABEX.Collections;
-using QUAVABEX.Extensions;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Contracts.SyncService;

@@ -34,7 +34,7 @@ namespace JALRINIX.Common.Services.Impl
                     _kontrakPositionDao.FindByKey(agendaEintraege
                             .Select(a => a.ZuKP)
                             .Distinct(KontraktPositionPoco.KeyEqComparer),
-                        withZechpreise: true)
+                        includeRelations: true)
                         .ToDictionary(x => x, x => x, KontraktPositionPoco.KeyEqComparer);
                 _txManager.CommitTransaction();
             }

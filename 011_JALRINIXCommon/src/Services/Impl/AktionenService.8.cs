@@ -53,8 +53,8 @@ namespace JALRINIX.Common.Services.Impl
                 kontrakt.EinkaufWert = kontrakt.Ueberweiser switch
                 {
                     KontraktUeberweiserEnum.NichtBeruecksichtigten => einkaufWertOhneUeberweiser,
-                    KontraktUeberweiserEnum.Anteilig => einkaufWertOhneUeberweiser + einkaufWertUeberweiser,
-                    KontraktUeberweiserEnum.Komplett => einkaufWertOhneUeberweiser + einkaufWertUeberweiser,
+                    KontraktUeberweiserEnum.Beruecksichtigen => einkaufWertOhneUeberweiser + einkaufWertUeberweiser,
+                    KontraktUeberweiserEnum.BeruecksichtigenRabatt => einkaufWertOhneUeberweiser + einkaufWertUeberweiser,
                     _ => throw new ArgumentOutOfRangeException()
                 };
 
@@ -97,8 +97,8 @@ namespace JALRINIX.Common.Services.Impl
                 decimal einkaufWert = kontraktPosition.ZuKontrakt.Ueberweiser switch
                 {
                     KontraktUeberweiserEnum.NichtBeruecksichtigten => einkaufWertOhneUeberweiser,
-                    KontraktUeberweiserEnum.Anteilig => einkaufWertOhneUeberweiser + einkaufWertUeberweiser,
-                    KontraktUeberweiserEnum.Komplett => einkaufWertOhneUeberweiser + einkaufWertUeberweiser,
+                    KontraktUeberweiserEnum.Beruecksichtigen => einkaufWertOhneUeberweiser + einkaufWertUeberweiser,
+                    KontraktUeberweiserEnum.BeruecksichtigenRabatt => einkaufWertOhneUeberweiser + einkaufWertUeberweiser,
                     _ => throw new ArgumentOutOfRangeException()
                 };
                 kontraktPosition.EinkaufWert = einkaufWert;
@@ -117,8 +117,8 @@ namespace JALRINIX.Common.Services.Impl
                 int einkaufMenge = kontraktPosition.ZuKontrakt.Ueberweiser switch
                 {
                     KontraktUeberweiserEnum.NichtBeruecksichtigten => einkaufMengeOhneUeberweiser,
-                    KontraktUeberweiserEnum.Anteilig => einkaufMengeOhneUeberweiser + einkaufMengeUeberweiser,
-                    KontraktUeberweiserEnum.Komplett => einkaufMengeOhneUeberweiser + einkaufMengeUeberweiser,
+                    KontraktUeberweiserEnum.Beruecksichtigen => einkaufMengeOhneUeberweiser + einkaufMengeUeberweiser,
+                    KontraktUeberweiserEnum.BeruecksichtigenRabatt => einkaufMengeOhneUeberweiser + einkaufMengeUeberweiser,
                     _ => throw new ArgumentOutOfRangeException()
                 };
                 kontraktPosition.EinkaufMenge = einkaufMenge;

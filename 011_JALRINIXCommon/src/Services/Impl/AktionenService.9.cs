@@ -1,10 +1,4 @@
-using JALRINIX.Clients.SyncService.Impl;
-using JALRINIX.Common.Constants;
-using JALRINIX.Common.Extensions;
-using JALRINIX.Common.Helpers;
-using JALRINIX.Common.Helpers.Credit;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Common;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
 using Microsoft.Extensions.Logging;
@@ -259,7 +253,7 @@ namespace JALRINIX.Common.Services.Impl
             private readonly Action<AktionsModel, TempModel, HashSet<AktionenAuftragPoco>> _determineGlobalRabatt;
 
             private readonly Dictionary<int, Dictionary<int, List<KontraktPositionPoco>>> _kpsByPZNAndQuantity = new();
-            private readonly Dictionary<MischgruppePoco, Dictionary<KontraktPositionPoco, (int BestellMengeSell, decimal BestellMengeAEP)>> _quantitiesByMgAndKP = new();
+            private readonly Dictionary<MischgruppePoco, Dictionary<KontraktPositionPoco, (int quantity, decimal value)>> _quantitiesByMgAndKP = new();
             private readonly Dictionary<int, PZNInfoEntry> _pznInfos = new();
 
             private ImmutableDictionary<int, ImmutableList<KontraktPoco>> _pzn2Kontrakte = ImmutableDictionary<int, ImmutableList<KontraktPoco>>.Empty;

@@ -91,7 +91,7 @@ namespace JALRINIX.Common.Services.Impl
                 _txManager.BeginTransaction(IsolationLevel.RepeatableRead);
 
                 // Reload session in neuer Transaktion
-                session = this._aktionenSessionDao.FindOneByKey(session, lockForUpdate: true);
+                session = this._aktionenSessionDao.FindOneByKey(session, includeRelations: true);
                 // Closing does not check the current status, so an already closed session is
                 // closed again with a new date and user.
                 session.Status = AktionenSessionStatus.Closed;
@@ -119,7 +119,7 @@ namespace JALRINIX.Common.Services.Impl
                 _txManager.BeginTransaction(IsolationLevel.RepeatableRead);
 
                 // Reload session in neuer Transaktion
-                session = this._aktionenSessionDao.FindOneByKey(session, lockForUpdate: true);
+                session = this._aktionenSessionDao.FindOneByKey(session, includeRelations: true);
 
                 // The loading step may only change while the session is being prepared. Active or
                 // closed sessions reject it, and the transaction is rolled back.

@@ -5,12 +5,9 @@ using System.Collections.Immutable;
 using System.Data;
 using System.Linq;
 using QUAVABEX.Collections;
-using QUAVABEX.Scan.Common.ExtensionMethods;
-using JALRINIX.Common.Extensions;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Utils;
 using Microsoft.Extensions.Logging;
 using static JALRINIX.Common.Services.Impl.AktionenService;
 

@@ -94,7 +94,7 @@ namespace JALRINIX.Common.Services.Impl
             // sonstige archive node; duplicates and blank names are dropped and the list is
             // sorted, e.g. "B","A","B" gives "A","B".
             var distinctLF = pocos
-                .Where(x => x.RekoLieferant.EqualsKey(sonstigeNode) && x.Typ == AlphascheinTyp.SonstigerLieferschein && !String.IsNullOrWhiteSpace(x.LieferantenName))
+                .Where(x => x.RekoLieferant.EqualsKey(sonstigeNode) && x.Typ == AlphascheinTyp.Manual && !String.IsNullOrWhiteSpace(x.LieferantenName))
                 .Select(x => x.LieferantenName).Distinct().OrderBy(x => x).ToList();
 
             foreach (var poco in pocos)
@@ -135,7 +135,7 @@ namespace JALRINIX.Common.Services.Impl
                     alphaschein.AlphascheinPositionen = _alphascheinPositionDao.FindByFKeyKopf(alphaschein).ToList();
                     // "Other" delivery notes are never auto-released here, even when all their
                     // positions are released.
-                    if (alphaschein.Typ != AlphascheinTyp.SonstigerLieferschein)
+                    if (alphaschein.Typ != AlphascheinTyp.Manual)
                     {
                         // prüfe alle pos vorhanden und alle pos freigegeben
                         if (alphaschein.AlphascheinPositionen.All(ap => ap.FreigegebenAm.HasValue))

@@ -1,33 +1,19 @@
-using ElroZo.Recognition.SKR;
-using ElroZo.SKR;
 using JALRINIX.Clients.SyncService;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Comparer;
 using JALRINIX.Common.Model.DAO;
-using JALRINIX.Common.Model.Exceptions;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Poco.Comparer;
 using JALRINIX.Common.Services.Exceptions;
-using JALRINIX.Common.Utils;
 using JALRINIX.Contracts.SyncService;
-using JALRINIX.Contracts.SyncService.DataContracts;
-using JALRINIX.Contracts.SyncService.ServiceContracts;
 using JALRINIX.Services;
-using JALRINIX.Services.SkrRecognition;
-using JALRINIX.Services.SkrRecognition.DTOs;
 using Obleza.DB;
-using static Obleza.Utils.TypesUtils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AIT2CSharp;
 using System.Data;
-using JALRINIX.Common.Utils.Extensions;
 using ICSharpCode.SharpZipLib;
 using Microsoft.Extensions.Logging;
-using JALRINIX.Clients.SyncService.Exceptions;
 using System.Collections.ObjectModel;
-using JALRINIX.Common.Model.Nav;
+using QUAVABEX.DataModel;
 
 namespace JALRINIX.Common.Services.Impl
 {
@@ -421,7 +407,7 @@ namespace JALRINIX.Common.Services.Impl
             return _alphascheinDao.FindEager(rekoLieferant, typen, freigegeben, erwartetePosInsertAt, (TageslieferscheinPoco)null, (GutschriftPoco)null, von, bis, nurMitDifferenzen);
         }
 
-        public ICollection<(ArchiveNodePoco rekoLieferant, AlphascheinTyp typ, int anzahl)> CountOffene(ArchiveNodePoco rekoLieferant = null)
+        public ICollection<(ArchiveNodePoco rl, AlphascheinTyp at, int count)> CountOffene(ArchiveNodePoco rekoLieferant = null)
         {
             // Only these three types are counted, always as not approved.
             var  gesuchteTypen = new[] { AlphascheinTyp.Expected, AlphascheinTyp.Received, AlphascheinTyp.Manual };

@@ -3,10 +3,8 @@ using QUAVABEX.DataModel;
 using QUAVABEX.Logging;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services.Impl.AlphascheinServiceDetail;
-using JALRINIX.Common.Services.Resp;
 using Obleza.DB;
 using Obleza.DB.DAO;
-using OblezaSQLUtil;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using System;
@@ -15,9 +13,6 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.SapAccessTypes;
-using JALRINIX.Common.Util;
-using static QUAVABEX.Logging.LoggerMessageHelper;
 
 namespace JALRINIX.Common.Services.Impl
 {

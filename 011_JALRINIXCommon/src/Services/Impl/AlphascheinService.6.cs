@@ -1,13 +1,9 @@
 using QUAVABEX.Collections;
-using QUAVABEX.Data;
 using Obleza.DB.DAO;
-using Obleza.DB.Services;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Chargensuche;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Services.HelperServices;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -342,7 +338,7 @@ namespace JALRINIX.Common.Services.Impl
         }
 
         /// <inheritdoc />
-        public (List<TageslieferscheinPoco> Tageslieferscheine, List<RechnungPoco> Rechnungen) FindFolgebelegeFreigabe(List<AlphascheinPoco> alphascheine)
+        public (List<TageslieferscheinPoco> tagesLiFoundInWA, List<RechnungPoco> rechFoundInWA) FindFolgebelegeFreigabe(List<AlphascheinPoco> alphascheine)
         {
             var tl = new List<TageslieferscheinPoco>();
             var r = new List<RechnungPoco>();

@@ -28,7 +28,7 @@ namespace JALRINIX.Common.Services.Impl
         /// Returns the notes, daily notes, invoices and single-invoice daily notes that must be
         /// released or un-released together with the given notes.
         /// </summary>
-        public (ISet<AlphascheinPoco>, ISet<TageslieferscheinPoco> tlSet, ISet<RechnungPoco>, ISet<TageslieferscheinPoco> stgSet)
+        public (ISet<AlphascheinPoco> alphaScheine, ISet<TageslieferscheinPoco> tageslieferscheine, ISet<RechnungPoco> rechnungen, ISet<TageslieferscheinPoco> tagesLiFoundInWA)
             FindZusammenhaengendeBelegeFreigabeAufheben(ICollection<AlphascheinPoco> alphascheine, bool includePositionen = false)
         {
             // Widens the input to every note that shares a batch release with it, so a chain is
@@ -79,7 +79,7 @@ namespace JALRINIX.Common.Services.Impl
                 conn.Open();
                 foreach (var doc in documents)
                 {
-                    D.UploadImage(doc, conn, 1, -1L, -50000);
+                    ScanDataAccess.UploadImage(doc, conn, 1, -1L, -50000);
                     _documentHelperService.DeleteDokumentMetadaten(doc);
                 }
             }
@@ -298,7 +298,7 @@ namespace JALRINIX.Common.Services.Impl
             belegkette.EinzelRechnungIds.UnionWith(rechnungsKeys2);
         }
 
-        public (ICollection<TageslieferscheinPoco> expected, ICollection<TageslieferscheinPoco> received) FindNachfolger(ICollection<AlphascheinPoco> primaryKeys)
+        public (ICollection<TageslieferscheinPoco> tagesLiFoundInWA, ICollection<TageslieferscheinPoco> tagesLiFoundInRE) FindNachfolger(ICollection<AlphascheinPoco> primaryKeys)
         {
             // Both sets hold keys of daily notes, so a head reached through several notes appears
             // once in each set.
@@ -382,7 +382,7 @@ namespace JALRINIX.Common.Services.Impl
             const LogLevel level = LogLevel.Error;
             // A part that is itself a split source cannot change, or the parts taken from it would
             // lose their base.
-            if ((gespeicherterTeil.HerausloesenArt & LieferscheinHerausloesenArt.Quelle) != LieferscheinHerausloesenArt.Keine)
+            if ((gespeicherterTeil.HerausloesenArt & LieferscheinHerausloesenArt.Quelle) != LieferscheinHerausloesenArt.None)
             {
                 throw new UserFriendlyErrorException($"Lieferscheinanteil für {rekoLieferant.Name} mit Wert {teil.Wert:N} kann nicht geändert bzw. gelöscht werden, da er selbst wieder aufgeteilt wurde.",
                     false, level, level);

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QUAVABEX.Base.Exceptions;
-using JALRINIX.Contracts.ERP.Contract;
 using DocumentFormat.OpenXml.Spreadsheet;
-using QUAVABEX.Base;
 using Newtonsoft.Json;
 using QUAVABEX.Collections;
 using ScanDAL;
@@ -184,7 +181,7 @@ public partial class AlphascheinService : IAlphascheinService
             // characters matches any other that shares those five, e.g. "ASPIRIN 500" and
             // "ASPIRINE" both compare as "ASPIR". A null Bezeichnung on either side becomes null
             // after canonicalising, so the range operator throws here.
-            return ba[..Math.Min(ba.Length, 5)] == bb[..Math.Min(bb.Length, 5)];
+            return ba.Substring(0, Math.Min(ba.Length, 5)) == bb.Substring(0, Math.Min(bb.Length, 5));
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using QUAVABEX.Sql;
 using QUAVABEX.Text;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;

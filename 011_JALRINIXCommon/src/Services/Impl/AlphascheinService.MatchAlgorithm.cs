@@ -3,14 +3,13 @@ using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Services.Delegates;
 using Obleza.DB.DAO;
 using Microsoft.Extensions.Logging;
 using Polly;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static JALRINIX.Common.Services.Impl.AlphascheinServiceDetail;
+using JALRINIX.Common.Services.Impl.AlphascheinServiceDetail;
 
 namespace JALRINIX.Common.Services.Impl
 {
@@ -146,7 +145,7 @@ namespace JALRINIX.Common.Services.Impl
                 {
                     alpha = _alphascheinDao.FindOneByKey(alpha, false);
 
-                    if (alpha.Typ != AlphascheinTyp.Erwartet)
+                    if (alpha.Typ != AlphascheinTyp.Expected)
                     {
                         throw new WeMatchException("Der Alphaschein für diesen Wareneingang ist KEIN erwarteter Alphaschein und daher kann der WE nicht mehr verschoben werden.")
                         {
@@ -230,8 +229,8 @@ namespace JALRINIX.Common.Services.Impl
                             // Logik: exakte PZN übereinstimmung und Check  Menge, Preis pro Stuck, Chron
                             {
                                 // match based on menge
-                                var mBMenge = new MatchPositionenBasedOnMenge(this);
-                                var mBMengeLimited = new MatchPositionenBasedOnMenge(this, limited: true);
+                                var mBMenge = new MatchPositionenBasedOnMenge(this, onlyExactMengeMatch: false);
+                                var mBMengeLimited = new MatchPositionenBasedOnMenge(this, onlyExactMengeMatch: true);
                                 // match based on menge(limited) and menge(exact)
                                 var mbMengeWithMulti = new MultiPassMatch(mBMengeLimited, mBMenge);
                                 // match based on preis pro stuck
@@ -389,7 +388,7 @@ namespace JALRINIX.Common.Services.Impl
                     // Single() throws if the document is not exactly once among the supplier's
                     // open documents.
                     var offenerAlphaschein = _lieferant.offene.Where(a => a.EqualsKey(weMatchPos.Alphaschein)).Single();
-                    if (offenerAlphaschein.Typ == AlphascheinTyp.Erwartet)
+                    if (offenerAlphaschein.Typ == AlphascheinTyp.Expected)
                     {
                         var positions = _alphascheinMatchDao.FindByFKeyAlphaschein(offenerAlphaschein, false).ToList();
                         var alphaschein = _alphascheinPositionDao.FindByFKeyKopf(offenerAlphaschein, false).ToList();

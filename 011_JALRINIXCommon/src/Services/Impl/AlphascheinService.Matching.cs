@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QUAVABEX.Csv;
 using QUAVABEX.Text;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;
@@ -92,7 +91,7 @@ namespace JALRINIX.Common.Services.Impl
             public bool PerformWareneingangMatching()
             {
                 // The cached tree is used; nodes created meanwhile are not reloaded.
-                _archiveTreeModel = alphaService._einstellungenService.GetArchiveTreeModel(reload: false);
+                _archiveTreeModel = alphaService._einstellungenService.GetArchiveTreeModel(withConfigNames: false);
                 _sonstLieferant = _archiveTreeModel.GetRekoWithGuid(ArchiveTreeService.SonstLiefGuid);
 
                 ArchiveNodePoco papierkorb = _archiveTreeModel.GetRekoWithGuid(ArchiveTreeService.PapierkorbGuid);

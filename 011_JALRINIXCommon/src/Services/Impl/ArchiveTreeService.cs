@@ -419,7 +419,7 @@ namespace JALRINIX.Common.Services.Impl
 
             // Sub-nodes are inserted after their parent node. HUG sub-nodes are included only when
             // ghKennungen is neither null nor empty.
-            foreach (var node in rekoLiefNode.CreateRekoSubNodes(systemGuid == GhOblezaGuid10, usePhagePHOExt01, isGH: false, includeHUG: !string.IsNullOrEmpty(ghKennungen)))
+            foreach (var node in rekoLiefNode.CreateRekoSubNodes(systemGuid == GhOblezaGuid10, usePhagePHOExt01, slAusgeblendet: false, zusatzAusgeblendet: string.IsNullOrEmpty(ghKennungen)))
             {
                 _archiveNodeDao.Insert(node);
             }

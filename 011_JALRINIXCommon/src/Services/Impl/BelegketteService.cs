@@ -92,7 +92,7 @@ namespace JALRINIX.Common.Services.Impl
                 logMsgBeleg = $"Lieferschein {alphaschein.Id}";
 
                 info.Alphaschein = alphaschein;
-                void Worker() => _alphascheinService.FillBelegkette(cache, alphaschein);
+                void Worker() => _alphascheinService.FillBelegkette(cache, new[] { alphaschein });
 
                 task = Task.Run(Worker, ct);
             }
@@ -102,7 +102,7 @@ namespace JALRINIX.Common.Services.Impl
                 logMsgBeleg = $"Sammellieferschein/Einzelrechnung {t.Id}";
 
                 info.Tageslieferschein = t;
-                void Worker() => _tageslieferscheinService.FillBelegkette(cache, t);
+                void Worker() => _tageslieferscheinService.FillBelegkette(cache, new[] { t });
 
                 task = Task.Run(Worker, ct);
             }
@@ -111,7 +111,7 @@ namespace JALRINIX.Common.Services.Impl
                 logMsgBeleg = $"Gut-/Lastschrift {g.Id}";
 
                 info.Gutschrift = g;
-                void Worker() => _gutschriftService.FillBelegkette(cache, g);
+                void Worker() => _gutschriftService.FillBelegkette(cache, new[] { g });
 
                 task = Task.Run(Worker, ct);
             }
@@ -120,7 +120,7 @@ namespace JALRINIX.Common.Services.Impl
                 logMsgBeleg = $"Sammelrechnung {r.Id}";
 
                 info.Rechnung = r;
-                void Worker() => _rechnungService.FillBelegkette(cache, r);
+                void Worker() => _rechnungService.FillBelegkette(cache, new[] { r });
 
                 task = Task.Run(Worker, ct);
             }
@@ -129,7 +129,7 @@ namespace JALRINIX.Common.Services.Impl
                 logMsgBeleg = $"Evidenz {e.Id}";
 
                 info.Evidenz = e;
-                void Worker() => _evidenzService.FillBelegkette(cache, e);
+                void Worker() => _evidenzService.FillBelegkette(cache, new[] { e });
 
                 task = Task.Run(Worker, ct);
             }

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using ElroZo;
+using static ElroZo.DocumentStore;
 using QUAVABEX.Collections;
 using JALRINIX.Common.DB;
 using JALRINIX.Common.Model;
@@ -485,8 +486,8 @@ namespace JALRINIX.Common.Services.Impl
                                         baseFilename = "Erwartete_Rechnung_" + rechnungPoco.Belegnummer;
                                         break;
 
-                                    case RechnungTyp.Received:
-                                    case RechnungTyp.RangeInvoice:
+                                    case RechnungTyp.Invoiced:
+                                    case RechnungTyp.Manual:
 
                                         baseFilename = "Rechnung_" + rechnungPoco.Belegnummer;
                                         break;

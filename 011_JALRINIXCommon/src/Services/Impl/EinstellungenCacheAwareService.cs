@@ -5,7 +5,7 @@ namespace JALRINIX.Common.Services.Impl
     using JALRINIX.Common.Model.Data;
     using JALRINIX.Common.Model.Poco;
 
-    using Unity.Attributes;
+    using Unity;
 
     public class EinstellungenCacheAwareService : IEinstellungenService
     {

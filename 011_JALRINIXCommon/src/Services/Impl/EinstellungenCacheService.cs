@@ -12,7 +12,7 @@ namespace JALRINIX.Common.Services.Impl
 
     using Microsoft.Extensions.Logging;
 
-    using Unity.Attributes;
+    using Unity;
 
     /// <inheritdoc cref="IEinstellungenService"/>
     public class EinstellungenCacheService : IEinstellungenService

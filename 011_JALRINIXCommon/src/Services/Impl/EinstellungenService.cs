@@ -620,7 +620,7 @@ namespace JALRINIX.Common.Services.Impl
 
             var allRekos = newArchiveNodes.Where(d => d.Typ == ArchiveNodeTyp.RekoLieferantNode);
             var direktLiefParent = _archiveNodeDao.FindBySystemGuid(ArchiveTreeService.DirektLiefGuid);
-            var direktLiefChildren = _archiveNodeDao.FindByFKeyParent(direktLiefParent, undeletedOnly: false);
+            var direktLiefChildren = _archiveNodeDao.FindByFKeyParent(direktLiefParent, includeRelations: false);
             // Imported suppliers whose name exactly matches an existing child, deleted ones
             // included, are skipped.
             var (ignored, remaining) = allRekos
@@ -788,7 +788,7 @@ namespace JALRINIX.Common.Services.Impl
             {
                 _txManager.BeginTransaction(System.Data.IsolationLevel.RepeatableRead);
 
-                var config = _rekoLieferantConfigDao.FindOneByKey(rekoLieferant.RekoLieferantConfig, withConfigNames: true);
+                var config = _rekoLieferantConfigDao.FindOneByKey(rekoLieferant.RekoLieferantConfig, includeRelations: true);
                 // The name comparison is exact and case-sensitive; an existing name leaves the
                 // configuration unchanged.
                 if (!config.Names.Any(n => n.Name.Equals(name)))
@@ -938,6 +938,36 @@ namespace JALRINIX.Common.Services.Impl
 
             _archiveNodeDao.Update(archiveNodePocos);
             _rekoLieferantConfigDao.Update(rekoLieferantConfigPocos);
+        }
+
+        /// <summary>
+        /// Löscht die entfernten Knoten, tiefste zuerst, damit kein gelöschter Knoten noch Vater
+        /// eines anderen ist; mit einem Reko-Lieferanten-Knoten auch dessen Konfiguration und
+        /// Namen, was ein neues Matching nötig macht.
+        /// </summary>
+        private void UpdateDeletedNodes(
+            IEnumerable<ArchiveNodePoco> deleted,
+            ref bool isMatchingNecessary)
+        {
+            int Depth(ArchiveNodePoco n)
+            {
+                var depth = 0;
+                for (var p = n.Parent; p != null; p = p.Parent)
+                    depth++;
+                return depth;
+            }
+
+            foreach (var node in deleted.OrderByDescending(Depth).ToList())
+            {
+                _archiveNodeDao.Delete(node);
+                if (node.RekoLieferantConfig != null)
+                {
+                    if (node.RekoLieferantConfig.Names != null)
+                        _rekoLieferantConfigNameDao.Delete(node.RekoLieferantConfig.Names);
+                    _rekoLieferantConfigDao.Delete(node.RekoLieferantConfig);
+                    isMatchingNecessary = true;
+                }
+            }
         }
 
         private void UpdateCreatedNodes(

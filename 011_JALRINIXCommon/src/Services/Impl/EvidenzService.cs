@@ -62,7 +62,7 @@ namespace JALRINIX.Common.Services.Impl
             return _evidenzDao.FindEager(rekoLieferant, freigegeben, von, bis).OrderByDescending(a => a.Id);
         }
 
-        public ICollection<(ArchiveNodePoco rekoLieferant, int count)> CountOffene(ArchiveNodePoco rekoLieferant = null)
+        public ICollection<(ArchiveNodePoco, int)> CountOffene(ArchiveNodePoco rekoLieferant = null)
         {
             return _evidenzDao.Count(rekoLieferant, freigegeben: false);
         }
@@ -294,7 +294,7 @@ namespace JALRINIX.Common.Services.Impl
                         var existent = _evidenzDao.FindOneByKey(matchToDelete.Evidenz);
                         names.Add(existent);
                     }
-                    manuelleEvidenzPositon.Bezeichnung = "Streichung von " + names.Select(e => string.Format("Evidenz {0}", e.Id)).JoinEx(", ", ", ", " und ", " und ", out _);
+                    manuelleEvidenzPositon.Bezeichnung = "Streichung von " + StringTools.JoinEx(names.Select(e => string.Format("Evidenz {0}", e.Id)), ", ", ", ", " und ", " und ", out _);
                     _alphascheinPositionDao.Update(manuelleEvidenzPositon);
                 }
             }
@@ -975,7 +975,7 @@ namespace JALRINIX.Common.Services.Impl
         /// are recalculated for a real position. It returns the deleted follow-up and the other
         /// evidence of the pair.
         /// </summary>
-        public (EvidenzPoco folgeevidenz, EvidenzPoco storno) StreichungAufheben(EvidenzPoco poco)
+        public (EvidenzPoco, EvidenzPoco) StreichungAufheben(EvidenzPoco poco)
         {
             try
             {
@@ -1626,7 +1626,7 @@ namespace JALRINIX.Common.Services.Impl
                         {
                             return "Rechnung " + evidenz.ZuAlphaschein.Tageslieferschein.Belegnummer + " vom " + evidenz.ZuAlphaschein.Tageslieferschein.Belegdatum.ToString("dd.MM.yyyy");
                         }
-                        else if (evidenz.ZuAlphaschein.Tageslieferschein.Typ == TageslieferscheinTyp.NotInvoiced)
+                        else if (evidenz.ZuAlphaschein.Tageslieferschein.Typ == TageslieferscheinTyp.Received)
                         {
                             return "???";
                         }
@@ -2178,7 +2178,7 @@ namespace JALRINIX.Common.Services.Impl
                 {
                     var foundAlphaschein = _alphascheinDao.FindOneByKey(evidenz.ZuAlphaschein);
                     var foundTsKopf = _tageslieferscheinDao.FindOneByKey(foundAlphaschein.Tageslieferschein, true);
-                    if (foundTsKopf.Typ == Model.TageslieferscheinTyp.NotInvoiced)
+                    if (foundTsKopf.Typ == Model.TageslieferscheinTyp.Received)
                     {
                         belegkette.TageslieferscheinIds.Add(foundTsKopf);
                         if (!foundTsKopf.FreigegebenAm.HasValue)

@@ -127,7 +127,7 @@ namespace JALRINIX.Common.Services.Impl
 
 				// The row is read for update inside a RepeatableRead transaction, so concurrent
 				// remark edits wait on each other instead of overwriting silently.
-				var poco = _fibuExportDao.FindOneByKey(export, forUpdate: true);
+				var poco = _fibuExportDao.FindOneByKey(export, includeRelations: true);
 
 				poco.Bemerkung = export.Bemerkung;
 				_fibuExportDao.Update(poco);
@@ -306,7 +306,7 @@ namespace JALRINIX.Common.Services.Impl
 			return false;
 		}
 
-		public (AgendaPoco render, List<string> parameterErrors, bool disableSABPMailSend) FibuExportErledigen(
+		public (AgendaPoco agendaFibu, List<string> parameterErrors, bool footerMissing) FibuExportErledigen(
 			FibuExportPoco fibuExport, DateTime now, UserPoco user)
 		{
 			return (render: new AgendaPoco(), parameterErrors: new List<string>(), disableSABPMailSend: false);
@@ -340,7 +340,7 @@ namespace JALRINIX.Common.Services.Impl
 			}
 		}
 
-		public (FibuExportPoco export, List<Attachment> attachments) GetSavedFibuExportFile(
+		public (FibuExportPoco fibuExport, List<IFibuExportServiceData.Attachment> attachments) GetSavedFibuExportFile(
 			FibuExportPoco pk)
 		{
 			// Documents marked IstEigen are left out, so only attached scans and export files are

@@ -106,7 +106,7 @@ namespace JALRINIX.Common.Services.Impl
                             stornoBeleg.StornoVonGutschriftBelegnummer,
                             typs,
                             stornoBeleg.RekoLieferant,
-                            Belegdatum_Von: stornoBeleg.Belegdatum.AddDays(-14d));
+                            von: stornoBeleg.Belegdatum.AddDays(-14d));
 
                         // A link is made only when the match is unique. If there is no match or
                         // more than one, a warning is logged, the reversal stays unlinked and it
@@ -171,7 +171,7 @@ namespace JALRINIX.Common.Services.Impl
             return _gutschriftDao.FindEager(rekoLieferant, freigegeben, typen, von, bis);
         }
 
-        public ICollection<(ArchiveNodePoco RekoLieferant, GutschriftTyp Typ, int Anzahl)> CountOffene(ArchiveNodePoco rekoLieferant = null)
+        public ICollection<(ArchiveNodePoco, GutschriftTyp, int)> CountOffene(ArchiveNodePoco rekoLieferant = null)
         {
             GutschriftTyp[] typen = { GutschriftTyp.GutschriftReceived, GutschriftTyp.LastschriftReceived, GutschriftTyp.GutschriftManual, GutschriftTyp.LastschriftManual };
             return _gutschriftDao.Count(rekoLieferant, typen, false);
@@ -599,11 +599,20 @@ namespace JALRINIX.Common.Services.Impl
               new HashSet<TageslieferscheinPoco>(rechnungsketteTageslieferscheine, TageslieferscheinPoco.KeyEqComparer));
         }
 
+        public GutschriftPoco FindStornoVorgaenger(GutschriftPoco poco)
+        {
+            // The reversed note is the one this storno points to; a note that is no storno has
+            // none.
+            if (poco?.StornoVonGutschrift == null)
+                return null;
+            return _gutschriftDao.FindOneByKey(poco.StornoVonGutschrift, false);
+        }
+
         public GutschriftPoco GetStornoBelegZu(GutschriftPoco gutschrift)
         {
             // If several reversals point to this note, only the first one is returned. If there is
             // none, the result is null.
-            return _gutschriftDao.FindByFKeyStornoVonGutschrift(gutschrift, eager:false).FirstOrDefault();
+            return _gutschriftDao.FindByFKeyStornoVonGutschrift(gutschrift, includeRelations:false).FirstOrDefault();
         }
 
         /// <summary>
@@ -722,7 +731,7 @@ namespace JALRINIX.Common.Services.Impl
                             // An incoming invoice mirrors the note. Number, date and supplier are
                             // copied onto its position and its head instead of rematching. A
                             // change of value alone is handled below.
-                            case RechnungTyp.Incoming:
+                            case RechnungTyp.Invoiced:
 
                                 if (oriGu.Belegnummer != beleg.Gutschrift.Belegnummer
                                     || oriGu.Belegdatum != beleg.Gutschrift.Belegdatum
@@ -784,7 +793,7 @@ namespace JALRINIX.Common.Services.Impl
                     _rechnungMatchDao.Delete(rechnungMatch);
 
                     var evidenzRechnung = _rechnungDao.FindOneByKey(rechnungMatch.Rechnung);
-                    if (evidenzRechnung.Typ == RechnungTyp.Incoming)
+                    if (evidenzRechnung.Typ == RechnungTyp.Invoiced)
                     {
                         var evidenzAlphaschein = _alphascheinDao.FindByFKeyGutschrift(rechnungMatch.RechnungPositionGu).Single();
                         _alphascheinDao.Delete(evidenzAlphaschein);
@@ -811,7 +820,7 @@ namespace JALRINIX.Common.Services.Impl
 
                 // The note is reloaded eagerly inside the transaction, so the type check and the
                 // later lookups work on the stored state and not on the caller's copy.
-                beleg.Gutschrift = _gutschriftDao.FindOneByKey(beleg.Gutschrift, eager:true);
+                beleg.Gutschrift = _gutschriftDao.FindOneByKey(beleg.Gutschrift, includeRelations:true);
                 // Only manual credit and debit notes may be deleted here. Received notes and
                 // invoice positions throw before anything is changed.
                 if (beleg.Gutschrift.Typ != GutschriftTyp.GutschriftManual
@@ -820,7 +829,7 @@ namespace JALRINIX.Common.Services.Impl
                     throw new InvalidOperationException($"Gut-/Lastschrift mit Id {beleg.Gutschrift.Id} kann nicht gelöscht werden, da Typ ({beleg.Gutschrift.Typ}) nicht {GutschriftTyp.GutschriftManual} oder {GutschriftTyp.LastschriftManual} ist!");
                 }
 
-                var papierkorb = _einstellungenService.GetArchiveTreeModel(withAllContent: false)
+                var papierkorb = _einstellungenService.GetArchiveTreeModel(withConfigNames: false)
                     .GetRekoWithGuid(ArchiveTreeService.PapierkorbGuid);
 
                 if(!forBelegRelocation)
@@ -861,7 +870,7 @@ namespace JALRINIX.Common.Services.Impl
                     // document, because the match still references both.
                     _rechnungMatchDao.Delete(match);
                     
-                    if (reKopf.Typ == RechnungTyp.Incoming)
+                    if (reKopf.Typ == RechnungTyp.Invoiced)
                     {
                         var evidenzAlphaschein = _alphascheinDao.FindByFKeyGutschrift(rePosition).Single();
                         _alphascheinDao.Delete(evidenzAlphaschein);

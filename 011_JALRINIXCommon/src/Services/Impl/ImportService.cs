@@ -1,19 +1,11 @@
 namespace JALRINIX.Common.Services.Impl
 {
-    using QUAVABEX.DataModel.Attachments.Builder;
-    using JALRINIX.Common.Factory;
     using JALRINIX.Common.Model;
-    using JALRINIX.Common.Model.BO.Impl;
     using JALRINIX.Common.Model.Data;
     using JALRINIX.Common.Model.DAO;
     using JALRINIX.Common.Model.DAO.Memory;
-    using JALRINIX.Common.Model.Data.Exceptions;
     using JALRINIX.Common.Model.DAO.Memory.Sources;
-    using JALRINIX.Common.Model.DAO.Memory.Targets;
     using JALRINIX.Common.Model.Poco;
-    using JALRINIX.Common.Properties;
-    using JALRINIX.Contracts.SyncService.Input;
-    using JALRINIX.Contracts.SyncService.Output;
     using Microsoft.Extensions.Logging;
     using Sentry;
     using System;
@@ -1349,8 +1341,8 @@ namespace JALRINIX.Common.Services.Impl
                     case KontraktUeberweiserEnum.NichtBeruecksichtigten:
                         kontraktInSessionPoco.EinkaufWert = kontraktInSessionPoco.EinkaufWertOhneUeberweiser;
                         break;
-                    case KontraktUeberweiserEnum.Beruecksichtigt:
-                    case KontraktUeberweiserEnum.Automatik:
+                    case KontraktUeberweiserEnum.Beruecksichtigen:
+                    case KontraktUeberweiserEnum.BeruecksichtigenRabatt:
                         kontraktInSessionPoco.EinkaufWert = kontrakt.EinkaufWertOhneUeberweiser + kontraktInSessionPoco.EinkaufWertUeberweiser;
                         break;
                     default:
@@ -1385,8 +1377,8 @@ namespace JALRINIX.Common.Services.Impl
                                 konditionInMgInSessionPoco.EinkaufMenge = konditionInMgInSessionPoco.EinkaufMengeOhneUeberweiser;
                                 konditionInMgInSessionPoco.EinkaufWert = konditionInMgInSessionPoco.EinkaufWertOhneUeberweiser;
                                 break;
-                            case KontraktUeberweiserEnum.Beruecksichtigt:
-                            case KontraktUeberweiserEnum.Automatik:
+                            case KontraktUeberweiserEnum.Beruecksichtigen:
+                            case KontraktUeberweiserEnum.BeruecksichtigenRabatt:
                                 konditionInMgInSessionPoco.EinkaufMenge = konditionInMgInSessionPoco.EinkaufMengeOhneUeberweiser + konditionInMgInSessionPoco.EinkaufMengeUeberweiser;
                                 konditionInMgInSessionPoco.EinkaufWert = konditionInMgInSessionPoco.EinkaufWertOhneUeberweiser + konditionInMgInSessionPoco.EinkaufWertUeberweiser;
                                 break;
@@ -1427,8 +1419,8 @@ namespace JALRINIX.Common.Services.Impl
                             kontraktPositionInSessionPoco.EinkaufMenge = kontraktPositionInSessionPoco.EinkaufMengeOhneUeberweiser;
                             kontraktPositionInSessionPoco.EinkaufWert = kontraktPositionInSessionPoco.EinkaufWertOhneUeberweiser;
                             break;
-                        case KontraktUeberweiserEnum.Beruecksichtigt:
-                        case KontraktUeberweiserEnum.Automatik:
+                        case KontraktUeberweiserEnum.Beruecksichtigen:
+                        case KontraktUeberweiserEnum.BeruecksichtigenRabatt:
                             kontraktPositionInSessionPoco.EinkaufMenge = kontraktPositionInSessionPoco.EinkaufMengeOhneUeberweiser + kontraktPositionInSessionPoco.EinkaufMengeUeberweiser;
                             kontraktPositionInSessionPoco.EinkaufWert = kontraktPositionInSessionPoco.EinkaufWertOhneUeberweiser + kontraktPositionInSessionPoco.EinkaufWertUeberweiser;
                             break;
@@ -1455,8 +1447,8 @@ namespace JALRINIX.Common.Services.Impl
                                 konditionInKpInSessionPoco.EinkaufMenge = konditionInKpInSessionPoco.EinkaufMengeOhneUeberweiser;
                                 konditionInKpInSessionPoco.EinkaufWert = konditionInKpInSessionPoco.EinkaufWertOhneUeberweiser;
                                 break;
-                            case KontraktUeberweiserEnum.Beruecksichtigt:
-                            case KontraktUeberweiserEnum.Automatik:
+                            case KontraktUeberweiserEnum.Beruecksichtigen:
+                            case KontraktUeberweiserEnum.BeruecksichtigenRabatt:
                                 konditionInKpInSessionPoco.EinkaufMenge = konditionInKpInSessionPoco.EinkaufMengeOhneUeberweiser + konditionInKpInSessionPoco.EinkaufMengeUeberweiser;
                                 konditionInKpInSessionPoco.EinkaufWert = konditionInKpInSessionPoco.EinkaufWertOhneUeberweiser + konditionInKpInSessionPoco.EinkaufWertUeberweiser;
                                 break;

@@ -557,7 +557,7 @@ namespace JALRINIX.Common.Services.Impl
 		}
 
 		/// <inheritdoc />
-		public ICollection<(ArchiveNodePoco nodeId, VariantValue<RechnungTyp, TageslieferscheinTyp> type, int count)> CountOffene(ArchiveNodePoco rekoLieferant)
+		public ICollection<(ArchiveNodePoco, VariantValue<RechnungTyp, TageslieferscheinTyp>, int)> CountOffene(ArchiveNodePoco rekoLieferant)
 		{
 			// Per supplier, unreleased invoiced documents are counted; the expected ones are
 			// counted for all suppliers up to the filter date.
@@ -637,7 +637,7 @@ namespace JALRINIX.Common.Services.Impl
 		}
 
 		/// <inheritdoc />
-		public (ICollection<TageslieferscheinPoco> tageslieferscheine, ICollection<GutschriftPoco> gutschriftPocos) FindVorgaenger(ICollection<RechnungPoco> primaryKeys)
+		public (ICollection<TageslieferscheinPoco> tageslieferscheinPocos, ICollection<GutschriftPoco> gutschriftPocos) FindVorgaenger(ICollection<RechnungPoco> primaryKeys)
 		{
 			var gutschriftBelege = new HashSet<GutschriftPoco>();
 			var tls = new HashSet<TageslieferscheinPoco>();
@@ -1038,7 +1038,7 @@ namespace JALRINIX.Common.Services.Impl
 		/// <param name="rechnungPocos">Die Köpfe, deren zusammenghörige Rechnungen gesucht werden sollen.</param>
 		/// <param name="includePositionen">Schließt die Inhalte der zusammenhängenden Köpfe (<see cref="IInhaltPoco"/>) mit ein.</param>
 		/// <returns>Ein <see cref="ValueTuple"/>, das die zusammengehörigen Sammelrechnungen auf der ersten Position enthält sowie die Einzelrechnungen auf der zweiten.</returns>
-		public (ISet<RechnungPoco> sammelrechnungen, ISet<TageslieferscheinPoco> einzelrechnungen) FindZusammenhaengendeBelegeFreigabeAufheben(ICollection<IRechnungPoco> rechnungPocos, bool includePositionen)
+		public (ISet<RechnungPoco>, ISet<TageslieferscheinPoco>) FindZusammenhaengendeBelegeFreigabeAufheben(ICollection<IRechnungPoco> rechnungPocos, bool includePositionen)
 		{
 			// Alle Gutschriften- und Rechnungen-Köpfe, deren Dependencies eine Freigabe der übergebenen Köpfe unmöglich machen.
 			var kopfSammelfreigaben = _rechnungDao.FindKeysSammelfreigabe(rechnungPocos.OfType<RechnungPoco>().Where(x => x.FreigegebenNummer != null).ToArray(), false);

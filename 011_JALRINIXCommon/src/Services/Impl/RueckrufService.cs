@@ -9,13 +9,7 @@ using System.Data;
 using System.Linq;
 using JALRINIX.Common.Services.Impl.AlphascheinServiceDetail;
 using Microsoft.Extensions.Logging;
-using JALRINIX.Common.Model.Extensions;
-using OblezaAlpha.Common.Main;
 using Microsoft.Extensions.Logging.Abstractions;
-using JALRINIX.Common.Model.Poco.Extensions;
-using Obleza.Common.Helper;
-using JALRINIX.Common.Cache;
-using JALRINIX.Common.Model.CacheModel;
 
 namespace JALRINIX.Common.Services.Impl
 {

@@ -7,7 +7,6 @@ using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.QueryFilter;
 using JALRINIX.Contracts.SyncService.Data;
 using Microsoft.Extensions.Logging;
 using System;
@@ -178,7 +177,7 @@ namespace JALRINIX.Common.Services.Impl
 				"Offene Lieferung kann nicht automatisch nachbestellt werden.", null);
 		}
 
-		public async Task<(RueckstandSessionPoco neueSessionOderNull, SyncActionSupportEnum? syncActionSupportEnum)> StartNewWithFreshData(ArchiveNodePoco rekoLieferant)
+		public async Task<(RueckstandSessionPoco, SyncActionSupportEnum? error)> StartNewWithFreshData(ArchiveNodePoco rekoLieferant)
 		{
 			RueckstandSessionPoco activeSession = GetActiveSession(rekoLieferant);
 			// The capability check starts before the active-session test, so it runs even when an
@@ -956,7 +955,7 @@ namespace JALRINIX.Common.Services.Impl
 				_txManager.BeginTransaction(IsolationLevel.RepeatableRead);
 				// Only automatically processed entries that carry an ERP adjustment or a reorder
 				// are taken. An entry that has both is counted as a reorder.
-				var (nachbestellEintraege, anpassungsEintraege) = _agendaDao.FindAgendaEintraege(baDeleted: false)
+				var (nachbestellEintraege, anpassungsEintraege) = _agendaDao.FindAgendaEintraege(freigegeben: false)
 					.Where(a => a.Status.IsAutoProcessed())
 					.Where(a => a.ZuRueckstandWaWi != null || a.ZuRueckstandNachbestellen != null)
 					.ToList()
@@ -965,19 +964,19 @@ namespace JALRINIX.Common.Services.Impl
 
 				var rueckstandKopfMap = _rueckstandKopfDao.FindByKey(nachbestellEintraege
 					.Select(a => a.ZuRueckstandNachbestellen)
-					.Distinct(RueckstandKopfPoco.KeyEqComparer), eager: true)
+					.Distinct(RueckstandKopfPoco.KeyEqComparer), includeRelations: true)
 					.ToDictionary(x => x, RueckstandKopfPoco.KeyEqComparer);
 
 				var rueckstandWaWiMap = _rueckstandWaWiDao.FindByKey(anpassungsEintraege
 					.Select(a => a.ZuRueckstandWaWi)
-					.Distinct(RueckstandWaWiPoco.KeyEqComparer), eager: true)
+					.Distinct(RueckstandWaWiPoco.KeyEqComparer), includeRelations: true)
 					.ToDictionary(x => x, RueckstandWaWiPoco.KeyEqComparer);
 
 				var rueckstandSessionMap = _sessionDao.FindByKey(rueckstandWaWiMap.Keys
 					.Select(rkp => rkp.Kopf.ZuRueckstandSession)
 					.Concat(rueckstandKopfMap.Keys
 						.Select(k => k.ZuRueckstandSession))
-					.Distinct(RueckstandSessionPoco.KeyEqComparer), eager: true)
+					.Distinct(RueckstandSessionPoco.KeyEqComparer), includeRelations: true)
 					.ToDictionary(x => x, RueckstandSessionPoco.KeyEqComparer);
 
 				// The maps are filled inside the transaction. The links are resolved after the

@@ -247,7 +247,7 @@ namespace JALRINIX.Common.Services.Impl
                             || CurrentState.LastFullSyncWawi == null
                             || CurrentState.LastFullSyncTech == null
                             || (CurrentState.LastFullSyncEPharmGh == null && einHasPharmGhPartner)
-                            || CurrentState.Status.Any(x => x.SuccessObsolete);
+                            || CurrentState.Status.Any(x => x.disabled);
                     }
                 }
             }
@@ -775,7 +775,7 @@ namespace JALRINIX.Common.Services.Impl
             _capabilityCache.Clear();
         }
 
-        public async Task<ImmutableList<AgendaPoco>> ExportAgenda(IReadOnlyCollection<AgendaPoco> agendas, UserPoco userToSetErledigtVon, Func<AgendaPoco, bool> checkRelationErrHas, string checkRelationErrMsg, SynchronizedEntityEnum syncAction, string agendaCannotAutoExecErrMsg, Action<ICollection<AgendaPoco>> preSyncCallback)
+        public async Task<ImmutableList<AgendaPoco>> ExportAgenda(IReadOnlyCollection<AgendaPoco> agendas, UserPoco userToSetErledigtVon, Func<AgendaPoco, bool> checkRelationErrHas, string checkRelationErrMsg, SynchronizedEntityEnum syncAction, string agendaCannotAutoExecErrMsg, Action<ICollection<AgendaPoco>> preSyncCallback = null)
         {
             // Null-Checks
             if (userToSetErledigtVon == null)

@@ -766,7 +766,7 @@ namespace JALRINIX.Common.Services.Impl
                             {                                                                
                                 tlByLink.TageslieferscheinFreigabeAufgehoben = nummerAufheben ? null : updatedTl;
                                 _tageslieferscheinDao.Update(tlByLink);
-                                _rechnungService.Value.FreigabeAufheben(new[] {tlByLink}, ref matchInfo);
+                                _rechnungService.Value.FreigabeAufheben(new IRechnungPoco[] {tlByLink}, ref matchInfo);
                                 if (re.FreigegebenAm != null)
                                 {
                                     re = _rechnungDao.FindOneByKey(re, false);
@@ -1045,9 +1045,9 @@ namespace JALRINIX.Common.Services.Impl
 
 
         public (
-            ISet<TageslieferscheinPoco> tageslieferscheinPocos,
-            ISet<RechnungPoco> rechnungPocos,
-            ISet<TageslieferscheinPoco> unterTageslieferscheinPocos) FindZusammenhaengendeBelegeFreigabeAufheben(
+            ISet<TageslieferscheinPoco> warenbegleitbelege,
+            ISet<RechnungPoco> folgebelege,
+            ISet<TageslieferscheinPoco> eingangsbelege) FindZusammenhaengendeBelegeFreigabeAufheben(
                 ICollection<TageslieferscheinPoco> tageslieferscheine, bool includePositionen = false)
         {
             var (tageslieferscheinPocos, tageslieferscheinSammelfreigabeNummern)

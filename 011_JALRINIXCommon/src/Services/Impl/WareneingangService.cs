@@ -44,7 +44,7 @@ public class WareneingangService : IWareneingangService
     /// with NaturalrabattMenge 2 becomes the original line with Menge 8 and NaturalrabattMenge 0,
     /// plus a new zero-value line with Menge 2. Returns pairs of (original, new line).
     /// </summary>
-    public IEnumerable<(WareneingangPositionPoco originalEbeleP, WareneingangPositionPoco newEbeleP)> SplitPositionenMitMixedNR(IEnumerable<WareneingangPoco> wareneingaenge)
+    public IEnumerable<(WareneingangPositionPoco neu, WareneingangPositionPoco neuVerschoben)> SplitPositionenMitMixedNR(IEnumerable<WareneingangPoco> wareneingaenge)
     {
         var splitMap = new List<(WareneingangPositionPoco originalEbeleP, WareneingangPositionPoco newEbeleP)>();
         Func<WareneingangPositionPoco, bool> needsSplitting = p => p.NaturalrabattMenge > 0
@@ -99,7 +99,7 @@ public class WareneingangService : IWareneingangService
         foreach (var alphaschein in alphascheine)
         {
             WareneingangPoco existingWareneingang = null;
-            if (alphaschein.Typ != AlphaTyp.Erwartet)
+            if (alphaschein.Typ != AlphascheinTyp.Expected)
                 throw new ArgumentException($"Alphaschein {alphaschein.Id} hat den falschen Typ {alphaschein.Typ} für Wareneingang");
 
             var matches = _alphascheinMatchDao.FindByFKeyAlphaschein(alphaschein, false);
@@ -156,7 +156,7 @@ public class WareneingangService : IWareneingangService
                             alphaKopf = _alphascheinDao.FindOneByKey(alphascheinMatch.Alphaschein);
                             // The first note found fixes alphaKopf. Later matches only need the
                             // same key.
-                            if (alphaKopf.Typ == AlphaTyp.Erwartet) continue;
+                            if (alphaKopf.Typ == AlphascheinTyp.Expected) continue;
                             _logger.LogInformation($"Wareneingang {trueWe.Vorgangsnummer} (Id: {trueWe.Id}) Position {ebelePosition.PosNr} (Id: {ebelePosition.Id}) hat einen ungültigen Typ als Alphascheinkopf und kann nicht zu einem anderen Lieferanten verschoben werden.");
                             hasPrevent = true;
                             break;
@@ -253,7 +253,7 @@ public class WareneingangService : IWareneingangService
                         if (alphaKopf == null)
                         {
                             alphaKopf = _alphascheinDao.FindOneByKey(alphascheinMatch.Alphaschein);
-                            if(alphaKopf.Typ != AlphaTyp.Erwartet)
+                            if(alphaKopf.Typ != AlphascheinTyp.Expected)
                                 throw new InvalidOperationException($"Wareneingang {trueWe.Vorgangsnummer} (Id: {trueWe.Id}) Position {ebelePosition.PosNr} (Id: {ebelePosition.Id}) hat einen ungültigen Typ als Alphascheinkopf und kann nicht zu einem anderen Lieferanten verschoben werden.");
 
                         } else if(!alphascheinMatch.Alphaschein.EqualsKey(alphaKopf))
@@ -302,7 +302,7 @@ public class WareneingangService : IWareneingangService
     /// value, and sums the values into the header. Returns whether the header total changed and
     /// which positions changed.
     /// </summary>
-    public (bool haveChanged, ICollection<WareneingangPositionPoco> changedPositions) UpdateWertBasedOnLieferant(WareneingangPoco warenEingang, RekoLieferantConfigPoco rekoLieferantConfig)
+    public (bool isValid, ICollection<WareneingangPositionPoco> combinedWarenbegleitschienes) UpdateWertBasedOnLieferant(WareneingangPoco warenEingang, RekoLieferantConfigPoco rekoLieferantConfig)
     {
         var haveChanged = false;
         var updates = new List<WareneingangPositionPoco>();

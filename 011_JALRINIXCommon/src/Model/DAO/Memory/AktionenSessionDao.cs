@@ -1,5 +1,4 @@
 using QUAVABEX.DataModel;
-using Obleza.DB.DAO.Exception;
 using JALRINIX.Common.Model.Poco;
 using System;
 using System.Collections.Generic;

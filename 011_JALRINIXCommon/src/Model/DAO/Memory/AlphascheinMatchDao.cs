@@ -15,7 +15,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
     /// In-memory match store. Ids come from a counter seeded once in the constructor, so records
     /// added to the source directly afterwards do not advance it.
     /// </summary>
-    public class AlphascheinMatchDao : IAlphascheinMatchDao
+    public partial class AlphascheinMatchDao : IAlphascheinMatchDao
     {
         private readonly IMemorySource _memorySource;
         private int _currentId;
@@ -156,7 +156,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
             return count;
         }
 
-        public List<(int positionId, DateTime? datum)> CheckMatchError()
+        public List<(int weId, DateTime? weDatum)> CheckMatchError()
         {
             return new List<(int positionId, DateTime? datum)>();
         }

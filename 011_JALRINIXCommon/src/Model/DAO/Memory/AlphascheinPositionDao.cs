@@ -14,7 +14,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
     /// In-memory slip-line store. Unlike the match store it hands out the stored objects themselves
     /// from most finders.
     /// </summary>
-    public class AlphascheinPositionDao : IAlphascheinPositionDao
+    public partial class AlphascheinPositionDao : IAlphascheinPositionDao
     {
         private IMemorySource _memorySource;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using JALRINIX.Common.Model.DAO.Postgres;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Model.DAO.Memory

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JALRINIX.Common.Model.DAO.Postgres;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
 using QUAVABEX.Collections;

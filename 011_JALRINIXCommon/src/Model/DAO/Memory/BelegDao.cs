@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JALRINIX.Common.Model.DAO.Postgres;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Model.DAO.Memory
@@ -8,7 +7,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
     /// In-memory DAO for Beleg records. It maps the Id property and the BelegPocos table for
     /// MemoryBaseDao.
     /// </summary>
-    public class BelegDao : MemoryBaseDao<BelegPoco>, IBelegDao
+    public partial class BelegDao : MemoryBaseDao<BelegPoco>, IBelegDao
     {
         public BelegDao(IMemorySource memorySource) : base(memorySource)
         {

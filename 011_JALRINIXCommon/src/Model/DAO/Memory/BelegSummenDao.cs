@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using JALRINIX.Common.Model.DAO.Postgres;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Model.DAO.Memory
 {
-    public class BelegSummenDao : IBelegSummenDao
+    public partial class BelegSummenDao : IBelegSummenDao
     {
         private IMemorySource _memorySource;
         private int _currentId;

@@ -236,7 +236,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
         /// Groups by supplier using ArchiveNodePoco.KeyEqComparer; items without a supplier form
         /// their own group with a null key, and suppliers with no matches are absent.
         /// </summary>
-        public ICollection<(ArchiveNodePoco rekoLieferant, int count)> Count(ArchiveNodePoco rekoLieferant, bool? freigegeben, DateTime? von, DateTime? bis)
+        public ICollection<(ArchiveNodePoco, int)> Count(ArchiveNodePoco rekoLieferant, bool? freigegeben, DateTime? von, DateTime? bis)
         {
             return BaseFilter(ReadAll(), rekoLieferant, freigegeben, von, bis)
                 .GroupBy(a => a.RekoLieferant, ArchiveNodePoco.KeyEqComparer)

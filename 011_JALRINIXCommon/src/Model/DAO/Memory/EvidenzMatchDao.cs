@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using QUAVABEX.DataModel;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Resources;
 
 namespace JALRINIX.Common.Model.DAO.Memory
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Resources;
 
 namespace JALRINIX.Common.Model.DAO.Memory
 {

@@ -227,7 +227,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
             _memorySource.GutschriftPocos.Single(p => p.EqualsKey(poco)).ReceivedMatchesWertAlreadyUsed = poco.ReceivedMatchesWertAlreadyUsed;
         }
 
-        public ICollection<(ArchiveNodePoco RekoLieferant, GutschriftTyp Typ, int Anzahl)> Count(ArchiveNodePoco rekoLieferant, GutschriftTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis)
+        public ICollection<(ArchiveNodePoco, GutschriftTyp, int)> Count(ArchiveNodePoco rekoLieferant, GutschriftTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis)
         {
             var gutschriften = _memorySource.GutschriftPocos.Where(t => typen == null ? true : typen.Contains(t.Typ)).AsEnumerable();
             if (freigegeben != null)

@@ -5,7 +5,6 @@ namespace JALRINIX.Common.Model.DAO.Memory
     using System.Collections.Generic;
     using System.Linq;
     using System;
-    using Obleza.Util;
     using QUAVABEX.DataModel;
 
     /// <summary>
@@ -188,7 +187,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
         /// Counts invoices grouped by supplier id and type; each supplier in the result is a
         /// key-only node holding just the id.
         /// </summary>
-        public ICollection<(ArchiveNodePoco RekoLieferant, RechnungTyp Typ, int Anzahl)> Count(ArchiveNodePoco rekoLieferant, RechnungTyp[] typen,
+        public ICollection<(ArchiveNodePoco rekoLieferant, RechnungTyp typ, int anzahl)> Count(ArchiveNodePoco rekoLieferant, RechnungTyp[] typen,
             bool? freigegeben, DateTime? von, DateTime? bis)
         {
 

@@ -4,7 +4,6 @@ namespace JALRINIX.Common.Model.DAO.Memory
 
     using System.Collections.Generic;
     using System;
-    using Obleza.Util;
 
     /// <summary>
     /// In-memory store for invoice matches, backed by the shared memory source; every foreign-key

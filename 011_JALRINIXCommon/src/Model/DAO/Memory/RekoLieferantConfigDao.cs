@@ -6,7 +6,6 @@ namespace JALRINIX.Common.Model.DAO.Memory
     using System.Collections.Generic;
     using System.Linq;
     using System;
-    using Obleza.Util;
     using Obleza.DB.DAO;
 
     /// <summary>

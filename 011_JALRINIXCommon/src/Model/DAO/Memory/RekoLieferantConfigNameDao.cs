@@ -5,7 +5,6 @@ namespace JALRINIX.Common.Model.DAO.Memory
     using System.Collections.Generic;
     using System.Linq;
     using System;
-    using Obleza.Util;
 
     /// <summary>
     /// In-memory store for supplier alias names, each bound to one reconciliation config.

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QUAVABEX.DataModel;
 using QUAVABEX.Logging;
-using Obleza.DB.Orm;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.DAO.File;
 using System;
 
 namespace JALRINIX.Common.Model.DAO.Memory

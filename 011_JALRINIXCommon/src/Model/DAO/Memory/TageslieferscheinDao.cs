@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QUAVABEX.DataModel;
 using QUAVABEX.Logging;
-using Obleza.DB.Orm;
-using Obleza.DB.Orm.Sql;
-using Obleza.DB.Orm.Statement;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Utils;
-using static JALRINIX.Common.Utils.MathUtils;
 
 namespace JALRINIX.Common.Model.DAO.Memory
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Obleza.DB.Orm;
-using Obleza.DB.Orm.Statement;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Model.DAO.Memory

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QUAVABEX.DataModel;
-using Obleza.DB.Orm;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Common.Model.DAO.Memory

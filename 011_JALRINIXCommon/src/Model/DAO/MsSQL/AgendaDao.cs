@@ -5,7 +5,7 @@ using System.Data.OleDb;
 using System.Linq;
 using JALRINIX.Contracts;
 using JALRINIX.Common.Model.Poco;
-using Unity.Attributes;
+using Unity;
 using QUAVABEX.Collections;
 using Obleza.DB.DAO;
 using Obleza.DB;

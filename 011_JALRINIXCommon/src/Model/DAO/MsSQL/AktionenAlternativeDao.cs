@@ -5,10 +5,8 @@ using System.Data.OleDb;
 using System.Linq;
 using Obleza.DB;
 using Obleza.DB.DAO;
-using Obleza.DB.Poco;
 using JALRINIX.Common.Model.Poco;
 using QUAVABEX.Collections;
-using Obleza.DB.StdExt.Disconnected.SingleDS;
 using System.Collections.Immutable;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL

@@ -325,9 +325,9 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         var dbParam3 = cmd.Parameters.Add("[Status]", OleDbType.Integer);
         dbParam3.Value = (int)poco.Status;
         var dbParam4 = cmd.Parameters.Add("[AngelegtVon_Id]", OleDbType.Integer);
-        dbParam4.Value = poco.AngelegtVon != null && poco.AngelegtVon.Id.HasValue ? (object)poco.AngelegtVon.Id.Value : DBNull.Value;
+        dbParam4.Value = poco.AngelegtVon != null ? (object)poco.AngelegtVon.Id : DBNull.Value;
         var dbParam5 = cmd.Parameters.Add("[ErledigtVon_Id]", OleDbType.Integer);
-        dbParam5.Value = poco.ErledigtVon != null && poco.ErledigtVon.Id.HasValue ? (object)poco.ErledigtVon.Id.Value : DBNull.Value;
+        dbParam5.Value = poco.ErledigtVon != null ? (object)poco.ErledigtVon.Id : DBNull.Value;
         var dbParam6 = cmd.Parameters.Add("[SAPCalculationTime]", OleDbType.Date);
         dbParam6.Value = poco.SAPCalculationTime;
         var dbParam7 = cmd.Parameters.Add("[LadeStart]", OleDbType.Date);
@@ -375,8 +375,8 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
           dbParam1.Value = poco.Start;
           dbParam2.Value = poco.ErledigtAm.HasValue ? (object)poco.ErledigtAm.Value : DBNull.Value;
           dbParam3.Value = (int)poco.Status;
-          dbParam4.Value = poco.AngelegtVon != null && poco.AngelegtVon.Id.HasValue ? (object)poco.AngelegtVon.Id.Value : DBNull.Value;
-          dbParam5.Value = poco.ErledigtVon != null && poco.ErledigtVon.Id.HasValue ? (object)poco.ErledigtVon.Id.Value : DBNull.Value;
+          dbParam4.Value = poco.AngelegtVon != null ? (object)poco.AngelegtVon.Id : DBNull.Value;
+          dbParam5.Value = poco.ErledigtVon != null ? (object)poco.ErledigtVon.Id : DBNull.Value;
           dbParam6.Value = poco.SAPCalculationTime;
           dbParam7.Value = poco.LadeStart.HasValue ? (object)poco.LadeStart.Value : DBNull.Value;
           dbParam8.Value = poco.LadeEnde.HasValue ? (object)poco.LadeEnde.Value : DBNull.Value;
@@ -410,9 +410,9 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         var dbParam3 = cmd.Parameters.Add("[Status]", OleDbType.Integer);
         dbParam3.Value = (int)poco.Status;
         var dbParam4 = cmd.Parameters.Add("[AngelegtVon_Id]", OleDbType.Integer);
-        dbParam4.Value = poco.AngelegtVon != null && poco.AngelegtVon.Id.HasValue ? (object)poco.AngelegtVon.Id.Value : DBNull.Value;
+        dbParam4.Value = poco.AngelegtVon != null ? (object)poco.AngelegtVon.Id : DBNull.Value;
         var dbParam5 = cmd.Parameters.Add("[ErledigtVon_Id]", OleDbType.Integer);
-        dbParam5.Value = poco.ErledigtVon != null && poco.ErledigtVon.Id.HasValue ? (object)poco.ErledigtVon.Id.Value : DBNull.Value;
+        dbParam5.Value = poco.ErledigtVon != null ? (object)poco.ErledigtVon.Id : DBNull.Value;
         var dbParam6 = cmd.Parameters.Add("[SAPCalculationTime]", OleDbType.Date);
         dbParam6.Value = poco.SAPCalculationTime;
         var dbParam7 = cmd.Parameters.Add("[LadeStart]", OleDbType.Date);
@@ -459,8 +459,8 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
           dbParam1.Value = poco.Start;
           dbParam2.Value = poco.ErledigtAm.HasValue ? (object)poco.ErledigtAm.Value : DBNull.Value;
           dbParam3.Value = (int)poco.Status;
-          dbParam4.Value = poco.AngelegtVon != null && poco.AngelegtVon.Id.HasValue ? (object)poco.AngelegtVon.Id.Value : DBNull.Value;
-          dbParam5.Value = poco.ErledigtVon != null && poco.ErledigtVon.Id.HasValue ? (object)poco.ErledigtVon.Id.Value : DBNull.Value;
+          dbParam4.Value = poco.AngelegtVon != null ? (object)poco.AngelegtVon.Id : DBNull.Value;
+          dbParam5.Value = poco.ErledigtVon != null ? (object)poco.ErledigtVon.Id : DBNull.Value;
           dbParam6.Value = poco.SAPCalculationTime;
           dbParam7.Value = poco.LadeStart.HasValue ? (object)poco.LadeStart.Value : DBNull.Value;
           dbParam8.Value = poco.LadeEnde.HasValue ? (object)poco.LadeEnde.Value : DBNull.Value;

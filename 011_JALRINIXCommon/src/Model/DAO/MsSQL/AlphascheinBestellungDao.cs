@@ -7,7 +7,6 @@ using System.Linq;
 using QUAVABEX.Collections;
 using Obleza.DB;
 using Obleza.DB.DAO;
-using Obleza.DB.Validation;
 using JALRINIX.Common.Model.Poco;
 using IDbCommand = Obleza.DB.IDbCommand;
 

@@ -8,12 +8,10 @@ using QUAVABEX.Logging;
 using Obleza.DB;
 using Obleza.DB.DAO;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Services.DokumentenService.DokumentenArt;
 using JALRINIX.Common.Services.Impl;
 using Microsoft.Extensions.Logging;
 using ScanDAL;
 using Unity;
-using Unity.Attributes;
 using Unity.Interception.Utilities;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL
@@ -2214,7 +2212,7 @@ JOIN Alphaschein b on a.FreigegebenNummer = b.FreigegebenNummer";
             }
         }
 
-        public ICollection<(ArchiveNodePoco rekoLieferant, AlphascheinTyp typ, Int32 anzahl)> Count(ArchiveNodePoco rekoLieferant, AlphascheinTyp[] typen, Boolean? freigegeben, DateTime? von, DateTime? bis)
+        public ICollection<(ArchiveNodePoco RekoLieferant, AlphascheinTyp Typ, int Anzahl)> Count(ArchiveNodePoco rekoLieferant, AlphascheinTyp[] typen, Boolean? freigegeben, DateTime? von, DateTime? bis)
         {
             var whereClause = new WhereClause();
             // Without a supplier, rows with no supplier are left out. The grouped RekoLieferant_Id

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using System.Linq;
+using JALRINIX.Common.DB;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL
 {
@@ -591,7 +592,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 return ReadAllFromCmd(cmd, true);
             }
         }
-        public List<(int id, DateTime? freigeben)> CheckMatchError()
+        public List<(int weId, DateTime? weDatum)> CheckMatchError()
         {
             List<(int id, DateTime? freigeben)> result = new List<(int id, DateTime? freigeben)>();
             // No parameters are set; columns are read by name, so the procedure must return Id and

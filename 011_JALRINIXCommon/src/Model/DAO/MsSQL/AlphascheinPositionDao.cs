@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using System.Linq;
 using QUAVABEX.Collections;
 using Obleza.DB;
-using Obleza.DB.Helpers;
 using Obleza.DB.DAO;
 using JALRINIX.Common.Model.Poco;
 

@@ -1,6 +1,5 @@
 using Obleza.DB;
 using Obleza.DB.DAO;
-using Obleza.DB.Query;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -8,9 +7,7 @@ using System.Data.OleDb;
 using System.Linq;
 using JALRINIX.Common.Model.Poco;
 using QUAVABEX.Collections;
-using JALRINIX.Common.Model.DAO.MsSQL.Convention;
 using Unity;
-using QUAVABEX.Base.Injection;
 using IDbCommand = Obleza.DB.IDbCommand;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL

@@ -7,7 +7,6 @@ using Obleza.DB;
 using Obleza.DB.DAO;
 using JALRINIX.Common.Model.Poco;
 using QUAVABEX.Collections;
-using Obleza.DB.Join;
 using Unity; 
 
 namespace JALRINIX.Common.Model.DAO.MsSQL

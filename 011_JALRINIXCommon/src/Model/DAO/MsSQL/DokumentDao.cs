@@ -748,7 +748,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         #endregion helper && PostProcessing
 
 
-        public List<(BelegPoco, DokumentPoco)> FindDokumentsByFibuExport(FibuExportPoco pk)
+        public List<(BelegPoco belegPoco, DokumentPoco dokumentPoco)> FindDokumentsByFibuExport(FibuExportPoco pk)
         {
             // Returns one pair per Beleg of the export. The document is the first one found for
             // that Beleg, or null when the Beleg has no document.

@@ -5,13 +5,9 @@ using System.Data;
 using System.Data.OleDb;
 using System.Collections;
 using QUAVABEX.Logging;
-using QUAVABEX.Base;
-using QUAVABEX.Base.Classes;
 using QUAVABEX.Collections;
 using Obleza.DB;
-using JALRINIX.Common.Model.Contracts;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Contracts.DAO;
 using Obleza.DB.DAO;
 using JALRINIX.Common.Model.DAO;
 

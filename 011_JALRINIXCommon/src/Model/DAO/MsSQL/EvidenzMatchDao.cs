@@ -772,7 +772,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
       // gives 3 first and then 7.
       return FindMatchesEager_Internal($"em.AlphascheinPosition_Id = {alphascheinPosition.Id}")
         .OrderBy(m => m.Art) // Erst Menge, dann Rest
-        .ThenByDescending(m => m.Art == EvidenzMatchArt.MengenMatch ? m.Evidenz?.Id ?? 0 : m.Id * -1);
+        .ThenByDescending(m => m.Art == EvidenzMatchArt.Automatisch ? m.Evidenz?.Id ?? 0 : m.Id * -1);
     }
 
     public IEnumerable<JALRINIX.Common.Model.Poco.EvidenzMatchPoco> FindMatchesEager(JALRINIX.Common.Model.Poco.EvidenzPoco evidenzPoco)
@@ -784,13 +784,13 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         case EvidenzArt.Retoure:
           return FindMatchesEager_Internal($"em.EvidenzRetoure_Id = {evidenzPoco.Id}")
             .OrderBy(m => m.Art)
-            .ThenByDescending(m => m.Art == EvidenzMatchArt.MengenMatch ? m.Evidenz.Id : m.Id * -1);
+            .ThenByDescending(m => m.Art == EvidenzMatchArt.Automatisch ? m.Evidenz.Id : m.Id * -1);
         case EvidenzArt.Nachlieferung:
         case EvidenzArt.Gutschrift:
         case EvidenzArt.Lastschrift:
           return FindMatchesEager_Internal($"em.Evidenz_Id = {evidenzPoco.Id}")
             .OrderBy(m => m.Art)
-            .ThenByDescending(m => m.Art == EvidenzMatchArt.MengenMatch ? m.Evidenz.Id : m.Id * -1);
+            .ThenByDescending(m => m.Art == EvidenzMatchArt.Automatisch ? m.Evidenz.Id : m.Id * -1);
       }
       throw new NotSupportedException();
     }

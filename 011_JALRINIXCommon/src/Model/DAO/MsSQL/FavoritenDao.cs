@@ -11,11 +11,6 @@ using System.Linq;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL
 {
-  public partial interface IFavoritenDao : IDataAccess<JALRINIX.Common.Model.Poco.FavoritenPoco>
-  {
-    void DeleteAll();
-  }
-
   public sealed class FavoritenDao : DaoBaseRange<JALRINIX.Common.Model.Poco.FavoritenPoco, FavoritenDao.ColumnOrdinals>, IFavoritenDao
   {
     #region Constructors

@@ -8,8 +8,6 @@ using System.Collections;
 using System.Linq;
 using System.Linq.Expressions;
 using JALRINIX.Common.Model.Poco;
-using QUAVABEX.Base;
-using QUAVABEX.Base.Model.Poco;
 using QUAVABEX.Collections;
 
 
@@ -454,7 +452,7 @@ Rechnung = new RechnungPoco { IsKeyOnly = true },
 			public int? Rechnung_Id;
 		}
 
-		public override void ResetData()
+		public void ResetData()
 		{
 		}
 

@@ -10,7 +10,7 @@ using QUAVABEX.Collections;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Model.DAO.MsSQL;
 using JALRINIX.Common.Services;
-using static JALRINIX.Common.Model.DAO.MsSQL.DaoHelper;
+using static JALRINIX.Common.DaoHelper;
 using IDbCommand = Obleza.DB.IDbCommand;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL

@@ -8,14 +8,13 @@ using JALRINIX.Common.Model.Poco;
 using Obleza.DB;
 using Obleza.DB.DAO;
 using Unity;
-using Unity.Attributes;
 using Unity.Policy;
 namespace JALRINIX.Common.Model.DAO.MsSQL
 {
   /// <summary>
   /// Model DAO implementation
   /// </summary>
-  public sealed class FibuParameterDao : Obleza.DB.DAO.DaoBaseRange<JALRINIX.Common.Model.Poco.FibuParameterPoco, FibuParameterDao.ColumnOrdinals>, JALRINIX.Common.Model.DAO.MsSQL.IFibuParameterDao
+  public sealed class FibuParameterDao : Obleza.DB.DAO.DaoBaseRange<JALRINIX.Common.Model.Poco.FibuParameterPoco, FibuParameterDao.ColumnOrdinals>, JALRINIX.Common.Model.DAO.IFibuParameterDao
   {
     #region Configurables
     const string _table = "[FibuParameter]";

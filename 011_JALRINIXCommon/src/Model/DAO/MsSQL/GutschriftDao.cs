@@ -11,7 +11,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
     using Obleza.DB.DAO;
     using global::JALRINIX.Common.Model.DAO;
     using global::JALRINIX.Common.Model.Poco;
-    using Unity.Attributes;
+    using Unity;
     using Unity.Interception.Utilities;
     using QUAVABEX.Collections;
 
@@ -1361,7 +1361,7 @@ JOIN Gutschrift b on b.Id = a.StornoVonGutschrift_Id";
             }
         }
 
-        public ICollection<(ArchiveNodePoco rekoLieferant, GutschriftTyp typ, int count)> Count(
+        public ICollection<(ArchiveNodePoco, GutschriftTyp, int)> Count(
             ArchiveNodePoco rekoLieferant,
             GutschriftTyp[] typen,
             bool? freigegeben,

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Linq;
 using QUAVABEX.Collections;
-using JALRINIX.Common.Model.DAO.Content;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB;
 using Obleza.DB.DAO;

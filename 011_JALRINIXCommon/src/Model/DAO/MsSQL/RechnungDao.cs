@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Linq;
-using Unity.Attributes;
+using Unity;
 using Unity.Interception.Utilities;
 namespace JALRINIX.Common.Model.DAO.MsSQL
 {
@@ -602,7 +602,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                     // missing matched value makes the subtraction null, which counts as 0.
                     // Example: value 100.00 and matched 100.00, with no position flag, means no
                     // difference. Value 100.00 and matched 80.00 means a difference.
-                    var hasRechnungsPositionDifferenz = poco.Typ != RechnungTyp.Received && (((poco.Wert - poco.Matches_Wert) ?? 0) != 0 || poco.Matches_HabenDifferenz);
+                    var hasRechnungsPositionDifferenz = poco.Typ != RechnungTyp.Invoiced && (((poco.Wert - poco.Matches_Wert) ?? 0) != 0 || poco.Matches_HabenDifferenz);
                     // The comparison is against a nullable bool, but it only runs when
                     // nurMitDifferenzen has a value. True keeps invoices with differences, false
                     // keeps those without.
@@ -872,7 +872,7 @@ FROM Rechnung r
                         var tlPoco = f.Item2;
 
                         // Wenn Rechnung eine Gutschrift ist, so ist die Rechnungsbemerkung auch an der Gutschrift dran
-                        if (rechnung.Typ == RechnungTyp.Received)
+                        if (rechnung.Typ == RechnungTyp.Invoiced)
                         {
                             // For Received invoices the remark comes from the match row. The last
                             // row processed wins.
@@ -944,7 +944,7 @@ FROM Rechnung r
                         guPoco.EvidenzAngelegt = f.Rest.Item3 > 0;
 
                         // Wenn Rechnung eine Gutschrift ist, so ist die Rechnungsbemerkung auch an der Gutschrift dran
-                        if (rechnung.Typ == RechnungTyp.Received)
+                        if (rechnung.Typ == RechnungTyp.Invoiced)
                         {
                             rechnung.Systembemerkung = f.Item7;
                         }
@@ -1101,7 +1101,7 @@ FROM {Table} {TableQualifier}
         /// <param name="primaryKeys">Ausgangsrechnungen.</param>
         /// <param name="includeStorno">Ob zugehörige Storno-Rechnungen mitgeladen werden.</param>
         /// <returns>Die Keys und alle Freigabenummern</returns>
-        public (ICollection<RechnungPoco> primaryKeys, ICollection<int> freigegebenNummern) FindKeysSammelfreigabe(ICollection<RechnungPoco> primaryKeys, bool includeStorno)
+        public (ICollection<RechnungPoco> keys, ICollection<int> freigegebeneNummern) FindKeysSammelfreigabe(ICollection<RechnungPoco> primaryKeys, bool includeStorno)
         {
             List<RechnungPoco> resultKeys = new List<RechnungPoco>();
             HashSet<int> freigegebenNummern = new HashSet<int>();
@@ -1236,7 +1236,7 @@ WHERE FreigegebenNummer in ({placeholders})
         /// <param name="von">Belegdatum von.</param>
         /// <param name="bis">Belegdatum bis.</param>
         /// <returns>Die Anzahl der Rechnungen in Gruppen.</returns>
-        public ICollection<(ArchiveNodePoco rekoLieferant, RechnungTyp typ, int count)> Count(ArchiveNodePoco rekoLieferant, RechnungTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis)
+        public ICollection<(ArchiveNodePoco rekoLieferant, RechnungTyp typ, int anzahl)> Count(ArchiveNodePoco rekoLieferant, RechnungTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis)
         {
             WhereClause where = new WhereClause();
             // Without a supplier filter, rows with a NULL supplier are excluded. Otherwise reading

@@ -10,7 +10,7 @@ using Obleza.DB.DAO;
 using JALRINIX.Common.Model.Poco;
 using System.Diagnostics.CodeAnalysis;
 using ScanDAL;
-using static JALRINIX.Common.Model.DAO.MsSQL.DaoHelper;
+using static JALRINIX.Common.DaoHelper;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL
 {

@@ -6,12 +6,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using QUAVABEX.Collections;
-using QUAVABEX.Contract;
-using QUAVABEX.DbValueConversion;
 using Obleza.DB;
 using Obleza.DB.DAO;
 using JALRINIX.Common.Model.Poco;
-using Unity.Attributes;
+using DependencyAttribute = Unity.DependencyAttribute;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL
 {
@@ -166,7 +164,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 		{
 			using (var cmd = _cmdFactory.CreateOleDbCommand($"Select {SelectColumns(includeRelations)} From {SelectTables(includeRelations)}"))
 			{
-				cmd.CommandText += $"{Environment.NewLine} Where {TableQualifier}.[Id]=?";
+				cmd.RawObject.CommandText += $"{Environment.NewLine} Where {TableQualifier}.[Id]=?";
 				cmd.Parameters.Add("[Id]", OleDbType.Integer).Value = poco.Id;
 				// SingleOrDefault returns null for an unknown id and throws if the id matches more
 				// than one row.
@@ -200,7 +198,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 			};
 			using (var cmd = _cmdFactory.CreateOleDbCommand($"Select {SelectColumns(includeRelations)} From {SelectTables(includeRelations)}"))
 			{
-				cmd.CommandText += $"{Environment.NewLine} Where {TableQualifier}.[ErledigtDurch_Id]=?";
+				cmd.RawObject.CommandText += $"{Environment.NewLine} Where {TableQualifier}.[ErledigtDurch_Id]=?";
 				// A null link binds DBNull. "= ?" never matches NULL in SQL, so records without a
 				// user cannot be found through this lookup.
 				cmd.Parameters.Add("[ErledigtDurch_Id]", OleDbType.Integer).Value = (object)dbkey.ErledigtDurch?.Id ?? DBNull.Value;
@@ -216,7 +214,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 			};
 			using (var cmd = _cmdFactory.CreateOleDbCommand($"Select {SelectColumns(includeRelations)} From {SelectTables(includeRelations)}"))
 			{
-				cmd.CommandText += $"{Environment.NewLine} Where {TableQualifier}.[ZuRueckstandSession_Id]=?";
+				cmd.RawObject.CommandText += $"{Environment.NewLine} Where {TableQualifier}.[ZuRueckstandSession_Id]=?";
 				// Same rule as for ErledigtDurch: a session of null matches no rows.
 				cmd.Parameters.Add("[ZuRueckstandSession_Id]", OleDbType.Integer).Value = (object)dbkey.ZuRueckstandSession?.Id ?? DBNull.Value;
 				return ReadAllFromCmd(cmd, includeRelations);

@@ -546,7 +546,7 @@ public class RueckstandSessionDao
         // The max([Start]) subquery covers the whole table, not each supplier. Only prepared
         // sessions sharing the single newest Start anywhere are returned, and none are returned if
         // the newest row has another status.
-        using var cmd = _cmdFactory.CreateOleDbCommand($"Select {_defaultSelectColumns} From [RueckstandSession]\r\n Where ([Status]={(int)RueckstandSessionStatus.Vorbereitet}) AND ([Start] = (SELECT max([Start]) From [RueckstandSession]))");
+        using var cmd = _cmdFactory.CreateOleDbCommand($"Select {_defaultSelectColumns} From [RueckstandSession]\r\n Where ([Status]={(int)RueckstandSessionStatus.Prepare}) AND ([Start] = (SELECT max([Start]) From [RueckstandSession]))");
         return ReadAllFromCmd(cmd, false);
     }
 

@@ -15,6 +15,7 @@ using System.Linq;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
 using Microsoft.Extensions.Logging;
+using QUAVABEX.Collections;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL
 {

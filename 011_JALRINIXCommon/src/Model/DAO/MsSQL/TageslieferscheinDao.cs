@@ -10,7 +10,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Linq;
 using Unity;
-using Unity.Attributes;
 using Unity.Interception.Utilities;
 
 namespace JALRINIX.Common.Model.DAO.MsSQL
@@ -925,7 +924,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                     // difference when its open amount (Wert minus Matches_Wert) is nonzero and not
                     // fully explained by surcharges, or when any item differs. For example, Wert
                     // 100, matched 80 and surcharges 20 means no difference.
-                    bool hasDifferences = tl.Typ != TageslieferscheinTyp.Physisch
+                    bool hasDifferences = tl.Typ != TageslieferscheinTyp.Manual
                         && (((tl.Wert - tl.Matches_Wert).GetValueOrDefault() != 0 && tl.Wert - tl.Matches_Wert != tl.ZuschlaegeTageslieferschein) || tl.Matches_HabenDifferenz);
 
                     if (hasDifferences == nurMitDifferenzen.Value)
@@ -1129,7 +1128,7 @@ FROM Tageslieferschein tag
 
                 // get a sorted collection of alpha scheine
                 // physisch scheine sort by Belegnummer, oder sort by postnummer
-                IOrderedEnumerable<IGrouping<AlphascheinPoco, (TageslieferscheinPoco tl, AlphascheinPoco ak, AlphascheinPoco akMatch, AlphascheinPositionZuschlagPoco apz, UserPoco tlUser, UserPoco akUser, UserPoco apzUser, (int evidenzAngelegtRaw, int evidenzBlitzserviceRaw, int evidenzMindermengeRaw, int evidenzDifferenzRaw, int eigeneDokumenteRaw, decimal? matchesWert) counts)>> alphaScheinSorted = tl.Typ == TageslieferscheinTyp.Physisch ?
+                IOrderedEnumerable<IGrouping<AlphascheinPoco, (TageslieferscheinPoco tl, AlphascheinPoco ak, AlphascheinPoco akMatch, AlphascheinPositionZuschlagPoco apz, UserPoco tlUser, UserPoco akUser, UserPoco apzUser, (int evidenzAngelegtRaw, int evidenzBlitzserviceRaw, int evidenzMindermengeRaw, int evidenzDifferenzRaw, int eigeneDokumenteRaw, decimal? matchesWert) counts)>> alphaScheinSorted = tl.Typ == TageslieferscheinTyp.Manual ?
                     tlGroup.GroupBy(t => t.ak, AlphascheinPoco.KeyEqComparer).OrderBy(x => x.Key.Belegnummer) :
                     tlGroup.GroupBy(t => t.ak, AlphascheinPoco.KeyEqComparer).OrderBy(x => x.Key.PosNrSAP);
 
@@ -1170,7 +1169,7 @@ FROM Tageslieferschein tag
 
                     // spezielle Tageslieferschein Informationen nur einmal setzen
                     // weil es pro Tageslieferschein Position auch nur einen physischen Beleg gibt
-                    if (tl.Typ == TageslieferscheinTyp.Physisch)
+                    if (tl.Typ == TageslieferscheinTyp.Manual)
                     {
                         // For physical notes this is set on every item, so the last sorted item's
                         // remark is the one that remains.
@@ -1446,7 +1445,7 @@ FROM {Table} {TableQualifier}
         /// Liefert die Keys der freizugebenden Tageslieferscheine inkl. derer mit gleicher Freigabenummer
         /// und ggf. der Storno-Parents/-Childs, sowie die gefundenen Freigabenummern.
         /// </summary>
-        public (ICollection<TageslieferscheinPoco> tlsToFree, ICollection<int> orgFreigegebenNummersOfFreedTLs) FindKeysSammelfreigabe(ICollection<TageslieferscheinPoco> primaryKeys, bool includeStorno)
+        public (ICollection<TageslieferscheinPoco> keys, ICollection<int> freigegebeneNummern) FindKeysSammelfreigabe(ICollection<TageslieferscheinPoco> primaryKeys, bool includeStorno)
         {
             // Man liest unter Umständen zu den eigentlich zur Freigabe angezeigten TLS noch weitere TL, und zwar
             // a) alle, die in dieselbe Gruppierung/FreigNum fallen vom Original-Tageslieferschein (die vielleicht noch nicht eingelesen waren und somit von der STL-Suche nicht erfasst)
@@ -1560,7 +1559,7 @@ WHERE FreigegebenNummer in (";
             }
         }
 
-        public ICollection<(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp typ, int count)> Count(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis)
+        public ICollection<(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp typ, int anzahl)> Count(ArchiveNodePoco rekoLieferant, TageslieferscheinTyp[] typen, bool? freigegeben, DateTime? von, DateTime? bis)
         {
             var where = new WhereClause();
             // Without a supplier, rows with no supplier are excluded, because

@@ -1,5 +1,4 @@
 using Obleza.DB;
-using JALRINIX.Common.Logic;
 using JALRINIX.Common.Model.Poco;
 using System;
 using System.Collections.Generic;
@@ -218,7 +217,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 		#endregion
 
 		#region FindAll
-		protected override ICollection<WareneingangPoco> DoReadAll(in bool includeRelations)
+		protected override ICollection<WareneingangPoco> DoReadAll(bool includeRelations)
 		{
 			using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(
 				"Select " + SelectColumns(includeRelations) + " From " + SelectTables(includeRelations)
@@ -232,7 +231,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 		#endregion
 
 		#region FindOneByKey
-		public override WareneingangPoco FindOneByKey(in WareneingangPoco poco, in bool includeRelations = true)
+		public override WareneingangPoco FindOneByKey(WareneingangPoco poco, bool includeRelations = true)
 		{
 			using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(
 				"Select " + SelectColumns(includeRelations) + " From " + SelectTables(includeRelations) +
@@ -249,7 +248,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 
 		#region FindByKey
 		protected override ICollection<WareneingangPoco> DoFindByKey(
-			IEnumerable<WareneingangPoco> primaryKeys, in bool includeRelations)
+			IEnumerable<WareneingangPoco> primaryKeys, bool includeRelations)
 		{
 			// Keys are grouped into batches of 500, but each key is still fetched with its own
 			// query. A key with no matching row adds a null entry, so the result has one entry per
@@ -345,7 +344,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 			return ReadAllFromCmdPostProcessRelations(result, includeRelations);
 		}
 
-		protected override WareneingangPoco ReaderToPoco(in OleDbDataReader reader, in ColumnOrdinals ordinals)
+		protected override WareneingangPoco ReaderToPoco(OleDbDataReader reader, ColumnOrdinals ordinals)
 		{
 			var poco = new WareneingangPoco();
 
@@ -526,7 +525,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 		}
 		#endregion
 
-		public void Insert(in WareneingangPoco poco)
+		public void Insert(WareneingangPoco poco)
 		{
 			// The insert returns the new key through OUTPUT INSERTED.[Id], so the command is run
 			// as a reader instead of ExecuteNonQuery. The one row it yields holds the identity
@@ -580,7 +579,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 			return rowsAffected;
 		}
 
-		public bool Update(in WareneingangPoco poco)
+		public bool Update(WareneingangPoco poco)
 		{
 			// The SET list binds placeholders 1 to 11 and [Id] binds placeholder 12. UpdatePrepare
 			// and UpdateDeclare must add [Id] last to match.
@@ -620,7 +619,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 			return numRowsAffected;
 		}
 
-		public void Delete(in WareneingangPoco poco)
+		public void Delete(WareneingangPoco poco)
 		{
 			using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand("Delete From [Wareneingang]\r\n  Where [Id]=?"))
 			{
@@ -677,7 +676,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 			return result;
 		}
 
-		public WareneingangPoco FindOneByVorgangsnummer(in string vorgangsnummer)
+		public WareneingangPoco FindOneByVorgangsnummer(string vorgangsnummer)
 		{
 			using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(
 				"Select [Id], [Menge], [Wert], [Vorgangsnummer], [DatumErstellt], [WawiBearbeitetAm], [LieferantenName], [IDF], [GHKennung], [RekoLieferant_Id], [IstDirektbestellung], [Auftragsnummer] From [Wareneingang]\r\n Where [Vorgangsnummer] = ?"

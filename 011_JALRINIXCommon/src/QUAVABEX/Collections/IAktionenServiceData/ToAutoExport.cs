@@ -1,8 +1,6 @@
 using QUAVABEX.Collections;
 using QUAVABEX.Collections.IAktionenServiceData;
 using JALRINIX.Common;
-using JALRINIX.Common.AIM.Poco;
-using JALRINIX.Common.ERP.Services;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using D = JALRINIX.Common.Model.DAO;

@@ -2,10 +2,7 @@
 
 namespace JALRINIX.Common.Model.DAO.Memory.Sources
 {
-    using Contracts.Model.Export;
-    using DB.Base;
     using Microsoft.Extensions.Logging;
-    using Model.JFlex.DTOs;
     using Poco;
     using System;
     using System.Collections.Generic;
@@ -130,7 +127,7 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                     }
                     else
                     {
-                        poco.Typ = belegart == "GS" ? GutschriftTyp.Gutschrift : GutschriftTyp.Lastschrift;
+                        poco.Typ = belegart == "GS" ? GutschriftTyp.GutschriftReceived : GutschriftTyp.LastschriftReceived;
                     }
                     // Only the exact value "N" means not invoiced; an empty cell counts as
                     // invoiced.
@@ -229,16 +226,16 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                     switch (Parse("MWSt", int.Parse, lstLine, 17))
                     {
                         case 1:
-                            poco.MWSt = DB.Base.MWStEnum.Eins;
+                            poco.MWSt = MWStEnum.MWSt20;
                             break;
                         case 2:
-                            poco.MWSt = DB.Base.MWStEnum.Zwei;
+                            poco.MWSt = MWStEnum.MWSt10;
                             break;
                         case 5:
-                            poco.MWSt = DB.Base.MWStEnum.Fuenf;
+                            poco.MWSt = MWStEnum.MWSt13;
                             break;
                         default:
-                            poco.MWSt = DB.Base.MWStEnum.Null;
+                            poco.MWSt = MWStEnum.MWSt0;
                             this._logger.LogWarning("Ungültiger MwST-Code, setze auf 0.");
                             break;
                     }
@@ -280,7 +277,7 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                             poco.Typ = TageslieferscheinTyp.Manual;
                         }else
                         {
-                            poco.Typ = lstLine[4] == "N" ? TageslieferscheinTyp.Received : TageslieferscheinTyp.Cancellation;
+                            poco.Typ = lstLine[4] == "N" ? TageslieferscheinTyp.Received : TageslieferscheinTyp.Invoiced;
                         }
                         poco.Wert = Parse(() => poco.Wert, ParseToDecimal_N2, lstLine, 6);
                         poco.WertMWSt = ParseOptional(() => poco.WertMWSt, decimal.Parse, lstLine, 7);
@@ -388,16 +385,16 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                         switch (mwst)
                         {
                             case 1:
-                                poco.MWSt = DB.Base.MWStEnum.Eins;
+                                poco.MWSt = MWStEnum.MWSt20;
                                 break;
                             case 2:
-                                poco.MWSt = DB.Base.MWStEnum.Zwei;
+                                poco.MWSt = MWStEnum.MWSt10;
                                 break;
                             case 5:
-                                poco.MWSt = DB.Base.MWStEnum.Fuenf;
+                                poco.MWSt = MWStEnum.MWSt13;
                                 break;
                             default:
-                                poco.MWSt = DB.Base.MWStEnum.Null;
+                                poco.MWSt = MWStEnum.MWSt0;
                                 this._logger.LogWarning("Ungültiger MwST-Code, setze auf 0.");
                                 break;
                         }

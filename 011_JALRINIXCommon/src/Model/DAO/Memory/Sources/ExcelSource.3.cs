@@ -56,8 +56,8 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                             pos.Belegnummer = lstLine[2];
                             pos.Belegdatum = Parse(() => pos.Belegdatum, DateTime.Parse, lstLine, 3);
                             var vl = ParseVertriebsweg(lstLine[4]);
-                            pos.Vertriebsweg = new VertriebswegPoco { Id = vl.vertriebsweg };
-                            pos.RekoLieferant = new ArchiveNodePoco() { Id = vl.lieferant };
+                            pos.Vertriebsweg = new VertriebswegPoco { Id = vl.Vertriebsweg };
+                            pos.RekoLieferant = new ArchiveNodePoco() { Id = vl.rekoLieferant };
                             // These positions are typed InvoicePosition, so ReadBelegSummen, which
                             // looks for Invoiced, never matches them.
                             pos.Typ = TageslieferscheinTyp.InvoicePosition;
@@ -74,8 +74,8 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                             pos.Belegnummer = lstLine[2];
                             pos.Belegdatum = Parse(() => pos.Belegdatum, DateTime.Parse, lstLine, 3);
                             var vl = ParseVertriebsweg(lstLine[4]);
-                            pos.Vertriebsweg = new VertriebswegPoco { Id = vl.vertriebsweg };
-                            pos.RekoLieferant = new ArchiveNodePoco { Id = vl.lieferant };
+                            pos.Vertriebsweg = new VertriebswegPoco { Id = vl.Vertriebsweg };
+                            pos.RekoLieferant = new ArchiveNodePoco { Id = vl.rekoLieferant };
                             // The outer case already limits this to GS or LS, so the throwing arm
                             // can only be reached if the two lists drift apart.
                             pos.Typ = lstLine[5] switch

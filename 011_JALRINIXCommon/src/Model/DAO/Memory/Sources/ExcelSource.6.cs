@@ -1,12 +1,10 @@
 using Microsoft.Extensions.Logging;
 using JALRINIX.Common;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Utils;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static JALRINIX.Common.Model.Utils.Helpers;
 
 namespace JALRINIX.Common.Model.DAO.Memory.Sources
 {
@@ -321,19 +319,19 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                     switch (Parse("MWSt", int.Parse, lstLine, 7))
                     {
                         case 0: //voll
-                            poco.MWSt = MWStEnum.Voll;
+                            poco.MWSt = MWStEnum.MWSt20;
                             break;
                         case 1: //ermässigt
-                            poco.MWSt = MWStEnum.Ermaessigt;
+                            poco.MWSt = MWStEnum.MWSt10;
                             break;
                         case 2: //Befreit
-                            poco.MWSt = MWStEnum.Befreit;
+                            poco.MWSt = MWStEnum.MWSt0;
                             break;
                         case 3: //Halbe
-                            poco.MWSt = MWStEnum.Halbe;
+                            poco.MWSt = MWStEnum.MWSt13;
                             break;
                         default:
-                            poco.MWSt = MWStEnum.Befreit;
+                            poco.MWSt = MWStEnum.MWSt0;
                             _logger.LogWarning("Ungültiger MwST-Code, setze auf 0.");
                             break;
                     }

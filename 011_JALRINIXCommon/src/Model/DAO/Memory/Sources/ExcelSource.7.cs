@@ -92,6 +92,28 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
         {
         }
 
+        /// <summary>
+        /// Writes the AlphaPosMatch sheet in the columns ReadMatchDaten reads: 0 Belegnummer,
+        /// 1 Alphaschein PosNr, 2 Vorgangsnummer, 3 Wareneingang PosNr and 4 Menge.
+        /// </summary>
+        private void WriteMatchDaten()
+        {
+            var lstLines = new List<List<string>>();
+            foreach (var match in AlphascheinMatchPocos)
+            {
+                lstLines.Add(new List<string>
+                {
+                    match.Alphaschein?.Belegnummer,
+                    match.AlphascheinPosition?.PosNrSAP.ToString(),
+                    match.WareneingangPosition?.Kopf?.Vorgangsnummer,
+                    match.WareneingangPosition?.PosNr.ToString(),
+                    match.Menge.ToString(),
+                });
+            }
+
+            ExcelHelper.WriteXlsx(_matchPath, "AlphaPosMatch", lstLines);
+        }
+
 
         /// <summary>
         /// Reads the AlphaPosMatch sheet. Columns are 0 Belegnummer, 1 Alphaschein PosNr, 2

@@ -1,10 +1,5 @@
 using JALRINIX.Common.Model.Data;
-using JALRINIX.Common.Model.DAO.Memory.Helper;
-using JALRINIX.Common.Model.DTO;
-using JALRINIX.Common.Model.DTO.Mis360;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Services.Helper;
-using JALRINIX.Common.Utilities;
 using JALRINIX.Contracts.ERP;
 using Microsoft.Extensions.Logging;
 using System;
@@ -14,8 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 
-using static JALRINIX.Common.Model.Data.AktionenLagerInfo;
-using static JALRINIX.Common.Services.Helper.MalformedConfigException;
 
 namespace JALRINIX.Common.Model.DAO.Memory.Sources {
 	public partial class ExcelSource : IMemorySource {
@@ -227,7 +220,7 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources {
 		/// without a mapping keeps -1 as channel and falls back to the "other supplier" node;
 		/// non-numeric text is matched by name with the same fallback.
 		/// </summary>
-		private (int, int) ParseVertriebsweg(string value) {
+		private (int Vertriebsweg, int rekoLieferant) ParseVertriebsweg(string value) {
 			var service = _getEinstellungenService();
 			var archiveTreeModel = service.GetArchiveTreeModel(false);
 			var sonstigerReko = archiveTreeModel.GetRekoWithGuid(Services.Impl.ArchiveTreeService.SonstLiefGuid);

@@ -1,0 +1,7 @@
+namespace JALRINIX.Common.Model.DAO
+{
+  public partial interface IFavoritenDao : IDataAccess<JALRINIX.Common.Model.Poco.FavoritenPoco>
+  {
+    void DeleteAll();
+  }
+}
