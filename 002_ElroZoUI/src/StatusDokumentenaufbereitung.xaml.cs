@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using EvriTia;
-using QUAVABEX.Debug;
 using QUAVABEX.Threading;
 using Microsoft.Extensions.Logging;
 using ScanDAL;
@@ -93,11 +92,11 @@ namespace ElroZo.UI
                 pbFortschritt.Maximum = 1;
                 Int32 iRotate = 0;
                 // A Rotate value that none of these branches handles leaves iRotate at 0.
-                if (DocumentConsts.Rotate == DocumentConsts.DocumentRotateAuswahl.None)
+                if (DocumentConsts.Rotate == DocumentConsts.DocumentRotateAuswahl.KeineGeraderichtung)
                 {
                     iRotate = 1;
                 }
-                else if (DocumentConsts.Rotate == DocumentConsts.DocumentRotateAuswahl.Rezept_gedreht)
+                else if (DocumentConsts.Rotate == DocumentConsts.DocumentRotateAuswahl.AlleDokumenteAusserRezepte)
                 {
                     if (_iQueue == _iQueueIdRezepte)
                     {
@@ -108,7 +107,7 @@ namespace ElroZo.UI
                         iRotate = 1;
                     }
                 }
-                else if (DocumentConsts.Rotate == DocumentConsts.DocumentRotateAuswahl.Rezept_gedreht_alle_drehen)
+                else if (DocumentConsts.Rotate == DocumentConsts.DocumentRotateAuswahl.AlleDokumente)
                 {
                     iRotate = 0;
                 }

@@ -18,7 +18,7 @@ namespace ElroZo.UI
 {
 	public class TDocumentViewerControl : DocumentViewer
 	{
-		DALTATRO2MessageBoxConnector _connector;
+		AIT2MessageBoxConnector _connector;
 		bool _bEventsNotSet = true;
 		bool _bIgnoreZoom = false;
 
@@ -37,7 +37,7 @@ namespace ElroZo.UI
         /// Kapselung der MessageBox
         /// </summary>
         /// <param name="connector"></param>
-		public void InitMessageboxConnector(DALTATRO2MessageBoxConnector connector)
+		public void InitMessageboxConnector(AIT2MessageBoxConnector connector)
 		{
 			_connector = connector;
 		}

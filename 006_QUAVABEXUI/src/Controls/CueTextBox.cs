@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using QUAVABEX.UI.Controls.InputFields;
 
 namespace QUAVABEX.UI.Controls
 {

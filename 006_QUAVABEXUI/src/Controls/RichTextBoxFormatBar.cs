@@ -1,4 +1,4 @@
-using QUAVABEX.Base.Validation;
+using RichTextBox = System.Windows.Controls.RichTextBox;
 using Prism.Logging;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
-using QUAVABEX.Extensions.Logging;
 using QUAVABEX.Threading;
 using QUAVABEX.Tools;
 using QUAVABEX.UI.Base;
-using QUAVABEX.UI.Base.Behaviors;
 using QUAVABEX.UI.Base.Interactions;
 using QUAVABEX.UI.Base.Views;
 using QUAVABEX.UI.Controls.Dialogs;

@@ -100,7 +100,7 @@ namespace QUAVABEX.UI.Base.Interactions
                 // Matches the exact ModuleAttribute type only. Subclasses of it are not found.
                 var moduleAttrib = viewModelType?
                     .GetCustomAttributes(false)
-                    .Where(a => a.GetType() == typeof(Interactions.ModuleAttribute))
+                    .Where(a => a.GetType() == typeof(ModuleAttribute))
                     .Select(a => a as ModuleAttribute)
                     .FirstOrDefault();
 

@@ -1,5 +1,4 @@
 using QUAVABEX.LoggingMS;
-using QUAVABEX.SystemInterface;
 using QUAVABEX.UI.Base.CloseStrategies;
 using QUAVABEX.UI.Base.Regions;
 using QUAVABEX.UI.Base.ViewModels;

@@ -1,4 +1,5 @@
 using QUAVABEX.UI.Controls.Dialogs;
+using Prism.Interactivity.InteractionRequest;
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;

@@ -8,15 +8,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using QUAVABEX.Base;
-using QUAVABEX.Base.Exceptions;
 using QUAVABEX.LoggingMS;
 using QUAVABEX.Threading;
 using QUAVABEX.UI.Base.Interactions;
 using QUAVABEX.UI.Base.Negotiation;
 using QUAVABEX.UI.Base.Regions;
 using QUAVABEX.UI.Base.Views;
-using QUAVABEX.UI.Base.ZoomService;
 using QUAVABEX.UI.Controls.Dialogs;
 using JetBrains.Annotations;
 using Microsoft.Extensions.Logging;
@@ -27,7 +24,7 @@ using Prism.Interactivity.InteractionRequest;
 using Prism.Mvvm;
 using Prism.Regions;
 using Unity;
-using Unity.Attributes;
+using DependencyAttribute = Unity.DependencyAttribute;
 using QUAVABEX.UI.Base.CloseStrategies;
 
 namespace QUAVABEX.UI.Base.ViewModels {

@@ -12,7 +12,7 @@ using QUAVABEX.UI.Controls.InputFields.AutoCompleteComboBoxLogic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Interop;
-using QUAVABEX.UI.Controls.TopBar;
+using EvriTia;
 
 namespace QUAVABEX.UI.Controls.InputFields
 {

@@ -1,4 +1,3 @@
-using QUAVABEX.UI.Extension;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -389,7 +389,7 @@ namespace QUAVABEX.UI.Controls.InputFields
                 b.LostKeyboardFocus += SearchBox_LostKeyboardFocus;
             }
 
-            _parentWindow = UITreeExtensions.FindLogicalParent<Window>(this);
+            _parentWindow = UITreeExtensions.FindLogicalParent<Window>((DependencyObject)this);
             if (_parentWindow != null)
             {
                 _parentWindow.Deactivated += ParentWindow_Deactivated;

@@ -1,0 +1,22 @@
+using System.Windows.Media;
+
+namespace QUAVABEX.UI.Resources
+{
+	/// <summary>
+	/// Liefert Ressourcen der Oberfläche nach Schlüssel, ohne WPF-Typen zu verlangen.
+	/// </summary>
+	public interface IViewResourceFactory
+	{
+		object Brush(string key);
+		object Geometry(string key);
+	}
+
+	/// <summary>
+	/// Liefert Ressourcen der Oberfläche nach Schlüssel als WPF-Typen.
+	/// </summary>
+	public interface IViewResourceFactoryWPF
+	{
+		Brush Brush(string key);
+		Geometry Geometry(string key);
+	}
+}
