@@ -243,7 +243,7 @@ namespace JALRINIX.Import
                 {
                     datendienstPath = datendienstPfad
                 };
-                ExcelSource memorySource = new ExcelSource(_loggerFactory.CreateLogger<ExcelSource>(), cfg, _loginService);
+                ExcelSource memorySource = new ExcelSource(_loggerFactory.CreateLogger<ExcelSource>(), cfg, _loginService, () => _einstellungenService);
                 memorySource.LoadDatendienst();
 
                 // nach dem Anlegen aller POCOs werden noch die referenzierten Datensätze angelegt, wenn sie noch nicht existieren
@@ -283,7 +283,7 @@ namespace JALRINIX.Import
                     // The lookup key is document number, type Alphaschein and supplier node.
                     // SingleOrDefault throws if more than one row matches.
                     AlphascheinPoco tmp = _alphascheinDao.FindByBelegnummer(newMatch.Alphaschein.Belegnummer,
-                        new AlphascheinTyp[] { AlphascheinTyp.Alphaschein },
+                        new AlphascheinTyp[] { AlphascheinTyp.Received },
                         new ArchiveNodePoco[] { newMatch.Alphaschein.RekoLieferant }).SingleOrDefault();
                     if (tmp == null)
                     {
@@ -303,7 +303,7 @@ namespace JALRINIX.Import
                     // At this point newMatch.Alphaschein is already resolved or null. A position
                     // is chosen by its SAP position number within that header.
                     AlphascheinPositionPoco tmpPosition = _alphascheinPositionDao.FindByFKeyKopf(newMatch.Alphaschein ?? _alphascheinDao.FindByBelegnummer(newMatch.Alphaschein.Belegnummer,
-                         new AlphascheinTyp[] { AlphascheinTyp.Alphaschein },
+                         new AlphascheinTyp[] { AlphascheinTyp.Received },
                          new ArchiveNodePoco[] { newMatch.Alphaschein.RekoLieferant }).SingleOrDefault(), true)
                         .SingleOrDefault(pos => pos.PosNrSAP == newMatch.AlphascheinPosition.PosNrSAP);
                     if (tmpPosition == null)
@@ -359,7 +359,7 @@ namespace JALRINIX.Import
                 wareneingangPath = wareneingangPath,
                 rueckrufPath = rueckrufPath
             };
-            ExcelSource memorySource = new ExcelSource(_loggerFactory.CreateLogger<ExcelSource>(), cfg, _loginService);
+            ExcelSource memorySource = new ExcelSource(_loggerFactory.CreateLogger<ExcelSource>(), cfg, _loginService, () => _einstellungenService);
 
             memorySource.AlphascheinPocos.AddRange(_alphascheinDao.ReadAll(false).ToList());
             memorySource.AlphascheinPositionPocos.AddRange(_alphascheinPositionDao.ReadAll(false).ToList());
@@ -394,7 +394,7 @@ namespace JALRINIX.Import
                 {
                     alternativenPath = alternativenPfad
                 };
-                ExcelSource memorySource = new ExcelSource(_logger, cfg, _loginService);
+                ExcelSource memorySource = new ExcelSource(_logger, cfg, _loginService, () => _einstellungenService);
                 memorySource.ReadAlternativen();
 
                 // nach dem Anlegen aller POCOs werden noch die referenzierten Datensätze angelegt, wenn sie noch nicht existieren
@@ -436,7 +436,7 @@ namespace JALRINIX.Import
             {
                 _txManager.BeginTransaction(IsolationLevel.Serializable);
 
-                ExcelSource memorySource = _importService.ExportAlternativen(null, typ);
+                ExcelSource memorySource = (ExcelSource)_importService.ExportAlternativen(null, typ);
                 memorySource.WriteAlternativen(alternativenPfad);
 
                 _txManager.CommitTransaction();
@@ -465,7 +465,7 @@ namespace JALRINIX.Import
             {
                 _txManager.BeginTransaction(IsolationLevel.Serializable);
 
-                ExcelSource memorySource = _importService.ExportFavoriten(null);
+                ExcelSource memorySource = (ExcelSource)_importService.ExportFavoriten(null);
                 memorySource.WriteFavoriten(alternativenPfad);
 
                 _txManager.CommitTransaction();
@@ -490,7 +490,7 @@ namespace JALRINIX.Import
             {
                 _txManager.BeginTransaction(IsolationLevel.Serializable);
 
-                ExcelSource memorySource = _importService.ExportFavAlt(null);
+                ExcelSource memorySource = (ExcelSource)_importService.ExportFavAlt(null);
                 memorySource.WriteFavAlt();
 
                 _txManager.CommitTransaction();
@@ -531,7 +531,7 @@ namespace JALRINIX.Import
                 {
                     ArchiveTreePath = archiveTreePath
                 };
-                ExcelSource memorySource = new ExcelSource(_logger, cfg, _loginService);
+                ExcelSource memorySource = new ExcelSource(_logger, cfg, _loginService, () => _einstellungenService);
                 memorySource.ReadArchiveTree();
 
                 // nach dem Anlegen aller POCOs werden noch die referenzierten Datensätze angelegt, wenn sie noch nicht existieren

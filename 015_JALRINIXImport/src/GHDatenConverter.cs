@@ -184,9 +184,9 @@ namespace JALRINIX.Import
 
 				// Only the value column matching the condition's discount form is filled, so a
 				// tier never shows values in two columns.
-				line.Add(zuKondi.Rabattform == RabattformEnum.Proz ? staffel.FaktorRabatt?.ToString(_ciEnUs) ?? "" : "");
-				line.Add(zuKondi.Rabattform == RabattformEnum.Spreisrabatt ? staffel.FixPreis?.ToString(_ciEnUs) ?? "" : "");
-				line.Add(zuKondi.Rabattform == RabattformEnum.Preiszuschuss ? staffel.PreisZuschuss?.ToString(_ciEnUs) ?? "" : "");
+				line.Add(zuKondi.Rabattform == RabattformEnum.Barrabatt ? staffel.FaktorRabatt?.ToString(_ciEnUs) ?? "" : "");
+				line.Add(zuKondi.Rabattform == RabattformEnum.Sonderpreis ? staffel.FixPreis?.ToString(_ciEnUs) ?? "" : "");
+				line.Add(zuKondi.Rabattform == RabattformEnum.Zuschuss ? staffel.PreisZuschuss?.ToString(_ciEnUs) ?? "" : "");
 				line.Add(zuKondi.Rabattform == RabattformEnum.Naturalrabatt ? staffel.NaturalrabattMenge.ToString() : "");
 
 				staffeln.Add(line);
@@ -241,7 +241,7 @@ namespace JALRINIX.Import
 		{
 			KontraktPoco aktuellerKontrakt = aktuelleAktionPocos.KontraktPocos.FirstOrDefault();
 			aktuellerKontrakt.Periode =
-				line.Substring(30, 1) == "A" ? KontraktPeriodeEnum.Tage : KontraktPeriodeEnum.Monate;
+				line.Substring(30, 1) == "A" ? KontraktPeriodeEnum.Auftrag : KontraktPeriodeEnum.Gueltigkeitszeitraum;
 			int pzn = int.Parse(line.Substring(3, 7));
 			DateTime von = DateTime.ParseExact(line.Substring(13, 8), "yyyyMMdd", CultureInfo.CurrentCulture);
 			DateTime bis = DateTime.ParseExact(line.Substring(21, 8), "yyyyMMdd", CultureInfo.CurrentCulture);
@@ -330,12 +330,12 @@ namespace JALRINIX.Import
 				string preiswert = line.Substring(43, 7).Trim();
 				switch(line.Substring(40, 3).TrimEnd()) {
 					case "SP":
-						kondition.Rabattform = RabattformEnum.Spreisrabatt;
+						kondition.Rabattform = RabattformEnum.Sonderpreis;
 						// Fixed price is given in cents, e.g. "0001250" becomes 12.50.
 						staffel.FixPreis = decimal.Parse(preiswert) / 100;
 						break;
 					case "GR":
-						kondition.Rabattform = RabattformEnum.Proz;
+						kondition.Rabattform = RabattformEnum.Barrabatt;
 						// Percent discount has four implied decimals, e.g. "0001500" becomes 0.15,
 						// a factor rather than a percent.
 						staffel.FaktorRabatt = decimal.Parse(preiswert) / 10000;
@@ -377,7 +377,7 @@ namespace JALRINIX.Import
 			KontraktPoco aktuellerKontrakt = aktuelleAktionPocos.KontraktPocos.FirstOrDefault();
 			// Every 'M' and 'P' line overwrites the contract period, so the last record of a block
 			// decides it.
-			aktuellerKontrakt.Periode = line.Substring(23, 1) == "A" ? KontraktPeriodeEnum.Tage : KontraktPeriodeEnum.Monate;
+			aktuellerKontrakt.Periode = line.Substring(23, 1) == "A" ? KontraktPeriodeEnum.Auftrag : KontraktPeriodeEnum.Gueltigkeitszeitraum;
 			string mgBezeichung = CreateMgBezeichnung(line.Substring(3, 3).Trim(), aktuellerKontrakt);
 			DateTime von = DateTime.ParseExact(line.Substring(6, 8), "yyyyMMdd", CultureInfo.CurrentCulture);
 			DateTime bis = DateTime.ParseExact(line.Substring(14, 8), "yyyyMMdd", CultureInfo.CurrentCulture);
@@ -418,7 +418,7 @@ namespace JALRINIX.Import
 					ZuMischgruppe = mg,
 					GueltigVon = mg.GueltigVon,
 					GueltigBis = mg.GueltigBis,
-					Rabattform = RabattformEnum.Proz
+					Rabattform = RabattformEnum.Barrabatt
 				};
 				aktuelleAktionPocos.KonditionPocos.Add(kondition);
 			}
@@ -456,9 +456,9 @@ namespace JALRINIX.Import
 				Text = line.Substring(54, 256),
 				GueltigVon = DateTime.MaxValue,
 				GueltigBis = DateTime.MinValue,
-				Ueberweiser = KontraktUeberweiserEnum.Apo,
-				Auszahlung = KontraktAuszahlungEnum.super_vorDeckelung,
-				Ueberschneidung = KontraktUeberschneidungEnum.ShortestTheBest,
+				Ueberweiser = KontraktUeberweiserEnum.NichtBeruecksichtigten,
+				Auszahlung = KontraktAuszahlungEnum.Auftrag,
+				Ueberschneidung = KontraktUeberschneidungEnum.BestOf,
 			};
 			aktuelleAktionPocos.KontraktPocos.Add(kontrakt);
 		}
@@ -527,15 +527,15 @@ namespace JALRINIX.Import
 			decimal.TryParse(splitted[3], out m.AEP);
 			if (_suchtgiftKZ.Contains(splitted[4]))
 			{
-				m.IstSuchtgift = SuchtgiftKennzeichenEnum.Suchtgift;
+				m.IstSuchtgift = SuchtgiftKennzeichenEnum.SG;
 			}
 			if (splitted[5] != "")
 			{
 				switch (splitted[5][0])
 				{
-					case 'E': m.Lagerhinweis = ArtikelLagerhinweisEnum.E; break;
-					case 'K': m.Lagerhinweis = ArtikelLagerhinweisEnum.K; break;
-					case 'T': m.Lagerhinweis = ArtikelLagerhinweisEnum.T; break;
+					case 'E': m.Lagerhinweis = ArtikelLagerhinweisEnum.Kalt; break;
+					case 'K': m.Lagerhinweis = ArtikelLagerhinweisEnum.Kuehl; break;
+					case 'T': m.Lagerhinweis = ArtikelLagerhinweisEnum.Tiefgekuehlt; break;
 					default: m.Lagerhinweis = null; break;
 				}
 			}
@@ -544,10 +544,10 @@ namespace JALRINIX.Import
 			{
 				switch (splitted[6][0])
 				{
-					case '1': m.Erstattungskodex = ArtikelKodexEnum.G1; break;
-					case '2': m.Erstattungskodex = ArtikelKodexEnum.G2; break;
-					case '3': m.Erstattungskodex = ArtikelKodexEnum.G3; break;
-					case '4': m.Erstattungskodex = ArtikelKodexEnum.G4; break;
+					case '1': m.Erstattungskodex = ArtikelKodexEnum.GreenBox; break;
+					case '2': m.Erstattungskodex = ArtikelKodexEnum.YellowBox; break;
+					case '3': m.Erstattungskodex = ArtikelKodexEnum.RedBox; break;
+					case '4': m.Erstattungskodex = ArtikelKodexEnum.NoBox; break;
 					default: m.Erstattungskodex = null; break;
 				}
 			}

@@ -3,8 +3,6 @@ using QUAVABEX.Logging;
 using QUAVABEX.Unity;
 
 using JALRINIX.Common;
-using JALRINIX.Common.ConfigMgmt;
-using JALRINIX.Common.Misc;
 using JALRINIX.Common.Module.EventReporter;
 using JALRINIX.Common.Module.Logging;
 using JALRINIX.Common.Services;
@@ -66,7 +64,7 @@ namespace JALRINIX.Import
             ConfigMgmt.FindDBAndSetConnStrFromFile(_logger);
             // The return value is discarded on purpose; only the registrations made on the
             // container matter here.
-            _ = ContainerSetup.ConfigureMsSQL(container, _logCompartment.LoggerFactory);
+            ContainerSetup.ConfigureMsSQL(container, _logCompartment.LoggerFactory);
             ContainerSetup.ConfigureServices(container);
 
             // One ExcelImporter type serves five interfaces; each Resolve call builds a new
@@ -119,7 +117,7 @@ namespace JALRINIX.Import
 
                     // Strips every case-insensitive "/match" flag from the arguments and reports
                     // its presence as the matching switch.
-                    commandArgs = commandArgs.Remove(n => string.Compare(n, "/match", true) == 0, out var parameterMatch).ToArray();
+                    commandArgs = commandArgs.Remove(n => string.Compare(n, "/match", true) == 0, out bool parameterMatch).ToArray();
 
                     dataImporter.Import(deleteData, parameterMatch, true, true, commandArgs);
                 }
