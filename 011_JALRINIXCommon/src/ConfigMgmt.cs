@@ -143,7 +143,7 @@ namespace JALRINIX.Common
         {
             try
             {
-                string strConfigPath = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.DATASERVICE_DB_CONFIG;
+                string strConfigPath = System.IO.Path.Combine(Fixwerte.GetAssemblyPath(), Fixwerte.DATASERVICE_DB_CONFIG);
                 if (File.Exists(strConfigPath))
                 {
                     string strConfigContent = null;
@@ -188,8 +188,8 @@ namespace JALRINIX.Common
         private static string SetDBToConfigFile(string serverInstance, ILogger logger)
         {
             bool bCopied = false;
-            string strConfigPath = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.DATASERVICE_DB_CONFIG;
-            string strDefaultConfigPath = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.DATASERVICE_DB_DEFAULT_CONFIG;
+            string strConfigPath = System.IO.Path.Combine(Fixwerte.GetAssemblyPath(), Fixwerte.DATASERVICE_DB_CONFIG);
+            string strDefaultConfigPath = System.IO.Path.Combine(Fixwerte.GetAssemblyPath(), Fixwerte.DATASERVICE_DB_DEFAULT_CONFIG);
             // The default file is copied only when no config exists yet; an existing config is
             // never overwritten by the default.
             if (!File.Exists(strConfigPath) && File.Exists(strDefaultConfigPath))
