@@ -9,6 +9,8 @@ namespace JALRINIX.Contracts.ERP.Data
         Geplant,
         Bestaetigt,
         Verbucht,
-        OffeneLieferung
+        OffeneLieferung,
+        ROT_BESTELLT,
+        GELB_ABGELEHNT
     }
 }
