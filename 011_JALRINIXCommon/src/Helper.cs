@@ -253,7 +253,11 @@ namespace JALRINIX.Common
                 get
                 {
                     EPlatformType platformType;
-                    if (Environment.Is64BitProcess)
+                    if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    {
+                        platformType = EPlatformType.Unix;
+                    }
+                    else if (Environment.Is64BitProcess)
                     {
                         platformType = EPlatformType.Native64Bit;
                     }
@@ -274,6 +278,10 @@ namespace JALRINIX.Common
                 Native32Bit = 0,
                 Native64Bit = 1,
                 WOW64 = 2,
+                Windows64 = Native64Bit,
+                Win64 = Native64Bit,
+                Unix = 3,
+                Win32s = 4,
             }
         }
     }

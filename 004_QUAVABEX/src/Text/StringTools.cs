@@ -8,6 +8,12 @@ namespace QUAVABEX.Text
 	public static class StringTools
 	{
 		/// <summary>
+		/// True for null, empty or a string of spaces only.
+		/// </summary>
+		public static bool IsNullOrOnlySpaces(this string thiz) =>
+			thiz == null || thiz.All(c => c == ' ');
+
+		/// <summary>
 		/// Trims the values and joins those that are not empty.
 		/// </summary>
 		public static string JoinNonEmptyTrimmed(string separator, params string[] values) =>

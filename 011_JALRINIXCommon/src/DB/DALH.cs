@@ -117,7 +117,7 @@ namespace JALRINIX.Common.DB
 		}
 
 
-		public static void CMD_ChangeCommandTextAndExecute<T>(OdbcCommand cmd, string query, Func<OdbcDataReader, T> turnResultInto, List<T> returnList) 
+		public static void CMD_ChangeCommandTextAndExecute<T>(this OdbcCommand cmd, string query, Func<OdbcDataReader, T> turnResultInto, List<T> returnList) 
 		{
 			cmd.CommandText = query;
 			// Parameters must be set on cmd before this call; the query is replaced for each call.
@@ -154,7 +154,7 @@ namespace JALRINIX.Common.DB
 		/// <param name="paramValueList">aktuelle V-Liste</param>
 		/// <param name="typ">String-Typ</param>
 		/// <returns>SQL-Parameter-Wert Liste</returns>
-		public static string CMD_AddDynamicParameter<T>(OdbcCommand cmd, string query, List<T> paramValueList, OdbcType typ)
+		public static string CMD_AddDynamicParameter<T>(this OdbcCommand cmd, string query, List<T> paramValueList, OdbcType typ)
 		{
 			List<string> paramNameList = new List<string>();
 			int counter = 0;
@@ -182,7 +182,7 @@ namespace JALRINIX.Common.DB
 		/// <param name="query">vorhandene SQL-Abfrage-Struktur</param>
 		/// <param name="paramValueList">aktuelle V-Liste</param>
 		/// <returns>SQL-Parameter-Wert Liste</returns>
-		public static string CMD_AddDynamicTupleParameter<_, T2, T3>(OdbcCommand cmd, string query, List<Tuple<_, T2, T3>> paramValueList, OdbcType typ1, OdbcType typ2, string checkPattern = "(?,?)", string verketteParameterPaarPer = ",")
+		public static string CMD_AddDynamicTupleParameter<_, T2, T3>(this OdbcCommand cmd, string query, List<Tuple<_, T2, T3>> paramValueList, OdbcType typ1, OdbcType typ2, string checkPattern = "(?,?)", string verketteParameterPaarPer = ",")
 		{
 			List<string> paramNameList = new List<string>();
 			int counter = 0;

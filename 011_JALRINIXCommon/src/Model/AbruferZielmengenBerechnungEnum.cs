@@ -7,6 +7,9 @@ namespace JALRINIX.Common.Model
     {
         Verbindlich = 1,
         VerbindlichDeckelung,
-        Geplant
+        Geplant,
+        P_Kontrakt,
+        P_Kontrakt_Position,
+        Positionsgenau,
     }
 }

@@ -17,6 +17,12 @@ namespace JALRINIX.Common.Model
         FibuExport = 9,
         AktionenBestellen = 10,
         AktionenBestellenGesamtBestellung = 11,
-        RueckstandBestellenGesamtBestellung = 12
+        RueckstandBestellenGesamtBestellung = 12,
+        Retourenvorher = 13,
+        NichtAbholfaehigeSache = 14,
+        NichtAbholfaehigeHaendler = 15,
+        DirektbestellungBearbeiten = 16,
+        DatenexportBestellInfo = 17,
+        OffeneLieferungAutoBackorderCancelling = 18,
     }
 }

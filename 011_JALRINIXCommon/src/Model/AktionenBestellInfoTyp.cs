@@ -5,6 +5,12 @@ namespace JALRINIX.Common.Model
         Bestellt,
         Unterwegs,
         OffeneLieferung,
-        Geliefert
+        Geliefert,
+        TatsaechlichBestellt = Bestellt,
+        VeraltetBestellt,
+        VereinbarterPreis,
+        NichtErfüllt,
+        Abgelehnt,
+        Unbekannt,
     }
 }

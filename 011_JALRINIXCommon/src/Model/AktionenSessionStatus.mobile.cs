@@ -8,6 +8,10 @@ namespace JALRINIX.Common.Model
         Prepare = 1,
         Aktiv = 2,
         Closed = 3,
-        Abgelaufen = 4
+        Abgelaufen = 4,
+        Prepared = Prepare,
+        Active = Aktiv,
+        Geschlossen = Closed,
+        SAPGestartet = 5,
     }
 }

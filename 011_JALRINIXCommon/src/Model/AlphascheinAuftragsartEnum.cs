@@ -19,6 +19,9 @@ namespace JALRINIX.Common.Model
         D,
         ZTS3,
         ZNR,
-        ZTS1
+        ZTS1,
+        Nicht_gesetzt = Unknown,
+        Undefined = Unknown,
+        OblezaBelastung = 100,
     }
 }

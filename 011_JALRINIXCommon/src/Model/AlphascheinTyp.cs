@@ -6,6 +6,12 @@ namespace JALRINIX.Common.Model
         Received,
         InvoicePosition,
         InvoicePositionGutschrift,
-        Manual
+        Manual,
+        Wareneingang = Received,
+        Alphaschein = 10,
+        Original,
+        Lieferschein,
+        Tageslieferschein,
+        Gutschrift,
     }
 }

@@ -10,6 +10,14 @@ namespace JALRINIX.Common.Model
         /// </summary>
         Aktiv = 1,
         Ausgeblendet = 2,
-        ReadOnly = 3
+        ReadOnly = 3,
+        Aktiviert = Aktiv,
+        Hidden = Ausgeblendet,
+        Inaktiv = 4,
+        Deaktiviert,
+        NieGefued,
+        Delete,
+        Nicht_aktiv_FiBu_Export,
+        Nicht_aktiv_FiBu_Export_MV,
     }
 }

@@ -8,13 +8,19 @@ namespace JALRINIX.Common.Model
         GreenBox = 1,
         YellowBox = 2,
         RedBox = 3,
-        NoBox = 4
+        NoBox = 4,
+        Gruen = GreenBox,
+        Gelb = YellowBox,
+        Rot = RedBox,
+        NichtKodiert = NoBox,
     }
 
     public enum ArtikelLagerhinweisEnum
     {
         Kalt = 1,
         Kuehl = 2,
-        Tiefgekuehlt = 3
+        Tiefgekuehlt = 3,
+        Tiefkuehl = Tiefgekuehlt,
+        LagerungEilig = 4,
     }
 }

@@ -13,6 +13,8 @@ namespace JALRINIX.Common.Model
         /// <summary>
         /// die Rücktreibermenge wird bei jedem Einschreiber auf den exakten Zielaufstockungswert erhöht. 
         /// </summary>
-        Zielmengen = 2
+        Zielmengen = 2,
+        Pack_Anbruchpack_7 = 3,
+        Pack_Anbruchpack_2 = 4,
     }
 }

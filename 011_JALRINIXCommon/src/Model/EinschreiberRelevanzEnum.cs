@@ -12,6 +12,8 @@ namespace JALRINIX.Common.Model
         /// <summary>
         /// Nur "echte" Einschreibungen
         /// </summary>
-        Einschreibung = 2
+        Einschreibung = 2,
+        PZNRelevant = 3,
+        OhnePZNRelevant = 4,
     }
 }

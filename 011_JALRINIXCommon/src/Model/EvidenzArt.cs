@@ -8,6 +8,7 @@ namespace JALRINIX.Common.Model
         Nachlieferung = 10,
         Gutschrift = 20,
         Retoure = 30,
-        Lastschrift = 40
+        Lastschrift = 40,
+        EvidenzRetoure = Retoure,
     }
 }

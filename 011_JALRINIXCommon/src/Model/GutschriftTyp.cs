@@ -10,7 +10,12 @@ namespace JALRINIX.Common.Model
         GutschriftInvoicePosition = 3,
         LastschriftInvoicePosition = 4,
         GutschriftManual = 5,
-        LastschriftManual  = 6
+        LastschriftManual  = 6,
+        Gutschrift = GutschriftReceived,
+        Lastschrift = LastschriftReceived,
+        Belastung = LastschriftReceived,
+        Gutschrift2 = GutschriftInvoicePosition,
+        Lastschrift2 = LastschriftInvoicePosition,
     }
 
 

@@ -11,6 +11,8 @@ namespace JALRINIX.Common.Model
         /// </summary>
         Auftrag = 1,
 
-        Endabrechnung = 2
+        Endabrechnung = 2,
+        Abscannung = 3,
+        Einlösung = 4,
     }
 }

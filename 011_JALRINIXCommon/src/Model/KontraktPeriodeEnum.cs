@@ -9,6 +9,9 @@ namespace JALRINIX.Common.Model
 
         Gueltigkeitszeitraum = 2,
 
-        Einschreibung = 3
+        Einschreibung = 3,
+        Auftragskontrakt = Auftrag,
+        Sammelkontrakt = 4,
+        Planungsperiode = 5,
     }
 }

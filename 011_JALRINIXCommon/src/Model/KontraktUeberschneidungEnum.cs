@@ -8,6 +8,10 @@ namespace JALRINIX.Common.Model
         BestOf = 1,
         OnlyThis = 2,
         AddOn = 3,
-        FillUp = 4
+        FillUp = 4,
+        Zuerst = 5,
+        Eindeutig = 6,
+        Keine = 7,
+        Zulässig = 8,
     }
 }

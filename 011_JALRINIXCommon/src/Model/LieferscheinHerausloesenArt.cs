@@ -15,6 +15,8 @@ namespace JALRINIX.Common.Model
         /// </summary>
         Quelle = 1,
         AbgerechnetVon = 4,
-        WareneingangBei = 8
+        WareneingangBei = 8,
+        RgPrRe = 16,
+        RgPrReStorno = 32,
     }
 }

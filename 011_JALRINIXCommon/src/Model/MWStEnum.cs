@@ -11,6 +11,9 @@ namespace JALRINIX.Common.Model
         MWSt0 = 0,
         MWSt10 = 10,
         MWSt13 = 13,
-        MWSt20 = 20
+        MWSt20 = 20,
+        Null = MWSt0,
+        Zehn = MWSt10,
+        Dreizehn = MWSt13,
     }
 }

@@ -6,6 +6,8 @@ namespace JALRINIX.Common.Model
         /// Vorgaenger is zero, so a link with no kind set counts as a predecessor.
         /// </summary>
         Vorgaenger = 0,
-        Nachfolger = 1
+        Nachfolger = 1,
+        Vorkauf = Vorgaenger,
+        OhneVorkauf = Nachfolger,
     }
 }

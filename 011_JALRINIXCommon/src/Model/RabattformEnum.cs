@@ -8,6 +8,9 @@ namespace JALRINIX.Common.Model
         Barrabatt = 1,
         Sonderpreis = 2,
         Zuschuss = 3,
-        Naturalrabatt = 4
+        Naturalrabatt = 4,
+        Brutto = Barrabatt,
+        Preis = Sonderpreis,
+        PreiszuschussProz = Zuschuss,
     }
 }

@@ -63,6 +63,8 @@ namespace JALRINIX.Common.Model
         /// <summary>
         /// Warengutschrift siehe WAWI TA - eigene Gutschrift
         /// </summary>
-        A = 11
+        A = 11,
+        Nicht_gesetzt = Unknown,
+        Express = 12,
     }
 }

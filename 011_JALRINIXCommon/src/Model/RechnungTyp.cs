@@ -7,6 +7,10 @@ namespace JALRINIX.Common.Model
         /// </summary>
         Expected = 0,
         Invoiced = 1,
-        Manual = 2
+        Manual = 2,
+        Rechnung = 3,
+        Einzelrechnung,
+        Sammelrechnung,
+        StationaerExport,
     }
 }

@@ -18,6 +18,10 @@ namespace JALRINIX.Common.Model
         /// <summary>
         /// ePharmGH-Rechnungskontrolle
         /// </summary>
-        ePharmGH = 3
+        ePharmGH = 3,
+        Standard = Manual,
+        HandelsRechnungObleza = SAP,
+        GeHe = 4,
+        HandelsRechnungHersteller = 5,
     }
 }

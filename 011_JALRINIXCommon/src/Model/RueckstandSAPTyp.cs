@@ -9,6 +9,7 @@ namespace JALRINIX.Common.Model
         ZKEB = 1,
         ZTAB = 2,
         ZKEH = 3,
-        ZTVK = 4
+        ZTVK = 4,
+        Normal = 5,
     }
 }

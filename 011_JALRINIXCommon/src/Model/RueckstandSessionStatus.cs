@@ -21,6 +21,11 @@ namespace JALRINIX.Common.Model
         /// <summary>
         /// Rückstände aus Sync vorher
         /// </summary>
-        Geschlossen = 2
+        Geschlossen = 2,
+        Prepared = Prepare,
+        Active = Aktiv,
+        Closed = Geschlossen,
+        Abgeschlossen = Geschlossen,
+        Bestaetigt = 3,
     }
 }

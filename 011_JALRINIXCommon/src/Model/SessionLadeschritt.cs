@@ -15,6 +15,12 @@ namespace JALRINIX.Common.Model
         LadeAbsatzstatistiken = 21,
         LadeBestellungen = 22,
         BerechneErfolgskoeffizient = 23,
-        SyncAbgeschlossen = 100
+        SyncAbgeschlossen = 100,
+        FetchSAPContracts = 11,
+        ResponseFromErpErhalten = 12,
+        ArtikelInformationenAbgefragt = 13,
+        AbsatzstatistikAbgefragt = 14,
+        DatenfilterungAbgeschlossen = 30,
+        SessionErzeugungAbgeschlossen = 90,
     }
 }

@@ -9,6 +9,7 @@ namespace JALRINIX.Common.Model
         /// <summary>
         /// Suchtgiftlagerbuchpflicht
         /// </summary>
-        SG = 1
+        SG = 1,
+        B = SG,
     }
 }

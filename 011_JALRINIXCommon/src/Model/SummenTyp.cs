@@ -9,6 +9,7 @@ namespace JALRINIX.Common.Model
         /// This picks which total PosPoco works out: value added tax or cash discount.
         /// </summary>
         MWSt = 1,
-        Skonto = 2
+        Skonto = 2,
+        Mwst = MWSt,
     }
 }

@@ -10,6 +10,11 @@ namespace JALRINIX.Common.Model
         Invoiced = 2,
         InvoicePosition = 3, 
         Manual = 4,
-        ExpectedInvoice = 5
+        ExpectedInvoice = 5,
+        Tageslieferschein = 6,
+        Rechnung,
+        Filler,
+        Fsr,
+        Icr,
     };
 }

@@ -17,6 +17,8 @@ namespace JALRINIX.Common.Model
 
         AVS = 3,
 
-        Apotronik = 4
+        Apotronik = 4,
+        AIT8 = 5,
+        EUROPHARM = 6,
     }
 }

@@ -16,6 +16,13 @@ namespace JALRINIX.Common.Model
 
         ImportDeckel = 4,
 
-        Beschaffungsspesen = 5
+        Beschaffungsspesen = 5,
+        Mindermengenzuschlag = Mindermenge,
+        Spesen = Beschaffungsspesen,
+        TypeS = 6,
+        Sonstiges,
+        BTM,
+        Wegegeld,
+        HndlerInterneBeigabe,
     }
 }

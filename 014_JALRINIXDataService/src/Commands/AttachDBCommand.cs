@@ -76,7 +76,7 @@ namespace JALRINIX.DataService.Commands
             var sqlServerBackupPath = new DirectoryInfo(sqlServerPath);
             // Only files whose trimmed name does not match an existing database are attached, so
             // rerunning after a partial attach skips the databases already done.
-            var lstBackupFilesToAttach = sqlServerBackupPath.GetFiles("JALRINIX*.mdf").Where(n => !lstDatabases.Any(m => m.Name == n.Name.TrimEnd(".mdf"))).ToList();
+            var lstBackupFilesToAttach = sqlServerBackupPath.GetFiles("JALRINIX*.mdf").Where(n => !lstDatabases.Any(m => m.Name == Helper.TrimEnd(n.Name, ".mdf"))).ToList();
 
             if (lstBackupFilesToAttach.Count > 0)
             {
@@ -98,13 +98,13 @@ namespace JALRINIX.DataService.Commands
                 _logger.LogInformation("--");
                 foreach (var dbFile in lstBackupFilesToAttach)
                 {
-                    _logger.LogInformation(dbFile.Name.TrimEnd(".mdf") + " --> " + dbFile.FullName);
+                    _logger.LogInformation(Helper.TrimEnd(dbFile.Name, ".mdf") + " --> " + dbFile.FullName);
                 }
                 _logger.LogInformation("--");
                 
                 foreach (var dbFile in lstBackupFilesToAttach)
                 {
-                    var dbName = dbFile.Name.TrimEnd(".mdf");
+                    var dbName = Helper.TrimEnd(dbFile.Name, ".mdf");
 
                     // Names containing spaces are skipped rather than attached.
                     if (dbName.Contains(" "))
@@ -125,7 +125,7 @@ namespace JALRINIX.DataService.Commands
 
                     DB.AttachDB(dbName, dbPath, ldfPath);
 
-                    _logger.LogInformation(dbFile.Name.TrimEnd(".mdf") + " --> " + dbFile.FullName);
+                    _logger.LogInformation(Helper.TrimEnd(dbFile.Name, ".mdf") + " --> " + dbFile.FullName);
                 }
             }
 

@@ -4,7 +4,6 @@ using JALRINIX.DataService.DAL.DBM;
 using System;
 using System.IO;
 using System.ServiceProcess;
-using JALRINIX.Common.Models.Files;
 
 namespace JALRINIX.DataService.Commands
 {

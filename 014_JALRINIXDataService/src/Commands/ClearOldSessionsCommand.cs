@@ -1,5 +1,3 @@
-using JALRINIX.Common.ConfigurationContracts;
-using JALRINIX.Common.DataTypes.Session;
 using JALRINIX.DataService.Jobs;
 using Microsoft.Extensions.Logging;
 

@@ -10,16 +10,16 @@ namespace JALRINIX.DataService.Commands
     class Command : Attribute
     {
         public Command(
-            string name,
-            string argsInfo = null,
-            string helpText = null,
+            string cmdLine,
+            string cmdParameters = null,
+            string cmdDescription = null,
             DependencyNeedsEnum dependencyNeeds = DependencyNeedsEnum.Full,
             string replacedBy = null
             )
         {
-            Name = name;
-            ArgumentInfo = argsInfo;
-            HelpText = helpText;
+            Name = cmdLine;
+            ArgumentInfo = cmdParameters;
+            HelpText = cmdDescription;
             DependencyNeeds = dependencyNeeds;
             // Holds the name of the command that supersedes this one, or null when it is still
             // current.

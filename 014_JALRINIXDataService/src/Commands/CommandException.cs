@@ -24,5 +24,18 @@ namespace JALRINIX.DataService.Commands
         }
 
         public int ExitCode { get; }
+
+        /// <summary>
+        /// Named exit codes; the value is the exit code.
+        /// </summary>
+        public enum CommandExceptionEnum
+        {
+            UploadProgammupdate_FileNotFound = Constants.EXITCODE_UPLOAD_DD_UPDATE_INVALIDFILEPATH,
+            UploadProgammupdate_CommError = Constants.EXITCODE_UPLOAD_DD_UPDATE_ERROR,
+        }
+
+        public CommandException(CommandExceptionEnum exitCode)
+            : this((int)exitCode)
+        { }
     }
 }

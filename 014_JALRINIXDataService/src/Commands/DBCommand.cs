@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using JALRINIX.Common;
-using JALRINIX.Common.ConfigurationContracts;
 using JALRINIX.Contracts.SyncService.Service;
 using JALRINIX.DataService.DAL.DBM;
 using System;
@@ -104,7 +103,7 @@ namespace JALRINIX.DataService.Commands
         /// </summary>
         protected ServiceController GetUpdateService()
         {
-            var serviceController = ServiceController.GetServices().Where(n => n.ServiceName == "HD.DataService").FirstOrDefault();
+            var serviceController = ServiceController.GetServices().Where(n => n.ServiceName == "JALRINIX.DataService").FirstOrDefault();
             if (serviceController == null)
             {
                 throw new CommandException(2, "Fehler: Update-Dienst nicht gefunden! Ist \"Obleza Digital\" korrekt installiert?");

@@ -79,8 +79,8 @@ namespace JALRINIX.DataService.Commands
         {
             string serverName = Fixwerte.GetServerDNSName();
             ushort servicePort = Fixwerte.GetServerDataServicePort();
-            String serviceUrl = $"net.tcp://{serverName}:{servicePort}/JALRINIX.DataService.WCF/Sync/";
-            string serviceLocalUrl = $"net.tcp://127.0.0.1:{servicePort}/JALRINIX.DataService.WCF/Sync/";
+            String serviceUrl = $"net.tcp://{serverName}:{servicePort}/HD.DataService.WCF/Sync/";
+            string serviceLocalUrl = $"net.tcp://127.0.0.1:{servicePort}/HD.DataService.WCF/Sync/";
 
 
             AIT2DataServiceClients.SetupContainer(cont, serviceUrl);

@@ -1,14 +1,10 @@
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.ReadOnly;
 using JALRINIX.Common.Services;
 using JALRINIX.DataService.Jobs;
-using JALRINIX.DataService.Service.ERP;
 using System;
 using JALRINIX.Common.Model.DAO;
 using System.Linq;
-using JALRINIX.DataService.Service;
 using Microsoft.Extensions.Logging;
-using JALRINIX.Common.Util;
 using Obleza.DB;
 using JALRINIX.Common.Services.Impl;
 using JALRINIX.Common.Model;

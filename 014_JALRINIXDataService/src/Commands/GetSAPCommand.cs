@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JALRINIX.Dataservice.Modules.SAP.AvailableOrderHistory;
 using JALRINIX.DataService.Jobs;
 using JALRINIX.DataService.Modules.SAP;
 using JALRINIX.Common.Services;
+using IAktionenServiceData = JALRINIX.Common.Services.IAktionenServiceData;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services.Impl;

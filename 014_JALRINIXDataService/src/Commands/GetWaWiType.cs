@@ -33,7 +33,7 @@ namespace JALRINIX.DataService.Commands
         {
             var einstellungenPoco = _einstellungenService.GetEinstellungen();
             var old = einstellungenPoco.WawiTyp;
-            einstellungenPoco.WawiTyp = WawiTyp.NONE;
+            einstellungenPoco.WawiTyp = WawiTyp.Unbekannt;
             _einstellungenService.Set(einstellungenPoco);
             _hdJobScheduler.SyncWaWiTyp();
 
@@ -43,7 +43,7 @@ namespace JALRINIX.DataService.Commands
             _logger.LogInformation("\n---> WaWi-Typ ermittelt: {0}\n", erkannter.ToString());
 
             // Alten Wert wieder setzen wenn es doch nicht klappt
-            if (erkannter == WawiTyp.NONE)
+            if (erkannter == WawiTyp.Unbekannt)
             {
                 einstellungenPoco.WawiTyp = old;
                 _einstellungenService.Set(einstellungenPoco);

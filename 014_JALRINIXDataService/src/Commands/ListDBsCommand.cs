@@ -1,7 +1,6 @@
 using JALRINIX.Common;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;
-using JALRINIX.Common.Model.Impl;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
 using JALRINIX.DataService.DAL.DBM;

@@ -29,7 +29,7 @@ internal class RestartCommand : ICommand
             // The service name comparison is exact and case-sensitive; a differently cased name is
             // reported as not found.
             var foundService =
-                ServiceController.GetServices().Where(n => n.ServiceName == @"HD.DataService")
+                ServiceController.GetServices().Where(n => n.ServiceName == @"JALRINIX.DataService")
                     .FirstOrDefault();
 
             if (foundService != null)

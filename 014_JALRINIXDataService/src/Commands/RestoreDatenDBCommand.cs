@@ -1,16 +1,17 @@
 using System.ServiceProcess;
+using JALRINIX.Common.Services;
 using static JALRINIX.DataService.DAL.DBM.DB;
 
 namespace JALRINIX.DataService.Commands;
 
 [Command(
     @"/restoredatendb", 
-    argsarity: "[pathToFile]",
-    description: 
+    cmdParameters: "[pathToFile]",
+    cmdDescription: 
         @"Stellt die angegebene Datenbank wieder her.
 Ansonsten Die aktuellste Daten-Datenbank 'HD' (höchstes aus Max(Creation-Time, Write-Time) wird aus dem C:\\Temp-Verzeichnis wiederhergestellt.
 Für das Restore sollte sich die '.bak'-Datei somit im C:\\Temp-Verzeichnis befinden.",
-    dependencyNeedsEnum: DependencyNeedsEnum.Full
+    dependencyNeeds: Command.DependencyNeedsEnum.Full
 )]
 internal class RestoreDatenDBCommand : DBCommand
 {

@@ -7,7 +7,7 @@ using Common.Services;
 using Common.Services.Impl;
 using Jobs;
 
-[Command(@"/rueckstandAbsagen", argsarity: @"<PK des abzusagenden Rueckstands>")]
+[Command(@"/rueckstandAbsagen", cmdParameters: @"<PK des abzusagenden Rueckstands>")]
 internal class RueckstandAbsagenCommand : ICommand
 {
     private readonly IJobScheduler _hdJobScheduler;

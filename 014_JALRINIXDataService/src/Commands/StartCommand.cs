@@ -29,7 +29,7 @@ internal class StartCommand : ICommand
         try
         {
             var foundService =
-                ServiceController.GetServices().Where(n => n.ServiceName == @"HD.DataService")
+                ServiceController.GetServices().Where(n => n.ServiceName == @"JALRINIX.DataService")
                     .FirstOrDefault();
 
             if (foundService != null)

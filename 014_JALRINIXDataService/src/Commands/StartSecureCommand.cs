@@ -30,7 +30,7 @@ internal class StartSecureCommand : ICommand
             var foundService =
                 ServiceController
                     .GetServices()
-                    .Where(n => n.ServiceName == @"HD.DataService").FirstOrDefault();
+                    .Where(n => n.ServiceName == @"JALRINIX.DataService").FirstOrDefault();
 
             if (foundService is not null)
             {

@@ -8,7 +8,7 @@ namespace JALRINIX.DataService.Commands
     /// This command needs no dependencies because it does not talk to the running service. It opens
     /// the database directly from the configuration file.
     /// </summary>
-    [Command("/upgradedbloc", DependencyNeed: Command.DependencyNeedsEnum.None)]
+    [Command("/upgradedbloc", dependencyNeeds: Command.DependencyNeedsEnum.None)]
     class UpgradeDBLocalCommand : ICommand
     {
         private readonly ILogger _logger;

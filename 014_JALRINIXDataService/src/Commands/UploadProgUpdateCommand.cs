@@ -1,4 +1,3 @@
-using QUAVABEX.WCF.Manager;
 using JALRINIX.Clients.SyncService;
 using JALRINIX.DataService.Modules.Legacy;
 using Microsoft.Extensions.Logging;

@@ -153,10 +153,10 @@ public class AutoFreigabeSonstige : PeriodicJobBase
         var offene = _alphascheinService.FindOffene(
             archiveNodePoco,
             new AlphascheinTyp[1],
-            manuellesGueltigkeitsdatum: false,
-            gueltigkeitsdatum: null,
-            realDeliveryBeforeDate: cutoffDate,
-            keineSonstigenAuswerten: null
+            freigegeben: false,
+            von: null,
+            bis: cutoffDate,
+            nurMitDifferenzen: null
         );
 
         // Every receipt is released as the system user, and one matching-info value is passed

@@ -10,9 +10,9 @@ namespace JALRINIX.DataService.Jobs
     /// </summary>
     public class PeriodicJobArgs
     {
-        public PeriodicJobArgs(bool force)
+        public PeriodicJobArgs(bool silent)
         {
-            Force = force;
+            Force = silent;
         }
         /// <summary>
         /// Set when a run is requested explicitly rather than by the schedule.
@@ -31,9 +31,9 @@ namespace JALRINIX.DataService.Jobs
         /// <summary>
         /// Ties a run to one supplier, identified by its GUID.
         /// </summary>
-        public PeriodicEPharmJobArgs(bool force, Guid rekoLieferantGuid) : base(force)
+        public PeriodicEPharmJobArgs(bool ignoreNachtmodus, Guid Phbxxxxx) : base(ignoreNachtmodus)
         {
-            RekoLieferantGuid = rekoLieferantGuid;
+            RekoLieferantGuid = Phbxxxxx;
         }
 
         public Guid RekoLieferantGuid { get; set; }

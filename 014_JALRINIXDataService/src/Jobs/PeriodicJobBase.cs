@@ -1,8 +1,8 @@
+using Unity;
 using System;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
 using Microsoft.Extensions.Logging;
-using Unity.Attributes;
 
 namespace JALRINIX.DataService.Jobs
 {

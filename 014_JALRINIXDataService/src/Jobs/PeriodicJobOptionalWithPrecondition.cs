@@ -1,4 +1,3 @@
-using QUAVABEX.Logging.Helpers.EC;
 using JALRINIX.DataService.Modules.ERP;
 using Microsoft.Extensions.Logging;
 using System;
@@ -43,7 +42,7 @@ namespace JALRINIX.DataService.Jobs
         /// <summary>
         /// Job-specific check, called only after every mapped precondition has passed.
         /// </summary>
-        protected abstract (bool success, CannotExecuteReasonEnum reason) CanExecuteUnchecked();
+        protected abstract (bool CanExecute, CannotExecuteReasonEnum Reason) CanExecuteUnchecked();
 
         /// <summary>
         /// Turns the level reported by the stock system into a CanExecute result. An unknown value
@@ -74,7 +73,7 @@ namespace JALRINIX.DataService.Jobs
             conditionsToCheckForCanExec = conditionsToCheck.Where(x => KnownPreconditionsWithEnum.ContainsKey(x.attribute.GetType())).ToImmutableList();
         }
 
-        public (bool success, CannotExecuteReasonEnum reason) CanExecute()
+        public (bool CanExec, CannotExecuteReasonEnum Reason) CanExecute()
         {
             // Settings are reloaded here because the predicates read Einstellungen and CanExecute
             // can be called without DoExecute.
@@ -116,7 +115,7 @@ namespace JALRINIX.DataService.Jobs
                 case OperationSupportedEnum.No_NotByThisVersion:
                     // Only a warning is logged; these types go through the same manual export as
                     // the others.
-                    if (Einstellungen.WawiTyp == WawiTyp.VISTA_HK_AVS || Einstellungen.WawiTyp == WawiTyp.APOTRONIK_PDDS)
+                    if (Einstellungen.WawiTyp == WawiTyp.AVS || Einstellungen.WawiTyp == WawiTyp.Apotronik)
                     {
                         logger.LogWarning($"Der Status für das {logActionName} hat gemeldet, dass die Version der Schnittstellenimplementierung zu alt ist obwohl dies fürAVS/Apotronik nie zutreffen sollte, da wir die Komponente für den Zugriff auf das WaWi-System mit JALRINIX ausliefern.");
                     }

@@ -1,3 +1,4 @@
+using Unity;
 using JALRINIX.Common.Services;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
@@ -5,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using JALRINIX.Common.Model.Poco;
-using Unity.Attributes;
 
 namespace JALRINIX.DataService.Jobs
 {
@@ -188,7 +188,7 @@ namespace JALRINIX.DataService.Jobs
                         // without a check, so an unknown RekoLieferantGuid fails here instead of
                         // returning a result.
                         var lieferant = thiz.EinstellungenService.GetArchiveTreeModel(
-                                createIfNotFound: false
+                                withConfigNames: false
                             )
                             .GetNodeWithGuid(epArgs.RekoLieferantGuid)
                             .RekoLieferantConfig;
@@ -288,7 +288,7 @@ namespace JALRINIX.DataService.Jobs
                 {
                     var ghToRek = thiz.EinstellungenService.GetGHKennungToRekoLieferant(
                         thiz.EinstellungenService.GetArchiveTreeModel(
-                            createIfNotFound: false
+                            withConfigNames: false
                         )
                     );
                     // This fails only when not a single GH-Kennung mapping exists. Whether the

@@ -6,7 +6,7 @@ using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
 using JALRINIX.Contracts.ERP.Data;
-using JALRINIX.DataService.Jobs.PeriodicJobWithPrecondition;
+using static JALRINIX.DataService.Jobs.PeriodicJobWithPrecondition;
 using JALRINIX.DataService.Modules.ERP;
 using Obleza.DB;
 using Obleza.DB.DAO;
@@ -23,7 +23,7 @@ namespace JALRINIX.DataService.Jobs
     [IDFMustBeValid]
     [NotInNachtmodus]
     [RequiresGHKennung]
-    public class SyncAktionenERP : QUAVABEX.Execution.Jobs.Periodic.PeriodicJobOptionalWithPrecondition
+    public class SyncAktionenERP : PeriodicJobOptionalWithPrecondition
     {
         private readonly IErpService _erpService;
         private readonly ITransactionManagerSingleDS _txManager;
@@ -54,7 +54,7 @@ namespace JALRINIX.DataService.Jobs
 
         protected override JALRINIX.Common.Model.Poco.SyncStatePoco.SyncTypeEnum? SyncType => null;
 
-        protected override JobResult ExecuteUnchecked(QUAVABEX.Execution.Jobs.Periodic.PeriodicJobArgs args)
+        protected override JobResult ExecuteUnchecked(PeriodicJobArgs args)
         {
             // Without a prepared session the job fails outright. Nothing is changed and no session
             // is closed.
@@ -121,7 +121,7 @@ namespace JALRINIX.DataService.Jobs
                     // Every PZN starts with VonDate = DateTime.MaxValue, so the first position
                     // always sets it, and BisDate = session start. For example, positions valid
                     // from 1 March and 1 February, both sharing a PZN, give VonDate = 1 February.
-                    var fetchValue = pznToFetch.GetValueOrAddDefault(pzn, (DateTime.MaxValue, prepSession.Start, new ArtikelKeyDtoV1 { PZN = pzn }));
+                    var fetchValue = pznToFetch.GetValueOrAddDefault(pzn, (VonDate: DateTime.MaxValue, BisDate: prepSession.Start, artikelKey: new ArtikelKeyDtoV1 { PZN = pzn }));
                     if (kp.GueltigVon < fetchValue.VonDate)
                     {
                         fetchValue.VonDate = kp.GueltigVon;
@@ -138,7 +138,7 @@ namespace JALRINIX.DataService.Jobs
                 var operationSupported = _erpService.AktionsInfos_IsSupported();
                 // If article lookup is not supported, an empty list is used, so no stock levels
                 // are updated and ProcessInfos sees no article data.
-                var artikelInfos = _erpService.FindArtikelByKey_IsSupported() == OperationSupportedEnum.IsSupported ? _erpService.FindArtikelByKey(keysFetched.ToList()) : new List<ArtikelDtoV2>();
+                var artikelInfos = _erpService.FindArtikelByKey_IsSupported() == OperationSupportedEnum.Yes ? _erpService.FindArtikelByKey(keysFetched.ToList()) : new List<ArtikelDtoV2>();
                 Logger.LogInformation($"{artikelInfos.Count} Artikelinfos von ERP erhalten");
 
                 _aktionenService.UpdateSessionLadeschritt(prepSession, SessionLadeschritt.ArtikelInformationenAbgefragt);
@@ -146,7 +146,7 @@ namespace JALRINIX.DataService.Jobs
                 var absatzstatistikPocos = new List<AbsatzstatistikPoco>();
                 // The AktionsInfos support flag controls both sales statistics and order infos.
                 // Without it, both stay empty and only stock levels are stored.
-                if (operationSupported == OperationSupportedEnum.IsSupported)
+                if (operationSupported == OperationSupportedEnum.Yes)
                 {
                     // The sales statistics cover 1 January two years before the session start up
                     // to the start itself. A session starting in year N reads from 1 January of
@@ -160,7 +160,7 @@ namespace JALRINIX.DataService.Jobs
                 _aktionenService.UpdateSessionLadeschritt(prepSession, SessionLadeschritt.AbsatzstatistikAbgefragt);
 
                 var bestellInfos = new List<AktionenBestellInfoPoco>();
-                if (operationSupported == OperationSupportedEnum.IsSupported)
+                if (operationSupported == OperationSupportedEnum.Yes)
                 {
                     // PZNs are grouped by identical (VonDate, BisDate), so the ERP gets one
                     // GetBestellInfo call per distinct period instead of one call per article.
@@ -259,7 +259,7 @@ namespace JALRINIX.DataService.Jobs
             foreach (var kp in kps.Where(k => k.Vorgaenger != null))
             {
                 var artikelKp = artikelDict.GetValueOrDefault(kp.PZN);
-                var absatzStatistikKp = absatzstatistikPocosDict.GetValueOrDefault(kp.PZN) ?? new List<AbsatzstatistikPoco>();
+                var absatzStatistikKp = ImmutableDictionary.GetValueOrDefault(absatzstatistikPocosDict, kp.PZN) ?? new List<AbsatzstatistikPoco>();
 
                 foreach (var vorgaenger in kp.Vorgaenger)
                 {
@@ -489,7 +489,7 @@ namespace JALRINIX.DataService.Jobs
         {
         }
 
-        protected override (bool, QUAVABEX.Execution.Jobs.Periodic.Advanced.CannotExecuteReasonEnum) CanExecuteUnchecked()
+        protected override (bool, CannotExecuteReasonEnum) CanExecuteUnchecked()
         {
             // Whether the job can run depends only on the ERP supporting article lookup by key.
             return CanExecuteConverter(_erpService.FindArtikelByKey_IsSupported(), Logger);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QUAVABEX.Collections;
+using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;

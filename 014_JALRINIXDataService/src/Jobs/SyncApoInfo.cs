@@ -4,15 +4,12 @@ using System.Collections.Immutable;
 using System.Data;
 using System.Linq;
 
-using QUAVABEX.Base.Module.Extension;
 
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Poco.RekoLieferant;
 using JALRINIX.Common.Module.Logging;
-using JALRINIX.Common.Patterns.DI;
 using JALRINIX.Common.Services.Impl;
 using JALRINIX.Contracts.ERP.Data;
 using JALRINIX.DataService.Modules.ERP;
@@ -44,7 +41,7 @@ namespace JALRINIX.DataService.Jobs
 
         protected override JobResult ExecuteUnchecked(PeriodicJobArgs args)
         {
-            var archive = EinstellungenService.GetArchiveTreeModel(loadSyncSettings: true);
+            var archive = EinstellungenService.GetArchiveTreeModel(withConfigNames: true);
             var ghGuids = ArchiveTreeService.GHNodeGuidMapping
                 .Where(x => x.Key.Length >= 3)
                 .Select(x => (gh: new GhKennung(x.Key), guid: x.Value))
@@ -291,7 +288,7 @@ namespace JALRINIX.DataService.Jobs
                 .ToArray();
             if (!items.Any())
             {
-                Logger.LogInformation(
+                LoggerExtensions.LogInformation(
                     Logger.LogOnceSerious(ref _filterZugangsdatenLogIncomplete, lieferant, LogLevel.Warning),
                     "Die aus der WaWi empfangenen Zugangsdaten für {lieferant} sind in keinem Fall vollständig (IDF, Benutzer, Kennwort, URL), und daher werden sie nicht übernommen.",
                     lieferant
@@ -308,7 +305,7 @@ namespace JALRINIX.DataService.Jobs
                 .Skip(1)
                 .Any()
             ) {
-                Logger.LogInformation(
+                LoggerExtensions.LogInformation(
                     Logger.LogOnceSerious(ref _filterZugangsdatenLogAmbiguous, lieferant, LogLevel.Warning),
                     "Die aus der WaWi empfangenen Zugangsdaten für {lieferant} sind nicht eindeutig (IDF, Benutzer, Kennwort, URL), und daher werden sie nicht übernommen.",
                     lieferant

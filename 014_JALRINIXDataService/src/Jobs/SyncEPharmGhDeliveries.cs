@@ -1,11 +1,8 @@
 using JALRINIX.DataService.Modules.EpharmGh;
 using QUAVABEX.Collections;
-using QUAVABEX.Extensions.Int;
-using QUAVABEX.REST;
 using RestSharp;
 using Unity;
 using Unity.Resolution;
-using QUAVABEX.Extensions.Logging;
 using Obleza.DB;
 using Obleza.DB.DAO;
 using JALRINIX.Common.DB;
@@ -14,14 +11,9 @@ using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Module;
 using JALRINIX.Common.Module.Logging;
-using JALRINIX.Common.Module.Utilities;
 using JALRINIX.Common.Services;
 using JALRINIX.Common.Services.Impl;
-using JALRINIX.Contracts.ERP.Documents.Enums;
-using JALRINIX.Contracts.ERP.Documents.Services;
-using JALRINIX.DataService.Common.Code.SyncService.Module;
 using Microsoft.Extensions.Logging;
-using PeriodicJobWithPrecondition;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -29,7 +21,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using JALRINIX.Common.Module.Settings;
 
 namespace JALRINIX.DataService.Jobs
 {

@@ -5,6 +5,7 @@ using JALRINIX.Common.DB;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.DAO;
+using IOblezaSyncStateDaoData = JALRINIX.Common.Model.DAO.IOblezaSyncStateDaoData;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Module.Logging;
 using JALRINIX.Common.Services;
@@ -26,7 +27,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Unity;
-using Unity.Attributes;
 
 namespace JALRINIX.DataService.Jobs {
     /// <summary>
@@ -388,7 +388,7 @@ namespace JALRINIX.DataService.Jobs {
         }
 
         public class SyncAbortedException : Exception {
-            public SyncAbortedException(string message, Exception innerException) : base(message, innerException) {
+            public SyncAbortedException(string message, Exception innerException = null) : base(message, innerException) {
             }
         }
         #endregion

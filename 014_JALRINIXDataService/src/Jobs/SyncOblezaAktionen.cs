@@ -64,6 +64,9 @@ namespace JALRINIX.DataService.Jobs
         {
         }
 
+        // Aktionen are fetched per key date in FetchData, not per day span.
+        protected override bool FetchSpan(DateTime from, DateTime to) => throw new NotSupportedException();
+
         protected override JobResult FetchData()
         {
             var prepSession = _aktionenSessionDao.GetNewestSessionWithState(AktionenSessionStatus.Prepared);

@@ -107,7 +107,7 @@ namespace JALRINIX.DataService.Jobs
             // Only open, auto-processed cancelling items that reference a backorder are sent. This
             // list also drives how the response is matched, so items dropped here are never
             // closed.
-            List<AgendaPoco> offeneAgendaEintraege = _agendaDao.FindAgendaEintraege(notErledigt: false, null, null).Where(a => a.Art == AgendaArt.OffeneLieferungAutoBackorderCancelling && a.Status.IsOpen() && a.Status.IsAutoProcessed() && a.ZuRueckstandSAP != null).ToList();
+            List<AgendaPoco> offeneAgendaEintraege = _agendaDao.FindAgendaEintraege(freigegeben: false, null, null).Where(a => a.Art == AgendaArt.OffeneLieferungAutoBackorderCancelling && a.Status.IsOpen() && a.Status.IsAutoProcessed() && a.ZuRueckstandSAP != null).ToList();
 
             var backorderCancelItems = new List<BackorderCancel.ct_BackorderCancelRequestBackorderCancelItem>();
             foreach (AgendaPoco ag in offeneAgendaEintraege)

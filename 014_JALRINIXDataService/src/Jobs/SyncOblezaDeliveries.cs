@@ -7,7 +7,6 @@ using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Settings;
 using JALRINIX.Common.Module.Logging;
 using JALRINIX.Common.Services;
 using JALRINIX.Common.Services.Impl;
@@ -883,7 +882,7 @@ namespace JALRINIX.DataService.Jobs
                         // Rote Liste
                         break;
                     default:
-                        Common.Module.Logging.LoggerHelper.LogUnhandledValue(hp.ArchiveDocumentTyp, "", LogLevel.Warning, Logger: Logger);
+                        Common.Module.Logging.LoggerHelper.LogUnhandledValue(hp.ArchiveDocumentTyp, "", LogLevel.Warning, logger: Logger);
                         break;
                 }
             }

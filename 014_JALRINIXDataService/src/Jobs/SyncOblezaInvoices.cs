@@ -469,11 +469,11 @@ namespace JALRINIX.DataService.Jobs
                         var belegDifferenzbuchung = _sapRechnungskontrolleImportService.IstDifferenzBuchungsdaten(belegSummen, tls, (tls.Auftragsart == RechnungAuftragsartEnum.Express));
                         var belegKopfUmsatzInkonsistent = _sapRechnungskontrolleImportService.IstKopfWerteInkonsistent(tls);
 
-                        if (belegTaxSegmentationMissing.AlphascheinReferenzTypeChanged || belegDifferenzbuchung.AlphascheinReferenzTypeChanged || belegKopfUmsatzInkonsistent.AlphascheinReferenzTypeChanged)
+                        if (belegTaxSegmentationMissing.Item1 || belegDifferenzbuchung.Item1 || belegKopfUmsatzInkonsistent.Item1)
                         {
 
                             string message = @"Es ist ein Fehler bei der Konsistenzprüfung der Herbarechnungen aufgetreten: " +
-                                             $"Methode: {MethodName()} Zeilennr.: {LineNumber()} | Beleg: {tls.Belegnummer}" + belegTaxSegmentationMissing.FormattedMessage + belegDifferenzbuchung.FormattedMessage + belegKopfUmsatzInkonsistent.FormattedMessage;
+                                             $"Methode: {MethodName()} Zeilennr.: {LineNumber()} | Beleg: {tls.Belegnummer}" + belegTaxSegmentationMissing.Item2 + belegDifferenzbuchung.Item2 + belegKopfUmsatzInkonsistent.Item2;
                             EventLog.WriteEntry("JALRINIX.DataService", message, EventLogEntryType.Error, 198);
                         }
 
@@ -741,11 +741,11 @@ namespace JALRINIX.DataService.Jobs
                             var belegDifferenzbuchung = _sapRechnungskontrolleImportService.IstDifferenzBuchungsdaten(belegSummen, gutschrift_, (gutschrift_.Auftragsart == RechnungAuftragsartEnum.Express));
                             var belegKopfUmsatzInkonsistent = _sapRechnungskontrolleImportService.IstKopfWerteInkonsistent(gutschrift_);
 
-                            if (belegTaxSegmentationMissing.AlphascheinReferenzTypeChanged || belegDifferenzbuchung.AlphascheinReferenzTypeChanged || belegKopfUmsatzInkonsistent.AlphascheinReferenzTypeChanged)
+                            if (belegTaxSegmentationMissing.Item1 || belegDifferenzbuchung.Item1 || belegKopfUmsatzInkonsistent.Item1)
                             {
 
                                 string message = @"Es ist ein Fehler bei der Konsistenzprüfung der Herbarechnungen aufgetreten: " +
-                                                 $"Methode: {MethodName()} Zeilennr.: {LineNumber()} | Beleg: {gutschrift_.Belegnummer}" + belegTaxSegmentationMissing.FormattedMessage + belegDifferenzbuchung.FormattedMessage + belegKopfUmsatzInkonsistent.FormattedMessage;
+                                                 $"Methode: {MethodName()} Zeilennr.: {LineNumber()} | Beleg: {gutschrift_.Belegnummer}" + belegTaxSegmentationMissing.Item2 + belegDifferenzbuchung.Item2 + belegKopfUmsatzInkonsistent.Item2;
                                 EventLog.WriteEntry("JALRINIX.DataService", message, EventLogEntryType.Error, 198);
                             }
                         }
@@ -851,11 +851,11 @@ namespace JALRINIX.DataService.Jobs
                         var belegDifferenzbuchung = _sapRechnungskontrolleImportService.IstDifferenzBuchungsdaten(belegSummen, rechnung, false);
                         var belegKopfUmsatzInkonsistent = _sapRechnungskontrolleImportService.IstKopfWerteInkonsistent(rechnung);
 
-                        if (belegTaxSegmentationMissing.AlphascheinReferenzTypeChanged || belegDifferenzbuchung.AlphascheinReferenzTypeChanged || belegKopfUmsatzInkonsistent.AlphascheinReferenzTypeChanged)
+                        if (belegTaxSegmentationMissing.Item1 || belegDifferenzbuchung.Item1 || belegKopfUmsatzInkonsistent.Item1)
                         {
 
                             string message = @"Es ist ein Fehler bei der Konsistenzprüfung der Herbarechnungen aufgetreten: " +
-                                             $"Methode: {MethodName()} Zeilennr.: {LineNumber()} | Beleg: {rechnung.Belegnummer}" + belegTaxSegmentationMissing.FormattedMessage + belegDifferenzbuchung.FormattedMessage + belegKopfUmsatzInkonsistent.FormattedMessage;
+                                             $"Methode: {MethodName()} Zeilennr.: {LineNumber()} | Beleg: {rechnung.Belegnummer}" + belegTaxSegmentationMissing.Item2 + belegDifferenzbuchung.Item2 + belegKopfUmsatzInkonsistent.Item2;
                             EventLog.WriteEntry("JALRINIX.DataService", message, EventLogEntryType.Error, 198);
                         }
 

@@ -1,4 +1,6 @@
+using Unity;
 using JALRINIX.Common.Model.DAO;
+using IOblezaSyncStateDaoData = JALRINIX.Common.Model.DAO.IOblezaSyncStateDaoData;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
 using JALRINIX.DataService.Modules.SAP;
@@ -8,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using Unity.Attributes;
 
 namespace JALRINIX.DataService.Jobs
 {

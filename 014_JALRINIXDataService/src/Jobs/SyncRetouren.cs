@@ -63,7 +63,7 @@ namespace JALRINIX.DataService.Jobs
         {
             // The result is discarded; only side effects of loading the archive tree and mapping
             // are used.
-            EinstellungenService.GetGHKennungToRekoLieferant(EinstellungenService.GetArchiveTreeModel(forceReload: false));
+            EinstellungenService.GetGHKennungToRekoLieferant(EinstellungenService.GetArchiveTreeModel(withConfigNames: false));
 
             var lastWawiBearbeitetAm = _retoureDao.FindNewestWawiBearbeitetAm();
 
@@ -96,7 +96,7 @@ namespace JALRINIX.DataService.Jobs
 
                 // Every imported return and its follow-up entry is assigned to the supplier for
                 // "other suppliers".
-                var sonstigerRekoLieferant = _einstellungenService.GetArchiveTreeModel(forceReload: false).GetRekoWithGuid(JALRINIX.Common.Services.Impl.ArchiveTreeService.SonstLiefGuid);
+                var sonstigerRekoLieferant = _einstellungenService.GetArchiveTreeModel(withConfigNames: false).GetRekoWithGuid(JALRINIX.Common.Services.Impl.ArchiveTreeService.SonstLiefGuid);
 
                 foreach (var retoure in filteredList)
                 {

@@ -3,7 +3,6 @@ using QUAVABEX.Logging;
 using JALRINIX.Common;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.DataService.Messaging;
 using JALRINIX.DataService.Modules.ERP;
 using JALRINIX.Contracts.ERP.Data;
 using Microsoft.Extensions.Logging;
@@ -154,7 +153,7 @@ namespace JALRINIX.DataService.Jobs
                     if (createdRückstandKöpfe.Any())
                     {
                         var nachfragenSupported = _erpService.OffeneArtikelNachfragenFor_IsSupported();
-                        if (nachfragenSupported == OperationSupportedEnum.Supported)
+                        if (nachfragenSupported == OperationSupportedEnum.Yes)
                         { // say hello to the ERP-System
                             // start a query to the erp system for existing nachfragen
                             var offeneNachfragen = new List<ArtikelNachfragePoco>();

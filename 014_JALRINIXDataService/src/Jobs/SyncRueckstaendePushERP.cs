@@ -5,6 +5,7 @@ using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
+using IRueckstandServiceData = JALRINIX.Common.Services.IRueckstandServiceData;
 using JALRINIX.Contracts.ERP.Data;
 using JALRINIX.Contracts.ERP.Exceptions;
 using JALRINIX.DataService.Modules.ERP;
@@ -61,7 +62,7 @@ namespace JALRINIX.DataService.Jobs
                     // Create and update support are judged separately only when creating is
                     // unsupported and updating is not. Otherwise the create-order level alone
                     // governs both lists, so a change here affects both paths.
-                    if (createOrderSupport == OperationSupportedEnum.No && _erpService.UpdateRueckstand_IsSupported() != OperationSupportedEnum.No)
+                    if (createOrderSupport == OperationSupportedEnum.No_NotByThisKind && _erpService.UpdateRueckstand_IsSupported() != OperationSupportedEnum.No_NotByThisKind)
                     {
                         // The update list is always treated as supported here. Its manual handler
                         // throws NotSupportedException, so this call may never take the manual

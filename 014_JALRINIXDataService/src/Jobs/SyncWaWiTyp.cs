@@ -55,7 +55,7 @@ namespace JALRINIX.DataService.Jobs
 
 				// Detection only runs while the type is UNBEKANNT. If detection yields UNBEKANNT
 				// again, that is stored and the next run tries again.
-				if (einstellungen.WawiTyp == WawiTyp.UNBEKANNT)
+				if (einstellungen.WawiTyp == WawiTyp.Unbekannt)
 				{
 					var wawiType = GetMode(Logger, EinstellungenService);
 					// The settings are reloaded after the checks, which use the settings service,
@@ -170,7 +170,7 @@ namespace JALRINIX.DataService.Jobs
 				return WawiTyp.Apotronik;
 
 			logger.LogDebug($"{"WaWi-Typ unbekannt..."}");
-			return WawiTyp.UNBEKANNT;
+			return WawiTyp.Unbekannt;
 		}
 
 		#endregion

@@ -47,48 +47,48 @@ namespace JALRINIX.DataService.Services
 			// not ignored.
 			var actions = new List<(SynchronizedEntityEnum syncEntity, Func<JobResult> funcExec, string funcName)>
 			              {
-				              (SynchronizedEntityEnum.SyncSapTypen, _oblezaDigitalTaskScheduler.SyncWaWiTyp, nameof(_oblezaDigitalTaskScheduler.SyncWaWiTyp))
-			                  ,(SynchronizedEntityEnum.SyncApoInfo, _oblezaDigitalTaskScheduler.SyncApoInfo, nameof(_oblezaDigitalTaskScheduler.SyncApoInfo))
-			                  ,(SynchronizedEntityEnum.SyncAlphaScheine, _oblezaDigitalTaskScheduler.SyncAlphascheine, "SyncOblezaDeliveries")
-			                  ,(SynchronizedEntityEnum.SyncRechnungenFinalize, _oblezaDigitalTaskScheduler.SyncRechnungen, "SyncOblezaInvoices")
-			                  ,(SynchronizedEntityEnum.SyncEPharmGh_Jacoby, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDeliveries(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhJacobyGuid.Guid)), "SyncEPharmGhDeliveries Jacoby")
-			                  ,(SynchronizedEntityEnum.SyncEPharmGh_Kwizda, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDeliveries(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhKwizdaGuid.Guid)), "SyncEPharmGhDeliveries Kwizda")
-			                  ,(SynchronizedEntityEnum.SyncEPharmGh_Phoenix, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDeliveries(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhPhoenixGuid.Guid)), "SyncEPharmGhDeliveries Phoenix")
-			                  ,(SynchronizedEntityEnum.SyncEPharmGh_Richter, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDeliveries(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhRichterGuid.Guid)), "SyncEPharmGhDeliveries Richter")
-			                  ,(SynchronizedEntityEnum.SyncWareneingaenge, _oblezaDigitalTaskScheduler.SyncWareneingaenge, nameof(_oblezaDigitalTaskScheduler.SyncWareneingaenge))
-			                  ,(SynchronizedEntityEnum.SyncRetouren, _oblezaDigitalTaskScheduler.SyncRetouren, nameof(_oblezaDigitalTaskScheduler.SyncRetouren))
-			                  ,(SynchronizedEntityEnum.SyncRetourenPush, _oblezaDigitalTaskScheduler.SyncRetourenPush, nameof(_oblezaDigitalTaskScheduler.SyncRetourenPush))
-			                  ,(SynchronizedEntityEnum.SyncRetourenGutschreibenPush, _oblezaDigitalTaskScheduler.SyncRetourenGutschreibenPush, nameof(_oblezaDigitalTaskScheduler.SyncRetourenGutschreibenPush))
+				              (SynchronizedEntityEnum.WaWiTyp, _oblezaDigitalTaskScheduler.SyncWaWiTyp, nameof(_oblezaDigitalTaskScheduler.SyncWaWiTyp))
+			                  ,(SynchronizedEntityEnum.ApoInfo, _oblezaDigitalTaskScheduler.SyncApoInfo, nameof(_oblezaDigitalTaskScheduler.SyncApoInfo))
+			                  ,(SynchronizedEntityEnum.Alphaschein, _oblezaDigitalTaskScheduler.SyncAlphascheine, "SyncOblezaDeliveries")
+			                  ,(SynchronizedEntityEnum.Rechnung, _oblezaDigitalTaskScheduler.SyncRechnungen, "SyncOblezaInvoices")
+			                  ,(SynchronizedEntityEnum.EPharmGH_JGM_Delivieries, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDeliveries(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhJacobyGuid.Guid)), "SyncEPharmGhDeliveries Jacoby")
+			                  ,(SynchronizedEntityEnum.EPharmGH_KWI_Delivieries, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDeliveries(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhKwizdaGuid.Guid)), "SyncEPharmGhDeliveries Kwizda")
+			                  ,(SynchronizedEntityEnum.EPharmGH_PHO_Delivieries, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDeliveries(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhPhoenixGuid.Guid)), "SyncEPharmGhDeliveries Phoenix")
+			                  ,(SynchronizedEntityEnum.EPharmGH_RIC_Delivieries, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDeliveries(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhRichterGuid.Guid)), "SyncEPharmGhDeliveries Richter")
+			                  ,(SynchronizedEntityEnum.Wareneingang, _oblezaDigitalTaskScheduler.SyncWareneingaenge, nameof(_oblezaDigitalTaskScheduler.SyncWareneingaenge))
+			                  ,(SynchronizedEntityEnum.Retouren, _oblezaDigitalTaskScheduler.SyncRetouren, nameof(_oblezaDigitalTaskScheduler.SyncRetouren))
+			                  ,(SynchronizedEntityEnum.RetourenPush, _oblezaDigitalTaskScheduler.SyncRetourenPush, nameof(_oblezaDigitalTaskScheduler.SyncRetourenPush))
+			                  ,(SynchronizedEntityEnum.RetourenGutschreibenPush, _oblezaDigitalTaskScheduler.SyncRetourenGutschreibenPush, nameof(_oblezaDigitalTaskScheduler.SyncRetourenGutschreibenPush))
 			                  ,(SynchronizedEntityEnum.MatchAll, _oblezaDigitalTaskScheduler.PerformMatching, "MatchAll")
-			                  ,(SynchronizedEntityEnum.SyncRueckstaende, _oblezaDigitalTaskScheduler.SyncRueckstaendeSAP, "SyncOblezaBackorders")
-			                  ,(SynchronizedEntityEnum.SyncRueckstaendeStorno, _oblezaDigitalTaskScheduler.SyncRueckstaendePushSAP, "SyncOblezaBackorderCancellations")
-			                  ,(SynchronizedEntityEnum.SyncChargenrueckrufe, _oblezaDigitalTaskScheduler.SyncRueckrufe, "SyncOblezaBatchRecalls")
-			                  ,(SynchronizedEntityEnum.SyncRueckstaendeERP, _oblezaDigitalTaskScheduler.SyncRueckstaendeERP, nameof(_oblezaDigitalTaskScheduler.SyncRueckstaendeERP))
-			                  ,(SynchronizedEntityEnum.SyncRueckstaendeStornoERP, _oblezaDigitalTaskScheduler.SyncRueckstaendePushERP, nameof(_oblezaDigitalTaskScheduler.SyncRueckstaendePushERP))
-			                  ,(SynchronizedEntityEnum.SyncAktionen, _oblezaDigitalTaskScheduler.SyncAktionen, "SyncOblezaAktionen")
-			                  ,(SynchronizedEntityEnum.SyncAktionenERP, _oblezaDigitalTaskScheduler.SyncAktionenERP, nameof(_oblezaDigitalTaskScheduler.SyncAktionenERP))
-			                  ,(SynchronizedEntityEnum.SyncAktionenPushERP, _oblezaDigitalTaskScheduler.SyncAktionenPushERP, nameof(_oblezaDigitalTaskScheduler.SyncAktionenPushERP))
-			                  ,(SynchronizedEntityEnum.SyncDokumente, _oblezaDigitalTaskScheduler.SyncDokumente, "SyncOblezaDocuments")
-			                  ,(SynchronizedEntityEnum.SyncEPharmGhPushDocuments_Jacoby, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDocuments(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhJacobyGuid.Guid)), "SyncEPharmGhDocumentsJacoby")
-			                  ,(SynchronizedEntityEnum.SyncEPharmGhPushDocuments_Kwizda, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDocuments(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhKwizdaGuid.Guid)), "SyncEPharmGhDocumentsKwizda")
-			                  ,(SynchronizedEntityEnum.SyncEPharmGhPushDocuments_Phoenix, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDocuments(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhPhoenixGuid.Guid)), "SyncEPharmGhDocumentsPhoenix")
-			                  ,(SynchronizedEntityEnum.SyncEPharmGhPushDocuments_Richter, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDocuments(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhRichterGuid.Guid)), "SyncEPharmGhDocumentsRichter")
+			                  ,(SynchronizedEntityEnum.RueckstaendeSAP, _oblezaDigitalTaskScheduler.SyncRueckstaendeSAP, "SyncOblezaBackorders")
+			                  ,(SynchronizedEntityEnum.RueckstaendePushSAP, _oblezaDigitalTaskScheduler.SyncRueckstaendePushSAP, "SyncOblezaBackorderCancellations")
+			                  ,(SynchronizedEntityEnum.Rueckrufe, _oblezaDigitalTaskScheduler.SyncRueckrufe, "SyncOblezaBatchRecalls")
+			                  ,(SynchronizedEntityEnum.RueckstaendeERP, _oblezaDigitalTaskScheduler.SyncRueckstaendeERP, nameof(_oblezaDigitalTaskScheduler.SyncRueckstaendeERP))
+			                  ,(SynchronizedEntityEnum.RueckstaendePushERP, _oblezaDigitalTaskScheduler.SyncRueckstaendePushERP, nameof(_oblezaDigitalTaskScheduler.SyncRueckstaendePushERP))
+			                  ,(SynchronizedEntityEnum.Aktionen, _oblezaDigitalTaskScheduler.SyncAktionen, "SyncOblezaAktionen")
+			                  ,(SynchronizedEntityEnum.AktionenERP, _oblezaDigitalTaskScheduler.SyncAktionenERP, nameof(_oblezaDigitalTaskScheduler.SyncAktionenERP))
+			                  ,(SynchronizedEntityEnum.AktionenBestellenPush, _oblezaDigitalTaskScheduler.SyncAktionenPushERP, nameof(_oblezaDigitalTaskScheduler.SyncAktionenPushERP))
+			                  ,(SynchronizedEntityEnum.Dokument, _oblezaDigitalTaskScheduler.SyncDokumente, "SyncOblezaDocuments")
+			                  ,(SynchronizedEntityEnum.EPharmGH_JGM_Documents, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDocuments(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhJacobyGuid.Guid)), "SyncEPharmGhDocumentsJacoby")
+			                  ,(SynchronizedEntityEnum.EPharmGH_KWI_Documents, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDocuments(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhKwizdaGuid.Guid)), "SyncEPharmGhDocumentsKwizda")
+			                  ,(SynchronizedEntityEnum.EPharmGH_PHO_Documents, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDocuments(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhPhoenixGuid.Guid)), "SyncEPharmGhDocumentsPhoenix")
+			                  ,(SynchronizedEntityEnum.EPharmGH_RIC_Documents, () => _oblezaDigitalTaskScheduler.SyncEPharmGhDocuments(new PeriodicEPharmJobArgs(ignoreNachtmodus: false, Phbxxxxx: ArchiveTreeService.GhRichterGuid.Guid)), "SyncEPharmGhDocumentsRichter")
 			              };
 			
 			// Delivery, goods-receipt, return, invoice and wholesaler-delivery jobs pull MatchAll
 			// in, so callers never need to request matching themselves. SyncEPharmGh_Flexx and
 			// SyncEPharmGh_OblezaHost also trigger it here, although neither has an entry in the
 			// action list.
-			if ((entitiesImmutable.Contains(SynchronizedEntityEnum.SyncAlphaScheine)
-			     || entitiesImmutable.Contains(SynchronizedEntityEnum.SyncWareneingaenge)
-			     || entitiesImmutable.Contains(SynchronizedEntityEnum.SyncRetouren)
-			     || entitiesImmutable.Contains(SynchronizedEntityEnum.SyncRechnungenFinalize)
-			     || entitiesImmutable.Contains(SynchronizedEntityEnum.SyncEPharmGh_Jacoby)
-			     || entitiesImmutable.Contains(SynchronizedEntityEnum.SyncEPharmGh_Kwizda)
-			     || entitiesImmutable.Contains(SynchronizedEntityEnum.SyncEPharmGh_Phoenix)
-			     || entitiesImmutable.Contains(SynchronizedEntityEnum.SyncEPharmGh_Richter)
-			     || entitiesImmutable.Contains(SynchronizedEntityEnum.SyncEPharmGh_Flexx)
-			     || entitiesImmutable.Contains(SynchronizedEntityEnum.SyncEPharmGh_OblezaHost)
+			if ((entitiesImmutable.Contains(SynchronizedEntityEnum.Alphaschein)
+			     || entitiesImmutable.Contains(SynchronizedEntityEnum.Wareneingang)
+			     || entitiesImmutable.Contains(SynchronizedEntityEnum.Retouren)
+			     || entitiesImmutable.Contains(SynchronizedEntityEnum.Rechnung)
+			     || entitiesImmutable.Contains(SynchronizedEntityEnum.EPharmGH_JGM_Delivieries)
+			     || entitiesImmutable.Contains(SynchronizedEntityEnum.EPharmGH_KWI_Delivieries)
+			     || entitiesImmutable.Contains(SynchronizedEntityEnum.EPharmGH_PHO_Delivieries)
+			     || entitiesImmutable.Contains(SynchronizedEntityEnum.EPharmGH_RIC_Delivieries)
+			     || entitiesImmutable.Contains(SynchronizedEntityEnum.EPharmGH_PHA_Delivieries)
+			     || entitiesImmutable.Contains(SynchronizedEntityEnum.EPharmGH_HER_Delivieries)
 			    )
 			    && !entitiesImmutable.Contains(SynchronizedEntityEnum.MatchAll))
 			{
@@ -137,13 +137,13 @@ namespace JALRINIX.DataService.Services
 			
 			var ignore = new List<SynchronizedEntityEnum>()
 			             {
-				             SynchronizedEntityEnum.SyncRueckstaendeERP
-				             ,SynchronizedEntityEnum.SyncRueckstaende
-				             ,SynchronizedEntityEnum.SyncRueckstaendeStornoERP
-				             ,SynchronizedEntityEnum.SyncRueckstaendeStorno
-				             ,SynchronizedEntityEnum.SyncAktionen
-				             ,SynchronizedEntityEnum.SyncAktionenERP
-				             ,SynchronizedEntityEnum.SyncAktionenPushERP
+				             SynchronizedEntityEnum.RueckstaendeERP
+				             ,SynchronizedEntityEnum.RueckstaendeSAP
+				             ,SynchronizedEntityEnum.RueckstaendePushERP
+				             ,SynchronizedEntityEnum.RueckstaendePushSAP
+				             ,SynchronizedEntityEnum.Aktionen
+				             ,SynchronizedEntityEnum.AktionenERP
+				             ,SynchronizedEntityEnum.AktionenBestellenPush
 			             };
 
 			this.Sync(allEnabledSyncJobs.Except(ignore).ToList());
@@ -159,9 +159,9 @@ namespace JALRINIX.DataService.Services
 			{
 				switch (syncAction)
 				{
-					case SynchronizedEntityEnum.SyncRueckstaendeStorno:
+					case SynchronizedEntityEnum.RueckstaendePushSAP:
 						return Convert(_oblezaDigitalTaskScheduler.CanExecSyncRueckstaendePushSAP());
-					case SynchronizedEntityEnum.SyncAktionen:
+					case SynchronizedEntityEnum.Aktionen:
 						return Convert(_oblezaDigitalTaskScheduler.CanExecSyncAktionen());
 					// SAP entities without their own scheduler check count as supported.
 					default:
@@ -172,28 +172,28 @@ namespace JALRINIX.DataService.Services
 			{
 				switch (syncAction)
 				{
-					case SynchronizedEntityEnum.SyncRetourenPush:
+					case SynchronizedEntityEnum.RetourenPush:
 						return Convert(_oblezaDigitalTaskScheduler.CanExecSyncRetourenPush());
 
-					case SynchronizedEntityEnum.SyncRetourenGutschreibenPush:
+					case SynchronizedEntityEnum.RetourenGutschreibenPush:
 						return Convert(_oblezaDigitalTaskScheduler.CanExecSyncRetourenGutschreibenPush());
 					
-					case SynchronizedEntityEnum.SyncRueckstaendeERP:
+					case SynchronizedEntityEnum.RueckstaendeERP:
 						return Convert(_oblezaDigitalTaskScheduler.CanExecSyncRueckstaendeERP());
 						
-					case SynchronizedEntityEnum.SyncRueckstaendeStornoERP:
+					case SynchronizedEntityEnum.RueckstaendePushERP:
 						return Convert(_oblezaDigitalTaskScheduler.CanExecSyncRueckstaendePushERP());
 
-					case SynchronizedEntityEnum.SyncWareneingaenge:
-					case SynchronizedEntityEnum.SyncRetouren:
-					case SynchronizedEntityEnum.SyncApoInfo:
-					case SynchronizedEntityEnum.SyncSapTypen:
+					case SynchronizedEntityEnum.Wareneingang:
+					case SynchronizedEntityEnum.Retouren:
+					case SynchronizedEntityEnum.ApoInfo:
+					case SynchronizedEntityEnum.WaWiTyp:
 						return SyncActionSupportEnum.Supported;
 					
-					case SynchronizedEntityEnum.SyncAktionenPushERP:
+					case SynchronizedEntityEnum.AktionenBestellenPush:
 						return Convert(_oblezaDigitalTaskScheduler.CanExecSyncAktionenPushERP());
 						
-					case SynchronizedEntityEnum.SyncAktionenERP:
+					case SynchronizedEntityEnum.AktionenERP:
 						return Convert(_oblezaDigitalTaskScheduler.CanExecSyncAktionenERP());
 					
 					// An ERP entity without a case here is logged and still reported as supported,
@@ -214,7 +214,7 @@ namespace JALRINIX.DataService.Services
 			else
 				_logger.LogUnhandledValue(syncAction, "Wert ist weder SAP-Entity, ERP-Entity oder EPharmGH-Entity.");
 			// This is reached only for entities that are in none of the four groups.
-			return SyncActionSupportEnum.OtherError;
+			return SyncActionSupportEnum.NoNotPossible;
 		}
 
 		/// <summary>
@@ -229,32 +229,32 @@ namespace JALRINIX.DataService.Services
 			switch (p.reason)
 			{
 				case CannotExecuteReasonEnum.ErpTypeNoOpNecessary:
-					return SyncActionSupportEnum.OpNotNecessary;
+					return SyncActionSupportEnum.NoOpInThisErpType;
 				
 				case CannotExecuteReasonEnum.Nachtmodus:
-					return SyncActionSupportEnum.NotSupportedNight;
+					return SyncActionSupportEnum.NotWhileNachtmodus;
 				
 				case CannotExecuteReasonEnum.UnhandledExceptionDuringCanExecute:
-					return SyncActionSupportEnum.CannotExecAndUnhandledException;
+					return SyncActionSupportEnum.Unavailable;
 				
 				case CannotExecuteReasonEnum.SettingsIncorrect:
-					return SyncActionSupportEnum.SettingsIncorrect;
+					return SyncActionSupportEnum.NoSettingsIncorrect;
 				
 				case CannotExecuteReasonEnum.ErpTypeNotSupported:
-					return SyncActionSupportEnum.WrongErpType;
+					return SyncActionSupportEnum.NoNotInThisErpType;
 
 				case CannotExecuteReasonEnum.ErpVersionNotSupported:
-					return SyncActionSupportEnum.WrongErpVersion;				
+					return SyncActionSupportEnum.NoNotInThisErpVersion;				
 				// None together with canExec false breaks the scheduler's contract. It is logged
 				// and reported as OtherError rather than thrown.
 				case CannotExecuteReasonEnum.None:
 					_logger.LogUnexpectedValue(CannotExecuteReasonEnum.None, "Wird nicht als reason erwartet wenn canExec false ist.");
-					return SyncActionSupportEnum.OtherError;
+					return SyncActionSupportEnum.NoNotPossible;
 				// Reasons added to the enum later fall through to OtherError until they get their
 				// own mapping here.
 				default:
 					_logger.LogUnhandledValue(p.reason);
-					return SyncActionSupportEnum.OtherError;
+					return SyncActionSupportEnum.NoNotPossible;
 			}
 		}
 	}

@@ -332,10 +332,26 @@ namespace SqlServerStandIn
     }
 
     /// <summary>An error the stand-in raises itself (RAISERROR, unknown procedure, ...).</summary>
+    [Serializable]
     public sealed class StandInSqlError : Exception
     {
         public int Number { get; }
         public StandInSqlError(string message, int number = 50000) : base(message) { Number = number; }
+
+        StandInSqlError(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
+        {
+            Number = info.GetInt32(nameof(Number));
+        }
+
+        public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(Number), Number);
+        }
+
+        /// <summary>SQLite's exceptions can't be serialized; as inner exception they are kept as their text.</summary>
+        internal static Exception Serializable(Exception e) =>
+            e == null || e.GetType().IsSerializable && (e.InnerException == null || e.InnerException.GetType().IsSerializable) ? e : new Exception(e.ToString());
     }
 
     public abstract class StandInDataReader : DbDataReader

@@ -30,5 +30,10 @@ namespace JALRINIX.Common.Model.DAO
         /// <returns>Konfiguration wurde gefunden; Synchronisierungszeit wurde aktualisiert.</returns>
         bool UpdateLastSyncDate(RekoLieferantConfigPoco forPoco);
 
+        /// <summary>
+        /// Liest die Konfiguration; mit <paramref name="markForUpdate"/> bleibt die Zeile bis zum Ende der Transaktion für Änderungen gesperrt.
+        /// </summary>
+        RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool markForUpdate, bool includeRelations = true);
+
     }
 }

@@ -11,5 +11,11 @@ namespace JALRINIX.Common.Model.Poco {
       Rueckstaende_Absagen       = 5,
       Rueckrufe                  = 6,
       Aktionen                   = 7,
+      Deliveries = Alphaschein,
+      Invoice = Rechnung,
+      ArchArchiveDocsDownload = Dokumente,
+      Backorderupload = Rueckstaende,
+      PendingBackorderCancelling = Rueckstaende_Absagen,
+      BatchRecalls = Rueckrufe,
    }
 }

@@ -46,7 +46,22 @@ namespace JALRINIX.Common.Model.Poco
             EPharmGH_PHO_Documents = 440,
             EPharmGH_PHO_Delivieries = 441,
             EPharmGH_RIC_Documents = 450,
-            EPharmGH_RIC_Delivieries = 451
+            EPharmGH_RIC_Delivieries = 451,
+            SapWsDelivery = Obleza_Deliveries,
+            SyncOblezaInvoices = Obleza_Invoices,
+            SyncBatchRecalls = Obleza_BatchRecall,
+            SyncWareneingaenge = WaWi_Wareneingaenge,
+            EvidenzRetouren = WaWi_Retouren,
+            SyncRueckstaende = WaWi_Rueckstaende,
+            MatchMit_Agenda = Tech_Matching,
+            PeriodicCheckDatendienst = Tech_Datendienst_HTTPS,
+            LastCheckForDatendienst_InLocalDB = Tech_Datendienst_LocalDB,
+            PeriodicCheckVersion = Tech_Update_HTTPS,
+            PeriodicCheckUpdateLocalDB = Tech_Update_LocalDB,
+            ClearOldSessions = Tech_ClearOldSessions,
+            LastCheckForBackup = Tech_Backup,
+            AutoFreigabeSonstige = 308,
+            OblezaUnit_DocPropsFromECM = 107,
         }
 
         [DataMember]

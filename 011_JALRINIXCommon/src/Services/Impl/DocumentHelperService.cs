@@ -44,7 +44,9 @@ namespace JALRINIX.Common.Services.Impl
             Rueckrufe,
             Evidenz,
             FibuExport,
-            Beleg
+            Beleg,
+            Lieferschein = Alphaschein,
+            EPharmGh = Beleg,
         };
 
         private readonly IDokumentDao _dokumentDao;

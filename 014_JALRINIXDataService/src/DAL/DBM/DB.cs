@@ -15,6 +15,14 @@ namespace JALRINIX.DataService.DAL.DBM
 {
     public static class DB
     {
+        /// <summary>
+        /// Database index of the file store (update files): the _Upd catalog.
+        /// </summary>
+        public static class CONNSTR
+        {
+            public const int FILESTORE = Fixwerte.UPD;
+        }
+
         public class DDownloadInfo
         {
             public int DownloadInfoId { get; set; }
@@ -917,7 +925,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         /// <summary>
         /// Uses the caller's open connection and does not open or close it.
         /// </summary>
-        internal static void InsSicherungsstreckeHistory(SqlConnection cn, string DBName, string FromPath, string ToPath, DateTime When, int CopyAndDeleteResult)
+        internal static void InsSicherungsstreckeHistory(SqlConnection cn, string DBName, string FromPath, string ToPath, DateTime When, int Result)
         {
             using (var cmd = new SqlCommand("exec spInsSicherungsstreckeHistory @DBName, @FromPath, @ToPath, @CopyWhen, @CopyStatus", cn))
             {
@@ -925,7 +933,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
                 cmd.Parameters.Add("@FromPath", SqlDbType.NVarChar, 500).Value = FromPath;
                 cmd.Parameters.Add("@ToPath", SqlDbType.NVarChar, 500).Value = ToPath;
                 cmd.Parameters.Add("@CopyWhen", SqlDbType.DateTime).Value = When;
-                cmd.Parameters.Add("@CopyStatus", SqlDbType.Int).Value = CopyAndDeleteResult;
+                cmd.Parameters.Add("@CopyStatus", SqlDbType.Int).Value = Result;
                 cmd.ExecuteNonQuery();
             }
         }
@@ -933,12 +941,12 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         /// <summary>
         /// The caller owns the connection. The history number comes from GetSicherungsstreckeToDo.
         /// </summary>
-        internal static void FinishSicherungsstreckeHistory(SqlConnection cn, int SicherungsstreckeHistoryNr, DateTime dt, int CopyStatus)
+        internal static void FinishSicherungsstreckeHistory(SqlConnection cn, int SicherungsstreckeHistoryNr, DateTime dt, int Result)
         {
             using (var cmd = new SqlCommand("exec spFinishSicherungsstreckeToDo @SicherungsstreckeHistoryNr, @CopyStatus, @CopyWhen", cn))
             {
                 cmd.Parameters.Add("@SicherungsstreckeHistoryNr", SqlDbType.Int).Value = SicherungsstreckeHistoryNr;
-                cmd.Parameters.Add("@CopyStatus", SqlDbType.Int).Value = CopyStatus;
+                cmd.Parameters.Add("@CopyStatus", SqlDbType.Int).Value = Result;
                 cmd.Parameters.Add("@CopyWhen", SqlDbType.DateTime).Value = dt;
                 cmd.ExecuteNonQuery();
             }

@@ -391,6 +391,8 @@ namespace JALRINIX.DataService.DAL.DBM
             // Alle Scripte laufen mit dem Benutzer "ProgAdminHD".
             // Damit an anderer Stelle (Archivcopy) eine Uebereinstimmung mit der DB gewaehrleistet werden kann, wird hier die Connectionstring auf den Benutzer 'ProgAdminHD' umgestellt.
             var theConnectionString = new SqlConnectionStringBuilder(connectionstring);
+            // LocalDB keeps its own credentials, as in Fixwerte.GetConnString.
+            if (Fixwerte.IsInMemory) return theConnectionString;
             theConnectionString.UserID = "ProgAdminHD";
             theConnectionString.Password = MiniCrypt.DecodeString("ENCODED_PASSWORD_PLACEHOLDER");
             return theConnectionString;

@@ -1,6 +1,5 @@
 using System;
 using QUAVABEX.Logging;
-using Obleza.DAL.H_DBM;
 
 namespace JALRINIX.DataService.DAL.DBM
 {

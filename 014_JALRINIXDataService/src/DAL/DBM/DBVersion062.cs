@@ -1,3 +1,5 @@
+using JALRINIX.Common.Model;
+
 namespace JALRINIX.DataService.DAL.DBM
 {
     /// <summary>
@@ -62,7 +64,7 @@ ALTER TABLE [Agenda] ADD CONSTRAINT [Ag_FK_ZuRetoure] FOREIGN KEY ([ZuRetoure_Id
                 CommandAlter =
                 $@"
 Update [Agenda] Set [Status] = [Status] | {96}
-  Where [Art] In ({(int)EnumAgendaArt.Retourenvorher},{(int)EnumAgendaArt.NichtAbholfaehigeSache},{(int)EnumAgendaArt.NichtAbholfaehigeHaendler})
+  Where [Art] In ({(int)AgendaArt.Retourenvorher},{(int)AgendaArt.NichtAbholfaehigeSache},{(int)AgendaArt.NichtAbholfaehigeHaendler})
 "
             });
 

@@ -1,4 +1,3 @@
-using QUAVABEX.Logging.Contracts;
 
 namespace JALRINIX.DataService.DAL.DBM
 {

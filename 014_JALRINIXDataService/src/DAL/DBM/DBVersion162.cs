@@ -3,7 +3,6 @@ using JALRINIX.Common;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services.Impl;
-using Obleza.DB.Base;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -437,7 +436,7 @@ MERGE dbo.Beleg as b
 USING (
  SELECT a.Id, Belegnummer, Belegdatum, t.Id as ArchiveNode_Id  
  FROM Gutschrift a JOIN {itemsSelect} t ON t.Vertriebsweg = a.Vertriebsweg_Id and t.Typ = {(int)ArchiveNodeTyp.Gutschriften}
- WHERE a.Typ = {(int) GeldTransitTyp.Belastung}
+ WHERE a.Typ = {(int) GutschriftTyp.Belastung}
 ) as i ON b.Gutschrift_Id = i.Id AND b.ArchiveNode_Id IS NULL
 WHEN MATCHED THEN UPDATE SET b.Bezeichnung = i.Belegnummer, b.Belegdatum = i.Belegdatum, b.ArchiveNode_Id = i.ArchiveNode_Id
 WHEN NOT MATCHED THEN INSERT (Gutschrift_Id, Bezeichnung, Belegdatum, Bemerkung, Zeitpunkt, ArchiveNode_Id)
@@ -451,7 +450,7 @@ MERGE dbo.Beleg as b
 USING (
  SELECT a.Id, Belegnummer, Belegdatum, t.Id as ArchiveNode_Id  
  FROM Gutschrift a JOIN {itemsSelect} t ON t.Vertriebsweg = a.Vertriebsweg_Id and t.Typ = {(int)ArchiveNodeTyp.Abbuchungen}
- WHERE a.Typ = {(int) GeldTransitTyp.Gutschrift}
+ WHERE a.Typ = {(int) GutschriftTyp.Gutschrift}
 ) as i ON b.Gutschrift_Id = i.Id AND b.ArchiveNode_Id IS NULL
 WHEN MATCHED THEN UPDATE SET b.Bezeichnung = i.Belegnummer, b.Belegdatum = i.Belegdatum, b.ArchiveNode_Id = i.ArchiveNode_Id
 WHEN NOT MATCHED THEN INSERT (Gutschrift_Id, Bezeichnung, Belegdatum, Bemerkung, Zeitpunkt, ArchiveNode_Id)

@@ -1,6 +1,5 @@
 using QUAVABEX.Logging;
 using JALRINIX.Common;
-using Obleza.DB.Base;
 
 namespace JALRINIX.DataService.DAL.DBM
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using QUAVABEX.DBLayer;
+using JALRINIX.Common.Model;
 
 namespace JALRINIX.DataService.DAL.DBM
 {
@@ -55,7 +55,7 @@ CONSTRAINT DF_WePos_WertKonditioniert DEFAULT (0) FOR [WertKonditioniert]
                 Name = "Update RekoLieferantConfig WeWertKonditioniert",
                 CommandAlter = $@"
 UPDATE RekoLieferantConfig SET WeWertKonditioniert = 0
-WHERE RekoTyp <> {(int) eFibuConfigBearbeitungsStil.Standard}
+WHERE RekoTyp <> {(int) RechnungsKontrolleTyp.Standard}
 OR COALESCE(GHKennungen, '') <> ''
 "
             });

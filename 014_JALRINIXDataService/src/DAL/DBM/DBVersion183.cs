@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using QUAVABEX.DBLayer;
+using JALRINIX.Common.Model;
 
 namespace JALRINIX.DataService.DAL.DBM
 {
@@ -38,7 +38,7 @@ ALTER TABLE Alphaschein ADD [ExternalSystemRef] NVarChar(50)
                 Name = "Fill Alphaschein ExternalSystemRef",
                 CommandAlter = $@"
 UPDATE Alphaschein SET [ExternalSystemRef] = Belegnummer
-WHERE Typ = {(int) eAlphascheinTyp.Wareneingang}
+WHERE Typ = {(int) AlphascheinTyp.Wareneingang}
 "
             });
 

@@ -1,5 +1,4 @@
 using System.Data.SqlClient;
-using QUAVABEX.DBLayer;
 
 namespace JALRINIX.DataService.DAL.DBM
 {

@@ -1,5 +1,5 @@
 using System.Data.SqlClient;
-using QUAVABEX.DBLayer;
+using JALRINIX.Common.Model;
 
 namespace JALRINIX.DataService.DAL.DBM
 {
@@ -38,7 +38,7 @@ CONSTRAINT DF_Alphaschein_HerausloesenArt DEFAULT (0) FOR [HerausloesenArt]
                 Name = "Fill old Alphaschein HerausloesenArt I",
                 CommandAlter = $@"
 UPDATE [Alphaschein] SET 
-HerausloesenArt = {(int)eHerausloesenArt.RgPrReStorno}
+HerausloesenArt = {(int)LieferscheinHerausloesenArt.RgPrReStorno}
 WHERE HerausgeloestVon_Id IS NOT NULL
 "
             });
@@ -50,7 +50,7 @@ WHERE HerausgeloestVon_Id IS NOT NULL
                 Name = "Fill old Alphaschein HerausloesenArt II",
                 CommandAlter = $@"
 UPDATE [Alphaschein] SET 
-HerausloesenArt = {(int)eHerausloesenArt.RgPrRe},
+HerausloesenArt = {(int)LieferscheinHerausloesenArt.RgPrRe},
 HerausgeloestVon_Id = NULL
 WHERE HerausgeloestVon_Id = Id
 "

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using QUAVABEX.DBLayer;
 
 namespace JALRINIX.DataService.DAL.DBM
 {

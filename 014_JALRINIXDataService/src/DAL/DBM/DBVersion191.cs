@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using QUAVABEX.DBLayer;
+using JALRINIX.Common.Model;
 
 namespace JALRINIX.DataService.DAL.DBM
 {
@@ -47,7 +47,7 @@ WHERE EXISTS
                 CommandAlter = $@"
 UPDATE ArchiveNode
 SET Name = 'Sonstige',
-AktivStatus = {(int)eAktivStatus.Aktiv}
+AktivStatus = {(int)ArchiveNodeAktivStatus.Aktiv}
 WHERE SystemGuid = '{JALRINIX.Common.Services.Impl.ArchiveTreeService.SonstLiefGuid.Guid}'"
             });
             

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using QUAVABEX.DBLayer;
 
 namespace JALRINIX.DataService.DAL.DBM
 {

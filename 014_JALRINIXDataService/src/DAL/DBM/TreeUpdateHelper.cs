@@ -76,8 +76,8 @@ namespace JALRINIX.DataService.DAL.DBM
             string name,
             ArchiveNodeTyp typ,
             ArchiveNodeAktivStatus aktivStatus,
-            int? rekoLieferantConfigId,
-            Guid? systemGuid,
+            int? rekoLieferantConfigId = null,
+            Guid? systemGuid = null,
             int? sortIndex = null
             ) => InsertArchiveNode(_buildSqlCommandInTransaction, parentId, name, typ, aktivStatus, rekoLieferantConfigId, sortIndex ?? NextSortIndex(), systemGuid);
 

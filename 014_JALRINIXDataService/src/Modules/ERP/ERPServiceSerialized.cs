@@ -4,10 +4,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using JALRINIX.Common;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Utils;
 using JALRINIX.Contracts.ERP.Data;
 using JALRINIX.DataService.Threading;
-using static JALRINIX.DataService.Modules.ERP.IErpServiceData;
+using JALRINIX.DataService.Modules.ERP.IErpServiceData;
 using static JALRINIX.DataService.Threading.SingleThreadExecutor;
 
 namespace JALRINIX.DataService.Modules.ERP

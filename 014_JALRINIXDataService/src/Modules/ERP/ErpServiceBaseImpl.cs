@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Contracts.ERP.Data;
 using JALRINIX.DataService.Threading;
-using static JALRINIX.DataService.Modules.ERP.IErpServiceData;
+using JALRINIX.DataService.Modules.ERP.IErpServiceData;
 
 namespace JALRINIX.DataService.Modules.ERP
 {

@@ -1,5 +1,4 @@
 using JALRINIX.Clients.ERP.Exceptions;
-using JALRINIX.Common.Library;
 using JALRINIX.Contracts.ERP.StatusService.v1;
 using Microsoft.Extensions.Logging;
 using System;

@@ -28,7 +28,7 @@ CREATE VIEW [sys.sequences] AS SELECT object_id, name, 1 AS schema_id, type FROM
 CREATE VIEW [sys.indexes] AS
   SELECT s.rowid AS index_id, substr(s.name, instr(s.name, '$') + 1) AS name, t.rowid AS object_id FROM sqlite_schema s JOIN sqlite_schema t ON t.type = 'table' AND t.name = s.tbl_name WHERE s.type = 'index';
 CREATE VIEW [sys.columns] AS
-  SELECT t.rowid AS object_id, c.name AS name, c.cid + 1 AS column_id, c.type AS type_name, CASE c.""notnull"" WHEN 1 THEN 0 ELSE 1 END AS is_nullable
+  SELECT t.rowid AS object_id, c.name AS name, c.cid + 1 AS column_id, c.type AS type_name, CASE c.""notnull"" WHEN 1 THEN 0 ELSE 1 END AS is_nullable, 0 AS default_object_id
   FROM sqlite_schema t, pragma_table_info(t.name) c WHERE t.type = 'table';
 CREATE VIEW [sys.schemas] AS SELECT 1 AS schema_id, 'dbo' AS name;
 CREATE VIEW [sys.default_constraints] AS SELECT 0 AS object_id, '' AS name, 0 AS parent_object_id, 0 AS parent_column_id, 1 AS schema_id, 0 AS is_system_named, 'D' AS type, '' AS definition WHERE 0;
@@ -55,7 +55,7 @@ CREATE VIEW [INFORMATION_SCHEMA.COLUMNS] AS
 ";
 
         /// <summary>Bumped whenever Views changes; each catalog keeps the version it has in __standin_meta.</summary>
-        const string ViewsVersion = "3";
+        const string ViewsVersion = "4";
 
         public static void Register(Session session)
         {

@@ -91,6 +91,8 @@ namespace SqlServerStandIn.Engine
             };
             Connection = new SqliteConnection(csb.ToString());
             Connection.Open();
+            // T-SQL's CONCAT (older SQLite lacks it): NULL arguments count as empty strings
+            Connection.CreateFunction("concat", (object[] args) => string.Concat(args.Select(a => a is byte[] || a == null || a is DBNull ? "" : Convert.ToString(a, System.Globalization.CultureInfo.InvariantCulture))), true);
             foreach (string pragma in new[] { "PRAGMA busy_timeout=60000", "PRAGMA journal_mode=WAL", "PRAGMA foreign_keys=OFF" })
             {
                 using (var cmd = Connection.CreateCommand())
@@ -175,6 +177,7 @@ namespace SqlServerStandIn.Engine
             {
                 return TSqlBatch.CallProcedure(this, text.Trim(), parameters, positional, timeout, out affected);
             }
+            if (type == CommandType.Text && TSqlBatch.StartsWithProcedureCall(text)) text = "EXEC " + text;
             if (type == CommandType.TableDirect) text = "SELECT * FROM " + text;
             if (TSqlBatch.NeedsInterpreter(text))
             {

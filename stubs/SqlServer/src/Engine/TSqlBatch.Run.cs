@@ -274,7 +274,7 @@ namespace SqlServerStandIn.Engine
             var list = new List<Tok>();
             int depth = 0, caseDepth = 0, words = 0;
             string kind = t[pos].Text.ToUpperInvariant();
-            bool selectSeen = false, setSeen = false, alterClause = false, cteBody = false;
+            bool selectSeen = false, setSeen = false, alterClause = false, cteBody = false, cteMerge = false;
             Tok prev = null;
             for (; pos < t.Count; pos++)
             {
@@ -298,11 +298,13 @@ namespace SqlServerStandIn.Engine
                                 || ((kind == "INSERT" || kind == "DECLARE" || kind == "WITH") && !selectSeen);
                             break;
                         case "SET":
-                            cont = (kind == "UPDATE" && !setSeen) || kind == "MERGE" || kind == "ALTER" || (cteBody && !setSeen);
+                            cont = (kind == "UPDATE" && !setSeen) || kind == "MERGE" || cteMerge || kind == "ALTER" || (cteBody && !setSeen);
                             break;
                         case "INSERT": case "UPDATE": case "DELETE": case "MERGE":
-                            cont = kind == "MERGE" || (kind == "WITH" && !cteBody) || (kind == "GRANT" || kind == "DENY" || kind == "REVOKE");
+                            cont = kind == "MERGE" || cteMerge || (kind == "WITH" && !cteBody) || (kind == "GRANT" || kind == "DENY" || kind == "REVOKE");
                             if (kind == "WITH" && !cont) { }
+                            // WITH cte AS (..) MERGE cte ..: the MERGE's WHEN .. THEN UPDATE / INSERT / DELETE belong to it
+                            if (kind == "WITH" && cont && !cteBody && w == "MERGE") cteMerge = true;
                             if (kind == "WITH" && cont) cteBody = true;
                             break;
                         case "WITH":
@@ -533,6 +535,13 @@ namespace SqlServerStandIn.Engine
                                 object n = Scalar(s, scope, cte + " SELECT COUNT(*) FROM " + Session.Quote(target));
                                 if (Convert.ToInt64(n, CultureInfo.InvariantCulture) == 0) { scope.AddAffected(0); return Flow.Normal; }
                                 throw new StandInSqlError(words[verb].Text.ToUpperInvariant() + " through a common table expression is not supported by the SQL Server stand-in.");
+                            }
+                            if (words[verb].IsWord("MERGE"))
+                            {
+                                // WITH cte AS (..) MERGE table USING (.. cte ..): each branch's statement carries the WITH
+                                string cte = TSqlTokens.Join(toks.Take(toks.IndexOf(words[verb])));
+                                scope.AddAffected(TSqlDdl.Merge(s, scope.Vars, toks.Skip(toks.IndexOf(words[verb])).ToList(), scope.Timeout, scope.StringVars, cte + " "));
+                                return Flow.Normal;
                             }
                         }
                         break;

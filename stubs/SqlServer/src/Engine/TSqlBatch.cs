@@ -21,6 +21,19 @@ namespace SqlServerStandIn.Engine
             return toks.Count > 1 || !IsKeyword(toks[0]);
         }
 
+        /// <summary>
+        /// "proc @a, 1": a batch that starts with a name that is no keyword, followed by arguments. SQL Server runs
+        /// a procedure named first in a batch without EXEC.
+        /// </summary>
+        public static bool StartsWithProcedureCall(string text)
+        {
+            var toks = TSqlTokens.Tokenize(text ?? "").Where(t => !t.IsTrivia).ToList();
+            if (toks.Count < 2 || !toks[0].IsIdent || IsKeyword(toks[0])) return false;
+            int i = 1;
+            while (i + 1 < toks.Count && toks[i].IsSym(".") && toks[i + 1].IsIdent) i += 2;
+            return i < toks.Count && (toks[i].Kind == TokKind.Variable || toks[i].Kind == TokKind.String || toks[i].Kind == TokKind.Number || toks[i].IsSym("?")) && !(i + 1 < toks.Count && toks[i + 1].IsSym("="));
+        }
+
         static bool IsKeyword(Tok t) => t.Kind == TokKind.Word && StatementStarts.Contains(t.Text);
 
         static readonly HashSet<string> StatementStarts = new HashSet<string>(StringComparer.OrdinalIgnoreCase)

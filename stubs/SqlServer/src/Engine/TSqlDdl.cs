@@ -462,9 +462,21 @@ namespace SqlServerStandIn.Engine
             var rest = w.Skip(i + 1).ToList();
             if (action == "ADD")
             {
-                foreach (var part in Split(rest))
+                var parts = Split(rest).Select(part => part.Where(x => !x.IsTrivia).ToList()).ToList();
+                // DEFAULT .. FOR col of a column added by the same statement belongs to that column's
+                // definition (SQL Server adds both at once, so existing rows get the default)
+                foreach (var p in parts.ToList())
                 {
-                    var p = part.Where(x => !x.IsTrivia).ToList();
+                    if (!IsTableConstraint(p)) continue;
+                    int d = p.FindIndex(x => x.IsWord("DEFAULT")), f = p.FindLastIndex(x => x.IsWord("FOR"));
+                    if (d < 0 || f < d || f + 1 >= p.Count) continue;
+                    var col = parts.FirstOrDefault(c => c.Count > 0 && !IsTableConstraint(c) && string.Equals(c[0].Name, p[f + 1].Name, StringComparison.OrdinalIgnoreCase));
+                    if (col == null || col.Any(x => x.IsWord("DEFAULT"))) continue;
+                    col.AddRange(p.Skip(d).Take(f - d));
+                    parts.Remove(p);
+                }
+                foreach (var p in parts)
+                {
                     if (IsTableConstraint(p)) AddConstraint(s, table, p, timeout);
                     else AddColumn(s, table, p, timeout);
                 }
@@ -533,6 +545,22 @@ namespace SqlServerStandIn.Engine
             if (t.Defs.Any(d => string.Equals(DefName(d), c.Name, StringComparison.OrdinalIgnoreCase)))
                 throw new StandInSqlError("Column names in each table must be unique. Column name '" + c.Name + "' in table '" + table + "' is specified more than once.", 2705);
             var defs = t.Defs.ToList();
+            if (c.Identity)
+            {
+                // SQL Server lets an IDENTITY column join a table that has a primary key; here the
+                // identity takes SQLite's one PRIMARY KEY, so the existing key stays as UNIQUE (as in CREATE TABLE).
+                for (int k = 0; k < defs.Count; k++)
+                {
+                    var dt = TSqlTokens.Tokenize(defs[k]);
+                    int pk = dt.FindIndex(x => x.IsWord("PRIMARY"));
+                    int key = pk < 0 ? -1 : TSqlTokens.Next(dt, pk + 1);
+                    if (key < 0 || !dt[key].IsWord("KEY")) continue;
+                    if (DefName(defs[k]) == null)
+                        defs[k] = "UNIQUE " + TSqlTokens.Join(dt.Skip(key + 1)).Trim();
+                    else
+                        defs[k] = defs[k].Replace(" PRIMARY KEY", " UNIQUE");
+                }
+            }
             int firstConstraint = defs.FindIndex(d => DefName(d) == null);
             if (firstConstraint < 0) defs.Add(c.Sql); else defs.Insert(firstConstraint, c.Sql);
             Rebuild(s, t, defs, timeout);
@@ -612,6 +640,14 @@ namespace SqlServerStandIn.Engine
             var names = TSqlTokens.Tokenize(from ?? "").Where(x => x.IsIdent).Select(x => x.Name).Where(n => !n.Equals("dbo", StringComparison.OrdinalIgnoreCase)).ToList();
             kind = (kind ?? "").Trim().ToUpperInvariant();
             to = (to ?? "").Trim().Trim('[', ']');
+            if (kind == "" && names.Count >= 2)
+            {
+                // no type given: 'table.column' names a column (else an index or constraint), as SQL Server finds it
+                var isColumn = Query(s, "SELECT 1 FROM sqlite_schema t, pragma_table_info(t.name) c WHERE t.type = 'table' AND t.name = @t COLLATE NOCASE AND c.name = @c COLLATE NOCASE", timeout,
+                    ("@t", names[names.Count - 2]), ("@c", names.Last()));
+                if (isColumn.Count > 0) kind = "COLUMN";
+                else if (Query(s, "SELECT 1 FROM sqlite_schema WHERE type = 'index' AND name = @n COLLATE NOCASE", timeout, ("@n", names[names.Count - 2] + "$" + names.Last())).Count > 0) kind = "INDEX";
+            }
             if (kind == "COLUMN" && names.Count >= 2)
             {
                 Run(s, "ALTER TABLE " + Session.Quote(names[names.Count - 2]) + " RENAME COLUMN " + Session.Quote(names.Last()) + " TO " + Session.Quote(to), timeout);
@@ -625,7 +661,7 @@ namespace SqlServerStandIn.Engine
                 string sql = ((string)rows[0][0]).Replace(Session.Quote(table + "$" + names.Last()), Session.Quote(table + "$" + to));
                 Run(s, sql, timeout);
             }
-            else if (kind == "OBJECT" || kind == "")
+            else if ((kind == "OBJECT" || kind == "") && names.Count > 0)
             {
                 string old = names.Last();
                 var isTable = Query(s, "SELECT name FROM sqlite_schema WHERE type = 'table' AND name = @n COLLATE NOCASE", timeout, ("@n", old));
@@ -636,6 +672,8 @@ namespace SqlServerStandIn.Engine
                 }
                 // a constraint: accepted
             }
+            // no name (e.g. a default constraint looked up in sys.default_constraints, which the stand-in
+            // does not name): nothing to rename
         }
 
         /// <summary>
@@ -671,7 +709,9 @@ namespace SqlServerStandIn.Engine
                 if (a < ft.Count && ft[a].IsWord("AS")) a++;
                 if (a < ft.Count && ft[a].IsIdent && !ft[a].IsWord("JOIN") && !ft[a].IsWord("INNER") && !ft[a].IsWord("LEFT") && !ft[a].IsWord("ON") && !ft[a].IsWord("WITH")
                     && !ft[a].IsWord("CROSS") && !ft[a].IsWord("RIGHT") && !ft[a].IsWord("FULL") && !ft[a].IsWord("OUTER")
-                    && string.Equals(ft[a].Name, target, StringComparison.OrdinalIgnoreCase)) { table = ft[i].Name; alias = ft[a].Name; break; }
+                    && (string.Equals(ft[a].Name, target, StringComparison.OrdinalIgnoreCase)
+                        // UPDATE t .. FROM t AS x: the one reference to the table in FROM is the target
+                        || string.Equals(ft[i].Name, target, StringComparison.OrdinalIgnoreCase))) { table = ft[i].Name; alias = ft[a].Name; break; }
             }
             string fromText = TSqlTokens.Join(fromToks);
             var assigns = Split(toks.GetRange(set + 1, from - set - 1));
@@ -703,7 +743,7 @@ namespace SqlServerStandIn.Engine
         /// WHEN NOT MATCHED [BY TARGET] THEN INSERT (..) VALUES (..): one SQLite statement per branch.
         /// A target that is a CTE of the same batch is evaluated: with no rows nothing is merged.
         /// </summary>
-        public static int Merge(Session s, IDictionary<string, object> vars, List<Tok> toks, int timeout, ICollection<string> stringVars)
+        public static int Merge(Session s, IDictionary<string, object> vars, List<Tok> toks, int timeout, ICollection<string> stringVars, string with = "")
         {
             var w = toks.Where(x => !x.IsTrivia).ToList();
             int into = 1;
@@ -729,7 +769,6 @@ namespace SqlServerStandIn.Engine
             string source = string.Join(" ", srcBody.Select(x => x.Text));
             int whenAt = w.FindIndex(onAt, x => x.IsWord("WHEN"));
             string on = string.Join(" ", w.Skip(onAt + 1).Take(whenAt - onAt - 1).Select(x => x.Text));
-            string matchExists = "EXISTS (SELECT 1 FROM " + source + " AS " + Session.Quote(srcAlias) + " WHERE " + on + ")";
             int affected = 0;
             // branches
             var branches = new List<List<Tok>>();
@@ -743,6 +782,10 @@ namespace SqlServerStandIn.Engine
                 int then = b.FindIndex(x => x.IsWord("THEN"));
                 bool notMatched = b[1].IsWord("NOT");
                 var action = b.Skip(then + 1).ToList();
+                // WHEN [NOT] MATCHED [BY TARGET] AND cond THEN ..: the branch's own condition
+                int and = b.FindIndex(x => x.IsWord("AND"));
+                string cond = and > 0 && and < then ? " AND (" + string.Join(" ", b.Skip(and + 1).Take(then - and - 1).Select(x => x.Text)) + ")" : "";
+                string matchExists = "EXISTS (SELECT 1 FROM " + source + " AS " + Session.Quote(srcAlias) + " WHERE " + on + cond + ")";
                 string sql;
                 if (action[0].IsWord("UPDATE"))
                 {
@@ -751,7 +794,7 @@ namespace SqlServerStandIn.Engine
                     {
                         int eq = a.FindIndex(x => x.IsSym("="));
                         return Session.Quote(LastName(a.Take(eq).ToList())) + " = (SELECT " + string.Join(" ", a.Skip(eq + 1).Select(x => x.Text))
-                            + " FROM " + source + " AS " + Session.Quote(srcAlias) + " WHERE " + on + " LIMIT 1)";
+                            + " FROM " + source + " AS " + Session.Quote(srcAlias) + " WHERE " + on + cond + " LIMIT 1)";
                     });
                     sql = "UPDATE " + Session.Quote(targetTable) + " AS " + Session.Quote(targetAlias) + " SET " + string.Join(", ", sets) + " WHERE " + matchExists;
                 }
@@ -764,9 +807,9 @@ namespace SqlServerStandIn.Engine
                     int vo = values + 1, vc = IndexOfClose(action, vo);
                     string vals = string.Join(" ", action.Skip(vo + 1).Take(vc - vo - 1).Select(x => x.Text));
                     sql = "INSERT INTO " + Session.Quote(targetTable) + " " + cols + " SELECT " + vals + " FROM " + source + " AS " + Session.Quote(srcAlias)
-                        + " WHERE NOT EXISTS (SELECT 1 FROM " + Session.Quote(targetTable) + " AS " + Session.Quote(targetAlias) + " WHERE " + on + ")";
+                        + " WHERE NOT EXISTS (SELECT 1 FROM " + Session.Quote(targetTable) + " AS " + Session.Quote(targetAlias) + " WHERE " + on + ")" + cond;
                 }
-                s.ExecuteSimple(sql, vars, false, timeout, out int n, stringVars);
+                s.ExecuteSimple(with + sql, vars, false, timeout, out int n, stringVars);
                 if (n > 0) affected += n;
             }
             return affected;

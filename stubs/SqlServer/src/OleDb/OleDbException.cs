@@ -4,19 +4,33 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Runtime.Serialization;
 using Microsoft.Data.Sqlite;
 using SqlServerStandIn;
 
 namespace System.Data.OleDb
 {
+    [Serializable]
     public sealed class OleDbException : DbException
     {
         public OleDbErrorCollection Errors { get; }
 
-        OleDbException(string message, Exception inner, OleDbError error) : base(message, inner)
+        OleDbException(string message, Exception inner, OleDbError error) : base(message, StandInSqlError.Serializable(inner))
         {
             Errors = new OleDbErrorCollection(new List<OleDbError> { error });
             HResult = unchecked((int)0x80040E14);
+        }
+
+        // OleDbException crosses remoting boundaries (e.g. a proxy's call message) like the real one
+        OleDbException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            Errors = (OleDbErrorCollection)info.GetValue(nameof(Errors), typeof(OleDbErrorCollection));
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(Errors), Errors);
         }
 
         public override int ErrorCode => HResult;
@@ -36,6 +50,7 @@ namespace System.Data.OleDb
         }
     }
 
+    [Serializable]
     public sealed class OleDbError
     {
         internal OleDbError(string message, int nativeError, string source, string sqlState)
@@ -49,6 +64,7 @@ namespace System.Data.OleDb
         public override string ToString() => Message;
     }
 
+    [Serializable]
     public sealed class OleDbErrorCollection : ICollection
     {
         readonly List<OleDbError> _errors;

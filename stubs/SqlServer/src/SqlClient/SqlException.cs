@@ -6,19 +6,33 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Runtime.Serialization;
 using Microsoft.Data.Sqlite;
 using SqlServerStandIn;
 
 namespace System.Data.SqlClient
 {
+    [Serializable]
     public sealed class SqlException : DbException
     {
         public SqlErrorCollection Errors { get; }
 
-        SqlException(string message, Exception inner, SqlError error) : base(message, inner)
+        SqlException(string message, Exception inner, SqlError error) : base(message, StandInSqlError.Serializable(inner))
         {
             Errors = new SqlErrorCollection(new List<SqlError> { error });
             HResult = unchecked((int)0x80131904);
+        }
+
+        // SqlException crosses remoting boundaries (e.g. a proxy's call message) like the real one
+        SqlException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            Errors = (SqlErrorCollection)info.GetValue(nameof(Errors), typeof(SqlErrorCollection));
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(Errors), Errors);
         }
 
         public int Number => Errors[0].Number;
@@ -49,6 +63,7 @@ namespace System.Data.SqlClient
         }
     }
 
+    [Serializable]
     public sealed class SqlError
     {
         internal SqlError(int number, byte state, byte errorClass, string server, string message, string procedure, int lineNumber)
@@ -66,6 +81,7 @@ namespace System.Data.SqlClient
         public override string ToString() => Message;
     }
 
+    [Serializable]
     public sealed class SqlErrorCollection : ICollection
     {
         readonly List<SqlError> _errors;

@@ -33,6 +33,16 @@ namespace JALRINIX.Common.Model.DAO.IOblezaSyncStateDaoData
         /// <summary>
         /// Lock-Anforderung ist technisch gescheitert (Aufrufsparameter sind falsch oder, es ist ein technischer Fehler aufgetreten).
         /// </summary>
-        CallError = -999
+        CallError = -999,
+        SUCCESS = GrantedSync,
+        OBJECTINUSE = GrantedAsync,
+        TIMEOUT = TimedOut,
+        LockTimeout = TimedOut,
+        PARAMETER_FAILURE = Canceled,
+        LockAbort = Canceled,
+        DEADLOCKVICTIM = DeadlockVictim,
+        LockDeadlock = DeadlockVictim,
+        INVALID_CALL = CallError,
+        LockCallError = CallError,
     }
 }

@@ -31,6 +31,14 @@ namespace JALRINIX.Common.Model.DAO.Memory
             return this.MemorySource.RekoLieferantConfigPocos;
         }
 
+        /// <summary>
+        /// The memory store has no row locks, so markForUpdate reads like FindOneByKey.
+        /// </summary>
+        public RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool markForUpdate, bool includeRelations = true)
+        {
+            return FindOneByKey(poco, includeRelations);
+        }
+
 
 
 

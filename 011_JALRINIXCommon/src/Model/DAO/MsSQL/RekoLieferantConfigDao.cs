@@ -263,6 +263,33 @@ WebserviceLastFetchDatum = 16,
             }
         }
 
+        /// <summary>
+        /// Wie <see cref="FindOneByKey(RekoLieferantConfigPoco, bool)"/>; mit <paramref name="markForUpdate"/> wird die
+        /// Zeile für Änderungen gesperrt (UPDLOCK), bis die laufende Transaktion endet.
+        /// </summary>
+        public RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool markForUpdate, bool includeRelations = true)
+        {
+            if (!markForUpdate)
+            {
+                return FindOneByKey(poco, includeRelations);
+            }
+            string tables = SelectTables(includeRelations);
+            string ownTable = this.Table + " " + TableQualifier;
+            int pos = tables.IndexOf(ownTable, StringComparison.Ordinal);
+            tables = tables.Insert(pos + ownTable.Length, " WITH (UPDLOCK, ROWLOCK)");
+            string sql =
+                "Select " + SelectColumns(includeRelations) +
+                " From " + tables + @"
+ Where " + TableQualifier + ".[Id]=?";
+            using (IDbCommand cmd =
+                _cmdFactory.CreateOleDbCommand(sql))
+            {
+                cmd.Parameters.Add("[Id]", OleDbType.Integer).Value = poco.Id;
+                return ReadAllFromCmd(cmd, includeRelations)
+                    .SingleOrDefault();
+            }
+        }
+
         protected override ICollection<RekoLieferantConfigPoco> DoFindByKey(
             IEnumerable<RekoLieferantConfigPoco> primaryKeys, bool includeRelations)
         {

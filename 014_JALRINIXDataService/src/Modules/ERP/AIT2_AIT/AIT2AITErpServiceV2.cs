@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 
-using QUAVABEX.Community.Collections;
 using QUAVABEX.Disposable;
 
 using JALRINIX.Common.Model;
@@ -13,7 +12,6 @@ using JALRINIX.Contracts.ERP.Service.v2;
 using JALRINIX.DataService.Modules.ERP.Converter;
 
 using Unity;
-using Unity.Attributes;
 
 namespace JALRINIX.DataService.Modules.ERP.AIT2_AIT
 {

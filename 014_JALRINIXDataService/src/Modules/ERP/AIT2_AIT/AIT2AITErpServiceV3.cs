@@ -11,7 +11,6 @@ using JALRINIX.Contracts.ERP.Service.v3;
 using JALRINIX.DataService.Modules.ERP.Converter;
 
 using Unity;
-using Unity.Attributes;
 
 namespace JALRINIX.DataService.Modules.ERP.AIT2_AIT
 {

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JALRINIX.Common.LogSentry;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Contracts.ERP.Data;
 using JALRINIX.Contracts.ERP.Service.v4;
 using JALRINIX.DataService.Modules.ERP.Converter;
 using Unity;
-using Unity.Attributes;
 
 namespace JALRINIX.DataService.Modules.ERP.AIT2_AIT
 {

@@ -11,7 +11,6 @@ using JALRINIX.Contracts.ERP.Data;
 using JALRINIX.Contracts.ERP.Service.v6;
 using JALRINIX.DataService.Modules.ERP.Converter;
 using Unity;
-using Unity.Attributes;
 
 namespace JALRINIX.DataService.Modules.ERP.AIT2_AIT
 {
@@ -41,13 +40,13 @@ namespace JALRINIX.DataService.Modules.ERP.AIT2_AIT
         )
             : this(
                 v5: AIT2AITErpServiceV5.Create(container: container, erpType: erpType
-                    , clientFactoryBestellungQuery: null
+                    , clientFactoryApoInfo: null
                     , clientFactoryArtikelQuery: clientFactoryArtikelQuery
                     , clientFactoryGpQuery: clientFactoryGpQuery
                     , clientFactoryRetourenCommand: null
                     , clientFactoryRetourenQuery: clientFactoryRetourenQuery
                     , clientFactoryWareneingangCommand: null
-                    , clientFactoryWareneingangQuery: clientFactoryWareneingang)
+                    , clientFactoryWareneingang: clientFactoryWareneingang)
                 , erpType: erpType
                 , clientFactoryApoInfo: clientFactoryApoInfo
                 , clientFactoryArtikelQuery: clientFactoryArtikelQuery
@@ -142,10 +141,10 @@ namespace JALRINIX.DataService.Modules.ERP.AIT2_AIT
             var srvc = _clientFactoryRetourenCommand();
             // The client is disposed when the method ends, including when it throws, and only if
             // the client implements IDisposable.
-            using var exec = new ExecuteAroundLifetime(onDispose: () => (srvc as IDisposable)?.Dispose());
+            using var exec = new ExecuteAroundLifetime(execAtDisposal: () => (srvc as IDisposable)?.Dispose());
 
             var retourenDto = RetoureConverter.Convert(new[] { retoureWawiPK }).First();
-            srvc.SetRetourenPositionAsGutgeschrieben(dto: retourenDto, erpUserId: erpUserId, belegnummer: belegnummer, wert: wert);
+            srvc.SetRetourenPositionAsGutgeschrieben(retourenPositionDtoPk: retourenDto, erpUserId: erpUserId, belegnummer: belegnummer, wert: wert);
         }
 
         public override IErpServiceData.RetoureCreated CreateLieferantenRetoureOhneEntgelt(List<RetourePoco> retoure, string erpUserId)
@@ -170,7 +169,7 @@ namespace JALRINIX.DataService.Modules.ERP.AIT2_AIT
                 var dto = dtoList.First();
 
                 dto.Positionen = positions;
-                var result = srvc.CreateLieferantenRetoureOhneEntgelt(dto: dto, erpUserId: erpUserId);
+                var result = srvc.CreateLieferantenRetoureOhneEntgelt(retoureDto: dto, erpUserId: erpUserId);
                 // Positions and result.PositionsWithErrors are paired by index, so the service
                 // must report errors in the same order the positions were sent. Zip stops at the
                 // shorter list, so any extra entries on either side are dropped. Only non-null
@@ -208,7 +207,7 @@ namespace JALRINIX.DataService.Modules.ERP.AIT2_AIT
                 var dto = dtoList.First();
 
                 dto.Positionen = positions;
-                var result = srvc.CreateRueckrufRetoure(dto: dto, erpUserId: erpUserId);
+                var result = srvc.CreateRueckrufRetoure(retoureDto: dto, erpUserId: erpUserId);
                 // This is the same index pairing as in the supplier return without payment. Single
                 // throws if no copy, or more than one copy, has the returned position number.
                 var retoureError = positions

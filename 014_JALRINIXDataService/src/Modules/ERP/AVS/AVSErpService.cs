@@ -747,7 +747,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVS
         /// Keyed by PZN and year. Dictionary.Add throws on a duplicate key, which a PZN that occurs
         /// in two batches would cause.
         /// </summary>
-        public Dictionary<(int pzn, int jahr), AbsatzstatistikPoco> GetAbsatzstatistik(List<ArtikelKeyDtoV1> artikel, DateTime startDatum, DateTime endDatum)
+        public Dictionary<(int ArtikelKey, int Jahr), AbsatzstatistikPoco> GetAbsatzstatistik(List<ArtikelKeyDtoV1> artikel, DateTime startDatum, DateTime endDatum)
         {
             var returnDict = new Dictionary<(int, int), AbsatzstatistikPoco>();
 

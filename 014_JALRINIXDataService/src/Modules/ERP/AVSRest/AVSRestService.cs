@@ -9,14 +9,13 @@ using System.Net;
 using System.ServiceModel;
 using System.Text.Json;
 using System.Threading.Tasks;
-using QUAVABEX.Base;
 using Polly;
 using QUAVABEX.Collections;
 using QUAVABEX.DataModel;
 using QUAVABEX.Text;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Module.Logging.LoggerHelper;
+using static JALRINIX.Common.Module.Logging.LoggerHelper;
 using JALRINIX.Common.Services;
 using JALRINIX.Contracts.ERP.Data;
 using JALRINIX.DataService.Modules.ERP.AVSRest.Data;
@@ -809,7 +808,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVSRest
                 });
         }
 
-        public Dictionary<(int PZN, int Jahr), AbsatzstatistikPoco> GetAbsatzstatistik(List<ArtikelKeyDtoV1> artikel, DateTime startDatum, DateTime endDatum) =>
+        public Dictionary<(int ArtikelKey, int Jahr), AbsatzstatistikPoco> GetAbsatzstatistik(List<ArtikelKeyDtoV1> artikel, DateTime startDatum, DateTime endDatum) =>
             BatchRequest(artikel, 
                     batchPart => AvsRequest<GetAbsatzstatistikResultDtoV1, List<ArtikelAbsatzstatistikDtoV1>>(
                         DataEndpointPraefix(nameof(GetAbsatzstatistik)),

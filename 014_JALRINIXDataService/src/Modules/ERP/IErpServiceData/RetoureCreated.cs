@@ -29,7 +29,7 @@ namespace JALRINIX.DataService.Modules.ERP.IErpServiceData
         }
 
         public readonly ImmutableList<RetourePoco> Created;
-        public readonly ImmutableList<(RetourePoco,Exception)> PksWithErrors;
+        public readonly ImmutableList<(RetourePoco Retoure, Exception Exception)> PksWithErrors;
 
         /// <summary>
         /// Shared instance with both lists empty, usable instead of default(RetoureCreated), whose

@@ -10,7 +10,6 @@ namespace JALRINIX.DataService.Modules.SAP.Agreement
     using Microsoft.Extensions.Logging;
     using Sentry;
     using QUAVABEX.Logging;
-    using QUAVABEX.Base;
     using QUAVABEX.WCF;
 
     [System.Diagnostics.DebuggerStepThrough()]
