@@ -8,5 +8,15 @@ namespace ElroZo.UI
 	/// </summary>
 	public class PreviewListBox : UserControl
 	{
+		public PreviewListBox()
+		{
+			Dokumente = new TListBox();
+			Content = Dokumente;
+		}
+
+		/// <summary>
+		/// Die Liste der Dokumente; die Views binden ihre ItemsSource an die Dokumente ihres ViewModels.
+		/// </summary>
+		public TListBox Dokumente { get; }
 	}
 }

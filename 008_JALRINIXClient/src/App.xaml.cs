@@ -65,7 +65,6 @@ using Dialogs = QUAVABEX.UI.Controls.Dialogs;
 
 namespace JALRINIX.Client
 {
-	using TDocument.Editing;
 	using TDocument.UI;
 
 	/// <summary>
@@ -317,8 +316,8 @@ namespace JALRINIX.Client
 			// registration is proxied through interface interception with the logging behavior, so
 			// only calls made through the interface are logged.
 			container.RegisterTypes(
-				clientServiceTypes.Where(t => t.Namespace == "HD.Client.Services.Impl" && clientServiceTypes.Any(implT => implT.Namespace == "HD.Client.Services" && implT.Name == "I" + t.Name)),
-				_ => clientServiceTypes.Where(implT => implT.Namespace == "HD.Client.Services" && implT.Name == "I" + _.Name),
+				clientServiceTypes.Where(t => t.Namespace == "JALRINIX.Client.Services.Impl" && clientServiceTypes.Any(implT => implT.Namespace == "JALRINIX.Client.Services" && implT.Name == "I" + t.Name)),
+				_ => clientServiceTypes.Where(implT => implT.Namespace == "JALRINIX.Client.Services" && implT.Name == "I" + _.Name),
 				null,
 				t => containerControlledLifetime.Contains(t)
 				     ? (LifetimeManager)new ContainerControlledLifetimeManager()
@@ -331,8 +330,8 @@ namespace JALRINIX.Client
 			Assembly             commonServiceAssembly = Assembly.GetAssembly(typeof(ILoginService));
 			IEnumerable<Type>    commonServiceTypes    = commonServiceAssembly.ExportedTypes;
 			container.RegisterTypes(
-				clientServiceTypes.Where(t => t.Namespace == "HD.Client.Services.Impl" && commonServiceTypes.Any(implT => implT.Namespace == "HD.Common.Services" && implT.Name == "I" + t.Name)),
-				_ => commonServiceTypes.Where(implT => implT.Namespace == "HD.Common.Services" && implT.Name == "I" + _.Name),
+				clientServiceTypes.Where(t => t.Namespace == "JALRINIX.Client.Services.Impl" && commonServiceTypes.Any(implT => implT.Namespace == "JALRINIX.Common.Services" && implT.Name == "I" + t.Name)),
+				_ => commonServiceTypes.Where(implT => implT.Namespace == "JALRINIX.Common.Services" && implT.Name == "I" + _.Name),
 				null,
 				t => containerControlledLifetime.Contains(t) 
 				     ? (LifetimeManager)new ContainerControlledLifetimeManager() 
@@ -368,11 +367,11 @@ namespace JALRINIX.Client
 			IUnityContainer container = Container.GetContainer();
 
 			Assembly       vmAssembly = Assembly.GetAssembly(typeof(HDMainWindowViewModel));
-			IEnumerable<Type> vmTypes = vmAssembly.ExportedTypes.Where(t => t.Namespace.StartsWith("HD.Client.Modules.") && t.Name.EndsWith("ViewModel"));
+			IEnumerable<Type> vmTypes = vmAssembly.ExportedTypes.Where(t => t.Namespace.StartsWith("JALRINIX.Client.Modules.") && t.Name.EndsWith("ViewModel"));
 			container.RegisterTypes(vmTypes, null, null, t => new TransientLifetimeManager());
 
 			Assembly viewAssembly = Assembly.GetAssembly(typeof(HDMainWindowView));
-			IEnumerable<Type> viewTypes = viewAssembly.ExportedTypes.Where(t => t.Namespace.StartsWith("HD.Client.Modules.") && t.Name.EndsWith("View"));
+			IEnumerable<Type> viewTypes = viewAssembly.ExportedTypes.Where(t => t.Namespace.StartsWith("JALRINIX.Client.Modules.") && t.Name.EndsWith("View"));
 
 			IRegionManager regionManager = container.Resolve<IRegionManager>();
 			// Each view is registered unnamed, under its class name, for navigation, and in a
@@ -397,8 +396,8 @@ namespace JALRINIX.Client
 			string dataserviceLocalAddress	= string.Format($"net.tcp://127.0.0.1:{serverDataServicePort}/HD.DataService.WCF/Sync/");
 			if (!_uitest)
 			{
-				Clients.SetupContainer(container, dataserviceAddress);
-				Clients.SetupContainer(container, dataserviceLocalAddress, "local");
+				AIT2DataServiceClients.SetupContainer(container, dataserviceAddress);
+				AIT2DataServiceClients.SetupContainer(container, dataserviceLocalAddress, "local");
 			}
 			else
 			{
@@ -408,11 +407,11 @@ namespace JALRINIX.Client
 				container.RegisterInstance(mockStatusService.Object);
 				var mockAdminService = new Mock<IAdminService>();
 				container.RegisterInstance(mockAdminService.Object);
-				var mockArtikelService = new Mock<IArtikelService>();
+				var mockArtikelService = new Mock<JALRINIX.Contracts.SyncService.Service.IArtikelService>();
 				container.RegisterInstance(mockArtikelService.Object);
 				var mockSyncService = new Mock<JALRINIX.Contracts.SyncService.Service.ISyncService>();
 				container.RegisterInstance(mockSyncService.Object);
-				Clients.AsyncSetupContainer(container);
+				AIT2DataServiceClients.AsyncSetupContainer(container);
 			}
 		}
 

@@ -9,6 +9,7 @@ namespace JALRINIX.Common
         Rueckrufe,
         FibuExport,
         Aktionen,
-        DocArchive
+        DocArchive,
+        OffeneLieferungen = 1000,
     }
 }

@@ -1,4 +1,4 @@
-namespace QUAVABEX.UI.Controls
+namespace QUAVABEX.UI
 {
 	/// <summary>
 	/// Vorgaben der Eingabefelder, einmal beim Start der Anwendung gesetzt.
@@ -9,5 +9,10 @@ namespace QUAVABEX.UI.Controls
 		/// Ob Enter in Eingabefeldern wie Tab zum nächsten Feld springt.
 		/// </summary>
 		public static bool EmulateTabOnEnterDefault { get; set; } = true;
+
+		/// <summary>
+		/// Ob die Pfeiltasten auf/ab den Wert von Zahlenfeldern um eins erhöhen bzw. verringern.
+		/// </summary>
+		public static bool ChangeValueOnUpDownDefault { get; set; } = true;
 	}
 }

@@ -12,11 +12,11 @@ namespace QUAVABEX.UI.Resources
 	}
 
 	/// <summary>
-	/// Liefert Ressourcen der Oberfläche nach Schlüssel als WPF-Typen.
+	/// Liefert Ressourcen der Oberfläche nach Schlüssel als WPF-Typen (und damit auch als IViewResourceFactory).
 	/// </summary>
-	public interface IViewResourceFactoryWPF
+	public interface IViewResourceFactoryWPF : IViewResourceFactory
 	{
-		Brush Brush(string key);
-		Geometry Geometry(string key);
+		new Brush Brush(string key);
+		new Geometry Geometry(string key);
 	}
 }

@@ -16,6 +16,15 @@ namespace QUAVABEX.UI.Win32Api
 			public int Right;
 			public int Bottom;
 
+			/// <summary>Das Rechteck mit den (gerundeten) Kanten von rect.</summary>
+			public RECT(System.Windows.Rect rect)
+			{
+				Left = (int)Math.Round(rect.Left);
+				Top = (int)Math.Round(rect.Top);
+				Right = (int)Math.Round(rect.Right);
+				Bottom = (int)Math.Round(rect.Bottom);
+			}
+
 			public int Width => Right - Left;
 			public int Height => Bottom - Top;
 		}
@@ -32,7 +41,7 @@ namespace QUAVABEX.UI.Win32Api
 		{
 			public int length;
 			public int flags;
-			public int showCmd;
+			public uint showCmd;
 			public POINT ptMinPosition;
 			public POINT ptMaxPosition;
 			public RECT rcNormalPosition;
@@ -47,6 +56,10 @@ namespace QUAVABEX.UI.Win32Api
 		[DllImport("user32.dll", SetLastError = true)]
 		[return: MarshalAs(UnmanagedType.Bool)]
 		public static extern bool GetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);
+
+		[DllImport("user32.dll", SetLastError = true)]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		public static extern bool SetWindowPlacement(IntPtr hWnd, [In] ref WINDOWPLACEMENT lpwndpl);
 
 		[DllImport("dwmapi.dll")]
 		private static extern int DwmSetWindowAttribute(IntPtr hwnd, int attr, ref int attrValue, int attrSize);

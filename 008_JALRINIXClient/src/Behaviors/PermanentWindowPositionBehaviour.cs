@@ -6,6 +6,7 @@ using System.Windows.Interactivity;
 using System.Windows.Interop;
 using QUAVABEX.UI.Base;
 using QUAVABEX.UI.Base.Views;
+using QUAVABEX.UI.Controls;
 using QUAVABEX.UI.Win32Api;
 using JALRINIX.Client.Services;
 using Unity;

@@ -198,7 +198,7 @@ namespace JALRINIX.Client.Controls
             EnableOnlyRekoLiefNodes = o =>
             {
                 var vm = o as ArchiveNodeVM;
-                return vm == null || ((BasePoco)vm.Poco).IsKeyOnly || vm.Typ == ArchiveNodeTyp.RekoLief;
+                return vm == null || ((BasePoco)vm.Poco).IsKeyOnly || vm.Typ == ArchiveNodeTyp.Lieferanten;
             };
 
             // Visibility starts as Hidden and is coerced from IsOpen, so a local Visibility value

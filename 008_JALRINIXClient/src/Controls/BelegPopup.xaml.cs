@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 using QUAVABEX.UI.Controls;
+using QUAVABEX.UI.Controls.InputFields;
 using System;
 
 namespace JALRINIX.Client.Controls

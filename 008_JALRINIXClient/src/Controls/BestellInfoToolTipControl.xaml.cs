@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using static QUAVABEX.Base.QUAVABEXBaseException;
 
 namespace JALRINIX.Client.Controls
 {

@@ -1,13 +1,8 @@
 using JALRINIX.Contracts.ERP;
 using JALRINIX.Contracts.SyncService;
 using QUAVABEX.UI;
-using QUAVABEX.UI.Base.Behaviors;
 using QUAVABEX.UI.Base.Views;
-using QUAVABEX.UI.Behaviors;
 using QUAVABEX.UI.Controls;
-using JALRINIX.Client.Controls.CellEditors;
-using JALRINIX.Client.Controls.CellEditors.Base;
-using JALRINIX.Client.Localization;
 using JALRINIX.Client.Modules.Common;
 using Infragistics.Windows.DataPresenter;
 using System;

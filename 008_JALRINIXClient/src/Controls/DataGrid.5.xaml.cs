@@ -1,7 +1,5 @@
 using QUAVABEX.UI.Base.Views;
 using JALRINIX.Client.Modules.Common;
-using JALRINIX.Client.Resources.Strings;
-using Infragistics.Collections;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
@@ -86,7 +84,9 @@ namespace JALRINIX.Client.Controls
                                           new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                                                                         new PropertyChangedCallback(ActiveItemChangedEx)));
 
+#if DATAGRID_REPEAT // repeat: DataGrid.cs declares it
         public delegate void ActiveItemChangedEvent();
+#endif
 
         #endregion // ActiveItem
 
@@ -414,9 +414,11 @@ namespace JALRINIX.Client.Controls
         /// Attached property, so it can be set on elements other than DataGrid through the static
         /// field; it defaults to false.
         /// </summary>
+#if DATAGRID_REPEAT // repeat: DataGrid.cs declares it
         public static readonly DependencyProperty IsInsignificantProperty =
             DependencyProperty.RegisterAttached("IsInsignificant", typeof(bool), typeof(DataGrid),
             new PropertyMetadata(false));
+#endif
 
         #endregion // IsInsignificant
 
@@ -426,9 +428,11 @@ namespace JALRINIX.Client.Controls
         /// Internal key of a read-only property, so only code in this assembly can set
         /// GroupByAreaMultiMargin.
         /// </summary>
+#if DATAGRID_REPEAT // repeat: DataGrid.cs declares it
         internal static readonly DependencyPropertyKey GroupByAreaMultiMarginPropertyKey = DependencyProperty.RegisterReadOnly(
             "GroupByAreaMultiMargin", typeof(Thickness), typeof(DataGrid),
             new PropertyMetadata());
+#endif
 
         #endregion  //GroupByAreaMultiMargin
 
@@ -455,7 +459,9 @@ namespace JALRINIX.Client.Controls
             public FixedFieldLocation FixedLocation { get; set; }
         }
 
+#if DATAGRID_REPEAT // repeat: DataGrid.cs declares it
         public delegate void ResetFinishedEvent();
+#endif
         #endregion // Subs
 
         /// <summary>

@@ -1,18 +1,8 @@
-using AIT2.UI.Controls;
-using AIT2.UI.Documents;
 using QUAVABEX.UI.Base.ViewModels;
-using Obleza.Clients.MasterdataEdit.UIBase.Views;
-using JALRINIX.Client.HelperClasses;
-using JALRINIX.Client.Interfaces;
-using JALRINIX.Client.ViewModels;
-using JALRINIX.UI.HelperClasses;
-using Infragistics.Documents.Report.Listing;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Editors.Events;
-using Infragistics.Windows.Licensing;
-using Infragistics.Windows.Themes;
 using Prism.Commands;
 using System;
 using System.Collections.Generic;
@@ -23,16 +13,10 @@ using System.Windows.Input;
 using System.Windows.Interactivity;
 using System.Windows.Threading;
 using System.Windows.Markup;
-using QUAVABEX.UI.Shared;
 using QUAVABEX.UI.Base;
 using ElroZo;
-using ElroZo.Events;
-using Infragistics.Documents.Report.Report;
-using Infragistics.Documents.Report.Report.Page;
 using System.Windows.Xps.Packaging;
-using Infragistics.Documents.Report.Text;
 using QUAVABEX.UI.Base.Views;
-using QUAVABEX.UI.Infragistics.Views;
 using Prism.Events;
 
 namespace JALRINIX.Client.Controls

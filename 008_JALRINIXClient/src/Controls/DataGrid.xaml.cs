@@ -1,13 +1,8 @@
 using QUAVABEX.UI;
 using QUAVABEX.UI.Controls.Dialogs;
-using Obleza_Desktop.Interfaces;
-using JALRINIX.Client.Base.Commands;
-using JALRINIX.Client.CustomExpansionIndicator;
 using JALRINIX.Client.Modules.Common;
-using JALRINIX.Client.Views;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using Infragistics.Windows.Helpers;
 using Prism.Commands;
 using Prism.Ioc;
 using System;

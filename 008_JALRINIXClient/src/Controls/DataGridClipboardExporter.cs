@@ -1,8 +1,4 @@
 using JALRINIX.Client.Modules.Common;
-using Infragistics.Documents.Excel;
-using Infragistics.Documents.Report.Report;
-using Infragistics.Documents.Report.Section;
-using Infragistics.DataPresenter.Reporting;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using System;
@@ -10,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Infragistics.DataPresenter.Cards.Reporting;
 using System.Text;
 
 namespace JALRINIX.Client.Controls

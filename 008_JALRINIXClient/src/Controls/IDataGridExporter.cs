@@ -1,10 +1,7 @@
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.DataPresenter.Excel;
-using Infragistics.Windows.Documents.Report.Text;
 using System;
 using System.Threading.Tasks;
 using JALRINIX.Common;
-using JALRINIX.Common.Poco.AufgabenAssistentPoco;
 
 using System.Collections.Generic;
 
@@ -21,7 +18,7 @@ namespace JALRINIX.Client.Controls
         /// toExport is a List&lt;object&gt;, so item types are not checked at compile time.
         /// getCellValuelText must return both the value and its display text for each cell.
         /// </summary>
-        Task Export(XamDataGrid dataGrid, List<object> toExport, Func<Object, (object value, string text)> getCellValuelText);
+        Task Export(XamDataGrid dataGrid, List<object> toExport, Func<Object, (object ValueRaw, string Text)> getCellValuelText);
 
 
     }

@@ -1,6 +1,5 @@
 using JALRINIX.Client.Controls;
 using JALRINIX.Client.Modules.Aktionen;
-using JALRINIX.Client.Modules.Auftragseingang;
 using JALRINIX.Client.Modules.Common;
 
 namespace JALRINIX.Client.Controls

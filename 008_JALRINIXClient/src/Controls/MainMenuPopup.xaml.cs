@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using QUAVABEX.UI.Controls;
+using QUAVABEX.UI.Controls.InputFields;
 
 namespace JALRINIX.Client.Controls
 {

@@ -4,6 +4,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using QUAVABEX.UI.Controls;
+using QUAVABEX.UI.Controls.InputFields;
 
 namespace JALRINIX.Client.Controls
 {

@@ -17,10 +17,10 @@ namespace JALRINIX.Client.Converter
 
             switch (filter)
             {
-                case AktionenSchnellfilterEnum.ALLE:
+                case AktionenSchnellfilterEnum.Alle:
                     return ImageHelper.MakeColoredDrawingImage("imgFilter", "DALTATRO2ButtonBackground");
 
-                case AktionenSchnellfilterEnum.OFFENE:
+                case AktionenSchnellfilterEnum.Offen:
                     return ImageHelper.MakeColoredDrawingImage("geomOffenO", "NoOkBrush");
 
                 case AktionenSchnellfilterEnum.ERLEDIGT:

@@ -6,6 +6,7 @@ using ElroZo;
 using QUAVABEX.Logging;
 using CommonServiceLocator;
 using ScanDAL;
+using D = ScanDAL.ScanDataAccess;
 
 namespace JALRINIX.Client.Data
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using JALRINIX.Client.App_.Events;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Repo.Repos;
-using Infragistics.Shared;
 using Infragistics.Windows.DataPresenter;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Web;
@@ -13,15 +11,9 @@ using System.Threading.Tasks;
 using System.Collections;
 using JALRINIX.Client.Modules.Aktionen;
 using JALRINIX.Client.Modules.Rechnungskontrolle;
-using JALRINIX.Client.Settings;
 using JALRINIX.Common.Model;
-using JALRINIX.Contracts.Common;
-using JALRINIX.Contracts.Wowi;
-using Infragistics.Documents.Report.Document;
 using Microsoft.Extensions.Logging;
-using MoreLinq;
 using Polly;
-using PdfDocument;
 
 
 namespace JALRINIX.Client.Services

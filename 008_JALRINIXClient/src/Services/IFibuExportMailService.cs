@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using JALRINIX.Client.App_.Events;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Repo.Repos;
-using Infragistics.Shared;
 using Infragistics.Windows.DataPresenter;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Web;
@@ -15,11 +13,8 @@ using JALRINIX.Client.Modules.Aktionen;
 using JALRINIX.Client.Modules.Rechnungskontrolle;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Services;
-using JALRINIX.Contracts.Common;
-using JALRINIX.Contracts.Wowi;
-using Infragistics.Documents.Report.Document;
+using IFibuExportServiceData = JALRINIX.Common.Services.IFibuExportServiceData;
 using Microsoft.Extensions.Logging;
-using MoreLinq;
 
 
 namespace JALRINIX.Client.Services

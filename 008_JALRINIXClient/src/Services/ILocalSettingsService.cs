@@ -1,9 +1,6 @@
 using System.Windows;
-using QUAVABEX.Base.Checks;
-using QUAVABEX.Base.UI.Win32Api;
 using QUAVABEX.Logging;
 using QUAVABEX.UI.Win32Api;
-using JALRINIX.Client.Settings;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Contracts.SyncService;
 using Microsoft.Win32;

@@ -4,17 +4,11 @@ using JALRINIX.Common.Model;
 using JALRINIX.Common.Services;
 using JALRINIX.Common;
 using JALRINIX.Client.App_.Events;
-using JALRINIX.Common.Infrastructure;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Repo;
 using JALRINIX.Contracts.SyncService;
-using Infragistics.Controls.Chart;
-using Microsoft.Win32.TaskScheduler;
 using Prism.Events;
 using Unity.Microsoft.Logging;
 using Task = System.Threading.Tasks.Task;
-using JALRINIX.Common.Settings;
-using JALRINIX.Contracts.ProjektService;
 
 namespace JALRINIX.Client.Services
 {
@@ -29,16 +23,16 @@ namespace JALRINIX.Client.Services
         /// Every operation takes a reload callback; when it runs is up to the implementer.
         /// </summary>
         Task ChangeReleaseChannel(string channel,
-         Action reload);
+         Action reload = null);
 
-        Task DropDBTables(Action reload);
+        Task DropDBTables(Action reload = null);
 
 
         Task ImportFresh(
           Action reload,
 
           string description,
-          ImportParameter importParameter);
+          ImportParameter importParameter = default);
 
         Task ImportAdd(
            Action reload,

@@ -40,5 +40,6 @@ namespace JALRINIX.Common.Model
         /// Die Aktion wurde durchgeführt.
         /// </summary>
         ActionExecuted = 0x00000080,
+        ISMANUALCREATED = 0x100,
     }
 }

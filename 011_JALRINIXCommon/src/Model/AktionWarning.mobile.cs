@@ -13,6 +13,8 @@ namespace JALRINIX.Common.Model
         MindestbestellwertKontrakt = 0x0002,
         Mindestbestellmenge = 0x0004,
         Maximalbestellmenge = 0x0008,
-        KeineRabattsteigerung = 0x0010
+        KeineRabattsteigerung = 0x0010,
+        MindestmengeNichtVerfuegbar = 0x20,
+        MindestwertNichtVerfuegbar = 0x40,
     }
 }

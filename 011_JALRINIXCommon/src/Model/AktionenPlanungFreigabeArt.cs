@@ -3,6 +3,8 @@ namespace JALRINIX.Common.Model
     public enum AktionenPlanungFreigabeArt
     {
         FreigabeExplizit,
-        FreigabePositionswechsel
+        FreigabePositionswechsel,
+        Freigabe = 1000,
+        ORIGINAL = 1001,
     }
 }

@@ -23,5 +23,7 @@ namespace JALRINIX.Common.Model
         Nicht_gesetzt = Unknown,
         Undefined = Unknown,
         OblezaBelastung = 100,
+        FestpreisRahmenVertrag = 1000,
+        Uebereinkommen = 1001,
     }
 }

@@ -6,6 +6,12 @@ namespace JALRINIX.Common.Model
         Merge,
         DisplayBelow,
         MergedManually,
-        ExpectedManually
+        ExpectedManually,
+        ALPHASCHEIN = 1000,
+        BestellMatch = 1001,
+        ERP = 1002,
+        ErweckterMatch = 1003,
+        ManuellerMatch_DoppelterMatch = 1004,
+        ManuellerMatch_MultiAlpha = 1005,
     }
 }

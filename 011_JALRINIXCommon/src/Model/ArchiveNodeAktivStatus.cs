@@ -19,5 +19,7 @@ namespace JALRINIX.Common.Model
         Delete,
         Nicht_aktiv_FiBu_Export,
         Nicht_aktiv_FiBu_Export_MV,
+        Archiviert = 1000,
+        POTENZIELLE_LIEFERANT = 1001,
     }
 }

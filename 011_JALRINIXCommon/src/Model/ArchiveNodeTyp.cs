@@ -42,5 +42,16 @@ namespace JALRINIX.Common.Model
         BelegPoisonNote,
         BelegAlcoholNote,
         mangel_rl,
+        GutschriftEinkauf = 1001,
+        GutschriftFaktura = 1002,
+        Migrationsfehler = 1003,
+        RechnungFaktura = 1004,
+        RekoGenericOrdnerArchiv = 1005,
+        RekoGenericOrdnerRechnung = 1006,
+        RekoLieferantProdukt = 1009,
+        RekoTab = 1011,
+        Scanner = 1012,
+        Service = 1013,
+        Warengruppe = 1015,
     }
 }

@@ -22,5 +22,8 @@ namespace JALRINIX.Common.Model
         Tiefgekuehlt = 3,
         Tiefkuehl = Tiefgekuehlt,
         LagerungEilig = 4,
+        Lagerungstemperatur1 = 1000,
+        Lagerungstemperatur2 = 1001,
+        Lagerungstemperatur3 = 1002,
     }
 }

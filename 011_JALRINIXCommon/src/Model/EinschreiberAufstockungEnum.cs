@@ -16,5 +16,7 @@ namespace JALRINIX.Common.Model
         Zielmengen = 2,
         Pack_Anbruchpack_7 = 3,
         Pack_Anbruchpack_2 = 4,
+        Einkaufsmengen = 1000,
+        Einschreibemenge = 1001,
     }
 }

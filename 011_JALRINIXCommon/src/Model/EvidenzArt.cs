@@ -10,5 +10,11 @@ namespace JALRINIX.Common.Model
         Retoure = 30,
         Lastschrift = 40,
         EvidenzRetoure = Retoure,
+        Alphaschein = 1000,
+        BelegkorrekturStreichung = 1001,
+        Call_Off = 1002,
+        Lieferung = 1003,
+        Retoureforderung = 1004,
+        Retourenmeldung = 1005,
     }
 }

@@ -6,6 +6,8 @@ namespace JALRINIX.Common.Model
         /// Automatisch is zero, so a match with no kind set counts as automatic.
         /// </summary>
         Automatisch = 0,
-        Manuell = 1
+        Manuell = 1,
+        ManPos = 1000,
+        Normal = 1001,
     }
 }

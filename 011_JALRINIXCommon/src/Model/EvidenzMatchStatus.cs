@@ -8,6 +8,7 @@ namespace JALRINIX.Common.Model
         Vorschlag = 0,
         Akzeptiert = 1,
         Abgelehnt = 2,
-        Vollstaendig = 3
+        Vollstaendig = 3,
+        Aktiv = 1000,
     }
 }

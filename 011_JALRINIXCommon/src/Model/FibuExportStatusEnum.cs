@@ -12,6 +12,7 @@ namespace JALRINIX.Common.Model
         /// </summary>
         Open = 1,
         Closed = 2,
-        Deleted = 3
+        Deleted = 3,
+        Importiert = 1000,
     }
 }

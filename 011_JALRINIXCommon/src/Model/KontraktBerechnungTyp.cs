@@ -10,5 +10,8 @@ namespace JALRINIX.Common.Model
         Auftragsrabatt = 1,
         Sofortrabatt = 2,
         Einschreiber = 3,
+        Abrechnung = 1000,
+        EndabrechungKonsumation = 1001,
+        Sofortabrechnung = 1002,
     }
 }

@@ -13,5 +13,7 @@ namespace JALRINIX.Common.Model
         Auftragskontrakt = Auftrag,
         Sammelkontrakt = 4,
         Planungsperiode = 5,
+        Mengenrahmen = 1003,
+        UngerechnetesJahr = 1005,
     }
 }

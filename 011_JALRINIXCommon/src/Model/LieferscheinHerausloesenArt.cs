@@ -18,5 +18,8 @@ namespace JALRINIX.Common.Model
         WareneingangBei = 8,
         RgPrRe = 16,
         RgPrReStorno = 32,
+        Belegkopf = 0x40,
+        Manuell = 0x80,
+        Position = 0x100,
     }
 }

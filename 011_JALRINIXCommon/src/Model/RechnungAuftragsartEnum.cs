@@ -66,5 +66,6 @@ namespace JALRINIX.Common.Model
         A = 11,
         Nicht_gesetzt = Unknown,
         Express = 12,
+        Hkp = 1000,
     }
 }

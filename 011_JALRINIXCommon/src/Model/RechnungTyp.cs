@@ -12,5 +12,12 @@ namespace JALRINIX.Common.Model
         Einzelrechnung,
         Sammelrechnung,
         StationaerExport,
+        GutschriftRechnungRekla = 1000,
+        Kreditor = 1001,
+        Lieferschein = 1002,
+        ManuelleRechnung = 1003,
+        NachberechnungRabatt = 1004,
+        NormaleRechnung = 1005,
+        Rueckfuehrung = 1006,
     }
 }

@@ -23,5 +23,6 @@ namespace JALRINIX.Common.Model
         HandelsRechnungObleza = SAP,
         GeHe = 4,
         HandelsRechnungHersteller = 5,
+        DefaultPapierrechnung = 1000,
     }
 }

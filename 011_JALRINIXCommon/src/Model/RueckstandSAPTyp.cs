@@ -11,5 +11,7 @@ namespace JALRINIX.Common.Model
         ZKEH = 3,
         ZTVK = 4,
         Normal = 5,
+        Rueckstand = 1000,
+        SAP_Freigabe = 1001,
     }
 }

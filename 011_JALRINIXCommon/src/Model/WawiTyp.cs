@@ -20,5 +20,6 @@ namespace JALRINIX.Common.Model
         Apotronik = 4,
         AIT8 = 5,
         EUROPHARM = 6,
+        AIT1_10 = 1000,
     }
 }

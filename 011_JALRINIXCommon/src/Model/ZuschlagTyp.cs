@@ -24,5 +24,8 @@ namespace JALRINIX.Common.Model
         BTM,
         Wegegeld,
         HndlerInterneBeigabe,
+        Logistik = 1000,
+        Rabatt = 1001,
+        Skonto = 1002,
     }
 }

@@ -46,7 +46,7 @@ namespace Infragistics.Windows.DataPresenter
 
         protected DataPresenterBase()
         {
-            Records = new RecordCollection();
+            Records = new DataRecordCollection();
             FieldLayouts = new FieldLayoutCollection(this);
             SelectedItems = new SelectedItemHolder();
             FieldLayoutSettings = new FieldLayoutSettings();
@@ -107,6 +107,9 @@ namespace Infragistics.Windows.DataPresenter
         public event EventHandler<SelectedItemsChangingEventArgs> SelectedItemsChanging;
         public event EventHandler<SelectedItemsChangedEventArgs> SelectedItemsChanged;
         public event EventHandler<GroupingEventArgs> Grouping;
+        public event EventHandler<EditModeStartedEventArgs> EditModeStarted;
+        public event EventHandler<EditModeEndedEventArgs> EditModeEnded;
+        public event EventHandler<QuerySummaryResultEventArgs> QuerySummaryResult;
 
         public IEnumerable DataSource
         {
@@ -115,6 +118,40 @@ namespace Infragistics.Windows.DataPresenter
         }
 
         public RecordCollection Records { get; private set; }
+
+        /// <summary>The top-level records, in source order and as shown.</summary>
+        public RecordManager RecordManager => new RecordManager(Records, null);
+
+        /// <summary>The items of the data source.</summary>
+        public IList DataItems => DataSource?.Cast<object>().ToList() ?? new List<object>();
+
+        /// <summary>The data item of the active record; setting it activates the item's record.</summary>
+        public object ActiveDataItem
+        {
+            get { return (ActiveRecord as DataRecord)?.DataItem; }
+            set { ActiveRecord = value == null ? null : GetRecordFromDataItem(value, true); }
+        }
+
+        /// <summary>The data item of the first selected record; setting it makes the item's record the only selected one.</summary>
+        public object SelectedDataItem
+        {
+            get { return SelectedItems.Records.OfType<DataRecord>().FirstOrDefault()?.DataItem; }
+            set
+            {
+                foreach (var record in SelectedItems.Records.ToList())
+                    record.IsSelected = false;
+                var selected = value == null ? null : GetRecordFromDataItem(value, true);
+                if (selected != null)
+                    selected.IsSelected = true;
+                if (selected == null || selected.ParentRecord == null)
+                {
+                    _syncingGrid = true;
+                    _grid.SelectedItem = value;
+                    _syncingGrid = false;
+                }
+                SelectedItemsChanged?.Invoke(this, new SelectedItemsChangedEventArgs(typeof(Record)));
+            }
+        }
 
         public FieldLayoutCollection FieldLayouts { get; private set; }
 
@@ -370,7 +407,9 @@ namespace Infragistics.Windows.DataPresenter
                 if (field.Visibility != Visibility.Visible)
                     continue;
                 var column = new DataGridTextColumn { Header = field.Label, Binding = new Binding(field.Name) { Mode = BindingMode.OneWay } };
-                if (field.Width.HasValue && !field.Width.Value.IsAuto)
+                if (field.Width.HasValue && field.Width.Value.IsStar)
+                    column.Width = new DataGridLength(field.Width.Value.Value, DataGridLengthUnitType.Star);
+                else if (field.Width.HasValue && !field.Width.Value.IsAuto)
                     column.Width = field.Width.Value.Value;
                 _grid.Columns.Add(column);
             }
@@ -446,6 +485,11 @@ namespace Infragistics.Windows.DataPresenter
             return !args.Cancel;
         }
 
+        internal void OnQuerySummaryResult(SummaryResult result)
+        {
+            QuerySummaryResult?.Invoke(this, new QuerySummaryResultEventArgs(result));
+        }
+
         #endregion
     }
 
@@ -478,11 +522,42 @@ namespace Infragistics.Windows.DataPresenter
 
     public class DataRecordPresenter : RecordPresenter
     {
+        public DataRecord DataRecord => Record as DataRecord;
+
+        public bool IsSelected => Record?.IsSelected ?? false;
+    }
+
+    /// <summary>The area showing the cells of a data record.</summary>
+    public class DataRecordCellArea : Control
+    {
+        public static readonly DependencyProperty RecordProperty =
+            DependencyProperty.Register("Record", typeof(Record), typeof(DataRecordCellArea));
+
+        public Record Record
+        {
+            get { return (Record)GetValue(RecordProperty); }
+            set { SetValue(RecordProperty, value); }
+        }
+    }
+
+    /// <summary>The row of field labels (column headers).</summary>
+    public class HeaderLabelArea : StackPanel
+    {
+        /// <summary>The layout whose labels the area shows.</summary>
+        public FieldLayout FieldLayout { get; set; }
+    }
+
+    /// <summary>The area fields are dragged to for grouping.</summary>
+    public class GroupByAreaMulti : Control
+    {
     }
 
     /// <summary>The label (column header) of a field.</summary>
     public class LabelPresenter : ContentControl
     {
+        /// <summary>The presenter is the image dragged along while a label is moved.</summary>
+        public bool IsDragIndicator { get; set; }
+
         public static readonly DependencyProperty FieldProperty =
             DependencyProperty.Register("Field", typeof(Field), typeof(LabelPresenter), new PropertyMetadata(null, (d, e) => ((LabelPresenter)d).Content = (e.NewValue as Field)?.Label));
 
@@ -511,6 +586,13 @@ namespace Infragistics.Windows.DataPresenter
         public Record Record => Cell?.Record;
 
         public Infragistics.Windows.Editors.ValueEditor Editor { get; set; }
+
+        /// <summary>The value of the cell.</summary>
+        public object Value
+        {
+            get { return Cell?.Value; }
+            set { if (Cell != null) Cell.Value = value; }
+        }
 
         /// <summary>The presenter currently showing the cell, or null when none is realized.</summary>
         public static CellValuePresenter FromCell(Cell cell)

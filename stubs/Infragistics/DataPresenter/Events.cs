@@ -94,3 +94,14 @@ namespace Infragistics.Windows.DataPresenter.Events
         public bool ChangesAccepted { get; private set; }
     }
 }
+
+namespace Infragistics.Windows.DataPresenter.Events
+{
+    /// <summary>Asks for the value of a summary; a handler sets it with SetSummaryValue.</summary>
+    public class QuerySummaryResultEventArgs : RoutedEventArgs
+    {
+        public QuerySummaryResultEventArgs(SummaryResult summary) { Summary = summary; }
+        public SummaryResult Summary { get; private set; }
+        public void SetSummaryValue(object value) => Summary.Value = value;
+    }
+}

@@ -20,7 +20,7 @@ namespace Infragistics.Windows.DataPresenter
             DataPresenter = dataPresenter;
             ParentRecord = parent;
             FieldLayout = fieldLayout;
-            ChildRecords = new RecordCollection();
+            ChildRecords = this is ExpandableFieldRecord ? new DataRecordCollection() : new RecordCollection();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -34,7 +34,21 @@ namespace Infragistics.Windows.DataPresenter
         public RecordCollection ChildRecords { get; private set; }
 
         /// <summary>The child records, in source order and as shown.</summary>
-        public RecordManager ChildRecordManager => new RecordManager(ChildRecords);
+        public RecordManager ChildRecordManager => new RecordManager(ChildRecords, (this as ExpandableFieldRecord)?.Field);
+
+        public bool IsDataRecord => this is DataRecord;
+
+        /// <summary>Number of records above this one (0 for a top-level record).</summary>
+        public int NestingDepth
+        {
+            get
+            {
+                int depth = 0;
+                for (var parent = ParentRecord; parent != null; parent = parent.ParentRecord)
+                    depth++;
+                return depth;
+            }
+        }
 
         /// <summary>Child records that are not filtered out.</summary>
         public IEnumerable<Record> ViewableChildRecords => ChildRecords.Where(r => r.IsFilteredOut != true);
@@ -119,6 +133,28 @@ namespace Infragistics.Windows.DataPresenter
         public int DataItemIndex { get; private set; }
 
         public CellCollection Cells { get; private set; }
+
+        private bool _isEnabled = true;
+        private System.Windows.Visibility _visibility = System.Windows.Visibility.Visible;
+
+        /// <summary>The stand-in presenter has no add-new row: records always show an item.</summary>
+        public bool IsAddRecord => false;
+
+        public bool IsEnabled
+        {
+            get { return _isEnabled; }
+            set { if (_isEnabled != value) { _isEnabled = value; OnPropertyChanged(nameof(IsEnabled)); } }
+        }
+
+        public System.Windows.Visibility Visibility
+        {
+            get { return _visibility; }
+            set { if (_visibility != value) { _visibility = value; OnPropertyChanged(nameof(Visibility)); } }
+        }
+
+        /// <summary>The manager of the collection holding this record (with the expandable field of a child collection).</summary>
+        public RecordManager RecordManager
+            => ParentRecord != null ? ParentRecord.ChildRecordManager : new RecordManager(DataPresenter?.Records ?? new RecordCollection(), null);
     }
 
     /// <summary>A row heading the records of one value of a grouped field.</summary>
@@ -155,10 +191,17 @@ namespace Infragistics.Windows.DataPresenter
     {
         private readonly RecordCollection _records;
 
-        internal RecordManager(RecordCollection records)
+        internal RecordManager(RecordCollection records, Field field)
         {
             _records = records;
+            Field = field;
         }
+
+        /// <summary>The expandable field whose child records these are (null at the top level).</summary>
+        public Field Field { get; private set; }
+
+        /// <summary>The data records not filtered out, as shown.</summary>
+        public IEnumerable<DataRecord> GetFilteredInDataRecords() => _records.OfType<DataRecord>().Where(r => r.IsFilteredOut != true).ToList();
 
         /// <summary>The data records in the order of their data source.</summary>
         public IEnumerable<DataRecord> Unsorted => _records.OfType<DataRecord>().OrderBy(r => r.DataItemIndex).ToList();
@@ -198,6 +241,16 @@ namespace Infragistics.Windows.DataPresenter
     }
 
     public class RecordCollection : RecordCollectionBase
+    {
+    }
+
+    /// <summary>Records that each show a data item.</summary>
+    public class DataRecordCollection : RecordCollection
+    {
+    }
+
+    /// <summary>Group-by records heading groups of records.</summary>
+    public class GroupByRecordCollection : RecordCollection
     {
     }
 
@@ -311,8 +364,13 @@ namespace Infragistics.Windows.DataPresenter
     }
 
     /// <summary>What is selected in a data presenter.</summary>
-    public class SelectedItemHolder
+    public class SelectedItemHolder : IEnumerable<object>
     {
+        /// <summary>The selected records, then cells, then fields.</summary>
+        public IEnumerator<object> GetEnumerator() => Records.Cast<object>().Concat(Cells).Concat(Fields).ToList().GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
         public SelectedRecordCollection Records { get; } = new SelectedRecordCollection();
 
         public SelectedCellCollection Cells { get; } = new SelectedCellCollection();

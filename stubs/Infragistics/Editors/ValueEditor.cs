@@ -37,3 +37,11 @@ namespace Infragistics.Windows.Editors
     {
     }
 }
+
+namespace Infragistics.Windows.Editors
+{
+    /// <summary>An editor whose look comes from templates; the stand-in edits like the other value editors.</summary>
+    public class TemplateEditor : ValueEditor
+    {
+    }
+}

@@ -16,10 +16,10 @@ namespace QUAVABEX.UI.Base.ViewModels
             string title = null, System.Collections.Generic.List<MessageBoxButton> buttons = null, 
             MessageBoxButton defaultButton = null, MessageBoxButton cancelButton = null, MessageTextFormat format = MessageTextFormat.Plain, 
             MessageBoxStyle style = MessageBoxStyle.Default, Orientation buttonPanelOrientation = Orientation.Horizontal,
-            double maxButtonWidth = double.PositiveInfinity, bool disableEnter = false)
+            double maxButtonWidth = double.PositiveInfinity, bool disableEnter = false, MessageBoxButton defaultDialogResult = null)
         {
             // Passing null buttons leaves the button set to MessageBoxNotification.
-            var notification = new MessageBoxNotification(content, messageType, title, buttons, defaultButton, cancelButton, format, style, buttonPanelOrientation, maxButtonWidth, disableEnter);
+            var notification = new MessageBoxNotification(content, messageType, title, buttons, defaultButton ?? defaultDialogResult, cancelButton, format, style, buttonPanelOrientation, maxButtonWidth, disableEnter);
 
             var result = await vm.MessageBoxRequest.Raise(notification);
 

@@ -1,6 +1,8 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Extensions.Logging;
+using Prism.Events;
 using Prism.Regions;
 using QUAVABEX.Threading;
 using QUAVABEX.UI.Base.ViewModels;
@@ -13,6 +15,8 @@ namespace QUAVABEX.UI.Base.Views
 	/// von Unity gesetzt. Der RegionManager wird auch als Prism-RegionManager am Control gesetzt, damit Regionen
 	/// innerhalb der View gefunden werden.
 	/// </summary>
+	public delegate void ViewModelChangedEventHandler(IWindowViewModel oldValue, IWindowViewModel newValue);
+
 	public class BaseUserControl : UserControl, IBaseView
 	{
 		private IRegionManager _regionManager;
@@ -27,8 +31,19 @@ namespace QUAVABEX.UI.Base.Views
 		public static readonly DependencyProperty ZoomFactorExtraProperty =
 			DependencyProperty.Register(nameof(ZoomFactorExtra), typeof(double), typeof(BaseUserControl), new PropertyMetadata(1d));
 
+		public static readonly DependencyProperty TitleProperty =
+			DependencyProperty.Register(nameof(Title), typeof(string), typeof(BaseUserControl), new PropertyMetadata(null));
+
+		public static readonly DependencyProperty WindowWidthProperty =
+			DependencyProperty.Register(nameof(WindowWidth), typeof(int?), typeof(BaseUserControl), new PropertyMetadata(null));
+
+		public static readonly DependencyProperty IsSingleInstanceOnlyProperty =
+			DependencyProperty.Register(nameof(IsSingleInstanceOnly), typeof(bool), typeof(BaseUserControl), new PropertyMetadata(false));
+
 		public BaseUserControl()
 		{
+			// ViewModelChanged reports each change of the view model (the DataContext).
+			DataContextChanged += (s, e) => ViewModelChanged?.Invoke(e.OldValue as IWindowViewModel, e.NewValue as IWindowViewModel);
 			// The view model's message boxes and wait dialogs are shown over this view's window.
 			DataContextChanged += (s, e) => QUAVABEX.UI.Controls.Dialogs.StandardDialogRequests.Attach(this, e.NewValue as IWindowViewModel);
 			// A view shown in its own (embedded) window shows its content once it is on screen;
@@ -42,6 +57,64 @@ namespace QUAVABEX.UI.Base.Views
 		}
 
 		public IWindowViewModel ViewModel => DataContext as IWindowViewModel;
+
+		/// <summary>
+		/// Tritt ein, wenn die View ein anderes ViewModel bekommt (altes, neues; je null, wenn keins).
+		/// </summary>
+		public event ViewModelChangedEventHandler ViewModelChanged;
+
+		/// <summary>
+		/// Ruft handler mit jedem neuen ViewModel vom Typ T auf, auch gleich mit dem aktuellen.
+		/// </summary>
+		protected void ViewModelChangedAdd<T>(Action<T> handler) where T : class
+		{
+			ViewModelChangedAdd<T>((oldValue, newValue) =>
+			{
+				if (newValue != null)
+					handler(newValue);
+			});
+		}
+
+		/// <summary>
+		/// Ruft handler bei jedem Wechsel des ViewModels mit altem und neuem ViewModel vom Typ T auf (null, wenn
+		/// keins bzw. anderen Typs), auch gleich mit dem aktuellen.
+		/// </summary>
+		protected void ViewModelChangedAdd<T>(Action<T, T> handler) where T : class
+		{
+			ViewModelChanged += (oldValue, newValue) => handler(oldValue as T, newValue as T);
+			if (DataContext is T current)
+				handler(null, current);
+		}
+
+		/// <summary>
+		/// Titel des Fensters, in dem die View eigenständig gezeigt wird.
+		/// </summary>
+		public string Title
+		{
+			get { return (string)GetValue(TitleProperty); }
+			set { SetValue(TitleProperty, value); }
+		}
+
+		/// <summary>
+		/// Gewünschte Breite des Fensters, in dem die View gezeigt wird; null: die Standardbreite.
+		/// </summary>
+		public int? WindowWidth
+		{
+			get { return (int?)GetValue(WindowWidthProperty); }
+			set { SetValue(WindowWidthProperty, value); }
+		}
+
+		/// <summary>
+		/// Die View wird nur in einem Fenster zugleich gezeigt.
+		/// </summary>
+		public bool IsSingleInstanceOnly
+		{
+			get { return (bool)GetValue(IsSingleInstanceOnlyProperty); }
+			set { SetValue(IsSingleInstanceOnlyProperty, value); }
+		}
+
+		[Dependency]
+		public IEventAggregator EventAggregator { get; set; }
 
 		public double ZoomFactorExtra
 		{

@@ -100,6 +100,16 @@ namespace QUAVABEX.UI.Base.Views
 
 		public IWindowIconService IconService { get; set; }
 
+		/// <summary>
+		/// Das Fenster blockiert, solange es offen ist, sein Owner-Fenster.
+		/// </summary>
+		public bool IsModal { get; set; }
+
+		/// <summary>
+		/// Die gezeigte View wird nur in diesem einen Fenster zugleich gezeigt.
+		/// </summary>
+		public bool IsSingleInstanceOnly { get; set; }
+
 		public ZoomWindowSizeRelation ZoomWindowSizeRelation { get; set; }
 
 		/// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,6 +26,8 @@ namespace QUAVABEX.UI.Controls.Dialogs
 			foreach (var button in notification.Buttons)
 			{
 				var b = new Button { Content = button.Text, Margin = new Thickness(4), MinWidth = 75, MaxWidth = notification.MaxButtonWidth, Tag = button };
+				if (button.AutomationId != null)
+					System.Windows.Automation.AutomationProperties.SetAutomationId(b, button.AutomationId);
 				b.IsDefault = button == notification.DefaultButton && !notification.DisableEnter;
 				b.IsCancel = button == notification.CancelButton;
 				b.Click += (s, e) =>
@@ -60,9 +63,9 @@ namespace QUAVABEX.UI.Controls.Dialogs
 			}
 		}
 
-		public static MessageBoxButton Show(Window owner, string text, MessageType messageType, string title = null)
+		public static MessageBoxButton Show(Window owner, string text, MessageType messageType, string title = null, List<MessageBoxButton> buttons = null)
 		{
-			var notification = new MessageBoxNotification(text, messageType, title);
+			var notification = new MessageBoxNotification(text, messageType, title, buttons);
 			var box = new MessageBox(notification);
 			if (owner != null && owner.IsVisible)
 				box.Owner = owner;
@@ -70,6 +73,20 @@ namespace QUAVABEX.UI.Controls.Dialogs
 				box.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 			box.ShowDialog();
 			return notification.Result;
+		}
+	}
+}
+
+namespace QUAVABEX.UI.Controls.Dialogs
+{
+	/// <summary>
+	/// MessageBox über dem Fenster eines Elements.
+	/// </summary>
+	public static class MessageBoxElementExtensions
+	{
+		public static MessageBoxButton ShowMessageBox(this FrameworkElement element, string text, MessageType messageType, string title = null)
+		{
+			return MessageBox.Show(element == null ? null : Window.GetWindow(element), text, messageType, title);
 		}
 	}
 }

@@ -10,7 +10,10 @@ namespace QUAVABEX.UI.Controls.Dialogs
 		Information,
 		Question,
 		Warning,
-		Error
+		Error,
+		/// <summary>Hinweis, dass etwas für den Vorgang fehlt oder nicht reicht.</summary>
+		Insufficient,
+		QUESTION = Question
 	}
 
 	public enum MessageTextFormat
@@ -40,10 +43,10 @@ namespace QUAVABEX.UI.Controls.Dialogs
 	/// </summary>
 	public class MessageBoxButton
 	{
-		public static readonly MessageBoxButton ButtonOK = new MessageBoxButton("OK", 'O', MessageBoxButtonIcon.OK);
-		public static readonly MessageBoxButton ButtonCancel = new MessageBoxButton("Abbrechen", 'A', MessageBoxButtonIcon.Cancel);
-		public static readonly MessageBoxButton ButtonYes = new MessageBoxButton("Ja", 'J', MessageBoxButtonIcon.Positive);
-		public static readonly MessageBoxButton ButtonNo = new MessageBoxButton("Nein", 'N', MessageBoxButtonIcon.Negative);
+		public static readonly MessageBoxButton ButtonOK = new MessageBoxButton("OK", 'O', MessageBoxButtonIcon.OK, "btnOK");
+		public static readonly MessageBoxButton ButtonCancel = new MessageBoxButton("Abbrechen", 'A', MessageBoxButtonIcon.Cancel, "btnCancel");
+		public static readonly MessageBoxButton ButtonYes = new MessageBoxButton("Ja", 'J', MessageBoxButtonIcon.Positive, "btnYes");
+		public static readonly MessageBoxButton ButtonNo = new MessageBoxButton("Nein", 'N', MessageBoxButtonIcon.Negative, "btnNo");
 
 		public static readonly MessageBoxButton OK = ButtonOK;
 
@@ -55,16 +58,20 @@ namespace QUAVABEX.UI.Controls.Dialogs
 		/// <param name="text">Beschriftung</param>
 		/// <param name="accessKey">Zeichen der Tastenkürzel; Werte &lt;= 0 bedeuten kein Kürzel.</param>
 		/// <param name="icon">Symbol der Schaltfläche</param>
+		/// <param name="AutomationId">Automatisierungs-Id der Schaltfläche (UI-Tests)</param>
 		/// <param name="iconKey">Ressourcenschlüssel eines eigenen Symbols</param>
-		public MessageBoxButton(string text, int accessKey, MessageBoxButtonIcon icon = MessageBoxButtonIcon.Preset, string iconKey = null)
+		/// <param name="name">anderer Name der Automatisierungs-Id</param>
+		public MessageBoxButton(string text, int accessKey = -1, MessageBoxButtonIcon icon = MessageBoxButtonIcon.Preset, string AutomationId = null, string iconKey = null, string name = null)
 		{
 			Text = text;
 			AccessKey = accessKey > 0 ? (char)accessKey : (char?)null;
 			Icon = icon;
 			IconKey = iconKey;
+			this.AutomationId = AutomationId ?? name;
 		}
 
 		public string Text { get; }
+		public string AutomationId { get; }
 		public char? AccessKey { get; }
 		public MessageBoxButtonIcon Icon { get; }
 		public string IconKey { get; set; }

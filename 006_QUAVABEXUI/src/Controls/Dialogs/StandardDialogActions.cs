@@ -73,7 +73,8 @@ namespace QUAVABEX.UI.Controls.Dialogs
 			}
 			var cts = new CancellationTokenSource();
 			var text = new TextBlock { Text = wait.Content as string, Margin = new Thickness(12), TextWrapping = TextWrapping.Wrap, MinWidth = 250 };
-			var cancel = new Button { Content = "Abbrechen", Margin = new Thickness(8), MinWidth = 75, HorizontalAlignment = HorizontalAlignment.Right, IsCancel = true };
+			var cancel = new Button { Content = "Abbrechen", Margin = new Thickness(8), MinWidth = 75, HorizontalAlignment = HorizontalAlignment.Right, IsCancel = true,
+				Visibility = wait.CanCancel ? Visibility.Visible : Visibility.Collapsed };
 			var panel = new StackPanel();
 			panel.Children.Add(text);
 			panel.Children.Add(new ProgressBar { IsIndeterminate = true, Height = 12, Margin = new Thickness(12, 0, 12, 0) });
@@ -98,7 +99,8 @@ namespace QUAVABEX.UI.Controls.Dialogs
 			{
 				if (!finished)
 				{
-					cts.Cancel();
+					if (wait.CanCancel)
+						cts.Cancel();
 					e.Cancel = true;
 				}
 			};

@@ -21,5 +21,10 @@ namespace QUAVABEX.UI.Controls.Dialogs
 		public Action<CancellationToken, IProgressViewModel> Work { get; set; }
 
 		public Exception Exception { get; set; }
+
+		/// <summary>
+		/// Der Bediener kann die Arbeit abbrechen ("Abbrechen", Schließen des Dialogs); sonst läuft sie bis zum Ende.
+		/// </summary>
+		public bool CanCancel { get; set; } = true;
 	}
 }

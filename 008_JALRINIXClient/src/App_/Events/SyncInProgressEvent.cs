@@ -3,15 +3,11 @@ using System.Timers;
 using JetBrains.Annotations;
 using Unity;
 using QUAVABEX.Logging;
-using JALRINIX.Common.Download;
-using JALRINIX.Common.Factories;
-using JALRINIX.Common.Global;
 using JALRINIX.Common.Model;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Repo.Repos;
 using Unity.Resolution;
 
 namespace JALRINIX.Client.App_.Events

@@ -8,6 +8,7 @@ using JALRINIX.Common.Model;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using static System.Windows.Application;
+using AktionenAdapterLiveVM = JALRINIX.Client.Modules.Common.IKontraktZeileVM;
 
 namespace JALRINIX.Client.Modules.Aktionen
 {
@@ -105,7 +106,7 @@ namespace JALRINIX.Client.Modules.Aktionen
 			Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { Mouse.OverrideCursor = null; }));
 
 			// Abrufer tabs leave out the Ekf key in the end-date and article orders.
-			SetSortOrder(tabModel.SortOrder, tabModel.TabType == AktionenTab.AktionenTabTypeAbrufer);
+			SetSortOrder(tabModel.SortOrder, tabModel.TabType == AktionenTab.Abrufer);
 		}
 
 		private void OnSortClicked(object sender, RoutedEventArgs e)

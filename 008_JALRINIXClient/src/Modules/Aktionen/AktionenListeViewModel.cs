@@ -1,6 +1,7 @@
 using System.Windows.Input;
 using QUAVABEX.UI.Base.ViewModels;
 using JALRINIX.Client.Modules.Common;
+using JALRINIX.Common.Model;
 using Prism.Commands;
 using Prism.Interactivity.InteractionRequest;
 
@@ -50,6 +51,13 @@ namespace JALRINIX.Client.Modules.Aktionen
                 SetProperty(ref _tabName, value);
             }
         }
+
+        /// <summary>
+        /// Sort order and quick filter of the tab, forwarded for the view.
+        /// </summary>
+        public AktionenSortEnum SortOrder => RegionContext?.RegionContext?.SortOrder ?? default(AktionenSortEnum);
+
+        public AktionenSchnellfilterEnum Schnellfilter => RegionContext?.RegionContext?.Schnellfilter ?? default(AktionenSchnellfilterEnum);
 
         protected override void OnLoadContent(bool initialLoad)
         {

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using QUAVABEX.Collections;
 using QUAVABEX.Disposable;
-using QUAVABEX.Logging.Extensions;
 using QUAVABEX.Threading;
 using QUAVABEX.UI;
 using QUAVABEX.UI.Base.Commands;
@@ -21,20 +20,17 @@ using QUAVABEX.UI.Controls.Dialogs;
 using JALRINIX.Client.App_.Events;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Common;
-using JALRINIX.Common.Comparers;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
+using IAktionenServiceData = JALRINIX.Common.Services.IAktionenServiceData;
 using JALRINIX.Contracts.ERP;
-using JALRINIX.Contracts.ERP.Dto;
 using JALRINIX.Contracts.SyncService;
 using JALRINIX.Contracts.SyncService.Data;
 using Microsoft.Extensions.Logging;
 using Polly;
 using Prism.Regions;
-using Xceed.Wpf.Toolkit.Primitives;
-using TimeSpanExtensions = JALRINIX.Common.TimeSpanExtensions;
 
 namespace JALRINIX.Client.Modules.Aktionen
 {
@@ -241,19 +237,19 @@ namespace JALRINIX.Client.Modules.Aktionen
             {
                 // Inside this branch the value is never null, so the fallback to NEU is never
                 // used.
-                switch (sessionLadeschritt ?? SessionLadeschritt.NEU)
+                switch (sessionLadeschritt ?? SessionLadeschritt.VorSyncStart)
                 {
-                    case SessionLadeschritt.NEU:
+                    case SessionLadeschritt.VorSyncStart:
                         return prefix + "Warte auf Beginn der Synchronisation ...";
-                    case SessionLadeschritt.PROZ_SAP:
+                    case SessionLadeschritt.LadeAktionsdaten:
                         return prefix + "Lade Aktionsdaten aus SAP ...";
-                    case SessionLadeschritt.PROZ_BESTELLMENGEN:
+                    case SessionLadeschritt.LadeLagerstaende:
                         return prefix + "Lade Lagerstände ...";
-                    case SessionLadeschritt.PROZ_ABSATZSTATITSTIK:
+                    case SessionLadeschritt.LadeAbsatzstatistiken:
                         return prefix + "Lade Absatzstatistiken ...";
-                    case SessionLadeschritt.PROZ_BESTELLUNGEN:
+                    case SessionLadeschritt.LadeBestellungen:
                         return prefix + "Lade Bestellungen ...";
-                    case SessionLadeschritt.PROZ_EKF:
+                    case SessionLadeschritt.BerechneErfolgskoeffizient:
                         return prefix + "Berechne Erfolgskoeffizient ...";
                     default:
                         break;
@@ -358,7 +354,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                                 {
                                     currentSession = target._aktionenService.GetNewestClosedSession();
                                     if (currentSession != null &&
-                                        currentSession.SessionLadeschritt != SessionLadeschritt.FERTIG)
+                                        currentSession.SessionLadeschritt != SessionLadeschritt.SyncAbgeschlossen)
                                     {
                                         // Beim Vorbereiten der Sitzung dürfte wohl was schiefgegangen sein
                                         target.Logger.LogError(
@@ -613,13 +609,13 @@ namespace JALRINIX.Client.Modules.Aktionen
         {
             Bezeichnung = "",
             SuchbegriffSammelrabatte = null,
-            SchnellfilterSammelrabatte = AktionenSchnellfilterEnum.KEINE,
+            SchnellfilterSammelrabatte = AktionenSchnellfilterEnum.Kein,
             SortierungSammelrabatte = AktionenSortEnum.PLANMENGE,
             SuchbegriffAuftragsrabatte = null,
-            SchnellfilterAuftragsrabatte = AktionenSchnellfilterEnum.KEINE,
+            SchnellfilterAuftragsrabatte = AktionenSchnellfilterEnum.Kein,
             SortierungAuftragsrabatte = AktionenSortEnum.PLANMENGE,
             SuchbegriffAbrufer = null,
-            SchnellfilterAbrufer = AktionenSchnellfilterEnum.KEINE,
+            SchnellfilterAbrufer = AktionenSchnellfilterEnum.Kein,
             SortierungAbrufer = AktionenSortEnum.PZN,
             IstBridalinFavorit = false
         };
@@ -671,7 +667,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                 {
                     // The Abruf tab keeps its own sort order and does not follow the shared sort
                     // selection.
-                    foreach (var tab in _tabs.Where(t => t.Bezeichnung != nameof(AktionenTab.Abruf)))
+                    foreach (var tab in _tabs.Where(t => t.Bezeichnung != nameof(AktionenTab.Abrufer)))
                         tab.UpdateSortOrderForTab(_sortOrder);
                 }
             }
@@ -862,12 +858,12 @@ namespace JALRINIX.Client.Modules.Aktionen
         {
             foreach (var replacement in update.KpReplacements.Values.Concat(update.MgReplacements.Values))
             {
-                if (ReferenceEquals(replacement.oldStaffel, replacement.newStaffel) == false)
+                if (ReferenceEquals(replacement.OldKs, replacement.NewKs) == false)
                 {
-                    mappingPoco2Vm[replacement.oldStaffel].SessionRabatt_SetPoco(null);
+                    mappingPoco2Vm[replacement.OldKs].SessionRabatt_SetPoco(null);
                 }
 
-                mappingPoco2Vm[replacement.newStaffel].SessionRabatt_SetPoco(replacement.newRabaV);
+                mappingPoco2Vm[replacement.NewKs].SessionRabatt_SetPoco(replacement.NewPlan);
             }
 
             // Subscribers recalculate the overall totals (see UpdateErfolgsanzeige).
@@ -1009,9 +1005,9 @@ namespace JALRINIX.Client.Modules.Aktionen
 
                 // Recalculates the totals before the tabs receive their new rows.
                 RabattUpdated?.Invoke();
-                UpdateTab(SammelrabatteHeader, Kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Sammel));
+                UpdateTab(SammelrabatteHeader, Kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Sammelkontrakt));
                 UpdateTab(AuftragsrabatteHeader, Kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Auftrag));
-                UpdateTab(AbruferHeader, Kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Abruf));
+                UpdateTab(AbruferHeader, Kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Einschreibung));
 
                 //==============================prüfung aktionenagenda
                 var agendas = await agendasTask; 
@@ -1090,7 +1086,7 @@ namespace JALRINIX.Client.Modules.Aktionen
         {
             return Task.Run(() =>
                 _agendaService.FindAgendaEintraege(false, null, null, false)
-                    .Where(a => a.Art == AgendaArt.AKTION)
+                    .Where(a => a.Art == AgendaArt.AktionenBestellen)
                     .ToList());
         }
 
@@ -1100,7 +1096,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             // filter switched off, and records this in the journal.
             var regionManager = _regionManager.Regions["MainRegion"].NavigationService;
             var navigationParameter = new NavigationParameters();
-            navigationParameter.Add("AgendaStatusFilter", AgendaStatusFilterEnum.OFFEN);
+            navigationParameter.Add("AgendaStatusFilter", (int)JALRINIX.Client.Modules.StartPage.SearchAgendaStatus.Offen);
             navigationParameter.Add("DatumFilterAus", true);
 
             var uriStart = new Uri("StartPageView", UriKind.Relative);
@@ -1134,19 +1130,19 @@ namespace JALRINIX.Client.Modules.Aktionen
             {
                 SammelrabatteHeader = new AktionenTabViewModel
                 {
-                    TabType = AktionenTab.Sammel,
+                    TabType = AktionenTab.Sammelrabatte,
                     HasAccess = HasAccessToAktionen
                 },
 
                 AuftragsrabatteHeader = new AktionenTabViewModel
                 {
-                    TabType = AktionenTab.Auftrag,
+                    TabType = AktionenTab.Auftragsrabatte,
                     HasAccess = HasAccessToAktionen
                 },
 
                 AbruferHeader = new AktionenTabViewModel
                 {
-                    TabType = AktionenTab.Abruf,
+                    TabType = AktionenTab.Abrufer,
                     HasAccess = HasAccessToAktionen
                 }
             };
@@ -1309,7 +1305,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                 }
             }
 
-            SyncAktionenSchrittText = SessionSyncSchrittTexte(SessionLadeschritt.NEU);
+            SyncAktionenSchrittText = SessionSyncSchrittTexte(SessionLadeschritt.VorSyncStart);
             AktionenSyncTime = TimeSpan.Zero;
             _lastSessionLoadStart = null;
             _lastSessionDBRead = null;
@@ -1589,23 +1585,23 @@ namespace JALRINIX.Client.Modules.Aktionen
         private void ZeigeAbruferEnde()
         {
             this.AbruferHeader.UpdateSearchTextForTab("");
-            this.AbruferHeader.UpdateSchnellfilterForTab(AktionenSchnellfilterEnum.KEINE);
-            this.AbruferHeader.UpdateSortOrderForTab(AktionenSortEnum.ENDE);
+            this.AbruferHeader.UpdateSchnellfilterForTab(AktionenSchnellfilterEnum.Kein);
+            this.AbruferHeader.UpdateSortOrderForTab(AktionenSortEnum.Ende);
             this.ActiveTabIndex = 2;
         }
 
         public void ResetAllTabs()
         {
             this.SammelrabatteHeader.UpdateSearchTextForTab("");
-            this.SammelrabatteHeader.UpdateSchnellfilterForTab(AktionenSchnellfilterEnum.KEINE);
+            this.SammelrabatteHeader.UpdateSchnellfilterForTab(AktionenSchnellfilterEnum.Kein);
             this.SammelrabatteHeader.SetDefaultSortOrder();
             
             this.AuftragsrabatteHeader.UpdateSearchTextForTab("");
-            this.AuftragsrabatteHeader.UpdateSchnellfilterForTab(AktionenSchnellfilterEnum.KEINE);
+            this.AuftragsrabatteHeader.UpdateSchnellfilterForTab(AktionenSchnellfilterEnum.Kein);
             this.AuftragsrabatteHeader.SetDefaultSortOrder();
             
             this.AbruferHeader.UpdateSearchTextForTab("");
-            this.AbruferHeader.UpdateSchnellfilterForTab(AktionenSchnellfilterEnum.KEINE);
+            this.AbruferHeader.UpdateSchnellfilterForTab(AktionenSchnellfilterEnum.Kein);
             this.AbruferHeader.SetDefaultSortOrder();
         }
 

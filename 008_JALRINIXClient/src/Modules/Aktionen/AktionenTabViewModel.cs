@@ -66,7 +66,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                         }
 
                         break;
-                    case AktionenTab.Abruferaktionen:
+                    case AktionenTab.Abrufer:
                         if (SessionViewModel.FavoritIsSelected && (SessionViewModel.SelectedFavorit.SuchbegriffAbrufer != SearchText ||
                                                                    SessionViewModel.SelectedFavorit.SortierungAbrufer != SortOrder ||
                                                                    SessionViewModel.SelectedFavorit.SchnellfilterAbrufer != Schnellfilter))
@@ -96,7 +96,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             }
         }
 
-        public bool ShowEkf => TabType != AktionenTab.Abruferaktionen;
+        public bool ShowEkf => TabType != AktionenTab.Abrufer;
 
         public IReadOnlyList<IKontraktZeileVM> Data
         {
@@ -155,7 +155,7 @@ namespace JALRINIX.Client.Modules.Aktionen
         /// </summary>
         private AktionenSortEnum[] GetOrderList()
         {
-            if (TabType == AktionenTab.Abruferaktionen)
+            if (TabType == AktionenTab.Abrufer)
             {
                 return _abruferSortOrderList;
             }
@@ -210,7 +210,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                                                                {
                                                                    // Abruferaktionen keeps its sort order local and
                                                                    // does not overwrite the session's shared value.
-                                                                   if(TabType != AktionenTab.Abruferaktionen)
+                                                                   if(TabType != AktionenTab.Abrufer)
                                                                    {
                                                                        SessionViewModel.SortOrder = _sortOrder;
                                                                    }

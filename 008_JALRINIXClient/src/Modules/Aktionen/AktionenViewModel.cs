@@ -15,7 +15,6 @@ using QUAVABEX.UI.Base.Interactions;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
 using JALRINIX.Client.Services;
-using JALRINIX.Client.Modules.Common.Konditionen.Erfolgskoeffizient;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Services;
 using JALRINIX.Client.Services.Impl;

@@ -38,14 +38,14 @@ namespace JALRINIX.Client.Modules.Aktionen
                 var resultLines = new List<string>();
                 switch (kontrakt.Ueberweiser)
                 {
-                    case KontraktUeberweiserEnum.NichtBeruecksichtigen:
+                    case KontraktUeberweiserEnum.NichtBeruecksichtigten:
                         resultLines.Add("Überweiser werden nicht berücksichtigt.");
                         break;
-                    case KontraktUeberweiserEnum.NurStaffelmenge:
+                    case KontraktUeberweiserEnum.Beruecksichtigen:
                         resultLines.Add(
                             "Überweiser werden bei der Ermittlung der Staffelmenge berücksichtigt, jedoch nicht rabattiert.");
                         break;
-                    case KontraktUeberweiserEnum.StaffelmengeUndRabatt:
+                    case KontraktUeberweiserEnum.BeruecksichtigenRabatt:
                         resultLines.Add("Überweiser werden berücksichtigt und rabattiert.");
                         break;
                     default:
@@ -57,10 +57,10 @@ namespace JALRINIX.Client.Modules.Aktionen
 
                 switch (kontrakt.Auszahlung)
                 {
-                    case KontraktAuszahlungEnum.SofortigeGutschrift:
+                    case KontraktAuszahlungEnum.Auftrag:
                         resultLines.Add("Die Rabattgutschrift wird mit jeder Bestellung ausgestellt.");
                         break;
-                    case KontraktAuszahlungEnum.GutschriftBeiDerEndabrechnung:
+                    case KontraktAuszahlungEnum.Endabrechnung:
                         resultLines.Add(
                             "Die Rabattgutschrift wird mit der nächsten auf die Auslieferung folgenden Endabrechnung ausgestellt.");
                         break;
@@ -74,7 +74,7 @@ namespace JALRINIX.Client.Modules.Aktionen
 
                 // The settlement text is appended only for payout at final settlement, after the
                 // payout paragraph it belongs to.
-                if (kontrakt.Auszahlung == KontraktAuszahlungEnum.GutschriftBeiDerEndabrechnung)
+                if (kontrakt.Auszahlung == KontraktAuszahlungEnum.Endabrechnung)
                     resultLines.Add(kontrakt.EndabrechnungText);
 
                 return string.Join("\n\n", resultLines);

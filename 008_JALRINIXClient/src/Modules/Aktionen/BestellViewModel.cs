@@ -1,6 +1,5 @@
 using QUAVABEX.DataModel;
 using QUAVABEX.Disposable;
-using QUAVABEX.Extensions;
 using QUAVABEX.UI.Base.Commands;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
@@ -8,6 +7,7 @@ using JALRINIX.Client.Modules.Common;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
+using IAktionenServiceData = JALRINIX.Common.Services.IAktionenServiceData;
 using Infragistics;
 using Microsoft.Extensions.Logging;
 using Prism.Mvvm;
@@ -117,7 +117,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                         {
                             using (new ExecuteAroundLifetime(() => IsCalculating = true, () => IsCalculating = false))
                             {
-                                bool explicitFreigabeArt = Session.FreigabeArtPlanung == AktionenPlanungFreigabeArt.ExplicitFreigabe;
+                                bool explicitFreigabeArt = Session.FreigabeArtPlanung == AktionenPlanungFreigabeArt.FreigabeExplizit;
                                 // The user is only recorded as releaser, and the result only
                                 // stored, in ExplicitFreigabe mode. Otherwise this is a preview
                                 // calculation.
@@ -541,7 +541,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                         // In ExplicitFreigabe mode every edit is calculated immediately. Otherwise
                         // the session is only marked as being in explicit edit mode until it is
                         // confirmed or cancelled.
-                        if (Session.FreigabeArtPlanung == AktionenPlanungFreigabeArt.ExplicitFreigabe)
+                        if (Session.FreigabeArtPlanung == AktionenPlanungFreigabeArt.FreigabeExplizit)
                         {
                             BerechnenCommand.Execute(null);
                         }

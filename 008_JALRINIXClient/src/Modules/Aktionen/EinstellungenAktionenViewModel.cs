@@ -1,12 +1,8 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
-using QUAVABEX.UI.Base.Interaction;
 using QUAVABEX.UI.Base.Regions;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.DataModel;
-using QUAVABEX.Utility.Extensions;
-using JALRINIX.Common.Doc.Base;
-using JALRINIX.Common.Exceptions;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Module;

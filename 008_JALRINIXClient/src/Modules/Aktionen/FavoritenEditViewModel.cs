@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using QUAVABEX.UI.Base.Extensions;
 using QUAVABEX.UI.Base.ViewModels;
 using Prism.Regions;
 using JALRINIX.Common.Services;

@@ -61,7 +61,7 @@ namespace JALRINIX.Client.Modules.Aktionen
 
         public string PeriodeText => 
             KontraktZeile == null ? ""
-            : KontraktZeile.ZuKontrakt.Periode == KontraktPeriodeEnum.Endabrechnung ? "Endabrechnung" 
+            : KontraktZeile.ZuKontrakt.Periode == KontraktPeriodeEnum.Sammelkontrakt ? "Endabrechnung" 
             : KontraktZeile.ZuKontrakt.Periode == KontraktPeriodeEnum.Auftrag ? "Auftrag" 
             : KontraktZeile.ZuKontrakt.Periode == KontraktPeriodeEnum.Einschreibung ? "Einschreibung" 
             : "";
@@ -172,7 +172,7 @@ namespace JALRINIX.Client.Modules.Aktionen
         private bool _gueltigBisWiderruf;
         public bool GueltigBisWiderruf { get => _gueltigBisWiderruf; set => SetProperty(ref _gueltigBisWiderruf, value); }
 
-        public bool ToolTipEndabrechnungVisible => _kontraktZeile?.ZuKontrakt.Periode == KontraktPeriodeEnum.Endabrechnung;
+        public bool ToolTipEndabrechnungVisible => _kontraktZeile?.ZuKontrakt.Periode == KontraktPeriodeEnum.Sammelkontrakt;
 
         private bool _endabrechnungWarning;
         public bool EndabrechnungWarning { get => _endabrechnungWarning; set => SetProperty(ref _endabrechnungWarning, value); }
@@ -238,7 +238,7 @@ namespace JALRINIX.Client.Modules.Aktionen
         {
             switch ( KontraktZeile.ZuKontrakt.Periode )
             {
-                case KontraktPeriodeEnum.Endabrechnung:
+                case KontraktPeriodeEnum.Sammelkontrakt:
                     // Tab indices 0 to 2 follow the order of settlement, order and enrolment.
                     // Other periods leave the tab unchanged.
                     _aktionenViewModel.RegionContext.SessionViewModel.ActiveTabIndex = 0;
@@ -508,8 +508,8 @@ namespace JALRINIX.Client.Modules.Aktionen
                     case RabattformEnum.Zuschuss:
                         RabattXaml = RabattformEnum.Zuschuss.ToString();
                         break;
-                    case RabattformEnum.Rabatt:
-                        RabattXaml = RabattformEnum.Rabatt.ToString();
+                    case RabattformEnum.Barrabatt:
+                        RabattXaml = RabattformEnum.Barrabatt.ToString();
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -520,7 +520,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             // branch.
             if ( KontraktZeile is MischgruppeVM )
             {
-                RabattXaml = RabattformEnum.Rabatt.ToString();
+                RabattXaml = RabattformEnum.Barrabatt.ToString();
             }
 
             if ( KontraktZeile.ZuKontrakt.Poco.BerechnungTyp == KontraktBerechnungTyp.Sofortabrechnung )
@@ -539,7 +539,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             // the lifted comparison is false.
             DateTime bis = jetzt.AddDays( _einstellungenService.GetEinstellungen().AktionTage );
 
-            if ( KontraktZeile?.ZuKontrakt?.Periode == KontraktPeriodeEnum.Endabrechnung &&
+            if ( KontraktZeile?.ZuKontrakt?.Periode == KontraktPeriodeEnum.Sammelkontrakt &&
                  bis > (KontraktZeile?.ZuKontrakt?.NaechsteEndabrechnung ?? DateTime.MinValue) )
             {
                 EndabrechnungWarning = true;
@@ -809,7 +809,7 @@ namespace JALRINIX.Client.Modules.Aktionen
 
             switch ( KontraktZeile.ZuKontrakt.Periode )
             {
-                case KontraktPeriodeEnum.Endabrechnung:
+                case KontraktPeriodeEnum.Sammelkontrakt:
                 case KontraktPeriodeEnum.Auftrag:
                     // Max and Min throw on an empty list, so this branch needs at least one
                     // condition. Only the enrolment branch guards against an empty list; there the

@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using QUAVABEX.Base.AIT.Extensions;
 using QUAVABEX.UI.Base.Views;
-using QUAVABEX.UI.Controls.InputFieldHandlers;
 using JALRINIX.Client.Controls;
-using JALRINIX.Client.Modules.Aktionen.ViewModels;
 
 
 namespace JALRINIX.Client.Modules.Aktionen

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using QUAVABEX.Collections;
 using QUAVABEX.Text;
-using QUAVABEX.UI.Base.Common;
 using QUAVABEX.UI.Base.ViewModels;
 using JALRINIX.Client.Controls;
 using JALRINIX.Client.Modules.Common;
@@ -136,7 +135,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             if (KontraktZeile is KontraktPositionVM && _pznInfoEntry != null)
             {
                 LagerreichweiteNeu = Math.Round(
-                    _pznInfoEntry.GetLagerreichweite(RegionContext?.BestellViewModel.Menge ?? 0, false).LagerreichweiteNeu, 2);
+                    _pznInfoEntry.GetLagerreichweite(RegionContext?.BestellViewModel.Menge ?? 0, false).Lagerreichweite, 2);
             }
         }
 
@@ -398,7 +397,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             // Order info is gathered for the selected item and for every alternative, matching the
             // stock sum above.
             List<AktionenBestellInfoPoco> addedValues =
-                session.BestellInfoDictionary.GetValueOrDefault(kp.PZN);
+                System.Collections.Immutable.ImmutableDictionary.GetValueOrDefault(session.BestellInfoDictionary, kp.PZN);
 
             if (addedValues != null)
             {
@@ -417,7 +416,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             // the stock.
             if (allValues.Any())
             {
-                List<AktionenBestellInfoPoco> bestellungen = allValues.Where(b => b.Typ == AktionenBestellInfoTyp.Bestellung).ToList();
+                List<AktionenBestellInfoPoco> bestellungen = allValues.Where(b => b.Typ == AktionenBestellInfoTyp.Bestellt).ToList();
                 MengeBestellt = bestellungen.Sum(b => b.Menge);
 
                 BestelltBestellInfo =
@@ -428,7 +427,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                 BestelltUnguenstigVorhanden = BestelltBestellInfo?.TooltipEntries.Any() ?? false;
 
                 List<AktionenBestellInfoPoco> unterwegs =
-                    allValues.Where(b => b.Typ == AktionenBestellInfoTyp.WareUnterwegs).ToList();
+                    allValues.Where(b => b.Typ == AktionenBestellInfoTyp.Unterwegs).ToList();
                 MengeUnterwegs = unterwegs.Sum(b => b.Menge);
 
                 UnterwegsBestellInfo = GetBestellInfoTooltip(kp.PZN, unterwegs,
@@ -493,7 +492,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             }
             else
             {
-                LagerreichweiteNeu = Math.Round(_pznInfoEntry.GetLagerreichweite(RegionContext?.BestellViewModel.Menge ?? 0, false).LagerreichweiteNeu, 2);
+                LagerreichweiteNeu = Math.Round(_pznInfoEntry.GetLagerreichweite(RegionContext?.BestellViewModel.Menge ?? 0, false).Lagerreichweite, 2);
             }
         }
 
@@ -734,12 +733,12 @@ namespace JALRINIX.Client.Modules.Aktionen
                     // twice across several group members.
                     if (mgGlobRabatt > 0)
                     {
-                        if (kpInMischgruppe.ZuKontrakt.Ueberschneidung == KontraktUeberschneidungEnum.Addieren ||
-                            kpInMischgruppe.ZuKontrakt.Ueberschneidung == KontraktUeberschneidungEnum.Maximum)
+                        if (kpInMischgruppe.ZuKontrakt.Ueberschneidung == KontraktUeberschneidungEnum.AddOn ||
+                            kpInMischgruppe.ZuKontrakt.Ueberschneidung == KontraktUeberschneidungEnum.BestOf)
                         {
-                            var overlappingKps = kontrakts.Where(k => k.Ueberschneidung == KontraktUeberschneidungEnum.Addieren ||
+                            var overlappingKps = kontrakts.Where(k => k.Ueberschneidung == KontraktUeberschneidungEnum.AddOn ||
                                                                       k.Ueberschneidung ==
-                                                                      KontraktUeberschneidungEnum.Maximum)
+                                                                      KontraktUeberschneidungEnum.BestOf)
                                 .SelectMany(kp => kp.KontraktPositionen)
                                 .Where(kp => kpInMischgruppe.PZN == kp.PZN && kp.SessionRabatt.RabattGlobally < 0 &&
                                              !alreadyUsedKps.Contains(kp.Poco));

@@ -234,7 +234,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             base.OnLoadContent(initialLoad);
             var kontrakte = NotificationTyped.Kontrakte;
             var mengenKontraktPositionen = kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Mengenrahmen).SelectMany(k => k.KontraktPositionen).ToList();
-            var abrufKontraktPositionen = kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Abrufer).SelectMany(k => k.KontraktPositionen).ToList();
+            var abrufKontraktPositionen = kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Einschreibung).SelectMany(k => k.KontraktPositionen).ToList();
             var auftragKontraktPositionen = kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Auftrag).SelectMany(k => k.KontraktPositionen).ToList();
             SammelFreigegeben = mengenKontraktPositionen?.Where(kp => kp.Status.IstFreigegeben).Count() ?? 0;
             SammelMitWarnung = mengenKontraktPositionen?.Where(kp => kp.Status.HatWarnung).Count() ?? 0;
@@ -278,9 +278,9 @@ namespace JALRINIX.Client.Modules.Aktionen
         /// </summary>
         private bool GetAbruferEndeWarnung(IImmutableList<KontraktVM> kontrakte, EinstellungenPoco einstellungen)
         {
-            foreach (var k in kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Abrufer))
+            foreach (var k in kontrakte.Where(k => k.Periode == KontraktPeriodeEnum.Einschreibung))
             {
-                if (k.AbruferZielmengenBerechnung == AbruferZielmengenBerechnungEnum.KontraktPosition)
+                if (k.AbruferZielmengenBerechnung == AbruferZielmengenBerechnungEnum.P_Kontrakt_Position)
                 {
                     // Check, ob KontraktMischgruppe mindestens bis X Tage nach Session beendet
                     foreach (var m in k.Mischgruppen)
@@ -300,7 +300,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                 }
                 // Exactly one of the two checks runs per contract: group-level when the target is
                 // computed per KontraktPosition, otherwise per position.
-                if (k.AbruferZielmengenBerechnung != AbruferZielmengenBerechnungEnum.KontraktPosition)
+                if (k.AbruferZielmengenBerechnung != AbruferZielmengenBerechnungEnum.P_Kontrakt_Position)
                 {
                     // Check, ob KontraktPosition mindestens bis X Tage nach Session beendet
                     foreach (var p in k.KontraktPositionen)

@@ -3,7 +3,6 @@ using QUAVABEX.Logging;
 using QUAVABEX.UI.Base.Views;
 using JALRINIX.Client.Controls;
 using JALRINIX.Client.Data;
-using QUAVABEX.Base;
 
 namespace JALRINIX.Client.Modules.Archive
 {

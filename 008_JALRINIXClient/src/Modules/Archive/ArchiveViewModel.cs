@@ -378,7 +378,7 @@ namespace JALRINIX.Client.Modules.Archive
         // Only used when the node has no ancestors at all.
         parentName = "Unbekannt";
       }
-      var grandParentName = String.Join(" > ", ancestorNameList.Reverse().Skip(1));
+      var grandParentName = String.Join(" > ", ancestorNameList.AsEnumerable().Reverse().Skip(1));
       return (parentName, grandParentName);
     }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JALRINIX.Common.Main.ViewModel;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Client.Modules.Common

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using JALRINIX.Common.Main.ViewModel;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 
@@ -294,20 +293,20 @@ namespace JALRINIX.Client.Modules.Common
                     case AgendaArt.Retoure:
                         return ("Export Retoure", "RetoureExportierenSymbol", "Export AIT2");
 
-                    case AgendaArt.Retourengutschrift:
+                    case AgendaArt.RetoureGutschreiben:
                         return ("Retoure Gutschreiben", "RetoureExportierenSymbol", "Export AIT2");
 
                     case AgendaArt.Rueckstand:
                     case AgendaArt.RueckstandUI_IM:
                         return ("Export offene Lieferung", "RueckstaendeSymbol", "Export");
 
-                    case AgendaArt.RueckstandGesamt:
+                    case AgendaArt.RueckstandBestellenGesamtBestellung:
                         return ("Export offene Lieferung - Gesamtbestellung", "RueckstaendeSymbol", "Export");
 
-                    case AgendaArt.Aktion:
+                    case AgendaArt.AktionenBestellen:
                         return ("Aktion bestellen", "AktionenSymbol", "Bestellen");
 
-                    case AgendaArt.AktionGesamt:
+                    case AgendaArt.AktionenBestellenGesamtBestellung:
                         return ("Aktion bestellen - Gesamtbestellung", "AktionenSymbol", "Bestellen");
                     
                     // Any other kind gets empty texts and a null icon, so no action is offered.

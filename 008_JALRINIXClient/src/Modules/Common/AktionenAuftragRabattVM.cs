@@ -1,21 +1,12 @@
 using System;
 using System.Runtime.CompilerServices;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Extensions;
-using JALRINIX.Common.Model.DbpObjects;
-using JALRINIX.Client.Model.Queries;
-using JALRINIX.Client.Framework.Service;
-using QUAVABEX.UI.Service;
 using JALRINIX.Common.Model;
-using JALRINIX.Client.Model.Queries.Common;
-using JALRINIX.Common.Wcf.Model;
 using Unity;
 using JALRINIX.Common.Services;
 using QUAVABEX.Logging;
 using Microsoft.Extensions.Logging;
-using QUAVABEX.Logging.Sentry;
 using Sentry.Protocol;
-using QUAVABEX.Logging.NoSentry;
 
 namespace JALRINIX.Client.Modules.Common
 {

@@ -1,7 +1,5 @@
-using JALRINIX.Common.Logic.NO;
 using JALRINIX.Common.Model.Poco;
 using System;
-using JALRINIX.Common.Model.patches;
 
 namespace JALRINIX.Client.Modules.Common
 {

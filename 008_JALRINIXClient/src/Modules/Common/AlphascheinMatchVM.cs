@@ -1,7 +1,5 @@
-using JALRINIX.Common.Logic.NO;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.patches;
 
 namespace JALRINIX.Client.Modules.Common
 {

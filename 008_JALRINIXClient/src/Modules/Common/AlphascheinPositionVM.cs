@@ -8,14 +8,9 @@ using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using JALRINIX.Client.Common;
 using System.Windows.Controls;
-using QUAVABEX.Base;
-using JALRINIX.Client.Modules.Common.Alphaschein;
-using QUAVABEX.UI.Dialogs.MessageDialog;
 using Microsoft.CSharp.RuntimeBinder;
 using System.Windows;
-using JALRINIX.Client.Modules.Common.Gutschriften;
 
 namespace JALRINIX.Client.Modules.Common
 {

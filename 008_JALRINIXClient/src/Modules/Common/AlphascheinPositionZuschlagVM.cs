@@ -1,6 +1,5 @@
 using QUAVABEX.Logging;
 using JALRINIX.Common;
-using JALRINIX.Common.Converters;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using Obleza.DB;

@@ -5,10 +5,9 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
-using QUAVABEX.ApplicationBase;
+using QUAVABEX.Text;
 using QUAVABEX.Collections;
 using QUAVABEX.DataModel;
-using JALRINIX.Client.Modules.Belege.UI;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 

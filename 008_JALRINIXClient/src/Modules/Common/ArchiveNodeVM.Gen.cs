@@ -7,9 +7,7 @@ using System.Runtime.CompilerServices;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.ViewModel;
 using QUAVABEX.DataModel;
-using QUAVABEX.Common;
 
 #pragma warning disable 1591 // Missing XML comment for publicly visible type or member
 
@@ -209,7 +207,7 @@ namespace JALRINIX.Client.Modules.Common {
         }
 
         [DataDependency(nameof(Name))]
-        public string NameGui => AktivStatusCoerced == ArchiveNodeAktivStatus.AKTIV ? Name : $@"({Name})";
+        public string NameGui => AktivStatusCoerced == ArchiveNodeAktivStatus.Aktiv ? Name : $@"({Name})";
 
         [DataDependency(nameof(Name))][DataDependency(nameof(Count))]
         public String NameGuiWithCount => Count.GetValueOrDefault() == 0 ? NameGui : $@"{NameGui} ({Count.Value})";

@@ -1,9 +1,6 @@
 using System.Runtime.CompilerServices;
 using Prism.Mvvm;
 using QUAVABEX.DataModel;
-using QUAVABEX.Common;
-using JALRINIX.Client.DataAccess;
-using JALRINIX.Client.DataAccess.Model;
 using JALRINIX.Client.Services;
 using JALRINIX.Common;
 using JALRINIX.Common.Model.Poco;
@@ -42,5 +39,25 @@ namespace JALRINIX.Client.Modules.Common {
         public virtual void UpdateCalcedFields_Generated() { }
         public virtual void UpdateCalcedFields_ManualPre() { }
         public virtual void UpdateCalcedFields_ManualPost() { }
+
+        /// <summary>
+        /// Writes value through setter (into the poco) when it differs from current, recalculates
+        /// the calculated fields and raises the change of every given property name.
+        /// </summary>
+        protected bool SetProperty<TValue>(TValue current, TValue value, System.Action<TValue> setter, params string[] propertyNames) {
+            if (System.Collections.Generic.EqualityComparer<TValue>.Default.Equals(current, value)) return false;
+            setter(value);
+            UpdateCalcedFields();
+            foreach (var propertyName in propertyNames) RaisePropertyChanged(propertyName);
+            return true;
+        }
+
+        /// <summary>
+        /// Sets the field, runs onChanged and raises the change of the property named by the
+        /// expression, e.g. () => Evidenz.
+        /// </summary>
+        protected bool SetProperty<TValue>(ref TValue storage, TValue value, System.Action onChanged, System.Linq.Expressions.Expression<System.Func<TValue>> propertyExpression) {
+            return SetProperty(ref storage, value, onChanged, ((System.Linq.Expressions.MemberExpression)propertyExpression.Body).Member.Name);
+        }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using JALRINIX.Client.DataAccess;
-using JALRINIX.Client.DataAccess.Model;
 using JALRINIX.Common;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;

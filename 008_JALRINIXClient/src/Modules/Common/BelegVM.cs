@@ -10,7 +10,6 @@ using QUAVABEX.DataModel;
 using JALRINIX.Common;
 using EvriTia;
 using Visibility = System.Windows.Visibility;
-using QUAVABEX.Logging.Logger;
 
 namespace JALRINIX.Client.Modules.Common
 {

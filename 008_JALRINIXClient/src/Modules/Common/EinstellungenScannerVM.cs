@@ -172,8 +172,8 @@ namespace JALRINIX.Client.Modules.Common
         public static Dictionary<DocumentConsts.DocumentRotateAuswahl, string> ScannerRotateFilterDictionary = 
             new Dictionary<DocumentConsts.DocumentRotateAuswahl, string>
             {
-                { DocumentConsts.DocumentRotateAuswahl.DocumentRotateAlleDocumente, Application.Current.FindResource("DocumentRotateAlleDokumente").ToString() },
-                { DocumentConsts.DocumentRotateAuswahl.DocumentRotateKeineGeraderichtung, Application.Current.FindResource("DocumentRotateKeineGeraderichtung").ToString() }
+                { DocumentConsts.DocumentRotateAuswahl.AlleDokumente, Application.Current.FindResource("DocumentRotateAlleDokumente").ToString() },
+                { DocumentConsts.DocumentRotateAuswahl.KeineGeraderichtung, Application.Current.FindResource("DocumentRotateKeineGeraderichtung").ToString() }
             };
 
         /// <summary>

@@ -1,14 +1,10 @@
-using Obnoto_Data.Base.Interfaces.Messages;
 using JALRINIX.Clients.ERP;
-using JALRINIX.Common.Core;
-using JALRINIX.Common.Core.Messages;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using Microsoft.Exchange.WebServices.Data;
 using Prism.Events;
 using System;
 using Unity;
-using exchange = JALRINIX.Clients.ERP.Exchange;
 
 namespace JALRINIX.Client.Modules.Common
 {

@@ -1,11 +1,8 @@
-using Obnoto_Data.Base.Interfaces.Messages;
-using JALRINIX.Common.Core;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using Infragistics.Windows.DataPresenter;
 using System.Linq;
 using Unity;
-using Unity.Attributes;
 
 namespace JALRINIX.Client.Modules.Common
 {

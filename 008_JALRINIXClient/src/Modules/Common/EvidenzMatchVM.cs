@@ -1,14 +1,11 @@
 using QUAVABEX.UI.Base;
 using QUAVABEX.UI.Base.Commands;
-using QUAVABEX.UI.Base.Commands.Interfaces;
-using QUAVABEX.UI.Base.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Model;
-using JALRINIX.Client.Modules.Evidenz.EvidenzMatch;
 using System.Threading.Tasks;
 using JALRINIX.Client.Converter;
 
@@ -633,7 +630,7 @@ namespace JALRINIX.Client.Modules.Common
                             var lieferschein = AlphascheinPosition.Kopf;
                             // If the converter gives no text, the raw Typ is shown instead.
                             // Multi-line meanings are joined with commas.
-                            var Art = new TypToBedeutungConverter().Convert(AlphascheinPosition.Typ, typeof(string), null, null)?.ToString();
+                            var Art = new CodeToBedeutungConverter().Convert(AlphascheinPosition.Typ, typeof(string), null, null)?.ToString();
                             return
                                 $"LS {lieferschein.Belegnummer}, Pos #{AlphascheinPosition.PosNrAnzeige}\n" +
                                 $"{Artikel}\n" +
@@ -695,13 +692,13 @@ namespace JALRINIX.Client.Modules.Common
                 {
                     case EvidenzMatchInfoType.Evidenz:
                         // A confirmed match never shows as overdue.
-                        return Evidenz.TerminAbgelaufen && Status != EvidenzMatchStatus.Confirmed;
+                        return Evidenz.TerminAbgelaufen && Status != EvidenzMatchStatus.Akzeptiert;
                     case EvidenzMatchInfoType.Beleg:
                         // Document lines have no due date, so they are never overdue.
                         if (AlphascheinPosition != null) 
                             return false;
                         else if (EvidenzRetoure != null)
-                            return EvidenzRetoure.TerminAbgelaufen && Status != EvidenzMatchStatus.Confirmed;
+                            return EvidenzRetoure.TerminAbgelaufen && Status != EvidenzMatchStatus.Akzeptiert;
                         break;
                 }
                 return false;
@@ -832,11 +829,11 @@ namespace JALRINIX.Client.Modules.Common
         private void UpdateStatus()
         {
             if (OKButtonIsChecked)
-                Status = EvidenzMatchStatus.Confirmed;
+                Status = EvidenzMatchStatus.Akzeptiert;
             else if (NOKButtonIsChecked)
-                Status = EvidenzMatchStatus.Denied;
+                Status = EvidenzMatchStatus.Abgelehnt;
             else
-                Status = EvidenzMatchStatus.Open;
+                Status = EvidenzMatchStatus.Vorschlag;
         }
 
         /// <summary>
@@ -845,11 +842,11 @@ namespace JALRINIX.Client.Modules.Common
         /// </summary>
         public void InitStatus()
         {
-            if (Status == EvidenzMatchStatus.Confirmed)
+            if (Status == EvidenzMatchStatus.Akzeptiert)
             {
                 OKButtonIsChecked = true;
             }
-            else if (Status == EvidenzMatchStatus.Denied)
+            else if (Status == EvidenzMatchStatus.Abgelehnt)
             {
                 NOKButtonIsChecked = true;
             }

@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Wrapper;
 
 namespace JALRINIX.Client.Modules.Common
 {
@@ -94,12 +93,12 @@ namespace JALRINIX.Client.Modules.Common
             get => Poco.SortierungAbrufer;
             set => SetProperty(SortierungAbrufer, value, (_) => Poco.SortierungAbrufer = _, nameof(SortierungAbrufer));
         }
-        public bool IstSanodatFavorit
+        public bool IstBridalinFavorit
         {
             get => Poco.IstSanodatFavorit;
             // Raises a second change notification for IstSanodatFavorit_EnumText, which is derived
             // from this value.
-            set => SetProperty(IstSanodatFavorit, value, (_) => Poco.IstSanodatFavorit = _, nameof(IstSanodatFavorit), nameof(IstSanodatFavorit_EnumText));
+            set => SetProperty(IstBridalinFavorit, value, (_) => Poco.IstSanodatFavorit = _, nameof(IstBridalinFavorit), nameof(IstSanodatFavorit_EnumText));
         }
         #endregion
 
@@ -108,7 +107,7 @@ namespace JALRINIX.Client.Modules.Common
         /// The displayed text is a fixed German literal, not a resource; the setter also raises a
         /// change for it so bindings update along with the flag.
         /// </summary>
-        public string IstSanodatFavorit_EnumText => IstSanodatFavorit ? "Ja" : "Nein";
+        public string IstSanodatFavorit_EnumText => IstBridalinFavorit ? "Ja" : "Nein";
         #endregion
 
         public bool EditedWhileFilterActive { get; set; }
@@ -341,7 +340,7 @@ namespace JALRINIX.Client.Modules.Common
         /// <summary>
         /// Requires KopfFull to be set; a null KopfFull throws here.
         /// </summary>
-        public bool IsDeleted => KopfFull.Status == FibuExportStatusEnum.Geloescht ? true : false;
+        public bool IsDeleted => KopfFull.Status == FibuExportStatusEnum.Deleted ? true : false;
 
         public FibuExportVM KopfFull
         {
@@ -621,11 +620,11 @@ namespace JALRINIX.Client.Modules.Common
             {
                 switch (this.Status)
                 {
-                    case FibuExportStatusEnum.InArbeit:
+                    case FibuExportStatusEnum.Open:
                         return 1;
-                    case FibuExportStatusEnum.Fertig:
+                    case FibuExportStatusEnum.Closed:
                         return 2;
-                    case FibuExportStatusEnum.Geloescht:
+                    case FibuExportStatusEnum.Deleted:
                         return 3;
                     default:
                         return 0;
@@ -633,7 +632,7 @@ namespace JALRINIX.Client.Modules.Common
             }
         }
 
-        public bool IsDeleted => Status == FibuExportStatusEnum.Geloescht ? true : false;
+        public bool IsDeleted => Status == FibuExportStatusEnum.Deleted ? true : false;
 
         public string ExportiertDurchUI => ExportiertDurch?.LoginName;
 
@@ -642,7 +641,7 @@ namespace JALRINIX.Client.Modules.Common
         /// <summary>
         /// A batch still in progress shows no number in the grid.
         /// </summary>
-        public int? NummerDataGrid => Status == FibuExportStatusEnum.InArbeit ? null : (int?)Nummer;
+        public int? NummerDataGrid => Status == FibuExportStatusEnum.Open ? null : (int?)Nummer;
         #endregion
 
         #region IIdentifyVM

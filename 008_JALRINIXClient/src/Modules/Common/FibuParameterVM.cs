@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QUAVABEX.UI.Common;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Client.Modules.Common

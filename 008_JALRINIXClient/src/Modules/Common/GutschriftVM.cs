@@ -656,13 +656,13 @@ namespace JALRINIX.Client.Modules.Common
             {
                 s.Append(Wert.ToString("0.00")); s.Append(" ");
             }
-            if (Typ == GutschriftTyp.ManuelleGutschrift)
+            if (Typ == GutschriftTyp.GutschriftManual)
                 s.Append("GU");
-            if (Typ == GutschriftTyp.ManuelleLastschrift)
+            if (Typ == GutschriftTyp.LastschriftManual)
                 s.Append("LA");
             if (Diff_Wert.HasValue)
             {
-                if (Typ == GutschriftTyp.ManuelleGutschrift || Typ == GutschriftTyp.ManuelleLastschrift)
+                if (Typ == GutschriftTyp.GutschriftManual || Typ == GutschriftTyp.LastschriftManual)
                 {
                     // Both formats are appended with no space between them.
                     s.Append(Diff_Wert.Value.ToString("0.00")); s.Append(Diff_Wert.Value.ToString("N2"));
@@ -751,9 +751,9 @@ namespace JALRINIX.Client.Modules.Common
                     case GutschriftTyp.EvidenzbueroAbrechnung: return "GU " + Belegnummer;
                     case GutschriftTyp.EvidenzbueroBelastung: return "LA " + Belegnummer;
                     case GutschriftTyp.ManuelleGutschriftAufEvidenz: return "GU " + Belegnummer;
-                    case GutschriftTyp.ManuelleGutschrift: return "GU " + Belegnummer;
+                    case GutschriftTyp.GutschriftManual: return "GU " + Belegnummer;
                     case GutschriftTyp.ManuelleLastschriftAufEvidenz: return "LA " + Belegnummer;
-                    case GutschriftTyp.ManuelleLastschrift: return "LA " + Belegnummer;
+                    case GutschriftTyp.LastschriftManual: return "LA " + Belegnummer;
                     default: return "???";
                 }
             }
@@ -880,7 +880,7 @@ namespace JALRINIX.Client.Modules.Common
         /// Lastschrift with the value as it stands. Every other type expects 0. For example, a
         /// Gutschrift of 50 expects -50, so a match of -50 gives a Diff_Wert of 0.
         /// </summary>
-        public decimal? Expected_Wert => Typ == GutschriftTyp.ManuelleGutschrift ? Wert * -1 : Typ == GutschriftTyp.ManuelleLastschrift ? Wert : 0;
+        public decimal? Expected_Wert => Typ == GutschriftTyp.GutschriftManual ? Wert * -1 : Typ == GutschriftTyp.LastschriftManual ? Wert : 0;
 
         /// <summary>
         /// Null whenever Matches_Wert is null.
@@ -907,9 +907,9 @@ namespace JALRINIX.Client.Modules.Common
                     case GutschriftTyp.EvidenzbueroAbrechnung: return "GU " + Belegnummer;
                     case GutschriftTyp.EvidenzbueroBelastung: return "LA " + Belegnummer;
                     case GutschriftTyp.ManuelleGutschriftAufEvidenz: return "GU " + Belegnummer;
-                    case GutschriftTyp.ManuelleGutschrift: return "GU " + Belegnummer;
+                    case GutschriftTyp.GutschriftManual: return "GU " + Belegnummer;
                     case GutschriftTyp.ManuelleLastschriftAufEvidenz: return "LA " + Belegnummer;
-                    case GutschriftTyp.ManuelleLastschrift: return "LA " + Belegnummer;
+                    case GutschriftTyp.LastschriftManual: return "LA " + Belegnummer;
                     default: return "???";
                 }
             }
@@ -982,7 +982,7 @@ namespace JALRINIX.Client.Modules.Common
 
         public bool IsKopf_Gutschrift => IsKopf;
 
-        public bool IsPosition => Typ == GutschriftTyp.ManuelleGutschrift || Typ == GutschriftTyp.ManuelleLastschrift;
+        public bool IsPosition => Typ == GutschriftTyp.GutschriftManual || Typ == GutschriftTyp.LastschriftManual;
         public bool IsPosition_Rechnung => IsPosition;
         public bool HasBelegnummer => true;
         public string BelegnummerMitTyp => BelegnummerRechnung;

@@ -1,10 +1,6 @@
-using QUAVABEX.Base.DotNetExtensions;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Contracts.Common;
 using JALRINIX.Client.Controls;
-using JALRINIX.Client.Extensions;
 using JALRINIX.Client.Modules.Rechnungskontrolle;
-using PdfDocument;
 
 using JALRINIX.Common;
 

@@ -1,5 +1,4 @@
 using System;
-using JALRINIX.Contracts.Common;
 
 namespace JALRINIX.Client.Modules.Common
 {

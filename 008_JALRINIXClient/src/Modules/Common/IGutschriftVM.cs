@@ -1,4 +1,3 @@
-using JALRINIX.Contracts.Common;
 
 namespace JALRINIX.Client.Modules.Common
 {

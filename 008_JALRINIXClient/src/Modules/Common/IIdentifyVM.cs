@@ -1,10 +1,6 @@
-using JALRINIX.Client.Extensions;
 
 using JALRINIX.Common;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Contracts.Common;
-using JALRINIX.Contracts.Wowi;
-using JALRINIX.Contracts.Datendienst;
 
 namespace JALRINIX.Client.Modules.Common
 {

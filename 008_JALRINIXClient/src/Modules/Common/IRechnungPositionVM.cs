@@ -1,19 +1,11 @@
 using System;
-using QUAVABEX.Base.DotNetExtensions;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Client.Controls;
-using JALRINIX.Client.Extensions;
 using JALRINIX.Client.Modules.Rechnungskontrolle;
-using Infragistics.Windows.Helpers;
-using Infragistics.Windows.Helpers2010;
-using PdfDocument;
 
 
 using JALRINIX.Common;
-using JALRINIX.Common.Global;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Repo.Repos;
-using JALRINIX.Contracts.Common;
 using Prism.Mvvm;
 
 namespace JALRINIX.Client.Modules.Common

@@ -1,19 +1,11 @@
 using System;
 using System.ComponentModel;
-using QUAVABEX.Base.DotNetExtensions;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Client.Extensions;
 using JALRINIX.Client.Modules.Rechnungskontrolle;
-using Infragistics.Windows.Documents.Report.Listing;
-using PdfDocument;
 
 using JALRINIX.Common;
-using JALRINIX.Common.Global;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Repo.Repos;
 using JALRINIX.Client.Controls;
-using JALRINIX.Contracts.Common;
-using JALRINIX.Contracts.Wowi;
 using Microsoft.Extensions.Logging;
 using Prism.Mvvm;
 

@@ -1,6 +1,5 @@
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Contracts.Wowi;
 
 namespace JALRINIX.Client.Modules.Common
 {

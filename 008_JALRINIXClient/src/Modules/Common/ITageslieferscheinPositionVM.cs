@@ -1,16 +1,9 @@
 using System;
-using QUAVABEX.Base.DotNetExtensions;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Contracts.Common;
-using JALRINIX.Contracts.Wowi;
 using JALRINIX.Client.Controls;
-using JALRINIX.Client.Extensions;
 using JALRINIX.Client.Modules.Rechnungskontrolle;
-using PdfDocument;
 
 using JALRINIX.Common;
-using JALRINIX.Common.Global;
-using JALRINIX.Contracts.Datendienst;
 
 namespace JALRINIX.Client.Modules.Common
 {

@@ -269,7 +269,7 @@ namespace JALRINIX.Client.Modules.Common
             // Without an addiction-control flag the text starts with the storage hint; the comma
             // before the shelf-life note only appears when a storage hint exists. Example: cool
             // storage plus short shelf life gives "kühl, Ablauf < 2 J".
-            if (SuchtgiftKennzeichen == SuchtgiftKennzeichenEnum.Nein)
+            if (SuchtgiftKennzeichen == SuchtgiftKennzeichenEnum.None)
                 SGmitLagerhinweis = $"{LagerhinweiseTexte(Lagerhinweis)}{(AblaufKennzeichen ? $"{(Lagerhinweis.HasValue ? ", " : null)}Ablauf < 2 J" : null)}";
             else
                 SGmitLagerhinweis = $"{SuchtgiftKennzeichen}{(Lagerhinweis.HasValue ? $", {LagerhinweiseTexte(Lagerhinweis)}" : null)}{(AblaufKennzeichen ? $", Ablauf < 2 J" : null)}";
@@ -305,7 +305,7 @@ namespace JALRINIX.Client.Modules.Common
             {
                 BezeichnungArtikel,
                 AktionArtikel,
-                SuchtgiftKennzeichen == SuchtgiftKennzeichenEnum.Ja ? "Suchtgift" : "",
+                SuchtgiftKennzeichen == SuchtgiftKennzeichenEnum.SG ? "Suchtgift" : "",
                 Hersteller,
                 SGmitLagerhinweis,
                 PZN.ToString(),
@@ -346,7 +346,7 @@ namespace JALRINIX.Client.Modules.Common
             var s = new AktionenStatus();
             var sr = SessionRabatt;
             s.FreigegebenDurch = sr.FreigegebenDurch;
-            s.HatWarnung = sr.Warning != AktionWarning.KeineWarnung && s.IstFreigegeben;
+            s.HatWarnung = sr.Warning != AktionWarning.None && s.IstFreigegeben;
             Status = s;
         }
 
@@ -456,7 +456,7 @@ namespace JALRINIX.Client.Modules.Common
         public decimal RabattGloballyCurrent => Poco.SessionRabatt.RabattGlobally;
         public decimal RabattGloballyCurrentSumPositionen => RabattGloballyCurrent;
         public bool IsKontraktPosition => true;
-        public bool IsAbrufer => ZuKontrakt.Periode == KontraktPeriodeEnum.Abrufer;
+        public bool IsAbrufer => ZuKontrakt.Periode == KontraktPeriodeEnum.Einschreibung;
 
         public string AlternativenSuchtext { get; set; }
 

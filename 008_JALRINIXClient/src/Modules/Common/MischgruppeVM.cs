@@ -1,17 +1,12 @@
 using QUAVABEX.DataModel;
 using QUAVABEX.UI;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.Extensions;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Poco.Extensions;
 using System;
 using System.Collections.Immutable;
 using System.ComponentModel;
 using System.Linq;
 using System.Collections.Generic;
-using JALRINIX.Common.Model.Extensions;
-using JALRINIX.Common.Utils;
-using QUAVABEX.Base;
 
 namespace JALRINIX.Client.Modules.Common
 {
@@ -237,7 +232,7 @@ namespace JALRINIX.Client.Modules.Common
 				// manufacturer, e.g. "Kontrakt: 4711"; with no contract it reads "Kontrakt: ".
 				Hersteller = $"Kontrakt: {ZuKontrakt?.SAPId}";
 			}
-			if(ZuKontrakt?.Periode == KontraktPeriodeEnum.Abrufer)
+			if(ZuKontrakt?.Periode == KontraktPeriodeEnum.Einschreibung)
 			{
 				// For this contract period the group's name always follows the contract's name;
 				// this setter itself calls UpdateCalcedFields again.
@@ -293,7 +288,7 @@ namespace JALRINIX.Client.Modules.Common
 			"";
 
 		public string BezeichnungMischgruppe =>
-			ZuKontrakt?.Periode == KontraktPeriodeEnum.Abrufer ? Hersteller : Bezeichnung;
+			ZuKontrakt?.Periode == KontraktPeriodeEnum.Einschreibung ? Hersteller : Bezeichnung;
 
 		public string BezeichnungTooltipText =>
 			$"Mischgruppe {Bezeichnung}";
@@ -309,7 +304,7 @@ namespace JALRINIX.Client.Modules.Common
 		public DateTime SortAktionsende =>
 			IsAbrufer ?
 				CurrentKondition.EinschreiberBis ?? DateTime.MaxValue :
-				ZuKontrakt.Periode == KontraktPeriodeEnum.Endabrechnung ?
+				ZuKontrakt.Periode == KontraktPeriodeEnum.Sammelkontrakt ?
 				ZuKontrakt.NaechsteEndabrechnung < (CurrentKondition.GueltigBis ?? DateTime.MaxValue) ?
 					ZuKontrakt.NaechsteEndabrechnung :
 					CurrentKondition.GueltigBis ?? DateTime.MaxValue
@@ -384,7 +379,7 @@ namespace JALRINIX.Client.Modules.Common
         #region MischKontrakt Felder
         public bool IsKontraktPosition => false;
 
-		public bool IsAbrufer => ZuKontrakt.Periode == KontraktPeriodeEnum.Abrufer;
+		public bool IsAbrufer => ZuKontrakt.Periode == KontraktPeriodeEnum.Einschreibung;
 
 		private string _hersteller;
 

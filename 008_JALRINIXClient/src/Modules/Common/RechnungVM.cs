@@ -1,19 +1,13 @@
-using JALRINIX.Clients.SyncService.Obleza;
+using QUAVABEX.Text;
 using JALRINIX.Common.Model;
-using JALRINIX.Common.Model.ERP.Data;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.LogicContracts.RechnungProvider;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
-using JALRINIX.Client.Modules.Common.RechnungskontrolleCommon;
-using JALRINIX.Client.Modules.Preiskontrolle.Common;
-using JALRINIX.Common.Model.Helpers;
+using static JALRINIX.Client.Modules.Common.RechnungskontrolleCommon;
 using System.Windows;
-using JALRINIX.Contracts.Common.KokEntry.DataItems;
-using ScanDAL.Data.SyncItems;
 using QUAVABEX.DataModel;
 
 namespace JALRINIX.Client.Modules.Common

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Controls;
-using JALRINIX.Common.Utils;
 using QUAVABEX.DataModel;
 
 namespace JALRINIX.Client.Modules.Common

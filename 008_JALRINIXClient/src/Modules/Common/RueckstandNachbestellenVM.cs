@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using JALRINIX.Clients.WPFCommon.ViewModel;
 using JALRINIX.Common.Model.Poco;
 using QUAVABEX.UI.Base.Commands;
 using JALRINIX.Client.Modules.OffeneLieferungen;
@@ -144,7 +143,7 @@ namespace JALRINIX.Client.Modules.Common
     /// Placeholder position for reordering a backorder; it has no order quantities of its own, and
     /// its backorder amounts and status follow only the processed quantity.
     /// </summary>
-    public class RueckstandNachbestellenVM : BackedViewModel<RueckstandNachbestellenPoco>, IRueckstandActivePosVM
+    public class RueckstandNachbestellenVM : BackedViewModel<RueckstandNachbestellenPoco>, IRueckstandPositionVM
     {
 
         public RueckstandVMCommandHelper VMCommandHelper { get; }

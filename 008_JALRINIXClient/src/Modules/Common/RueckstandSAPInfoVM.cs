@@ -1,4 +1,3 @@
-using JALRINIX.Clients.WPFCommon.ViewModel;
 using JALRINIX.Common.Model.Poco;
 
 namespace JALRINIX.Client.Modules.Common

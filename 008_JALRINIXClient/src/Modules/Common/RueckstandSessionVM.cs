@@ -4,10 +4,7 @@ using JALRINIX.Common.Model.Poco;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
-using static QUAVABEX.Logging.LogTools;
 using JALRINIX.Common.Model;
-using JALRINIX.Contracts.SyncService.Share;
-using QUAVABEX.Base.Threading;
 using JALRINIX.Client.Modules.OffeneLieferungen;
 
 namespace JALRINIX.Client.Modules.Common

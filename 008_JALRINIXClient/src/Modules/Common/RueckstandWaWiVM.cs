@@ -1,4 +1,3 @@
-using QUAVABEX.UI.Commands;
 using JALRINIX.Client.Modules.OffeneLieferungen;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;

@@ -1,8 +1,7 @@
-using QUAVABEX.Base.Extension;
 using QUAVABEX.DataModel;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
-using RechnungskontrolleCommon;
+using static JALRINIX.Client.Modules.Common.RechnungskontrolleCommon;
 using System;
 using System.ComponentModel;
 

@@ -6,13 +6,11 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text;
 
+using QUAVABEX.Text;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Poco.Hd;
 
 using QUAVABEX.DataModel;
-using QUAVABEX.Extensions;
-using QUAVABEX.Converters;
 
 namespace JALRINIX.Client.Modules.Common
 {

@@ -13,6 +13,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using ElroZo;
 using EvriTia;
+using QUAVABEX.Text;
 using QUAVABEX.Threading;
 using QUAVABEX.UI.Base.Commands;
 using JALRINIX.Client.App_.Events;
@@ -30,10 +31,10 @@ using JALRINIX.Common.Services.Impl;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
-using Unity.Attributes;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
 using QUAVABEX.DataModel;
+using Unity;
 
 namespace JALRINIX.Client.Modules.Einstellungen
 {
@@ -98,20 +99,20 @@ namespace JALRINIX.Client.Modules.Einstellungen
             LoadContentScanner();
             LoadContentArbeitsplatz();
 
-            if (Data.StornierenArt == RueckstandStornierenArt.Kleinster)
+            if (Data.StornierenArt == RueckstandStornierenArt.Smallest)
             {
                 SmallestRueckstandIsChecked = true;
             }
-            else if (Data.StornierenArt == RueckstandStornierenArt.Juengster)
+            else if (Data.StornierenArt == RueckstandStornierenArt.Youngest)
             {
                 YoungestRueckstandIsChecked = true;
             }
             
-            if (Data.AktionenPlanungFreigabeArt == AktionenPlanungFreigabeArt.Explizit)
+            if (Data.AktionenPlanungFreigabeArt == AktionenPlanungFreigabeArt.FreigabeExplizit)
             {
                 FreigabeExplizitIsChecked = true;
             }
-            else if (Data.AktionenPlanungFreigabeArt == AktionenPlanungFreigabeArt.Positionswechsel)
+            else if (Data.AktionenPlanungFreigabeArt == AktionenPlanungFreigabeArt.FreigabePositionswechsel)
             {
                 FreigabePositionswechselIsChecked = true;
             }
@@ -446,7 +447,7 @@ namespace JALRINIX.Client.Modules.Einstellungen
                                   Id = _newNodeIndex--,
                                   AktivStatus = ArchiveNodeAktivStatus.Aktiv,
                                   AktivStatusCoerced = ArchiveNodeAktivStatus.Aktiv,
-                                  Typ = ArchiveNodeTyp.RekoLieferant,
+                                  Typ = ArchiveNodeTyp.Lieferanten,
                                   RekoLieferantConfig = RekoLieferantConfigPoco.CreateDefault()
                               };
             newNode.CreateRekoSubNodes(false, false, true, true);
@@ -481,7 +482,7 @@ namespace JALRINIX.Client.Modules.Einstellungen
             }
 
             x.Node.Typ = (x.Parent!.Node.Typ == ArchiveNodeTyp.RekoGenericOrdnerArchiv
-                    ? x.ListArchiveNodeTyp.FirstOrDefault(x => x.Item1 == ArchiveNodeTyp.RekoLieferant)?.Item1
+                    ? x.ListArchiveNodeTyp.FirstOrDefault(x => x.Item1 == ArchiveNodeTyp.Lieferanten)?.Item1
                     : x.ListArchiveNodeTyp.FirstOrDefault(x => x.Item1 == ArchiveNodeTyp.RekoGenericOrdnerRechnung)?.Item1)
                     ?? x.ListArchiveNodeTyp.FirstOrDefault()?.Item1
                     ?? ArchiveNodeTyp.Migrationsfehler;
@@ -766,7 +767,7 @@ namespace JALRINIX.Client.Modules.Einstellungen
             LocalData = new EinstellungenLokalVM(poco);
             _localDataOld = new EinstellungenLokalVM(poco.Copy());
             
-            if (LocalData.RechnungskontrolleTheme == GuiThemeEnum.Hell)
+            if (LocalData.RechnungskontrolleTheme == GuiThemeEnum.Light)
             {
                 LightModeIsChecked = true;
             }
@@ -774,7 +775,7 @@ namespace JALRINIX.Client.Modules.Einstellungen
             {
                 MediumModeIsChecked = true;
             }
-            else if (LocalData.RechnungskontrolleTheme == GuiThemeEnum.Dunkel)
+            else if (LocalData.RechnungskontrolleTheme == GuiThemeEnum.Dark)
             {
                 DarkModeIsChecked = true;
             }
@@ -860,11 +861,11 @@ namespace JALRINIX.Client.Modules.Einstellungen
             {
                 MailAutoIsChecked = true;
             }
-            else if (Data.EmailDienst == ExchangeMode.MAPI)
+            else if (Data.EmailDienst == ExchangeMode.Outlook)
             {
                 MailOutlookIsChecked = true;
             }
-            else if (Data.EmailDienst == ExchangeMode.EWS)
+            else if (Data.EmailDienst == ExchangeMode.OWA)
             {
                 MailOwaIsChecked = true;
             }
@@ -948,13 +949,13 @@ namespace JALRINIX.Client.Modules.Einstellungen
         {
             using (var fbd = new System.Windows.Forms.FolderBrowserDialog())
             {
-                if (_systemFileService.VerifyPath(Data.FibuExportPath) == PathEnum.Ok)
+                if (_systemFileService.VerifyPath(Data.FibuExportPath) == PathEnum.ValidPath)
                 {
                     fbd.SelectedPath = Data.FibuExportPath;
                 }
                 if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    if (_systemFileService.VerifyPath(fbd.SelectedPath) == PathEnum.Ok)
+                    if (_systemFileService.VerifyPath(fbd.SelectedPath) == PathEnum.ValidPath)
                     {
                         Data.FibuExportPath = fbd.SelectedPath;
                         return;
@@ -1119,7 +1120,7 @@ namespace JALRINIX.Client.Modules.Einstellungen
 
             SaveArbeitsplatzEinstellungen();
 
-            if (!Data.FibuDateiExportAktiv || _systemFileService.VerifyPath(Data.FibuExportPath) == PathEnum.Ok)
+            if (!Data.FibuDateiExportAktiv || _systemFileService.VerifyPath(Data.FibuExportPath) == PathEnum.ValidPath)
             {
                 EventAggregator.GetEvent<SettingsChangedEvent>().Publish();
                 await CloseView(CloseContentReason.OnOk);
@@ -1334,7 +1335,7 @@ namespace JALRINIX.Client.Modules.Einstellungen
                 }
                 else if (btnResult == btnUnknown)
                 {
-                    Data.WawiTyp = WawiTyp.Unknown;
+                    Data.WawiTyp = WawiTyp.Unbekannt;
                 }
             }
             WaWiTyp = Data.WawiTyp.ToString();
@@ -1365,7 +1366,7 @@ namespace JALRINIX.Client.Modules.Einstellungen
 
         private async void SelectScannerCommand_Execute()
         {
-            var cmdResult = await ScanDAL.HDScan.ScanProcessHelper.DoScannerSelectionAsync();
+            var cmdResult = await ScanDAL.HDScan.ScanProcessHelper.DoScannerSelectionAsync(System.Threading.CancellationToken.None);
             if (!cmdResult.IsSuccess)
             {
                 await this.ShowMessageBox(cmdResult.Message, MessageType.Error, cmdResult.Title);
@@ -1529,13 +1530,13 @@ namespace JALRINIX.Client.Modules.Einstellungen
                 case nameof(MailOutlookIsChecked):
                     if (MailOutlookIsChecked)
                     {
-                        Data.EmailDienst = ExchangeMode.MAPI;
+                        Data.EmailDienst = ExchangeMode.Outlook;
                     }
                     break;
                 case nameof(MailOwaIsChecked):
                     if (MailOwaIsChecked)
                     {
-                        Data.EmailDienst = ExchangeMode.EWS;
+                        Data.EmailDienst = ExchangeMode.OWA;
                     }
                     break;
                 case nameof(MailThunderBirdIsChecked):
@@ -1548,13 +1549,13 @@ namespace JALRINIX.Client.Modules.Einstellungen
                 case nameof(SmallestRueckstandIsChecked):
                     if (SmallestRueckstandIsChecked)
                     {
-                        Data.StornierenArt = RueckstandStornierenArt.Kleinster;
+                        Data.StornierenArt = RueckstandStornierenArt.Smallest;
                     }
                     break;
                 case nameof(YoungestRueckstandIsChecked):
                     if (YoungestRueckstandIsChecked)
                     {
-                        Data.StornierenArt = RueckstandStornierenArt.Juengster;
+                        Data.StornierenArt = RueckstandStornierenArt.Youngest;
                     }
                     break;
 
@@ -1580,21 +1581,21 @@ namespace JALRINIX.Client.Modules.Einstellungen
                 case nameof(FreigabeExplizitIsChecked):
                     if (FreigabeExplizitIsChecked)
                     {
-                        Data.AktionenPlanungFreigabeArt = AktionenPlanungFreigabeArt.Explizit;
+                        Data.AktionenPlanungFreigabeArt = AktionenPlanungFreigabeArt.FreigabeExplizit;
                     }
                     break;
 
                 case nameof(FreigabePositionswechselIsChecked):
                     if (FreigabePositionswechselIsChecked)
                     {
-                        Data.AktionenPlanungFreigabeArt = AktionenPlanungFreigabeArt.Positionswechsel;
+                        Data.AktionenPlanungFreigabeArt = AktionenPlanungFreigabeArt.FreigabePositionswechsel;
                     }
                     break;
 
                 case nameof(LightModeIsChecked):
                     if (LightModeIsChecked)
                     {
-                        LocalData.RechnungskontrolleTheme = GuiThemeEnum.Hell;
+                        LocalData.RechnungskontrolleTheme = GuiThemeEnum.Light;
                     }
                     break;
                 case nameof(MediumModeIsChecked):
@@ -1606,7 +1607,7 @@ namespace JALRINIX.Client.Modules.Einstellungen
                 case nameof(DarkModeIsChecked):
                     if (DarkModeIsChecked)
                     {
-                        LocalData.RechnungskontrolleTheme = GuiThemeEnum.Dunkel;
+                        LocalData.RechnungskontrolleTheme = GuiThemeEnum.Dark;
                     }
                     break;
             }

@@ -1,4 +1,3 @@
-using QUAVABEX.UI.Base.CustomBehaviorProperty;
 using JALRINIX.Client.Controls;
 using System.Windows;
 

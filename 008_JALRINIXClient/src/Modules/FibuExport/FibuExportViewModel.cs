@@ -1,11 +1,9 @@
-using QUAVABEX.DataModel.AggregateRoot;
 using QUAVABEX.UI.Base.CloseStrategies;
 using QUAVABEX.UI.Base.Commands;
 using QUAVABEX.UI.Base.Interactions;
 using QUAVABEX.UI.Controls.Dialogs;
 using QUAVABEX.UI.Base.ViewModels;
 using JALRINIX.Client.App_.Events;
-using JALRINIX.Client.App_.Helper;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Client.Modules.Rechnungskontrolle;
 using JALRINIX.Common;
@@ -100,7 +98,7 @@ namespace JALRINIX.Client.Modules.FibuExport
         {
         }
 
-        protected override (bool success, int? id) GetActiveKopfId()
+        protected override (bool, int?) GetActiveKopfId()
         {
             return (default, default);
         }

@@ -11,6 +11,7 @@ namespace JALRINIX.Client.Modules.MainWindow
     {
         public HDMainWindowView() : base(null)
         {
+            InitializeComponent();
             this.Loaded += HDMainWindowView_Loaded;
         }
 

@@ -1,10 +1,8 @@
 using QUAVABEX.Disposable;
-using QUAVABEX.Logging.Extensions;
 using QUAVABEX.UI.Base.CloseStrategies;
 using QUAVABEX.UI.Base.Commands;
 using QUAVABEX.UI.Base.Interactions;
 using QUAVABEX.UI.Controls.Dialogs;
-using JALRINIX.Client.App.Services;
 using JALRINIX.Client.App_.Events;
 using JALRINIX.Client.Modules.Rechnungskontrolle;
 using JALRINIX.Common;
@@ -29,11 +27,9 @@ using Microsoft.Extensions.Logging;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
-using Prism.Services.Dialogs;
 
 namespace JALRINIX.Client.Modules.OffeneLieferungen
 {
-    using QUAVABEX.Logging.Extensions;
     using QUAVABEX.UI.Base.ViewModels;
     using JALRINIX.Contracts.ERP;
     using Prism.Interactivity.InteractionRequest;
@@ -448,7 +444,7 @@ namespace JALRINIX.Client.Modules.OffeneLieferungen
                 var kopf = kopfVM.Poco;
                 kopf.ErledigtDurch = null;
                 kopf.MengeBearbeitet = null;
-                kopf = _rueckstandService.Suggestions(kopf, RueckstandStornierenArt.MengeMinimal);
+                kopf = _rueckstandService.Suggestions(kopf, RueckstandStornierenArt.Smallest);
                 _rueckstandService.UpdateRueckstand(kopf);
                 await ReloadKopf(kopf);
             }
@@ -528,7 +524,7 @@ namespace JALRINIX.Client.Modules.OffeneLieferungen
             if (arg is RueckstandSAPVM sapVM)
             {
                 var actKopf = GetKopf(sapVM);
-                var kopf = _rueckstandService.Suggestions(actKopf, RueckstandStornierenArt.MengeMinimal);
+                var kopf = _rueckstandService.Suggestions(actKopf, RueckstandStornierenArt.Smallest);
                 _rueckstandService.UpdateRueckstand(kopf);
                 await ReloadKopf(actKopf);
             }
@@ -552,7 +548,7 @@ namespace JALRINIX.Client.Modules.OffeneLieferungen
             if (arg is RueckstandSAPVM sapVM)
             {
                 var kopf = GetKopf(sapVM);
-                var newKopf = _rueckstandService.Suggestions(kopf, RueckstandStornierenArt.AelteReserviert);
+                var newKopf = _rueckstandService.Suggestions(kopf, RueckstandStornierenArt.Youngest);
                 _rueckstandService.UpdateRueckstand(newKopf);
                 await ReloadKopf(kopf);
             }
@@ -836,7 +832,7 @@ namespace JALRINIX.Client.Modules.OffeneLieferungen
 
             var navigationParameters = new NavigationParameters
             {
-                { "AgendaStatusFilter", AgendaStatusFilter.Offen },
+                { "AgendaStatusFilter", (int)JALRINIX.Client.Modules.StartPage.SearchAgendaStatus.Offen },
                 { "DatumFilterAus", true }
             };
 
@@ -1123,8 +1119,8 @@ namespace JALRINIX.Client.Modules.OffeneLieferungen
 
             if (kopf.MengeBearbeitet != null)
             {
-                var min = _rueckstandService.Suggestions(kopf.Poco, RueckstandStornierenArt.MengeMinimal);
-                var max = _rueckstandService.Suggestions(kopf.Poco, RueckstandStornierenArt.AelteReserviert);
+                var min = _rueckstandService.Suggestions(kopf.Poco, RueckstandStornierenArt.Smallest);
+                var max = _rueckstandService.Suggestions(kopf.Poco, RueckstandStornierenArt.Youngest);
                 // The flags are matched by index, so they are set only when both suggestions
                 // return as many supplier lines as the header has.
                 if (kopf.PositionenSAP.Count == min.PositionenSAP.Count && kopf.PositionenSAP.Count == max.PositionenSAP.Count)

@@ -10,22 +10,16 @@ using System.Windows.Input;
 using QUAVABEX.Disposable;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
-using QUAVABEX.UI.Extensions;
 using JALRINIX.Client.App_.Events;
 using JALRINIX.Client.Controls;
-using JALRINIX.Client.Helper;
 using JALRINIX.Client.Modules.Common;
-using JALRINIX.Client.Report;
-using JALRINIX.Common.Lib;
-using JALRINIX.Common.Lib.Enums;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
-using JALRINIX.Common.Model.Impl.Misc;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Setup;
-using JALRINIX.Common.Setup.Util;
-using JALRINIX.Common.Util.Helpers;
 using Microsoft.Extensions.Logging;
+using QUAVABEX.Collections;
+using MessageBoxButton = QUAVABEX.UI.Controls.Dialogs.MessageBoxButton;
+using Status = JALRINIX.Client.Modules.Common.RechnungskontrolleCommon.BelegStatus;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle
 {
@@ -260,6 +254,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         }
         
 
+#if ALPHASCHEIN_RELOAD_BY_PK_OLD // repeat: AlphascheinViewModel.6.cs holds the newer LoadPositionenReloadByPK
         private Task LoadPositionenReloadByPK(params AlphascheinPoco[] primaryKeys)
         {
             var oldPositions = Positionen; // need local copy for lambda capture
@@ -302,6 +297,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                 return GetAlphascheinVMsWithReloadedRekos(fresh.ToList());
             }, LoadDataCt);
         }
+#endif
 
         private void FillAlphascheinWithFullRekoLieferant(AlphascheinPoco alphashein)
         {
@@ -492,7 +488,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                     res = await VerschiebenZuLieferantViewRequest.Raise(new VerschiebenZuLieferantNotification
                     {
                         Typ = VerschiebenZuLieferantTyp.Wareneingang,
-                        ArchiveNodeTyp = ArchiveNodeTyp.RekoLieferant,
+                        ArchiveNodeTyp = ArchiveNodeTyp.Lieferanten,
                         QuellLieferant = RekoLieferant,
                         ZuVerschieben = kopfVMs
                     });

@@ -237,7 +237,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle {
                 }
                 // The dialog works on a copy, so cancelling leaves the displayed head unchanged.
                 var quelleVM = new AlphascheinVM(quelle.Poco.Copy());
-                quelleVM.HerausloesenArt = LieferscheinHerausloesenArt.Default;
+                quelleVM.HerausloesenArt = LieferscheinHerausloesenArt.None;
                 // The art values are tested as bit flags: a split counts when it shares at least
                 // one flag with the requested art.
                 var splits = _alphascheinService.GetSplitLieferscheineFor(quelleVM.Poco).Where(s => (s.HerausloesenArt & art) != 0).ToList();
@@ -338,7 +338,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle {
             // Preparing a new load operation first gives LoadDataCt a fresh token for the chain to
             // use.
             PrepareNewLoadOperation();
-            var info = _belegketteService.StartBelegkette(false, alphaschein, changeToTab: changeToTab, ct: LoadDataCt);
+            var info = _belegketteService.StartBelegkette(false, alphaschein, searchText: null, changeToTab: changeToTab, ct: LoadDataCt);
             info.AllFinished.FireAndLogException(_logger);
             EventAggregator.GetEvent<BelegketteStartEvent>().Publish(info);
         }

@@ -60,8 +60,8 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                     })
                     .ToList();
 
-                _belegService.MoveBelegAndRekoBeleg(belegPocos, res.ZielLieferant);
-            });
+                _belegService.MoveBelegAndRekoBeleg(belegPocos, res.ZielLieferant, ArchiveNodeTyp.Lieferschein);
+            }, ArchiveNodeTyp.Lieferschein);
 
             // Published after the move so that views showing delivery notes reload.
             EventAggregator.GetEvent<AlphascheinUpdateEvent>().Publish();
@@ -243,7 +243,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                         // createdLieferanten.Single() assumes exactly one supplier was created.
                         // That follows from one position yielding at most one name, and an empty
                         // name list having returned earlier.
-                        _wareneingangService.MoveWareneingangLieferant(warenEingaenge, createdLieferanten.Single(), showMessage: false);
+                        _wareneingangService.MoveWareneingangLieferant(warenEingaenge, createdLieferanten.Single(), doCheckBefore: false);
                     }
                 }
 

@@ -1,40 +1,25 @@
 using JALRINIX.Client.Modules.Common;
-using JALRINIX.Common.BaseModel;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
-using JALRINIX.Common.Model.Enums;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.WPF;
-using JALRINIX.Reko.Core.Controls;
-using JALRINIX.Reko.Core.Managers;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using JALRINIX.Client.Modules.CommandConstants;
-using JALRINIX.Client.Modules.Services.Interfaces;
-using JALRINIX.Common.WPF.ViewModels;
 using QUAVABEX.DataModel;
-using QUAVABEX.Documents;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
-using QUAVABEX.UI.Converter;
-using QUAVABEX.UI.Controls.Popups;
 using JALRINIX.Client.Controls;
-using JALRINIX.Client.Dialogs.ViewModels;
-using JALRINIX.Common.Extensions;
 using Prism.Commands;
 using QUAVABEX.UI.Controls;
-using QUAVABEX.UI.Logging;
-using JALRINIX.Client.Common.Core.Controls.Controls;
 using Unity.Interception.Utilities;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle
 {
     public partial class AlphascheinViewModel : BelegBaseViewModel<AlphascheinVM>, IDnDBelegErstellen
     {
-        public override async Task CreateEvidenz(IFreigabeVM freigabeVM)
+        public async Task CreateEvidenz(IFreigabeVM freigabeVM)
         {
             ChangePosition(freigabeVM);
 
@@ -136,7 +121,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             IsDataGridFocused = true;
         }
 
-        public override async Task EvidenzStreichen(IFreigabeVM freigabeVM)
+        public async Task EvidenzStreichen(IFreigabeVM freigabeVM)
         {
             ChangePosition(freigabeVM);
 
@@ -217,12 +202,12 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             IsDataGridFocused = true;
         }
 
-        public override async Task LoadPositionenReloadByPK(params AlphascheinPoco[] primaryKeys)
+        public async Task LoadPositionenReloadByPK(params AlphascheinPoco[] primaryKeys)
         {
             // Taken before loading so that the merge works on the list as it was when the reload
             // started.
             var oldPositions = Positionen;
-            await LoadAlphascheinVMs((lieferant, ct) =>
+            await LoadPositionen((lieferant, ct) =>
             {
                 var newPositions = new List<AlphascheinVM>();
 
@@ -263,7 +248,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                     .Where(a => !removedPks.Contains(a.Poco, AlphascheinPoco.KeyEqComparer))
                     .Select(a => newPositions.SingleOrDefault(n => a.Poco.EqualsKey(n.Poco)) ?? a)
                     .ToList();
-            });
+            }, LoadDataCt);
         }
     }
 }

@@ -1,20 +1,13 @@
 using QUAVABEX.UI.Base.Commands;
-using QUAVABEX.UI.Base.Commands.Command.Async;
-using QUAVABEX.UI.Base.Commands.Command.Async.With1Parameters;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Clients;
-using JALRINIX.Clients.SyncService.Controller;
 using JALRINIX.Common;
-using JALRINIX.Common.Constants;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Contracts.SyncService.Service;
-using JALRINIX.Domain;
-using JALRINIX.Domain.IO;
-using Infragistics.Documents.Report.Text;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using Prism.Events;
@@ -29,7 +22,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using static JALRINIX.Client.Modules.Rechnungskontrolle.PopUpMenuVerteiler;
+using MessageBoxButton = QUAVABEX.UI.Controls.Dialogs.MessageBoxButton;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle
 {
@@ -77,7 +70,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                         // list, so they are new view models, not the ones in Positionen.
                         listFiltered = _alphascheinService
                             .FindOffene(rekoLieferant,
-                                new[] { AlphascheinTyp.Unvollständig, AlphascheinTyp.Manuell, AlphascheinTyp.Provisionsberechnung },
+                                new[] { AlphascheinTyp.Unvollständig, AlphascheinTyp.Manual, AlphascheinTyp.Provisionsberechnung },
                                 false, null, null, null)
                             .Select(n => new AlphascheinVM(n))
                             .ToList();
@@ -118,7 +111,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             {
                 // When the open-note query failed the list is null, so Differenzen defaults to
                 // true to keep the difference flag visible, and OffeneElemente falls back to zero.
-                RegionContext.Differenzen = alphascheinVMs.Item2?.Where(a => a.Typ != AlphascheinTyp.Manuell).Any(HasWarning) ?? true;
+                RegionContext.Differenzen = alphascheinVMs.Item2?.Where(a => a.Typ != AlphascheinTyp.Manual).Any(HasWarning) ?? true;
                 RegionContext.OffeneElemente = alphascheinVMs.Item2?.Count() ?? 0;
             }
         }
@@ -129,14 +122,14 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             // Reset first so a cancelled or failed export never reports the previous run's
             // success.
             _dokumentenExportSuccess = false;
-            await DialogService.ShowWait(async (token, progressModel) =>
+            await ShowWaitDialog("", null, (token, progressModel) =>
             {
-                await Task.Run(() =>
+                Task.Run(() =>
                 {
-                    _dokumentenExportSuccess = _dokumentHelperService.ExportDokumente(treeModel, rekoLieferant, RechnungskontrolleTab.Alphaschein,
+                    _dokumentenExportSuccess = _dokumentHelperService.ExportDokumente(treeModel, rekoLieferant, RechnungskontrolleTab.Alphascheine,
                         von, bis, exportPfad, token, progressModel.Update);
-                });
-            }, null, "");
+                }).Wait();
+            });
         }
         private async Task DeleteAlphascheinAsync()
         {

@@ -11,19 +11,15 @@ using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Client.Modules.Rechnungskontrolle.Events;
-using JALRINIX.Common.Enumerations;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Poco.Extensions;
 using JALRINIX.Common.Services;
 using JALRINIX.Common.Services.Exceptions;
 using Microsoft.Extensions.Logging;
 using Unity.Interception.Utilities;
-using static QUAVABEX.Base.Reflection.PropName;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle
 {
-    using static Common.TraceOperations.GlobalTraceCategory;
 
     public partial class AlphascheinViewModel
     {

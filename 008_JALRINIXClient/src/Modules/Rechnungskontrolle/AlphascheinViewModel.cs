@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Windows.Input;
+using QUAVABEX.Disposable;
 using QUAVABEX.UI.Base;
-using QUAVABEX.UI.Base.Attributes;
 using QUAVABEX.UI.Base.Commands;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Client.Modules.Rechnungskontrolle.Events;
@@ -162,6 +162,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             // _positionenCached so that CloseDialogCommand can restore it exactly. tcsDialog stays
             // non-null for as long as the dialog is open, and ExecuteConfirm, ExecuteCancel and
             // ExecuteCreateEvidenz check it for that reason.
+#if ALPHASCHEIN_DIALOG_OLD // repeat: AlphascheinViewModel.7.cs holds the newer CreateDialogAsync
             RegionContext.ShowAsDialogCommand = new AsyncDelegateCommand<object>(async (arg) =>
             {
                 IsDataGridFocused = false;
@@ -207,6 +208,9 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                 SelectedPositionen = new object[0];
                 LoadDokumente();
             }, (object obj) => true);
+#else
+            RegionContext.ShowAsDialogCommand = new AsyncDelegateCommand<object>(CreateDialogAsync, (object obj) => true);
+#endif
 
             RegionContext.CloseDialogCommand = new DelegateCommand(() =>
             {
@@ -228,6 +232,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         private void AlphascheinViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(ActivePosition))
+            using (new ExecuteAroundLifetime(() => { IsSelectedPositionenChanging++; }, () => { IsSelectedPositionenChanging--; }))
             {
                 if (ActivePosition is AlphascheinPositionVM pos)
                 {
@@ -323,7 +328,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         {
             // Only physical and manual notes carry their own documents. Every other type, as well
             // as no selection at all, shows the "no documents possible" state instead.
-            if (kopf != null && (kopf.Typ == AlphascheinTyp.Physisch || kopf.Typ == AlphascheinTyp.Manuell))
+            if (kopf != null && (kopf.Typ == AlphascheinTyp.Physisch || kopf.Typ == AlphascheinTyp.Manual))
             {
                 DokumenteEnabled = true;
                 DokumenteDisabledText = string.Empty;
@@ -407,6 +412,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             IsDataGridFocused = true;
         }
 
+#if ALPHASCHEIN_EVIDENZ_OLD // repeat: AlphascheinViewModel.6.cs holds the newer CreateEvidenz and EvidenzStreichen
         protected override async Task ExecuteCreateEvidenz(IFreigabeVM freigabeVM)
         {
             try
@@ -509,6 +515,11 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                 await this.HandleUserFriendlyErrorException(ex);
             }
         }
+#else
+        protected override Task ExecuteCreateEvidenz(IFreigabeVM freigabeVM) => CreateEvidenz(freigabeVM);
+
+        protected override Task ExecuteShowEvidenzStreichen(IFreigabeVM freigabeVM) => EvidenzStreichen(freigabeVM);
+#endif
 
         protected override async Task ExecuteCancel()
         {

@@ -4,19 +4,14 @@ using QUAVABEX.UI.Base.Commands;
 using QUAVABEX.UI.Base.Interactions;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
-using JALRINIX.Client.App_.Extensions;
 using JALRINIX.Client.App_.Events;
-using JALRINIX.Client.Core_.Common;
-using JALRINIX.Client.Infrastructure.Services.Base;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Common;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
-using JALRINIX.Common.Model.Selections;
 using JALRINIX.Common.Module.Logging;
 using JALRINIX.Common.Services;
-using HD.Models.Extensions;
 using JALRINIX.Services;
 using Microsoft.Extensions.Logging;
 using Prism.Events;
@@ -24,7 +19,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using static JALRINIX.Common.TreeCountActions;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle
 {
@@ -253,7 +247,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         /// while the create dialog is open, then either rolls it back or assigns it the saved Id
         /// and reloads.
         /// </summary>
-        protected async Task ExecuteCreateBeleg(PosVM newVm, ArchiveNodeTyp archiveNodeTyp, ArchiveTreeModel archiveTreeModel, object document, Action onConfirmedAction, Action onNotConfirmedAction)
+        protected async Task ExecuteCreateBeleg(PosVM newVm, ArchiveNodeTyp archiveNodeTyp, ArchiveTreeModel archiveTreeModel, object document, Action onConfirmedAction = null, Action onNotConfirmedAction = null)
         {
             // Search text and delta filter are cleared first so the inserted placeholder row
             // cannot be hidden by an active filter.
@@ -317,7 +311,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                     default:
                         // An unknown view model type is only logged; the placeholder keeps its
                         // previous Id and the reload still runs.
-                        newVm.LogUnhandledValue(level: LogLevel.Warning, logger: Logger);
+                        LoggerHelper.LogUnhandledValue(newVm, logLevel: LogLevel.Warning, logger: Logger);
                         break;
                 }
 
@@ -343,10 +337,10 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                 // GoToLieferantTabEntry, which then gets just the node and its type.
                 switch (res.Beleg.ArchiveNode.Typ)
                 {
-                    case ArchiveNodeTyp.Alphaschein:
+                    case ArchiveNodeTyp.Alphascheine:
                         freigabeVM = new AlphascheinVM(res.Beleg.Alphaschein);
                         break;
-                    case ArchiveNodeTyp.Tageslieferschein:
+                    case ArchiveNodeTyp.Tageslieferscheine:
                         freigabeVM = new TageslieferscheinVM(res.Beleg.Tageslieferschein);
                         break;
                     case ArchiveNodeTyp.GutschriftFaktura:

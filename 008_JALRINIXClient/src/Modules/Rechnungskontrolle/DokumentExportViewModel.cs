@@ -1,12 +1,11 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using QUAVABEX.Text;
 using QUAVABEX.UI.Base;
 using QUAVABEX.UI.Base.Views;
-using QUAVABEX.UI.ViewModelInterfaces;
 using JALRINIX.Common.Model.Poco;
 using Prism.Commands;
-using JALRINIX.Client.Base;
 using QUAVABEX.UI.Base.ViewModels;
 using Prism.Regions;
 using System.Windows.Forms;

@@ -1,10 +1,7 @@
-using JALRINIX.Client.Base;
-using JALRINIX.Client.Infrastructure;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Client.Services;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
-using Infragistics.Documents.Report.Report;
 using Microsoft.Extensions.Logging;
 using Prism.Interactivity.InteractionRequest;
 using System;
@@ -14,7 +11,7 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using QUAVABEX.UI;
 using QUAVABEX.UI.Base;
-using QUAVABEX.UI.DAL;
+using QUAVABEX.UI.Base.ViewModels;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle {
     public class EvidenzNotification : Confirmation {
@@ -49,7 +46,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle {
                     var sendingAgenda = result.AgendaErstellt.Where(ag => ag.Art == AgendaArt.Dispo || ag.Art == AgendaArt.Compliance || ag.Art == AgendaArt.Buchhaltung || ag.Art == AgendaArt.Mangel).ToList();
 
                     if (sendingAgenda.Count > 0)
-                        await _evidenzMailService.OpenMail(sendingAgenda, reko: true);
+                        await _evidenzMailService.OpenMail(sendingAgenda, checkForAutoSend: true, useFKBemerkung: false);
                 }
                 catch (Exception ex) {
                     _logger.LogError(ex, "Beim Erstellen der E-Mail-Vorlage ist ein Fehler aufgetreten.");

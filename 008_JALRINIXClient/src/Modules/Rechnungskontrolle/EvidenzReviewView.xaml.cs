@@ -5,7 +5,6 @@ using System.Windows.Input;
 using QUAVABEX.UI.Base;
 using QUAVABEX.UI.Base.Views;
 using JALRINIX.Client.Data;
-using JALRINIX.Client.Helper;
 using Prism.Unity;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle

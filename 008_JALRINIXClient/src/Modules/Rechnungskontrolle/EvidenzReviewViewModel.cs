@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using QUAVABEX.Collections;
 using QUAVABEX.DataModel;
 using QUAVABEX.Disposable;
 using QUAVABEX.Logging;
@@ -346,7 +347,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         #endregion
 
         #region overrides
-        protected override (bool resetSelection, int? newActiveItemId) GetActiveKopfId()
+        protected override (bool, int?) GetActiveKopfId()
         {
             int? kopfId = null;
             var pos = ActivePosition;
@@ -779,8 +780,8 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                     // The checkbox keeps only entries that are not cancelled; when it is off, no
                     // cancellation filter is applied (null).
                     bool? storniert = FilterApplied.DateFilterDisabledIsChecked ? false : (bool?)null;
-                    evidenzens = _evidenzService.FindEvidenzen(rekoLieferant, storniert: storniert, fromDate: FilterApplied.VonDatum,
-                            toDate: FilterApplied.BisDatum).ToList();
+                    evidenzens = _evidenzService.FindEvidenzen(rekoLieferant, freigegeben: storniert, von: FilterApplied.VonDatum,
+                            bis: FilterApplied.BisDatum).ToList();
                 }
                 else
                 {
@@ -964,7 +965,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                         }
                         else if (isFiltered)
                         {
-                            countPositionen = _evidenzService.FindEvidenzen(rekoLieferant, storniert: false).Select(n => new EvidenzVM(n)).ToList();
+                            countPositionen = _evidenzService.FindEvidenzen(rekoLieferant, freigegeben: false).Select(n => new EvidenzVM(n)).ToList();
                         }
                         else
                         {

@@ -1,8 +1,6 @@
-using QUAVABEX.Base;
 using QUAVABEX.DataModel;
 using QUAVABEX.Disposable;
 using QUAVABEX.Logging;
-using QUAVABEX.Logging.Execution;
 using QUAVABEX.LoggingMS;
 using QUAVABEX.Threading;
 using QUAVABEX.UI.Base.Commands;
@@ -328,8 +326,8 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             // The second argument is true here; the modify-document check calls the same lookup
             // with false.
             var res = _gutschriftService.FindZusammenhaengendeBelegeFreigabeAufheben(gutschriften.Select(a => a.Poco).ToList(), true);
-            var rechnungen = res.RechnungenInner;
-            var tages = res.TageslieferscheineInner;
+            var rechnungen = res.Item1;
+            var tages = res.Item2;
 
             if (!rechnungen.Any() && !tages.Any())
             {
@@ -1367,7 +1365,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         private void StarteBelegkette(GutschriftPoco gutschrift, int? changeToTab)
         {
             PrepareNewLoadOperation();
-            BelegketteInfo belegketteInfo = _belegketteService.StartBelegkette(false, gutschrift, changeToTab: changeToTab, parentCt: LoadDataCt);
+            BelegketteInfo belegketteInfo = _belegketteService.StartBelegkette(false, gutschrift, searchText: null, changeToTab: changeToTab, ct: LoadDataCt);
             // The chain finishes in the background. Errors are logged instead of being awaited
             // here.
             belegketteInfo.AllFinished.FireAndLogException(_logger);
@@ -1430,7 +1428,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                 return;
             }
             // Fehlermeldung, wenn es Folgebelege gibt
-            if (_gutschriftService.FindZusammenhaengendeBelegeFreigabeAufheben(new List<GutschriftPoco>() { gutschrift.Poco }, false).RechnungenInner.Any())
+            if (_gutschriftService.FindZusammenhaengendeBelegeFreigabeAufheben(new List<GutschriftPoco>() { gutschrift.Poco }, false).Item1.Any())
             {
                 await ShowMessageBox("Das Bearbeiten des Beleges ist nicht möglich, da es freigegebene Folgebelege gibt.", MessageType.Error);
                 return;

@@ -62,7 +62,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         /// True once a target supplier or value is set; otherwise it follows
         /// Ziel.HerausgeloestReduziertAusgangswert, so Ziel must not be null when neither is set.
         /// </summary>
-        [DataDependency(nameof(ZielLieferant), nameof(ZielWert), nameof(Ziel))]
+        [DataDependency(nameof(ZielLieferant)), DataDependency(nameof(ZielWert)), DataDependency(nameof(Ziel))]
         public bool IstAktiv => ZielLieferant != null || ZielWert != null
                                 ? true
                                 : Ziel.HerausgeloestReduziertAusgangswert;

@@ -4,7 +4,6 @@ using JALRINIX.Client.Modules.Aktionen;
 using JALRINIX.Client.Modules.Common;
 using Prism.Commands;
 using Prism.Events;
-using Prism.Interactivity.DragDrop;
 using Unity;
 using DragDropEffects = System.Windows.DragDropEffects;
 

@@ -1,3 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using JALRINIX.Client.App_.Events;
+using JALRINIX.Client.Modules.Common;
+using JALRINIX.Client.Modules.Rechnungskontrolle.Events;
+using JALRINIX.Client.Services;
+using JALRINIX.Common.Model;
+using JALRINIX.Common.Model.Data;
+using JALRINIX.Common.Model.Poco;
+using JALRINIX.Common.Services;
+using JALRINIX.Common.Services.Exceptions;
+using JALRINIX.Common.Services.Impl;
+using Microsoft.Extensions.Logging;
+using QUAVABEX.Collections;
+using QUAVABEX.Disposable;
+using QUAVABEX.LoggingMS;
+using QUAVABEX.Threading;
+using QUAVABEX.UI.Base.Commands;
+using QUAVABEX.UI.Base.ViewModels;
+using QUAVABEX.UI.Controls.Dialogs;
+using QUAVABEX.DataModel;
+using Unity;
+using Unity.Resolution;
+
 namespace JALRINIX.Client.Modules.Rechnungskontrolle;
 
 public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErstellen
@@ -151,7 +182,7 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
     private void LoadDokumente(IDocumentHelperService docHelperService, IRechnungVM? kopf, BasePoco? forPoco, bool freshload)
     {
         if (kopf == null
-            || (kopf is RechnungVM rkopf && rkopf.Typ is not (RechnungTyp.Lieferschein or RechnungTyp.NachberechnungRabatt or RechnungTyp.Manuell))
+            || (kopf is RechnungVM rkopf && rkopf.Typ is not (RechnungTyp.Lieferschein or RechnungTyp.NachberechnungRabatt or RechnungTyp.Manual))
             || (kopf is TageslieferscheinVM tlv && tlv.Typ is not (TageslieferscheinTyp.Sammellieferschein or TageslieferscheinTyp.Lieferschein or TageslieferscheinTyp.StornoLieferschein)))
         {
             LoadDocumentsNoDocumentPossible(docHelperService, kopf == null);
@@ -226,7 +257,7 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
     /// Returns the head id and whether it is an invoice (true) or a delivery note (false). An
     /// unknown type, or a delivery note of another type, returns a null id.
     /// </summary>
-    protected override (bool rechnung, int? id) GetActiveKopfId()
+    protected override (bool, int?) GetActiveKopfId()
     {
         int? id = null;
 
@@ -1796,7 +1827,7 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
         _dokumentenExportSuccess = _dokumentHelperServiceRechnung.ExportDokumente(
             treeModel,
             rekoLieferant!,
-            RechnungskontrolleTab.Rechnung,
+            RechnungskontrolleTab.Rechnungen,
             von,
             bis,
             exportPfad,
@@ -1808,13 +1839,13 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
     {
         var newRechnung = new RechnungPoco()
         {
-            Typ = RechnungTyp.Manuell,
+            Typ = RechnungTyp.Manual,
             Belegdatum = DateTime.Today,
             RekoLieferant = RekoLieferant!
         };
         var newVm = new RechnungVM(newRechnung);
 
-        await ExecuteCreateBeleg(newVm, ArchiveNodeTyp.RekoRechnung, ArchiveTreeModel, document);
+        await ExecuteCreateBeleg(newVm, ArchiveNodeTyp.Rechnungen, ArchiveTreeModel, document);
     }
 
     protected override async Task ExecuteModifyBeleg()
@@ -1843,7 +1874,7 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
         var belegNotification = new BelegNotification
         {
             Beleg = beleg,
-            CanEditBaseData = rechnung.Typ == RechnungTyp.Manuell,
+            CanEditBaseData = rechnung.Typ == RechnungTyp.Manual,
             CanChangeType = CanExecuteDeleteBeleg(rechnung)
         };
 
@@ -1874,7 +1905,7 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
 
     private bool CanExecuteModifyBeleg(RechnungVM t)
     {
-        if (t.Typ == RechnungTyp.Manuell)
+        if (t.Typ == RechnungTyp.Manual)
         {
             return !t.Status.Freigegeben;
         }
@@ -1927,7 +1958,7 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
         {
             // Only manual invoices in the selection are moved; CanExecute requires all of them to
             // be movable.
-            rechnungen = SelectedOrActivePositionen.Where(x => x is RechnungVM { Typ: RechnungTyp.Manuell }).Cast<IFreigabeVM>().ToList();
+            rechnungen = SelectedOrActivePositionen.Where(x => x is RechnungVM { Typ: RechnungTyp.Manual }).Cast<IFreigabeVM>().ToList();
         }
         else
         {
@@ -1948,8 +1979,8 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
                 return beleg;
             }).ToList();
 
-            _belegService.MoveBelegAndRekoBeleg(belege, res.ZielLieferant, ArchiveNodeTyp.RekoRechnung);
-        }, ArchiveNodeTyp.RekoRechnung);
+            _belegService.MoveBelegAndRekoBeleg(belege, res.ZielLieferant, ArchiveNodeTyp.Rechnungen);
+        }, ArchiveNodeTyp.Rechnungen);
     }
 
     protected override bool CanExecuteBelegVerschiebenZuLieferant(object parameter)

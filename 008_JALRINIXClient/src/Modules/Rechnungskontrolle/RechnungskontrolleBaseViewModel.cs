@@ -3,19 +3,12 @@ using QUAVABEX.Threading;
 using QUAVABEX.UI.Base.CloseStrategies;
 using QUAVABEX.UI.Base.Commands;
 using QUAVABEX.UI.Base.Interactions;
-using QUAVABEX.UI.Base.RegionManagement;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
-using JALRINIX.Client.Events;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Client.Modules.CommonViewModels;
-using JALRINIX.Client.Modules.CommonViewModels.Elements;
-using JALRINIX.Client.Modules.Events;
 using JALRINIX.Client.Modules.MainWindow;
-using JALRINIX.Client.Modules.Navigation;
-using JALRINIX.Client.Modules.Navigation.ViewInterfaces;
 using JALRINIX.Client.Modules.Rechnungskontrolle.Events;
-using JALRINIX.Client.Modules.Rechnungskontrolle.Filter;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
@@ -34,7 +27,6 @@ using System.Windows.Threading;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle
 {
-    using static JALRINIX.Client.Modules.Rechnungskontrolle.Filter.Tools;
 
     /// <summary>
     /// Shared base for the checking tabs: document chain mode, bulk-approval mode, document export
@@ -387,7 +379,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         /// Returns the work to run inside the wait dialog; the base version does nothing, so
         /// _dokumentenExportSuccess stays false and the no-documents warning is shown.
         /// </summary>
-        protected virtual Action<CancellationToken, QUAVABEX.UI.Base.ViewModels.IProgressViewModel> 
+        protected virtual Action<CancellationToken, IProgressViewModel> 
             DoDokumenteExport(ArchiveTreeModel treeModel, ArchiveNodePoco rekoLieferant, DateTime von, DateTime bis, string exportPfad)
         {
             return (token, model) =>

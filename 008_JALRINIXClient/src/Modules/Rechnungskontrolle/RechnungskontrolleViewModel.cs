@@ -16,12 +16,10 @@ using JALRINIX.Common.Model.Poco;
 using System.Windows.Input;
 using JALRINIX.Common.Model;
 using JALRINIX.Client.Modules.Rechnungskontrolle.Events;
-using JALRINIX.Client.Modules.Rechnungskontrolle.Views.Belegkette;
 using JALRINIX.Common.Model.Data;
 using QUAVABEX.UI.Base.ViewModels;
 using JALRINIX.Common;
 using JALRINIX.Client.Modules.Common;
-using JALRINIX.Client.Modules.Rechnungskontrolle.Views.Belegkette.Dialog;
 using System.Collections.ObjectModel;
 using QUAVABEX.Collections;
 using QUAVABEX.Disposable;
@@ -884,15 +882,15 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             {
                 AlphascheinHeader = new RechnungskontrolleTabViewModel()
                 {
-                    Bezeichnung = RekoLieferant.Poco[ArchiveNodeTyp.Alphaschein].Name,
+                    Bezeichnung = RekoLieferant.Poco[ArchiveNodeTyp.Alphascheine].Name,
                     HasAccess = HasAccessToRechnungskontrolle,
-                    RekoTab = new ArchiveNodeVM(RekoLieferant.Poco[ArchiveNodeTyp.Alphaschein]),
+                    RekoTab = new ArchiveNodeVM(RekoLieferant.Poco[ArchiveNodeTyp.Alphascheine]),
                 },
                 TageslieferscheineHeader = new RechnungskontrolleTabViewModel()
                 {
-                    Bezeichnung = RekoLieferant.Poco[ArchiveNodeTyp.Tageslieferschein].Name,
+                    Bezeichnung = RekoLieferant.Poco[ArchiveNodeTyp.Tageslieferscheine].Name,
                     HasAccess = HasAccessToRechnungskontrolle,
-                    RekoTab = new ArchiveNodeVM(RekoLieferant.Poco[ArchiveNodeTyp.Tageslieferschein]),
+                    RekoTab = new ArchiveNodeVM(RekoLieferant.Poco[ArchiveNodeTyp.Tageslieferscheine]),
                 },
                 GutschriftenHeader = new RechnungskontrolleTabViewModel()
                 {

@@ -3,7 +3,6 @@ using QUAVABEX.DataModel;
 using QUAVABEX.LoggingMS;
 using QUAVABEX.Threading;
 using QUAVABEX.UI.Base.ViewModels;
-using QUAVABEX.UI.Common.ViewModel;
 using QUAVABEX.UI.Controls.Dialogs;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Client.Services;
@@ -13,7 +12,6 @@ using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
 using JALRINIX.Common.Services.Exceptions;
 using JALRINIX.Common.Services.Impl;
-using JALRINIX.Common.Services.Model.Einstellung;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -888,13 +886,13 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         private async Task<bool> CheckZusammenhaengendeBelegeAufheben(List<TageslieferscheinPoco> tageslieferscheine)
         {
             (var zusammenhaengendeTageslieferscheine, var zusammenhaengendeRechnungen, var zusammenhaengendeSammelTageslieferscheine) =
-               _tageslieferscheinService.FindZusammenhaengendeBelegeFreigabeAufheben(tageslieferscheine.ToList(), cleanUp: true);
+               _tageslieferscheinService.FindZusammenhaengendeBelegeFreigabeAufheben(tageslieferscheine.ToList(), includePositionen: true);
 
             //Abbruch, wenn keine zusammenhängenden Belege gefunden wurden
             if (!zusammenhaengendeTageslieferscheine.Any() && !zusammenhaengendeRechnungen.Any() && !zusammenhaengendeSammelTageslieferscheine.Any())
                 return true;
 
-            var btnAufheben = new MessageBoxButton("Aufheben", AutomationId: nameof(btnAufheben));
+            var btnAufheben = new MessageBoxButton("Aufheben", AutomationId: "btnAufheben");
             var buttonsYN = new List<MessageBoxButton> { btnAufheben, MessageBoxButton.ButtonCancel };
 
             var rechnungskontrolleBelege = new List<IRechnungPoco>(zusammenhaengendeRechnungen.Concat<IRechnungPoco>(zusammenhaengendeSammelTageslieferscheine));
@@ -923,12 +921,12 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                 message.AppendLine("RECHNUNGEN" + ":");
                 foreach (var beleg in rechnungskontrolleBelege.OrderBy(x => x, RechnungPoco.SortComparerKopf))
                 {
-                    if (beleg is RechnungPoco r && r.Typ != RechnungTyp.SammelRechnung
+                    if (beleg is RechnungPoco r && r.Typ != RechnungTyp.Sammelrechnung
                         || (beleg is TageslieferscheinPoco t && t.Typ == TageslieferscheinTyp.SammelTageslieferschein))
                         message.AppendLine("   • Rechnung " + beleg.Belegnummer + " vom " + beleg.Belegdatum.ToString("dd.MM.yyy"));
                     else if (beleg is TageslieferscheinPoco t1 && t1.Typ == TageslieferscheinTyp.Retourenabrufschein)
                         message.AppendLine("   • Lieferschein " + beleg.Belegnummer + " vom " + beleg.Belegdatum.ToString("dd.MM.yyy"));
-                    else if (beleg is RechnungPoco r2 && r2.Typ == RechnungTyp.SammelRechnung)
+                    else if (beleg is RechnungPoco r2 && r2.Typ == RechnungTyp.Sammelrechnung)
                     {
                         // Single() expects a collective invoice to have exactly one invoice
                         // position; it throws on zero or several.
@@ -1294,7 +1292,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                 RekoLieferant = RekoLieferant
             });
 
-            await ExecuteCreateBeleg(tageslieferschein, ArchiveNodeTyp.Sammellieferschein, ArchiveTreeModel, document, () =>
+            await ExecuteCreateBeleg(tageslieferschein, ArchiveNodeTyp.SammelLieferschein, ArchiveTreeModel, document, () =>
             {
                 EventAggregator.GetEvent<Events.TageslieferscheinUpdateEvent>().Publish();
             });
@@ -1316,7 +1314,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                 return;
             }
 
-            (var _, var rechnungen, var sammelTageslieferscheine) = _tageslieferscheinService.FindZusammenhaengendeBelegeFreigabeAufheben(new[] { tageslieferschein.Poco }, cleanUp: false);
+            (var _, var rechnungen, var sammelTageslieferscheine) = _tageslieferscheinService.FindZusammenhaengendeBelegeFreigabeAufheben(new[] { tageslieferschein.Poco }, includePositionen: false);
 
             if (rechnungen.Any() || sammelTageslieferscheine.Any())
             {
@@ -1464,8 +1462,8 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                       })
                       .ToList();
 
-                _belegService.MoveBelegAndRekoBeleg(belege, res.ZielLieferant, ArchiveNodeTyp.Sammellieferschein);
-            }, ArchiveNodeTyp.Sammellieferschein);
+                _belegService.MoveBelegAndRekoBeleg(belege, res.ZielLieferant, ArchiveNodeTyp.SammelLieferschein);
+            }, ArchiveNodeTyp.SammelLieferschein);
 
             EventAggregator.GetEvent<Events.TageslieferscheinUpdateEvent>().Publish();
         }

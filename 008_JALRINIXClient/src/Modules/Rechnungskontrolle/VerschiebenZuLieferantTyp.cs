@@ -2,13 +2,11 @@ using System.Windows;
 using System.Windows.Controls;
 using JALRINIX.Client.Modules.Aktionen;
 using JALRINIX.Client.Modules.Common;
-using JALRINIX.Client.Extensions;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
 using Prism.Commands;
 using Unity;
 
-using JALRINIX.Common.Global;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle
 {

@@ -1,12 +1,10 @@
 using QUAVABEX.UI.Base.ViewModels;
-using QUAVABEX.UI.MessageBoxPatterns;
 using QUAVABEX.DataModel;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Data;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
 using JALRINIX.Client.Modules.Common;
-using QUAVABEX.UI.Views;
 using System;
 using System.Collections.Immutable;
 using System.Linq;
@@ -132,11 +130,11 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle {
 
             Action loadArchiveTree = () => {
                 ArchiveTreeTopItems = null;
-                _archiveTreeModel = _einstellungenService.GetArchiveTreeModel(withDoublets: false);
+                _archiveTreeModel = _einstellungenService.GetArchiveTreeModel(withConfigNames: false);
                 // The source supplier is excluded so nothing is moved onto itself; only nodes
                 // active for the requested node type remain.
                 var relevantNodes = _archiveTreeModel.RekoLiefNodesNotAusgeblendet.Where(n => !n.EqualsKey(NotificationTyped.QuellLieferant) // Quell-Lieferant soll nicht angezeigt werden
-                    && n[NotificationTyped.ArchiveNodeTyp].AktivStatusCoerced == ArchiveNodeAktivStatus.aktiv);
+                    && n[NotificationTyped.ArchiveNodeTyp].AktivStatusCoerced == ArchiveNodeAktivStatus.Aktiv);
                 // Ancestors are kept so the remaining suppliers still appear in their tree
                 // positions.
                 var relevantTree = _archiveTreeModel.GetInducedRootedSubtree(relevantNodes);

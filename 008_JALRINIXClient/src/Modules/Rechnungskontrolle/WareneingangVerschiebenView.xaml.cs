@@ -1,4 +1,3 @@
-using EvriTia.ModulePattern.UI.Wpf.MainWindow;
 using QUAVABEX.UI.Base.Views;
 using JALRINIX.Client.Controls;
 using JALRINIX.Client.Modules.MainWindow;

@@ -9,10 +9,12 @@ using QUAVABEX.UI.Controls.Dialogs;
 using JALRINIX.Client.App_.Events;
 using JALRINIX.Client.Controls;
 using JALRINIX.Client.Modules.Common;
+using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
 using Microsoft.Extensions.Logging;
 using Prism.Regions;
+using ValidationError = QUAVABEX.UI.Base.ViewModels.ValidationError;
 
 namespace JALRINIX.Client.Modules.Rechnungskontrolle
 {

@@ -132,7 +132,7 @@ namespace JALRINIX.Client.Modules.Rueckrufe
         }
 
         /// <inheritdoc />
-        protected override (bool Handeled, int? Id) GetActiveKopfId()
+        protected override (bool, int?) GetActiveKopfId()
         {
             int? id = null;
             if (this.ActivePosition is RueckrufChargeVM charge)
@@ -206,7 +206,7 @@ namespace JALRINIX.Client.Modules.Rueckrufe
             // injected, so documents are filed under recalls.
             this._dokumentHelperService =
                 container.Resolve<global::JALRINIX.Common.Services.IDocumentHelperService>(
-                    new global::Unity.Resolution.ParameterOverride("typ", DocumentHelperService.ZuordnungsTyp.Rueckruf));
+                    new global::Unity.Resolution.ParameterOverride("typ", DocumentHelperService.ZuordnungsTyp.Rueckrufe));
             this._retoureService = retoureService;
             this._agendaService = agendaService;
             this._sideInfoService = sideInfoService;
@@ -478,11 +478,11 @@ namespace JALRINIX.Client.Modules.Rueckrufe
             }
 
             // Any other option leaves IsPrintOptionAll as it was from the previous print.
-            if (noti.Option == global::JALRINIX.Common.Model.PrintOption.Alle)
+            if (noti.Option == global::JALRINIX.Common.Model.PrintOption.All)
             {
                 this.IsPrintOptionAll = true;
             }
-            else if (noti.Option == global::JALRINIX.Common.Model.PrintOption.NurMarkierte)
+            else if (noti.Option == global::JALRINIX.Common.Model.PrintOption.NotAll)
             {
                 this.IsPrintOptionAll = false;
             }

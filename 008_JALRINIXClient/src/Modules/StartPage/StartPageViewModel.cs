@@ -10,21 +10,17 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Threading;
+using QUAVABEX.Text;
 using QUAVABEX.Collections;
-using QUAVABEX.Commands;
 using QUAVABEX.Disposable;
 using QUAVABEX.DataModel;
-using QUAVABEX.Dispatching;
 using QUAVABEX.Logging;
-using QUAVABEX.Prism.BackgroundTask;
-using QUAVABEX.Prism.BackgroundTask.Model;
 using QUAVABEX.Threading;
 using QUAVABEX.Tools;
 using QUAVABEX.UI.Base.Commands;
 using QUAVABEX.UI.Base.Interactions;
 using QUAVABEX.UI.Base.ViewModels;
 using QUAVABEX.UI.Controls.Dialogs;
-using QUAVABEX.UI.Modules.Dialog;
 using JALRINIX.Client.Modules.Aktionen;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Client.Modules.Filter;
@@ -200,7 +196,7 @@ namespace JALRINIX.Client.Modules.StartPage
 
 			Archive = new ModulButtonViewModel(() => ArchiveViewRequest.Raise(new Confirmation()))
 			{
-				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.ARCHIVINZEIGEN),
+				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.DocArchive),
 				Bezeichnung = "Archiv",
 				AutomationId = "ArchiveButton",
 				HasAccessFunc = u => u.HasAccessArchive,
@@ -210,7 +206,7 @@ namespace JALRINIX.Client.Modules.StartPage
 			{
 				// Feature and setting are evaluated once at construction. SettingsChanged only
 				// reloads data and does not enable or disable this button again.
-				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.FIBUEXPORTANZEIGEN) && _einstellungenService.GetEinstellungen().FibuExportAktiv,
+				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.FibuExport) && _einstellungenService.GetEinstellungen().FibuExportAktiv,
 				Bezeichnung = "Fibu-Export",
 				AutomationId = "FibuExportButton",
 				HasAccessFunc = u => u.HasAccessRechnungskontrolle,
@@ -218,7 +214,7 @@ namespace JALRINIX.Client.Modules.StartPage
 
 			OffeneLieferungen = new ModulButtonViewModel(() => OffeneLieferungenViewRequest.Raise(new Confirmation()))
 			{
-				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.OFFENELIEFERUNGENANZEIGEN),
+				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.OffeneLieferungen),
 				Bezeichnung = "Offene Lieferungen",
 				AutomationId = "OffeneLieferungenButton",
 				HasAccessFunc = u => u.HasAccessRueckstaende,
@@ -236,7 +232,7 @@ namespace JALRINIX.Client.Modules.StartPage
 			{
 				// Enabled when the feature is on and either the setting is active or the logged-in
 				// user is a Bridalin user.
-				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.AKTIONEN) && (_einstellungenService.GetEinstellungen().AktionenAktiv || _loginService.GetIsBridalinUser()),
+				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.Aktionen) && (_einstellungenService.GetEinstellungen().AktionenAktiv || _loginService.GetIsBridalinUser()),
 				Bezeichnung = "Aktionen",
 				AutomationId = "AktionenButton",
 				HasAccessFunc = u => u.HasAccessAktionen,
@@ -249,7 +245,7 @@ namespace JALRINIX.Client.Modules.StartPage
 
 			Rueckrufe = new ModulButtonViewModel(() => RueckrufeViewRequest.Raise(new Confirmation()))
 			{
-				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.RUECKFRUFE),
+				IsFeatureEnabled = _featureService.IsEnabled(FeatureFlag.Rueckrufe),
 				Bezeichnung = "Rückrufe",
 				AutomationId = "RueckrufeButton",
 				HasAccessFunc = u => u.HasAccessRueckrufe,
@@ -850,7 +846,7 @@ namespace JALRINIX.Client.Modules.StartPage
 
 						// The reload runs without waiting and only covers the keys returned by the
 						// export. Its exceptions are only logged.
-						_ = LoadPositionenReloadByPK(result).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(result).FireAndLogException(Logger);
 
 						if (result.Any(x => !string.IsNullOrWhiteSpace(x.Fehlermeldung)))
 						{
@@ -875,7 +871,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						Logger.LogError(ex, "Fehler beim Exportieren der Retouren in die Warenwirtschaft.");
 
 						// Agenda neu laden, für den Fall, dass es 'halb' funktioniert hat.
-						_ = LoadPositionenReloadByPK(toExec.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(toExec.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
 
 						gesammeltesEndresult = "Beim Exportieren der Retouren in die Warenwirtschaft gab es ein Verbindungsproblem zum Server.\n\nBitte versuchen Sie es etwas später erneut.\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.";
 					}
@@ -884,7 +880,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						Logger.LogError(ex, "Fehler beim Exportieren der Retouren in die Warenwirtschaft.");
 
 						// Agenda neu laden, für den Fall, dass es 'halb' funktioniert hat.
-						_ = LoadPositionenReloadByPK(toExec.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(toExec.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
 
 						gesammeltesEndresult = "Beim Exportieren der Retouren in die Warenwirtschaft ist ein Fehler aufgetreten.\n\nLaden Sie die Daten in der Agenda zur Sicherheit neu, um nicht mit veralteten Daten zu arbeiten.\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.";
 					}
@@ -912,7 +908,7 @@ namespace JALRINIX.Client.Modules.StartPage
 
 						var retSAP = await Task.Run(() => _rueckstandService.RueckstandAbsagenSAP(rueckstaendeSAP.Select(ag => ag.Poco), _loginService.LoggedInUser));
 
-						_ = LoadPositionenReloadByPK(retSAP).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(retSAP).FireAndLogException(Logger);
 
 						if (retSAP.Any(x => !string.IsNullOrWhiteSpace(x.Fehlermeldung)))
 						{
@@ -942,7 +938,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						var ret = retNachbestellen
 							.AddRange(retERP);
 
-						_ = LoadPositionenReloadByPK(ret).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(ret).FireAndLogException(Logger);
 
 						if (ret.Any(x => !string.IsNullOrWhiteSpace(x.Fehlermeldung)))
 						{
@@ -965,7 +961,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						Logger.LogError(ex, "Fehler beim Exportieren/Absagen der Rückstände im SAP oder Anpassen im ERP.");
 
 						// Agenda neu laden, für den Fall, dass es 'halb' funktioniert hat.
-						_ = LoadPositionenReloadByPK(toExec.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(toExec.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
 
 						gesammeltesEndresult = "Beim Absagen der offenen Lieferungen im SAP oder dem Anpassen/Nachbestellen im ERP ist ein\nVerbindungsproblem zum Server.\n\nBitte versuchen Sie es etwas später erneut.\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.";
 					}
@@ -974,7 +970,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						Logger.LogError(ex, "Fehler beim Exportieren/Absagen der Rückstände im SAP oder beim Anpassen im ERP.");
 
 						// Agenda neu laden, für den Fall, dass es 'halb' funktioniert hat.
-						_ = LoadPositionenReloadByPK(toExec.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(toExec.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
 
 						gesammeltesEndresult = "Beim Absagen der offenen Lieferungen im SAP oder dem Anpassen/Nachbestellen im ERP ist ein Fehler aufgetreten.\n\nLaden Sie die Daten in der Agenda zur Sicherheit neu, um nicht mit veralteten Daten zu arbeiten.\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.";
 					}
@@ -996,7 +992,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						}
 
 						var result = await _retoureService.ExportRetoureGutschreibenToErp(retouren.Select(ag => ag.Poco).ToList(), _loginService.LoggedInUser);
-						_ = LoadPositionenReloadByPK(result).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(result).FireAndLogException(Logger);
 
 						if (result.Any(x => !string.IsNullOrWhiteSpace(x.Fehlermeldung)))
 						{
@@ -1017,7 +1013,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						Logger.LogError(ex, "Fehler beim Gutschreiben der Retouren in der Warenwirtschaft.");
 
 						// Agenda neu laden, für den Fall, dass es 'halb' funktioniert hat.
-						_ = LoadPositionenReloadByPK(retouren.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(retouren.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
 
 						gesammeltesEndresult = "Beim Gutschreiben der Retouren in der Warenwirtschaft gab es ein Verbindungsproblem zum Server.\n\nBitte versuchen Sie es etwas später erneut.\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.";
 					}
@@ -1026,7 +1022,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						Logger.LogError(ex, "Fehler beim Gutschreiben der Retouren in der Warenwirtschaft.");
 
 						// Agenda neu laden, für den Fall, dass es 'halb' funktioniert hat.
-						_ = LoadPositionenReloadByPK(retouren.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(retouren.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
 
 						gesammeltesEndresult = "Beim Gutschreiben der Retouren in der Warenwirtschaft ist ein Fehler aufgetreten.\n\nLaden Sie die Daten in der Agenda zur Sicherheit neu, um nicht mit veralteten Daten zu arbeiten.\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.";
 					}
@@ -1048,7 +1044,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						}
 
 						var result = await _aktionenService.AktionenBestellenERP(aktionen.Select(ag => ag.Poco).ToList(), _loginService.LoggedInUser);
-						_ = LoadPositionenReloadByPK(result).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(result).FireAndLogException(Logger);
 
 						if (result.Any(x => !string.IsNullOrWhiteSpace(x.Fehlermeldung)))
 						{
@@ -1070,7 +1066,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						Logger.LogError(ex, "Fehler beim Bestellen der Aktionen in der Warenwirtschaft.");
 
 						// Agenda neu laden, für den Fall, dass es 'halb' funktioniert hat.
-						_ = LoadPositionenReloadByPK(aktionen.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(aktionen.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
 
 						gesammeltesEndresult = "Beim Anlegen der Aktionsbestellung in der Warenwirtschaft gab es ein Verbindungsproblem zum Server.\n\nBitte versuchen Sie es etwas später erneut.\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.";
 					}
@@ -1079,7 +1075,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						Logger.LogError(ex, "Fehler beim Bestellen der Aktionen in der Warenwirtschaft.");
 
 						// Agenda neu laden, für den Fall, dass es 'halb' funktioniert hat.
-						_ = LoadPositionenReloadByPK(aktionen.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(aktionen.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
 
 						gesammeltesEndresult = "Beim Anlegen der Aktionsbestellung in der Warenwirtschaft ist ein Fehler aufgetreten.\n\nLaden Sie die Daten in der Agenda zur Sicherheit neu, um nicht mit veralteten Daten zu arbeiten.\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.";
 					}
@@ -1117,8 +1113,8 @@ namespace JALRINIX.Client.Modules.StartPage
 
 				try
 				{
-					if ((agendasForMail.Any(a => a.Art == AgendaArt.EVIDENZ) && agendasForMail.Any(a => a.Art != AgendaArt.EVIDENZ))
-						|| (agendasForMail.Any(a => a.Art == AgendaArt.FIBUEXPORT) && agendasForMail.Any(a => a.Art != AgendaArt.FIBUEXPORT)))
+					if ((agendasForMail.Any(a => a.Art == AgendaArt.Evidenz) && agendasForMail.Any(a => a.Art != AgendaArt.Evidenz))
+						|| (agendasForMail.Any(a => a.Art == AgendaArt.FibuExport) && agendasForMail.Any(a => a.Art != AgendaArt.FibuExport)))
 					{
 						await ShowMessageBox($"Es können nur Mails vom gleichen Ursprung auf einmal versandt werden.", MessageType.Error);
 						return (null, null);
@@ -1143,7 +1139,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						var lieferanten = toExec.Select(a =>
 						{
 							// AgendaArt.EVIDENZ hat keinen Lieferanten
-							if (a.Art == AgendaArt.EVIDENZ)
+							if (a.Art == AgendaArt.Evidenz)
 							{
 								return new ArchiveNodePoco { Id = -1, IsKeyOnly = true };
 							}
@@ -1173,13 +1169,13 @@ namespace JALRINIX.Client.Modules.StartPage
 					}
 
 					// Wir wissen erstmal nicht, ob alles funktioniert hat, deshalb Neu laden!
-					_ = LoadPositionenReloadByPK(agendasForMail.ToArray()).FireAndLogException(Logger);
+					LoadPositionenReloadByPK(agendasForMail.ToArray()).FireAndLogException(Logger);
 
 					return (null, null);
 				}
 				catch (Exception ex)
 				{
-					_ = LoadPositionenReloadByPK(agendasForMail).FireAndLogException(Logger);
+					LoadPositionenReloadByPK(agendasForMail).FireAndLogException(Logger);
 
 					Logger.LogError(ex, "Beim Erstellen der E-Mail-Vorlage ist ein Fehler aufgetreten.");
 					// On failure the auto-processed flag is reset so the entries show as not yet
@@ -1207,7 +1203,7 @@ namespace JALRINIX.Client.Modules.StartPage
 		/// </summary>
 		private bool CanExecuteAgendaEintragLoeschen() => (ActivePosition as AgendaVM) is { } agVM && agVM.AngelegtVon is { } gangelegtVon &&
 					gangelegtVon.Poco.EqualsKey(_loginService.LoggedInUser)
-					&& (agVM.Art == AgendaArt.EVIDENZ || agVM.Art == AgendaArt.LIEFERUNG_ABGEMELDET || agVM.Art == AgendaArt.BESTELLUNG_TEILGELIEFERT);
+					&& (agVM.Art == AgendaArt.Evidenz || agVM.Art == AgendaArt.LIEFERUNG_ABGEMELDET || agVM.Art == AgendaArt.BESTELLUNG_TEILGELIEFERT);
 
 		private bool CanExecuteAgendaEintragErledigen(AgendaVM agenda)
 		{
@@ -1529,7 +1525,7 @@ namespace JALRINIX.Client.Modules.StartPage
 							FilterApplied.DateFilterDisabledIsChecked ? false : default(bool?),
 							FilterApplied.VonDatum,
 							FilterApplied.BisDatum,
-							withFks: true)
+							setSystembemerkung: true)
 						: _agendaService.FindAgendaEintraege(false, null, null, true))
 						?.OrderBy(ag => ag.Datum)
 						?.Select(a => new AgendaVM(a))
@@ -1731,7 +1727,7 @@ namespace JALRINIX.Client.Modules.StartPage
 
 			// The reload runs at background priority without waiting, and its errors are only
 			// logged.
-			_ = ReloadDataAsync(DispatcherPriority.Background).FireAndLogException(Logger, "Fehler beim Aktualisieren des Hauptfensters.");
+			ReloadDataAsync(DispatcherPriority.Background).FireAndLogException(Logger, "Fehler beim Aktualisieren des Hauptfensters.");
 		}
 
 		/// <summary>
@@ -1760,7 +1756,7 @@ namespace JALRINIX.Client.Modules.StartPage
 						posVm.Poco.ErledigtAm = DateTime.Now;
 						_agendaService.CreateUpdateAgendaEintrag(posVm.Poco);
 
-						_ = LoadPositionenReloadByPK(posVm.Poco).FireAndLogException(Logger);
+						LoadPositionenReloadByPK(posVm.Poco).FireAndLogException(Logger);
 					}
 				}
 
@@ -1771,7 +1767,7 @@ namespace JALRINIX.Client.Modules.StartPage
 				Logger.LogError(ex, "Fehler beim Erstellen der Exportdatei von Bestellungen.");
 
 				// Agenda neu laden, für den Fall, dass es 'halb' funktioniert hat.
-				_ = LoadPositionenReloadByPK(exportedAgendaEintraege.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
+				LoadPositionenReloadByPK(exportedAgendaEintraege.Select(x => x.Poco).ToList()).FireAndLogException(Logger);
 
 				return (null, "Beim Erstellen der Exportdatei von Bestellungen ist ein Fehler aufgetreten.\n\n" +
 					"Laden Sie die Daten in der Agenda zur Sicherheit neu, um nicht mit veralteten Daten zu arbeiten.\n" +

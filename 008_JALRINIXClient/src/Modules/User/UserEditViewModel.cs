@@ -1,11 +1,9 @@
 using QUAVABEX.UI.Base;
 using QUAVABEX.UI.Base.ViewModels;
-using JALRINIX.Client.Contracts.Events;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
-using JALRINIX.Common.Utils;
 using JALRINIX.Contracts;
 using JALRINIX.Contracts.ERP;
 using JALRINIX.Contracts.SyncService;
@@ -14,15 +12,10 @@ using Prism.Ioc;
 using Prism.Regions;
 using System.Linq;
 using JALRINIX.Common;
-using JALRINIX.Common.Dependencies;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using QUAVABEX.Common.Services;
 using QUAVABEX.DataModel;
-using QUAVABEX.DataModel.Poco;
-using QUAVABEX.UI.Util;
 using JALRINIX.Client.Controls;
-using JALRINIX.Common.Services.Settings.MasterData;
 using System.Windows;
 using System.Runtime.Remoting.Contexts;
 

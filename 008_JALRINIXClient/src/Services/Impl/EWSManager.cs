@@ -48,13 +48,13 @@ namespace JALRINIX.Client.Services.Impl
             _logger = logger;
             _mode = mode;
 
-            if (mode == ExchangeMode.Auto || mode == ExchangeMode.OutlookDesktop)
+            if (mode == ExchangeMode.Auto || mode == ExchangeMode.Outlook)
                 _appOutlook = GetOutlookInstance();
 
             // The address is read from the Outlook profile only when none was passed and Outlook
             // is the intended client; in OutlookDesktop mode this runs even if Outlook could not
             // be created, and GetCurrentUserEmail then falls back to an empty string.
-            if (string.IsNullOrWhiteSpace(mailAddress) && ((mode == ExchangeMode.Auto && _appOutlook != null) || (mode == ExchangeMode.OutlookDesktop)))
+            if (string.IsNullOrWhiteSpace(mailAddress) && ((mode == ExchangeMode.Auto && _appOutlook != null) || (mode == ExchangeMode.Outlook)))
                 _strMailAddress = GetCurrentUserEmail();
             else
                 _strMailAddress = mailAddress;
@@ -65,7 +65,7 @@ namespace JALRINIX.Client.Services.Impl
             // An ExchangeService is built only for OutlookEWS, or for Auto once an address is
             // known, because autodiscover needs an address; in every other case _service stays
             // null and EWS calls cannot work.
-            if ((mode == ExchangeMode.Auto && !string.IsNullOrWhiteSpace(_strMailAddress)) || mode == ExchangeMode.OutlookEWS)
+            if ((mode == ExchangeMode.Auto && !string.IsNullOrWhiteSpace(_strMailAddress)) || mode == ExchangeMode.OWA)
             {
                 _service = new ExchangeService(version);
 
@@ -159,14 +159,14 @@ namespace JALRINIX.Client.Services.Impl
             if (Mode == ExchangeMode.Auto)
             {
                 if (_appOutlook != null)
-                    Mode = ExchangeMode.OutlookDesktop;
+                    Mode = ExchangeMode.Outlook;
                 else if (!string.IsNullOrWhiteSpace(GetThunderbirdPath())) //Thunderbird
                     Mode = ExchangeMode.Thunderbird;
                 else
-                    Mode = ExchangeMode.OutlookEWS;
+                    Mode = ExchangeMode.OWA;
             }
 
-            if (Mode == ExchangeMode.OutlookEWS)
+            if (Mode == ExchangeMode.OWA)
             {
                 EmailMessage msg = CreateEmailMessage_EWS();
 
@@ -386,11 +386,11 @@ namespace JALRINIX.Client.Services.Impl
             }
             else if (Mode == ExchangeMode.Auto && Current_Thunderbird != null)
                 OpenMail_Thunderbird(Current_Thunderbird);
-            else if (Mode == ExchangeMode.OutlookEWS)
+            else if (Mode == ExchangeMode.OWA)
             {
                 OpenMail_EWS(Current_EWS);
             }
-            else if (Mode == ExchangeMode.OutlookDesktop)
+            else if (Mode == ExchangeMode.Outlook)
             {
                 OpenMail_Outlook(Current_OL);
             }
@@ -669,9 +669,9 @@ namespace JALRINIX.Client.Services.Impl
         {
             // Attachments go to whichever draft matches the mode; with no draft for the active
             // mode, or none at all in Auto, nothing happens and no error is raised.
-            if ((Mode == ExchangeMode.Auto && Current_EWS != null) || Mode == ExchangeMode.OutlookEWS)
+            if ((Mode == ExchangeMode.Auto && Current_EWS != null) || Mode == ExchangeMode.OWA)
                 Current_EWS.Attachments.AddFileAttachment(Name, content);
-            else if ((Mode == ExchangeMode.Auto && Current_OL != null) || Mode == ExchangeMode.OutlookDesktop)
+            else if ((Mode == ExchangeMode.Auto && Current_OL != null) || Mode == ExchangeMode.Outlook)
             {
                 string filename = "";
                 
@@ -710,9 +710,9 @@ namespace JALRINIX.Client.Services.Impl
             // "\server".
             strFileName = strFileName.Replace("\\\\", "\\");
 
-            if ((Mode == ExchangeMode.Auto && Current_EWS != null) || Mode == ExchangeMode.OutlookEWS)
+            if ((Mode == ExchangeMode.Auto && Current_EWS != null) || Mode == ExchangeMode.OWA)
                 Current_EWS.Attachments.AddFileAttachment(Name, strFileName);
-            else if ((Mode == ExchangeMode.Auto && Current_OL != null) || Mode == ExchangeMode.OutlookDesktop)
+            else if ((Mode == ExchangeMode.Auto && Current_OL != null) || Mode == ExchangeMode.Outlook)
                 Current_OL.Attachments.Add(strFileName, OlAttachmentType.olByValue, Current_OL.Attachments.Count + 1, Name);
             else if ((Mode == ExchangeMode.Auto && Current_Thunderbird != null) || Mode == ExchangeMode.Thunderbird)
                 Current_Thunderbird.Attachments.Add(strFileName);
@@ -720,13 +720,13 @@ namespace JALRINIX.Client.Services.Impl
 
         public void SaveCurrentMessage()
         {
-            if ((Mode == ExchangeMode.Auto && Current_EWS != null) || Mode == ExchangeMode.OutlookEWS)
+            if ((Mode == ExchangeMode.Auto && Current_EWS != null) || Mode == ExchangeMode.OWA)
             {
                 Current_EWS.Save();
 
                 _logger.Log(LogLevel.Debug, "E-Mail wurde in OWA gespeichert.");
             }
-            else if ((Mode == ExchangeMode.Auto && Current_OL != null) || Mode == ExchangeMode.OutlookDesktop)
+            else if ((Mode == ExchangeMode.Auto && Current_OL != null) || Mode == ExchangeMode.Outlook)
             {
                 Current_OL.Save();
 

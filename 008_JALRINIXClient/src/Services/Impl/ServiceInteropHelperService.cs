@@ -53,20 +53,20 @@ namespace JALRINIX.Client.Services.Impl
         public void SetEventAggregator(IEventAggregator eventAggregator)
             => _eventAggregator = eventAggregator;
 
-        public Task ChangeReleaseChannel(string channel, Action reload)
+        public Task ChangeReleaseChannel(string channel, Action reload = null)
         {
             return 
                 MonitorAction(_strHDDataServicePath, "/changereleasechannel " + channel, reload, "Releasechannel");
         }
 
 
-        public Task DropDBTables(Action reload)
+        public Task DropDBTables(Action reload = null)
         {
             return
                 MonitorAction(_strHDDataServicePath, "/dropdbtables HD", reload, "DB löschen");
         }
 
-        public Task ImportFresh(Action reload, string description, ImportParameter importParameter)
+        public Task ImportFresh(Action reload, string description, ImportParameter importParameter = default)
         {
             return Import(reload, description, true, importParameter);
         }
@@ -85,7 +85,7 @@ namespace JALRINIX.Client.Services.Impl
             strAction += " /match";
             // drop trailing null paths, replace the remaining null values with "_"
             var paths = new[] { importParameter.belegPath, importParameter.wareneingangPath, importParameter.matchPath, importParameter.rueckrufPath, importParameter.aktionenPath, importParameter.datendienstPath, importParameter.wawiDatenPath }
-                .Reverse().SkipWhile(p => p == null).Reverse().Select(p => p ?? "_").Select(p => $"\"{p}\"").ToList();
+                .AsEnumerable().Reverse().SkipWhile(p => p == null).Reverse().Select(p => p ?? "_").Select(p => $"\"{p}\"").ToList();
             strAction += " " + string.Join(" ", paths);
             return MonitorAction(_strHDImportPath, strAction, reload, description);
         }

@@ -33,7 +33,7 @@ namespace JALRINIX.Common.Model.DAO
         /// <summary>
         /// Liest die Konfiguration; mit <paramref name="markForUpdate"/> bleibt die Zeile bis zum Ende der Transaktion für Änderungen gesperrt.
         /// </summary>
-        RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool markForUpdate, bool includeRelations = true);
+        RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool includeRelations = true, bool markForUpdate = false);
 
     }
 }

@@ -523,6 +523,40 @@ namespace JALRINIX.Common.Model.Poco
                 .LastOrDefault();
         }
 
+        /// <summary>
+        /// Wie <see cref="GetActiveStaffelFor(int, decimal, IEnumerable{KonditionStaffelPoco})"/>, für Elemente,
+        /// die eine Staffel tragen: liefert das Element, dessen Staffel erreicht ist.
+        /// </summary>
+        public static T GetActiveStaffelFor<T>(int menge, decimal wert, IEnumerable<T> staffeln, Func<T, KonditionStaffelPoco> staffelSelector)
+            where T : class
+        {
+            var list = staffeln.ToList();
+            var active = GetActiveStaffelFor(menge, wert, list.Select(staffelSelector));
+            return active == null ? null : list.FirstOrDefault(x => staffelSelector(x) == active);
+        }
+
+        /// <summary>
+        /// Die erreichte (echte) Staffel der Position für eine Bestellmenge, mit der Menge und dem
+        /// Wert (Menge x AEP), nach denen sie bestimmt wurde.
+        /// </summary>
+        public (KonditionStaffelPoco staffel, int menge, decimal wert) GetActiveKpStaffelFor(int menge)
+        {
+            decimal wert = menge * AEP;
+            var staffel = GetActiveStaffelFor(menge, wert, Staffeln.Where(x => !x.OnlyForSession && x.ZuKPKondition != null));
+            return (staffel, menge, wert);
+        }
+
+        /// <summary>
+        /// Bestellwert der Session: Bestellmenge x AEP.
+        /// </summary>
+        public decimal BestellWert => MengeBestellung * AEP;
+
+        /// <summary>
+        /// True, wenn Bestellmenge und bisheriger Einkauf die Mindestmenge der Position erreichen
+        /// (ohne Mindestmenge immer erreicht).
+        /// </summary>
+        public bool MindestBestellMengeErreicht => Mindestmenge == 0 || MengeBestellung + EinkaufMenge >= Mindestmenge;
+
         #endregion
 
         public override String ToString()

@@ -214,6 +214,15 @@ namespace JALRINIX.Common.Model.Poco
             return KontraktPositionPoco.GetActiveStaffelFor(menge, wert, staffeln);
         }
 
+        /// <summary>
+        /// Die erreichte Staffel der Mischgruppe für Elemente, die eine Staffel tragen.
+        /// </summary>
+        public static T GetActiveStaffelFor<T>(int menge, decimal wert, IEnumerable<T> staffeln, Func<T, KonditionStaffelPoco> staffelSelector)
+            where T : class
+        {
+            return KontraktPositionPoco.GetActiveStaffelFor(menge, wert, staffeln, staffelSelector);
+        }
+
 
         #endregion
 

@@ -7,5 +7,6 @@ namespace JALRINIX.Common.Services.IAktionenServiceData
     {
         Absatz = 0,
         Einschreibung = 1,
+        Nachfrage = 1000,
     }
 }

@@ -47,6 +47,11 @@ namespace JALRINIX.Common.Services.Impl
             Beleg,
             Lieferschein = Alphaschein,
             EPharmGh = Beleg,
+            DokumentServer = 1000,
+            FileShareRecycling = 1001,
+            Rechnungskontrolle = 1002,
+            Rechnungskontrolle_Tageslieferschein = 1003,
+            Tourenliste = 1004,
         };
 
         private readonly IDokumentDao _dokumentDao;

@@ -34,9 +34,9 @@ namespace JALRINIX.Common.Model.DAO.Memory
         /// <summary>
         /// The memory store has no row locks, so markForUpdate reads like FindOneByKey.
         /// </summary>
-        public RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool markForUpdate, bool includeRelations = true)
+        public RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool includeRelations = true, bool markForUpdate = false)
         {
-            return FindOneByKey(poco, includeRelations);
+            return base.FindOneByKey(poco, includeRelations);
         }
 
 

@@ -248,35 +248,21 @@ WebserviceLastFetchDatum = 16,
 
         public override RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool includeRelations = true)
         {
-            string sql =
-                "Select " + SelectColumns(includeRelations) +
-                " From " + SelectTables(includeRelations) + @"
- Where " + TableQualifier + ".[Id]=?";
-            using (IDbCommand cmd =
-                _cmdFactory.CreateOleDbCommand(sql))
-            {
-                cmd.Parameters.Add("[Id]", OleDbType.Integer).Value = poco.Id;
-                // SingleOrDefault relies on grouping in ReadAllFromCmd: the join returns one row
-                // per name, but after grouping there is one poco per id. A missing id yields null.
-                return ReadAllFromCmd(cmd, includeRelations)
-                    .SingleOrDefault();
-            }
+            return FindOneByKey(poco, includeRelations, markForUpdate: false);
         }
 
         /// <summary>
-        /// Wie <see cref="FindOneByKey(RekoLieferantConfigPoco, bool)"/>; mit <paramref name="markForUpdate"/> wird die
-        /// Zeile für Änderungen gesperrt (UPDLOCK), bis die laufende Transaktion endet.
+        /// Wie oben; mit <paramref name="markForUpdate"/> wird die Zeile für Änderungen gesperrt (UPDLOCK), bis die
+        /// laufende Transaktion endet.
         /// </summary>
-        public RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool markForUpdate, bool includeRelations = true)
+        public RekoLieferantConfigPoco FindOneByKey(RekoLieferantConfigPoco poco, bool includeRelations = true, bool markForUpdate = false)
         {
-            if (!markForUpdate)
-            {
-                return FindOneByKey(poco, includeRelations);
-            }
             string tables = SelectTables(includeRelations);
-            string ownTable = this.Table + " " + TableQualifier;
-            int pos = tables.IndexOf(ownTable, StringComparison.Ordinal);
-            tables = tables.Insert(pos + ownTable.Length, " WITH (UPDLOCK, ROWLOCK)");
+            if (markForUpdate)
+            {
+                string ownTable = this.Table + " " + TableQualifier;
+                tables = tables.Insert(tables.IndexOf(ownTable, StringComparison.Ordinal) + ownTable.Length, " WITH (UPDLOCK, ROWLOCK)");
+            }
             string sql =
                 "Select " + SelectColumns(includeRelations) +
                 " From " + tables + @"
@@ -285,6 +271,8 @@ WebserviceLastFetchDatum = 16,
                 _cmdFactory.CreateOleDbCommand(sql))
             {
                 cmd.Parameters.Add("[Id]", OleDbType.Integer).Value = poco.Id;
+                // SingleOrDefault relies on grouping in ReadAllFromCmd: the join returns one row
+                // per name, but after grouping there is one poco per id. A missing id yields null.
                 return ReadAllFromCmd(cmd, includeRelations)
                     .SingleOrDefault();
             }
