@@ -49,9 +49,7 @@ namespace JALRINIX.Programs.Tests
             Assert.True(code == 0, output);
             // The Import program reads demo data only in the channels Dev, Test and Praes
             // (EinstellungenService.CanImportDemodata); a new database is in Prod.
-            // The settings row is written only when the settings are first saved.
-            if (Execute("UPDATE [Einstellungen] SET [Channel] = @c", ("@c", "Test")) == 0)
-                Execute("INSERT INTO [Einstellungen] ([ApothekenName], [Strasse], [Ort], [WawiTyp], [SicherungsstreckeAktiv], [SapWebserviceActive], [ErpWebserviceActive], [Channel]) VALUES (@n, @n, @n, 0, 0, 0, 0, @c)", ("@n", ""), ("@c", "Test"));
+            Execute("UPDATE [Einstellungen] SET [Channel] = @c", ("@c", "Test"));
         }
 
         public string ImportExe => Path.Combine(Repo, "015_JALRINIXImport", "bin", "Debug", "JALRINIX.Import.exe");
