@@ -28,7 +28,8 @@ namespace JALRINIX.Programs.Tests
             var (code, output) = Import("/importfresh", _p.Example("import", "Beleg.xlsx"), _p.Example("import", "Wareneingang.xlsx"), "/match");
 
             Assert.True(code == 0, output);
-            Assert.Equal(1L, Convert.ToInt64(_p.Scalar("SELECT COUNT(*) FROM [Alphaschein] WHERE [Belegnummer] = @nr", ("@nr", "4711000001"))));
+            // the Beleg as received (Typ 1), beside the invoice copy the import makes for its Tageslieferschein
+            Assert.Equal(1L, Convert.ToInt64(_p.Scalar("SELECT COUNT(*) FROM [Alphaschein] WHERE [Belegnummer] = @nr AND [Typ] = 1", ("@nr", "4711000001"))));
             Assert.Equal(2L, Convert.ToInt64(_p.Scalar("SELECT COUNT(*) FROM [WareneingangPosition]")));
             Assert.Equal(2L, Convert.ToInt64(_p.Scalar("SELECT COUNT(*) FROM [AlphascheinMatch] WHERE [AlphascheinPosition_Id] IS NOT NULL AND [WareneingangPosition_Id] IS NOT NULL")));
         }
@@ -36,7 +37,7 @@ namespace JALRINIX.Programs.Tests
         [Fact]
         public void Export_WritesTheAlphascheineTheDaosReadBack()
         {
-            var (code, output) = Import("/importadd", _p.Example("import", "Beleg.xlsx"));
+            var (code, output) = Import("/importfresh", _p.Example("import", "Beleg.xlsx"));
             Assert.True(code == 0, output);
             var exportDir = Path.GetDirectoryName(_p.ImportExe);
             var before = Directory.GetFiles(exportDir, "Beleg_Daten_*.xlsx");

@@ -47,8 +47,10 @@ namespace JALRINIX.Programs.Tests
             SqlServerStandIn.StandInSettings.DataFolder = DataFolder;
             var (code, output) = Run(DataServiceExe, "/createtables");
             Assert.True(code == 0, output);
-            // The Import program reads demo data only in the channels Dev, Test and Praes
-            // (EinstellungenService.CanImportDemodata); a new database is in Prod.
+            // /reset stores the default settings row (channel Prod); the Import program reads demo data
+            // only in the channels Dev, Test and Praes (EinstellungenService.CanImportDemodata).
+            (code, output) = Run(DataServiceExe, "/reset");
+            Assert.True(code == 0, output);
             Execute("UPDATE [Einstellungen] SET [Channel] = @c", ("@c", "Test"));
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -11,8 +10,9 @@ using Xunit;
 namespace JALRINIX.Programs.Tests
 {
     /// <summary>
-    /// JALRINIX.Scan, one test per command. Main runs in this process, since its exit codes
-    /// (-1024 and below) do not fit into a Linux process exit status.
+    /// JALRINIX.Scan, one test per command. The program runs in this process, in an application domain
+    /// of its own with its output folder and config, since its exit codes (-1024 and below) do not fit
+    /// into a Linux process exit status; the device dialog runs here, where the test can answer it.
     /// </summary>
     [Collection("Programs")]
     public class ScanTests
@@ -25,16 +25,21 @@ namespace JALRINIX.Programs.Tests
         {
             _p = p;
             Environment.SetEnvironmentVariable("WIA_IMAGE_FOLDER", _p.Example("scan"));
-            // xunit runs shadow copies of the assemblies: the GDI stand-in that ScanDAL.dll.config maps
-            // gdi32/user32 to is loaded from the output folder, where the program would find it itself.
-            dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libgdi32standin.so"), RTLD_NOW | RTLD_GLOBAL);
+            Environment.SetEnvironmentVariable("SQLSERVER_STANDIN_DATA", _p.DataFolder);
         }
 
-        private const int RTLD_NOW = 2;
-        private const int RTLD_GLOBAL = 0x100;
-
-        [DllImport("libdl.so.2")]
-        private static extern IntPtr dlopen(string file, int mode);
+        private int Scan(params string[] args)
+        {
+            var domain = AppDomain.CreateDomain("JALRINIX.Scan", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(_p.ScanExe), ConfigurationFile = _p.ScanExe + ".config" });
+            try
+            {
+                return domain.ExecuteAssembly(_p.ScanExe, args);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
 
         private string Con => ScanDAL.ScanDALUtils.EncodeTo64(_p.ConnectionString);
 
@@ -46,7 +51,7 @@ namespace JALRINIX.Programs.Tests
             var page = Path.Combine(_p.Work, "Seite.png");
             File.Copy(_p.Example("scan", "Rezept_" + Rezept + ".png"), page, true);
 
-            var code = JALRINIX.Scan.Program.Main(new[] { "--file", Con, page, "0", "71", "1", "0", "--moveBackup" });
+            var code = Scan("--file", Con, page, "0", "71", "1", "0", "--moveBackup");
 
             Assert.Equal(0, code);
             Assert.Equal(Rezept, RezeptNrInQueue(71));
@@ -56,7 +61,7 @@ namespace JALRINIX.Programs.Tests
         [Fact]
         public void Scan_PutsThePagesOfTheScannerWithTheirBarcodesIntoTheQueue()
         {
-            var code = JALRINIX.Scan.Program.Main(new[] { "--scan", Con, "72", "1", "1", "0", "0", "0" });
+            var code = Scan("--scan", Con, "72", "1", "1", "0", "0", "0");
 
             Assert.Equal(0, code);
             Assert.Equal(Rezept, RezeptNrInQueue(72));
@@ -91,12 +96,12 @@ namespace JALRINIX.Programs.Tests
         [Fact]
         public void MissingOrWrongArguments_GiveTheExitCodesOfTheProgram()
         {
-            Assert.Equal(-1024, JALRINIX.Scan.Program.Main(new string[0]));
-            Assert.Equal(-1024, JALRINIX.Scan.Program.Main(new[] { "--scan", "kein Base64!" }));
-            Assert.Equal(-1024, JALRINIX.Scan.Program.Main(new[] { "--drucken", Con }));
-            Assert.Equal(-1025, JALRINIX.Scan.Program.Main(new[] { "--scan", Con, "72", "1", "1", "0", "0" }));
-            Assert.Equal(-1026, JALRINIX.Scan.Program.Main(new[] { "--file", Con, "x.png", "0", "71", "1", "0", "--kopieren" }));
-            Assert.Equal(-3072, JALRINIX.Scan.Program.Main(new[] { "--file", Con, Path.Combine(_p.Work, "fehlt.png"), "0", "71", "1", "0" }));
+            Assert.Equal(-1024, Scan());
+            Assert.Equal(-1024, Scan("--scan", "kein Base64!"));
+            Assert.Equal(-1024, Scan("--drucken", Con));
+            Assert.Equal(-1025, Scan("--scan", Con, "72", "1", "1", "0", "0"));
+            Assert.Equal(-1026, Scan("--file", Con, "x.png", "0", "71", "1", "0", "--kopieren"));
+            Assert.Equal(-3072, Scan("--file", Con, Path.Combine(_p.Work, "fehlt.png"), "0", "71", "1", "0"));
         }
 
         /// <summary>

@@ -395,6 +395,7 @@ namespace SqlServerStandIn
             object v = GetValue(ordinal);
             if (v is DBNull)
             {
+                if (typeof(T) == typeof(object)) return (T)v;   // GetFieldValue<object> hands back DBNull.Value, as GetValue does
                 if (default(T) == null) return default(T);
                 throw new InvalidCastException("Data is Null. This method or property cannot be called on Null values.");
             }

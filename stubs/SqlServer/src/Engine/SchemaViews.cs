@@ -19,7 +19,7 @@ CREATE TABLE IF NOT EXISTS __standin_meta (key TEXT PRIMARY KEY, value TEXT);
 CREATE VIEW [sys.objects] AS
   SELECT rowid AS object_id, name, CASE type WHEN 'table' THEN 'U' WHEN 'index' THEN 'IX' WHEN 'view' THEN 'V' ELSE 'TR' END AS type,
          CASE type WHEN 'table' THEN 'USER_TABLE' WHEN 'view' THEN 'VIEW' ELSE upper(type) END AS type_desc, 1 AS schema_id, 0 AS parent_object_id
-  FROM sqlite_schema WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '__standin_%' AND name NOT LIKE 'sys.%' AND name NOT LIKE 'INFORMATION_SCHEMA.%'
+  FROM sqlite_schema WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '__standin_%' AND name NOT LIKE 'sys.%' AND name NOT LIKE 'INFORMATION_SCHEMA.%' AND name <> 'syslogins'
   UNION ALL SELECT 1000000 + rowid, name, 'P', 'SQL_STORED_PROCEDURE', 1, 0 FROM __standin_procedures
   UNION ALL SELECT 2000000 + rowid, name, 'SO', 'SEQUENCE_OBJECT', 1, 0 FROM __standin_sequences;
 CREATE VIEW [sys.tables] AS SELECT object_id, name, 1 AS schema_id, type FROM [sys.objects] WHERE type = 'U';
@@ -45,6 +45,7 @@ CREATE VIEW [INFORMATION_SCHEMA.TABLE_CONSTRAINTS] AS
   SELECT 'dbo' AS CONSTRAINT_SCHEMA, substr(s.name, instr(s.name, '$') + 1) AS CONSTRAINT_NAME, 'dbo' AS TABLE_SCHEMA, s.tbl_name AS TABLE_NAME, 'UNIQUE' AS CONSTRAINT_TYPE
   FROM sqlite_schema s WHERE s.type = 'index' AND instr(s.name, '$') > 0 AND s.sql LIKE 'CREATE UNIQUE%';
 CREATE VIEW [sys.database_principals] AS SELECT 1 AS principal_id, 'dbo' AS name, 'S' AS type;
+CREATE VIEW IF NOT EXISTS [syslogins] AS SELECT '' AS name, '' AS loginname WHERE 0;
 CREATE VIEW [INFORMATION_SCHEMA.TABLES] AS
   SELECT 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM sqlite_schema WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '__standin_%';
 CREATE VIEW [INFORMATION_SCHEMA.COLUMNS] AS
@@ -55,7 +56,7 @@ CREATE VIEW [INFORMATION_SCHEMA.COLUMNS] AS
 ";
 
         /// <summary>Bumped whenever Views changes; each catalog keeps the version it has in __standin_meta.</summary>
-        const string ViewsVersion = "4";
+        const string ViewsVersion = "5";
 
         public static void Register(Session session)
         {

@@ -128,6 +128,7 @@ namespace SqlServerStandIn.Engine
                     return 0;
                 case "sp_attach_db":
                 case "sp_change_users_login":
+                case "sp_changedbowner":
                 case "sp_addrolemember":
                 case "sp_droprolemember":
                 case "sp_addlogin":

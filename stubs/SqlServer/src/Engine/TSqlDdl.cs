@@ -455,6 +455,13 @@ namespace SqlServerStandIn.Engine
             var nameToks = new List<Tok>();
             while (i < w.Count && (w[i].IsIdent && !w[i].IsWord("ADD") && !w[i].IsWord("ALTER") && !w[i].IsWord("DROP") && !w[i].IsWord("WITH") && !w[i].IsWord("NOCHECK") && !w[i].IsWord("CHECK") && !w[i].IsWord("SET") || w[i].IsSym("."))) nameToks.Add(w[i++]);
             string table = LastName(nameToks);
+            // catalog.schema.table of another catalog: altered on a connection of its own to that catalog
+            var idents = nameToks.Where(x => x.IsIdent).Select(x => x.Name).ToList();
+            if ((idents.Count >= 3 || nameToks.Count(x => x.IsSym(".")) >= 2) && !string.Equals(idents[0], s.Catalog, StringComparison.OrdinalIgnoreCase))
+            {
+                using (var other = new Session(idents[0])) AlterTable(other, toks, w, at, timeout);
+                return;
+            }
             // WITH CHECK | WITH NOCHECK  ADD ..., NOCHECK / CHECK CONSTRAINT ...
             if (i < w.Count && w[i].IsWord("WITH")) i += 2;
             if (i >= w.Count || w[i].IsWord("NOCHECK") || w[i].IsWord("CHECK") || w[i].IsWord("SET") || w[i].IsWord("ENABLE") || w[i].IsWord("DISABLE")) return;

@@ -81,7 +81,8 @@ namespace SqlServerStandIn.Engine
                         if (sql[i] == ']') { if (i + 1 < n && sql[i + 1] == ']') { i += 2; continue; } i++; break; }
                         i++;
                     }
-                    list.Add(new Tok(TokKind.Bracketed, sql.Substring(start, i - start)));
+                    // SQL Server drops the trailing blanks of a delimited identifier ([EinkaufRabatt ] is EinkaufRabatt)
+                    list.Add(new Tok(TokKind.Bracketed, sql.Substring(start, i - start - 1).TrimEnd(' ') + "]"));
                 }
                 else if (c == '"')
                 {
