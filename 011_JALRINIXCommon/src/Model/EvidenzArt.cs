@@ -9,11 +9,11 @@ namespace JALRINIX.Common.Model
         Gutschrift = 20,
         Retoure = 30,
         Lastschrift = 40,
-        EvidenzRetoure = Retoure,
+        EvidenzRetoure = Gutschrift,
         Alphaschein = 1000,
         BelegkorrekturStreichung = 1001,
         Call_Off = 1002,
-        Lieferung = 1003,
+        Lieferung = Nachlieferung,
         Retoureforderung = 1004,
         Retourenmeldung = 1005,
     }

@@ -35,8 +35,8 @@ namespace JALRINIX.Common.Model
         VorlaeufigeLastschrift = 1016,
         VorlaeufigeLastschriftStorno = 1017,
         Zeit = 1018,
-        StornoGutschrift = 1019,
-        StornoLastschrift = 1020,
+        StornoGutschrift = GutschriftManual,
+        StornoLastschrift = LastschriftManual,
     }
 
 

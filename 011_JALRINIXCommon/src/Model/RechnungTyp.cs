@@ -14,7 +14,7 @@ namespace JALRINIX.Common.Model
         StationaerExport,
         GutschriftRechnungRekla = 1000,
         Kreditor = 1001,
-        Lieferschein = 1002,
+        Lieferschein = Expected,
         ManuelleRechnung = 1003,
         NachberechnungRabatt = 1004,
         NormaleRechnung = 1005,
