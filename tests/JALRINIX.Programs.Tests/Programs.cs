@@ -44,7 +44,8 @@ namespace JALRINIX.Programs.Tests
             {
                 key.SetValue("InstallationFolder", Path.GetDirectoryName(ImportExe));
             }
-            SqlServerStandIn.StandInSettings.DataFolder = DataFolder;
+            // the stand-in's data folder for this process, its application domains and the programs it starts
+            Environment.SetEnvironmentVariable("SQLSERVER_STANDIN_DATA", DataFolder);
             var (code, output) = Run(DataServiceExe, "/createtables");
             Assert.True(code == 0, output);
             // /reset stores the default settings row (channel Prod); the Import program reads demo data
@@ -74,7 +75,6 @@ namespace JALRINIX.Programs.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
-            psi.EnvironmentVariables["SQLSERVER_STANDIN_DATA"] = DataFolder;
             psi.EnvironmentVariables["HOME"] = Work;
             var output = new StringBuilder();
             using (var p = new Process { StartInfo = psi })

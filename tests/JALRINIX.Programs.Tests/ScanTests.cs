@@ -25,7 +25,6 @@ namespace JALRINIX.Programs.Tests
         {
             _p = p;
             Environment.SetEnvironmentVariable("WIA_IMAGE_FOLDER", _p.Example("scan"));
-            Environment.SetEnvironmentVariable("SQLSERVER_STANDIN_DATA", _p.DataFolder);
         }
 
         private int Scan(params string[] args)

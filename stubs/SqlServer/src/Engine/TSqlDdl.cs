@@ -349,11 +349,11 @@ namespace SqlServerStandIn.Engine
             string table = LastName(nameParts);
             // catalog.schema.table / catalog..table: the table goes into that catalog (attached)
             string prefix = "";
-            var idents = nameParts.Where(x => x.IsIdent).Select(x => x.Name).ToList();
-            if ((idents.Count >= 3 || nameParts.Count(x => x.IsSym(".")) >= 2) && !string.Equals(idents[0], s.Catalog, StringComparison.OrdinalIgnoreCase))
+            string catalog = OtherCatalog(s, nameParts);
+            if (catalog != null)
             {
-                s.Attach(idents[0]);
-                prefix = Session.Quote(idents[0]) + ".";
+                s.Attach(catalog);
+                prefix = Session.Quote(catalog) + ".";
             }
             int close = IndexOfClose(w, open);
             var parts = Split(w.GetRange(open + 1, close - open - 1)).Select(p => p.Where(x => !x.IsTrivia).ToList()).ToList();
@@ -449,6 +449,13 @@ namespace SqlServerStandIn.Engine
             }
         }
 
+        /// <summary>The catalog of a catalog.schema.table / catalog..table name when it is not the session's, else null.</summary>
+        static string OtherCatalog(Session s, List<Tok> nameParts)
+        {
+            var idents = nameParts.Where(x => x.IsIdent).Select(x => x.Name).ToList();
+            return (idents.Count >= 3 || nameParts.Count(x => x.IsSym(".")) >= 2) && !string.Equals(idents[0], s.Catalog, StringComparison.OrdinalIgnoreCase) ? idents[0] : null;
+        }
+
         static void AlterTable(Session s, List<Tok> toks, List<Tok> w, int at, int timeout)
         {
             int i = at;
@@ -456,10 +463,10 @@ namespace SqlServerStandIn.Engine
             while (i < w.Count && (w[i].IsIdent && !w[i].IsWord("ADD") && !w[i].IsWord("ALTER") && !w[i].IsWord("DROP") && !w[i].IsWord("WITH") && !w[i].IsWord("NOCHECK") && !w[i].IsWord("CHECK") && !w[i].IsWord("SET") || w[i].IsSym("."))) nameToks.Add(w[i++]);
             string table = LastName(nameToks);
             // catalog.schema.table of another catalog: altered on a connection of its own to that catalog
-            var idents = nameToks.Where(x => x.IsIdent).Select(x => x.Name).ToList();
-            if ((idents.Count >= 3 || nameToks.Count(x => x.IsSym(".")) >= 2) && !string.Equals(idents[0], s.Catalog, StringComparison.OrdinalIgnoreCase))
+            string catalog = OtherCatalog(s, nameToks);
+            if (catalog != null)
             {
-                using (var other = new Session(idents[0])) AlterTable(other, toks, w, at, timeout);
+                using (var other = new Session(catalog)) AlterTable(other, toks, w, at, timeout);
                 return;
             }
             // WITH CHECK | WITH NOCHECK  ADD ..., NOCHECK / CHECK CONSTRAINT ...
