@@ -146,6 +146,16 @@ namespace JALRINIX.DataService
             var serviceUri = DataServiceHost.GetServiceUri("localhost");
             AIT2DataServiceClients.SetupContainer(container, serviceUri);
 
+            // The clients of the ERP system (WawiTyp AIT2) at the base address of the setting ErpServiceUri.
+            var erpUri = System.Configuration.ConfigurationManager.AppSettings["ErpServiceUri"];
+            JALRINIX.Clients.ERP.StatusService.v1.DataServiceClients.SetupContainer(container, erpUri, false);
+            JALRINIX.Clients.ERP.Service.v1.DataServiceClients.SetupContainer(container, erpUri);
+            JALRINIX.Clients.ERP.Service.v2.DataServiceClients.SetupContainer(container, erpUri);
+            JALRINIX.Clients.ERP.Service.v3.DataServiceClients.SetupContainer(container, erpUri);
+            JALRINIX.Clients.ERP.Service.v4.DataServiceClients.SetupContainer(container, erpUri);
+            JALRINIX.Clients.ERP.Service.v5.DataServiceClients.SetupContainer(container, erpUri);
+            JALRINIX.Clients.ERP.Service.v6.DataServiceClients.SetupContainer(container, erpUri);
+
             ConfigureDataService(container);
             return container;
         }
