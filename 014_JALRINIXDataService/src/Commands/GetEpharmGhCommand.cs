@@ -259,8 +259,8 @@ namespace JALRINIX.DataService.Commands
                     _sessionDao.Update(session);
                 }
 
-                // A prepared session is reused, including the one just demoted. A new active
-                // session is created only when none exists.
+                // A prepared session is reused, including the one just demoted. A new prepared
+                // session, which the job fills, is created only when none exists.
                 var existingSessions = _sessionDao.GetPreparedSessions();
                 if (existingSessions.Any())
                 {
@@ -270,8 +270,9 @@ namespace JALRINIX.DataService.Commands
                 {
                     session = new RueckstandSessionPoco(){
                         Start = DateTime.Now, 
-                        Status = JALRINIX.Common.Model.RueckstandSessionStatus.Active,
-                        Vertriebsweg = new VertriebswegPoco() { Id = 0 }
+                        Status = JALRINIX.Common.Model.RueckstandSessionStatus.Prepared,
+                        Vertriebsweg = new VertriebswegPoco() { Id = 0 },
+                        RekoLieferant = rekoNode
                     };
                     _sessionDao.Insert(session);
                 }
