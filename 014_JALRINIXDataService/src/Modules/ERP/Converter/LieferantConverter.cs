@@ -36,6 +36,7 @@ namespace JALRINIX.DataService.Modules.ERP.Converter
                 CreateMap<LieferantDtoV1, LieferantPoco>()
                     .ForMember(poco => poco.LieferantName, mopts => mopts.MapFrom(dto => dto.Name))
                     .ForMember(poco => poco.IsKeyOnly, mopts => mopts.MapFrom(dto => false))
+                    .ForMember(poco => poco.Id, mopts => mopts.Ignore())
                     .ReverseMap()
                     ;
             }
