@@ -89,6 +89,13 @@ namespace JALRINIX.DataService
             }
 
             var commandContainer = CreateContainer(loggerFactory, logger, found.Attribute.DependencyNeeds);
+            if (commandContainer.IsRegistered<IEinstellungenService>())
+            {
+                // The command and the jobs it runs share one settings and one date service, so
+                // that the command's Override reaches them.
+                commandContainer.RegisterInstance(commandContainer.Resolve<IEinstellungenService>());
+                commandContainer.RegisterInstance(commandContainer.Resolve<IDateService>());
+            }
             try
             {
                 var command = (ICommand)commandContainer.Resolve(found.Type);
