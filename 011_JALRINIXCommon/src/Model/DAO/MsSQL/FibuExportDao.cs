@@ -728,15 +728,15 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             var list = 
                 DaoHelper.CachedSelect(
                     _cmdFactory,
-                    (
-                    fe: Columns( this ),
-                    b: Columns( FibuExportBelegDao ),
-                    r: Columns( RechnungDao ),
-                    t: Columns( TageslieferscheinDao ),
-                    g: Columns( GutschriftDao ),
-                    ue: Columns( FibuExportUserDao ),
-                    ua: Columns( FibuExportUserDao )
-                    ),
+                    new {
+                    fe = Columns( this ),
+                    b = Columns( FibuExportBelegDao ),
+                    r = Columns( RechnungDao ),
+                    t = Columns( TageslieferscheinDao ),
+                    g = Columns( GutschriftDao ),
+                    ue = Columns( FibuExportUserDao ),
+                    ua = Columns( FibuExportUserDao )
+                    },
                     "SELECT #columns# , (SELECT COUNT(*) FROM Dokument INNER JOIN Beleg ON Dokument.Beleg_Id = Beleg.Id WHERE Beleg.FibuExport_Id = fe.Id AND Dokument.IstEigen = 1) as EigeneDokumente\r\n" +
                     "            FROM [FibuExportBeleg] b\r\n" +
                     "              LEFT JOIN [FibuExport] fe ON fe.Id = b.FibuExport_Id\r\n" +

@@ -652,7 +652,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             // key and their batches merged. The Columns tuple fixes which column block belongs to
             // r, c and u, and custOrdinal points at the extra EigeneDokumente column that follows
             // them.
-            var lines = _cmdFactory.CachedSelect((r: Columns(this), c: Columns(RueckrufChargeDao), u: Columns(RueckrufUserDao)),
+            var lines = _cmdFactory.CachedSelect(new { r = Columns(this), c = Columns(RueckrufChargeDao), u = Columns(RueckrufUserDao) },
                 $@"SELECT #columns# , (SELECT COUNT(*) FROM Dokument INNER JOIN Beleg ON Dokument.Beleg_Id = Beleg.Id WHERE Beleg.Rueckruf_Id = r.Id AND Dokument.IstEigen = 1) as EigeneDokumente
             FROM [Rueckruf] r 
               LEFT JOIN [RueckrufCharge] c ON r.Id = c.Kopf_Id
