@@ -76,9 +76,9 @@ namespace JALRINIX.Common
         /// Prefix and full name are both "JALRINIX"; the update database name extends it with
         /// "_Upd".
         /// </summary>
-        public const string DB_NAME_HD_Prefix = "HD";
-        public const string DB_NAME_HD = "HD";
-        public const string DB_NAME_HD_Upd = "HD_Upd";
+        public const string DB_NAME_HD_Prefix = "JALRINIX";
+        public const string DB_NAME_HD = "JALRINIX";
+        public const string DB_NAME_HD_Upd = "JALRINIX_Upd";
 
         public const int EXITCODE_SICHERUNGSSTRECKETEST_OK = 0;
         public const int EXITCODE_SICHERUNGSSTRECKETEST_ERROR = 100;

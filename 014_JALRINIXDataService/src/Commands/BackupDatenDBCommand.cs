@@ -50,19 +50,19 @@ namespace JALRINIX.DataService.Commands
             var path = @"C:\Temp";
 
             var pathdir1 = new DirectoryInfo(sqlpath);
-            FileInfo[] files1 = pathdir1.GetFiles("HD*.mdf");
+            FileInfo[] files1 = pathdir1.GetFiles(Consts.DB_NAME_HD + "*.mdf");
             foreach (var file in files1)
             {
                 // The pattern "HD*.mdf" also matches other databases, but only HD.mdf triggers a
                 // backup.
-                if (file.Name == "HD.mdf")
+                if (file.Name == Consts.DB_NAME_HD + ".mdf")
                 {
-                    string dbname = "HD";
+                    string dbname = Consts.DB_NAME_HD;
                     string dbfilename = dbname + "_Backup_" + now.ToString("yyyyMMdd_HHmmss") + ".bak";
                     string fullpath = path + "\\" + dbname + "_Backup_" + now.ToString("yyyyMMdd_HHmmss") + ".bak";
 
                     DataService.DAL.DBM.DB.BackupDB(dbname, fullpath);
-                    WriteLine("Backup (" + dbfilename + ") der Datenbank 'HD' erstellt und im Verzeichnis '" + path + "' abgelegt.");
+                    WriteLine("Backup (" + dbfilename + ") der Datenbank '" + dbname + "' erstellt und im Verzeichnis '" + path + "' abgelegt.");
                 }
             }
 

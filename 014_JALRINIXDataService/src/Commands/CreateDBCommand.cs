@@ -24,9 +24,9 @@ namespace JALRINIX.DataService.Commands
             }
             else
             {
-                // Only "HD" is recognised; any other argument does nothing and still returns
+                // Only Consts.DB_NAME_HD is recognised; any other argument does nothing and still returns
                 // false.
-                if (args[1] == "HD")
+                if (args[1] == Consts.DB_NAME_HD)
                 {
                     DBUpgradeMgmt.CreateAndUpdateTablesForData();
                 }

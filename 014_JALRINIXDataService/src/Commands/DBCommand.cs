@@ -142,7 +142,7 @@ namespace JALRINIX.DataService.Commands
             _logger.LogInformation(Constants.LogEvent_Out, "--");
             foreach (var db in dbList)
             {
-                if (!db.Name.StartsWith("HD_Upd") || bUpdateDB)
+                if (!db.Name.StartsWith(Consts.DB_NAME_HD_Upd) || bUpdateDB)
                 {
                     _logger.LogInformation(Constants.LogEvent_Out, "Trenne Datenbank: " + db.Name);
                     DB.DetachDB(db.Name);

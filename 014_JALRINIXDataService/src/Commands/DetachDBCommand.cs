@@ -52,8 +52,8 @@ namespace JALRINIX.DataService.Commands
             WriteLine("Entfernen Sie jetzt bitte sämtliche nicht mehr benötigte Datenbankdateien aus dem Datenbankverzeichnis, ");
             WriteLine("da ansonsten möglicherweise die zukünftige Anlage von Dokumentendatenbanken nicht automatisch funktioniert.");
             WriteLine("Damit \"Obleza Digital\" anschließend wieder funktioniert, müssen zumindest die Datenbanken:");
-            WriteLine("HD");
-            WriteLine("HD_Upd");
+            WriteLine(Consts.DB_NAME_HD);
+            WriteLine(Consts.DB_NAME_HD_Upd);
             WriteLine("sowie allfällig zugehörige Dokumentendatenbanken wieder ins Verzeichnis kopiert werden,");
             WriteLine("und mittels /attachdb angehängt werden!");
             WriteLine("Der RegistryKey des ReleaseChannels wird zurückgesetzt.");

@@ -46,7 +46,7 @@ namespace JALRINIX.DataService.Commands
 
             // All tables are dropped and recreated before the defaults are inserted. Only the
             // start date carries over from the old settings.
-            DB.DropDBTables("JALRINIX");
+            DB.DropDBTables(Consts.DB_NAME_HD);
 
             DBUpgradeMgmt.CreateAndUpdateTablesForData();
             _einstellungenDao.Insert(def);

@@ -78,12 +78,12 @@ internal class RestoreDBCommand : DBCommand
         WriteLine(@"Warte 5 Sekunden...");
         Thread.Sleep(5000);
 
-        foreach (var file in new DirectoryInfo(sqlServerInstallationPath).GetFiles("HD*.ldf"))
+        foreach (var file in new DirectoryInfo(sqlServerInstallationPath).GetFiles(Consts.DB_NAME_HD + "*.ldf"))
         {
             var oldPath = file.FullName;
             var newPath = Path.GetDirectoryName(oldPath) + @"\" + backupFolderName + @"\" + file.Name;
             // HD_Upd files are left in place and are not moved to the backup folder.
-            if (file.Name.StartsWith("HD_Upd"))
+            if (file.Name.StartsWith(Consts.DB_NAME_HD_Upd))
             {
                 continue;
             }
@@ -93,11 +93,11 @@ internal class RestoreDBCommand : DBCommand
             File.Move(oldPath, newPath);
         }
 
-        foreach (var file in new DirectoryInfo(sqlServerInstallationPath).GetFiles("HD*.mdf"))
+        foreach (var file in new DirectoryInfo(sqlServerInstallationPath).GetFiles(Consts.DB_NAME_HD + "*.mdf"))
         {
             var oldPath = file.FullName;
             var newPath = Path.GetDirectoryName(oldPath) + @"\" + backupFolderName + @"\" + file.Name;
-            if (file.Name.StartsWith("HD_Upd"))
+            if (file.Name.StartsWith(Consts.DB_NAME_HD_Upd))
             {
                 continue;
             }
@@ -132,7 +132,7 @@ internal class RestoreDBCommand : DBCommand
         while (true)
         {
             var stringList = new List<string>();
-            foreach (var file in new DirectoryInfo(sqlServerInstallationPath + @"\" + restoreFolderName).GetFiles("HD*.bak"))
+            foreach (var file in new DirectoryInfo(sqlServerInstallationPath + @"\" + restoreFolderName).GetFiles(Consts.DB_NAME_HD + "*.bak"))
             {
                 // Backup files must be named <database>_at_<anything>.bak; the part before the
                 // first "_at_" is the database name.
@@ -170,7 +170,7 @@ internal class RestoreDBCommand : DBCommand
         // SQL was stopped earlier and must be running again before RestoreDB.
         StartSQLAndListDBs();
 
-        foreach (var file in new DirectoryInfo(sqlServerInstallationPath + @"\" + restoreFolderName).GetFiles("HD*.bak"))
+        foreach (var file in new DirectoryInfo(sqlServerInstallationPath + @"\" + restoreFolderName).GetFiles(Consts.DB_NAME_HD + "*.bak"))
         {
             if (file.Name.Contains("_at_"))
             {

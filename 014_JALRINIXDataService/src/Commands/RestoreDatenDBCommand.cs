@@ -9,7 +9,7 @@ namespace JALRINIX.DataService.Commands;
     cmdParameters: "[pathToFile]",
     cmdDescription: 
         @"Stellt die angegebene Datenbank wieder her.
-Ansonsten Die aktuellste Daten-Datenbank 'HD' (höchstes aus Max(Creation-Time, Write-Time) wird aus dem C:\\Temp-Verzeichnis wiederhergestellt.
+Ansonsten Die aktuellste Daten-Datenbank '" + Consts.DB_NAME_HD + @"' (höchstes aus Max(Creation-Time, Write-Time) wird aus dem C:\\Temp-Verzeichnis wiederhergestellt.
 Für das Restore sollte sich die '.bak'-Datei somit im C:\\Temp-Verzeichnis befinden.",
     dependencyNeeds: Command.DependencyNeedsEnum.Full
 )]
@@ -30,7 +30,7 @@ internal class RestoreDatenDBCommand : DBCommand
     {
         ConfigMgmt.FindDBAndSetConnStrFromFile();
         WriteLine("\r\n");
-        WriteLine(@"Willkommen bei der Datenbankrücksicherung der Daten-Datenbank 'HD' von ""Obleza Digital""!");
+        WriteLine(@"Willkommen bei der Datenbankrücksicherung der Daten-Datenbank '" + Consts.DB_NAME_HD + @"' von ""Obleza Digital""!");
 
         CheckIsElevated();
         var sqlServiceController = GetSQLService(true);
@@ -78,7 +78,7 @@ internal class RestoreDatenDBCommand : DBCommand
             // time but gets a new creation time, so either counts.
             var foundBackupFile = new DirectoryInfo(
                     sourcePath)
-                .GetFiles("HD*.bak")
+                .GetFiles(Consts.DB_NAME_HD + "*.bak")
                 .OrderByDescending(
                     f => Math.Max(f.LastWriteTime.Ticks, f.CreationTime.Ticks))
                 .FirstOrDefault();
@@ -93,7 +93,7 @@ internal class RestoreDatenDBCommand : DBCommand
 
         WriteLine(@"Stelle Datei wieder her:
 ");
-        WriteLine(@"Restore der Daten-Datenbank 'HD': """ + backupFile + @"""");
+        WriteLine(@"Restore der Daten-Datenbank '" + Consts.DB_NAME_HD + @"': """ + backupFile + @"""");
 
         // Second confirmation lets the user abort with Ctrl+C after seeing which file will be
         // restored.
@@ -101,15 +101,15 @@ internal class RestoreDatenDBCommand : DBCommand
 
         // Single-user mode must be set before the restore and reverted only after the user change
         // and credential reset.
-        SetSingleUserMode("HD");
+        SetSingleUserMode(Consts.DB_NAME_HD);
 
-        WriteLine(RestoreDB("HD", backupFile, sqlServerInstallationPath, true));
+        WriteLine(RestoreDB(Consts.DB_NAME_HD, backupFile, sqlServerInstallationPath, true));
 
-        ChangeUserFromDB("HD");
+        ChangeUserFromDB(Consts.DB_NAME_HD);
 
         ResetSAPZugangsdaten();
 
-        SetMultiUserMode("HD");
+        SetMultiUserMode(Consts.DB_NAME_HD);
 
         // Without elevation the release channel value is not written, but the restore itself has
         // already completed.

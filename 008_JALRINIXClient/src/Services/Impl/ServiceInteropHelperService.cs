@@ -63,7 +63,7 @@ namespace JALRINIX.Client.Services.Impl
         public Task DropDBTables(Action reload = null)
         {
             return
-                MonitorAction(_strHDDataServicePath, "/dropdbtables HD", reload, "DB löschen");
+                MonitorAction(_strHDDataServicePath, "/dropdbtables " + JALRINIX.Common.Consts.DB_NAME_HD, reload, "DB löschen");
         }
 
         public Task ImportFresh(Action reload, string description, ImportParameter importParameter = default)
