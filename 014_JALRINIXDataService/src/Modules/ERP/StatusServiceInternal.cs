@@ -140,7 +140,7 @@ namespace JALRINIX.DataService.Modules.ERP
 
             if (!versions.Any())
             {
-                throw new NoSupportedVersionException($"Für den ERP-Contract wird eine Version im Bereich [{_erpContractVersion.Min}, {_erpContractVersion.Max}] benötigt, der Server unterstützt aber nur folgende Versionen: {SupportedContractLightVersions}");
+                throw new NoSupportedVersionException($"Für den ERP-Contract wird eine Version im Bereich [{_erpContractVersion.Min}, {_erpContractVersion.Max}] benötigt, der Server unterstützt aber nur folgende Versionen: {string.Join(", ", SupportedContractLightVersions)}");
             }
             return versions;
         }
@@ -152,7 +152,7 @@ namespace JALRINIX.DataService.Modules.ERP
 
             if (!versions.Any())
             {
-                throw new NoSupportedVersionException($"Für den ERP-Status-Contract wird eine Version im Bereich [{_erpStatusVersion.Min}, {_erpStatusVersion.Max}] benötigt, der Server unterstützt aber nur folgende Versionen: {SupportedStatusLightVersions}");
+                throw new NoSupportedVersionException($"Für den ERP-Status-Contract wird eine Version im Bereich [{_erpStatusVersion.Min}, {_erpStatusVersion.Max}] benötigt, der Server unterstützt aber nur folgende Versionen: {string.Join(", ", SupportedStatusLightVersions)}");
             }
             return versions;
         }
