@@ -69,7 +69,7 @@ namespace AIT2ErpStandIn
     /// </summary>
     public class ErpData
     {
-        private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { Formatting = Newtonsoft.Json.Formatting.Indented, NullValueHandling = NullValueHandling.Ignore, Converters = { new Newtonsoft.Json.Converters.VersionConverter() } };
+        private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { Formatting = Newtonsoft.Json.Formatting.Indented, NullValueHandling = NullValueHandling.Ignore, ObjectCreationHandling = ObjectCreationHandling.Replace, Converters = { new Newtonsoft.Json.Converters.VersionConverter() } };
         private readonly string _folder;
 
         public ErpData(string folder)
