@@ -70,11 +70,6 @@ namespace JALRINIX.Client.Modules.FibuExport
         public ICommand BemerkungCommand { get; private set; }
 
         /// <summary>
-        /// InteractionRequest für Fenster wo rein der Administrator die Fibu-Parameter anschauen kann
-        /// </summary>
-        public DialogInteractionRequest<Confirmation> EinstellungenViewRequest { get; private set; }
-
-        /// <summary>
         /// InteractionRequest für das Bemerkungsfenster
         /// </summary>
         public DialogInteractionRequest<BemerkungNotification> BemerkungViewRequest { get; private set; }
@@ -143,7 +138,7 @@ namespace JALRINIX.Client.Modules.FibuExport
 
             #region InteractionRequest
 
-            EinstellungenViewRequest = new DialogInteractionRequest<Confirmation>(new KeepOpenStrategy());
+            EinstellungenViewRequest = new DialogInteractionRequest<Einstellungen.EinstellungenNotification>(new KeepOpenStrategy());
             BemerkungViewRequest = new DialogInteractionRequest<BemerkungNotification>(new CloseViewStrategy());
 
             #endregion InteractionRequest

@@ -110,8 +110,6 @@ namespace JALRINIX.Client.Modules.StartPage
 
 		public DialogInteractionRequest<AgendaNotification> AgendaBearbeitenViewRequest { get; private set; }
 
-		public DialogInteractionRequest<Confirmation> EinstellungenViewRequest { get; private set; }
-
 		private List<AgendaVM> _agenda;
 		private bool _canResetTestdata;
 		private int _statusAgendaFilter;
@@ -326,7 +324,7 @@ namespace JALRINIX.Client.Modules.StartPage
 			OffeneLieferungenViewRequest = new ViewInteractionRequest<Confirmation>(new QUAVABEX.UI.Base.CloseStrategies.CloseViewStrategy());
 			AktionenViewRequest = new ViewInteractionRequest<AktionenNotification>(new QUAVABEX.UI.Base.CloseStrategies.CloseViewStrategy());
 			RueckrufeViewRequest = new ViewInteractionRequest<Confirmation>(new QUAVABEX.UI.Base.CloseStrategies.CloseViewStrategy());
-			EinstellungenViewRequest = new DialogInteractionRequest<Confirmation>(new QUAVABEX.UI.Base.CloseStrategies.KeepOpenStrategy());
+			EinstellungenViewRequest = new DialogInteractionRequest<Einstellungen.EinstellungenNotification>(new QUAVABEX.UI.Base.CloseStrategies.KeepOpenStrategy());
 			AgendaErstellenViewRequest = new DialogInteractionRequest<AgendaNotification>(new QUAVABEX.UI.Base.CloseStrategies.CloseViewStrategy());
 			AgendaBearbeitenViewRequest = new DialogInteractionRequest<AgendaNotification>(new QUAVABEX.UI.Base.CloseStrategies.CloseViewStrategy());
 
