@@ -10,6 +10,6 @@ namespace JALRINIX.Common
         FibuExport,
         Aktionen,
         DocArchive,
-        OffeneLieferungen = 1000,
+        OffeneLieferungen = Rueckstaende,
     }
 }

@@ -4,7 +4,7 @@ namespace JALRINIX.Common.Model
     {
         FreigabeExplizit,
         FreigabePositionswechsel,
-        Freigabe = 1000,
+        Freigabe = FreigabeExplizit,
         ORIGINAL = 1001,
     }
 }

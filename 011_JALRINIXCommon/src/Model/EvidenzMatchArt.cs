@@ -8,6 +8,6 @@ namespace JALRINIX.Common.Model
         Automatisch = 0,
         Manuell = 1,
         ManPos = 1000,
-        Normal = 1001,
+        Normal = Manuell,
     }
 }

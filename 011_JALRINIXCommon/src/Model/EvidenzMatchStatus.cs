@@ -9,6 +9,6 @@ namespace JALRINIX.Common.Model
         Akzeptiert = 1,
         Abgelehnt = 2,
         Vollstaendig = 3,
-        Aktiv = 1000,
+        Aktiv = Akzeptiert,
     }
 }

@@ -11,7 +11,7 @@ namespace JALRINIX.Common.Model
 
         Einschreibung = 3,
         Auftragskontrakt = Auftrag,
-        Sammelkontrakt = 4,
+        Sammelkontrakt = Gueltigkeitszeitraum,
         Planungsperiode = 5,
         Mengenrahmen = 1003,
         UngerechnetesJahr = 1005,
