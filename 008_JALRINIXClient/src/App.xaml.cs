@@ -411,6 +411,7 @@ namespace JALRINIX.Client
 				container.RegisterInstance(mockArtikelService.Object);
 				var mockSyncService = new Mock<JALRINIX.Contracts.SyncService.Service.ISyncService>();
 				container.RegisterInstance(mockSyncService.Object);
+				container.RegisterInstance(new Mock<JALRINIX.Contracts.SyncService.Service.ISideInfoService>().Object);
 				AIT2DataServiceClients.AsyncSetupContainer(container);
 			}
 		}

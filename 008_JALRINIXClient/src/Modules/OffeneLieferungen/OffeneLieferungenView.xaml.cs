@@ -133,9 +133,7 @@ namespace JALRINIX.Client.Modules.OffeneLieferungen
 
         private void BaseUserControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // The cast is to a different view model type than the one this view uses. When it does
-            // not match, vm is null, and the null checks make F5 do nothing.
-            EvidenzReviewViewModel vm = ViewModel as EvidenzReviewViewModel;
+            OffeneLieferungenViewModel vm = ViewModel as OffeneLieferungenViewModel;
 
             if(e.Key == Key.F5) {
                 if(vm?.RefreshPositionenCommand?.CanExecute(null) == true) {
