@@ -7,8 +7,9 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
 {
     /// <summary>
     /// Ribbon strip of the Rechnungskontrolle tabs: the document-chain button (btnBelegkette,
-    /// bound to the tab's ShowBelegketteMenuCommand and checked while a chain is active), then the
-    /// tab's own elements. Dialogs that open above the document find it in the main window and
+    /// bound to the tab's ShowBelegketteMenuCommand and checked while a chain is active), the
+    /// commands every document tab offers (the ones on a position act on the active position),
+    /// then the tab's own elements. Dialogs that open above the document find it in the main window and
     /// stretch down to its top edge.
     /// </summary>
     public class RibbonBase : DockPanel
@@ -25,6 +26,23 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             btnBelegkette.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsBelegketteActive") { Mode = BindingMode.OneWay });
             SetDock(btnBelegkette, Dock.Left);
             Children.Add(btnBelegkette);
+            foreach (var (text, command, parameter) in new[] {
+                ("Belegkette starten", "StarteBelegketteCommand", null), ("Zum Vorgänger", "StarteBelegketteCommand", "ZuVorgaenger"),
+                ("Zu erledigt", "StarteBelegketteCommand", "ZuErledigt"), ("Beleg bearbeiten", "BelegBearbeitenCommand", null),
+                ("Beleg löschen", "BelegLoeschenCommand", null), ("Wareneingang aufteilen", "BelegAufteilenCommandWarenEingang", null),
+                ("Abrechnung aufteilen", "BelegAufteilenCommandAbrechnung", null), ("Beleg zu Lieferant", "BelegVerschiebenZuLieferantCommand", null),
+                ("Wareneingang verschieben", "WareneingangVerschiebenCommand", null), ("Wareneingang zu Lieferant", "WareneingangVerschiebenZuLieferantCommand", null),
+                ("Evidenz", "CreateEvidenzCommand", null), ("Evidenz zur Position", "CreateEvidenzForPosCommand", "."),
+                ("Evidenz streichen", "EvidenzStreichenCommand", null), ("Position streichen", "EvidenzStreichenForPosCommand", "."),
+                ("Lieferanten anlegen", "CreateLieferantenCommand", null), ("Dokumente exportieren", "DokumentExportCommand", null), ("Lineal", "ShowDocumentRulerCommand", null) })
+            {
+                var button = new Button { Content = text, CommandParameter = parameter };
+                button.SetBinding(ButtonBase.CommandProperty, new Binding(command));
+                if (parameter == ".")
+                    button.SetBinding(ButtonBase.CommandParameterProperty, new Binding("ActivePosition"));
+                SetDock(button, Dock.Left);
+                Children.Add(button);
+            }
         }
 
         public string Bezeichnung
