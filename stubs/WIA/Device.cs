@@ -70,7 +70,9 @@ namespace WIA
             using (var scanned = new Bitmap(source.Width, source.Height, PixelFormat.Format24bppRgb))
             using (var ms = new MemoryStream())
             {
-                scanned.SetResolution(source.HorizontalResolution, source.VerticalResolution);
+                // A scanner delivers its pages at a resolution: that of the file, else 300 dpi.
+                scanned.SetResolution(source.HorizontalResolution > 0 ? source.HorizontalResolution : 300,
+                    source.VerticalResolution > 0 ? source.VerticalResolution : 300);
                 using (var g = Graphics.FromImage(scanned))
                 using (var attributes = new ImageAttributes())
                 {
