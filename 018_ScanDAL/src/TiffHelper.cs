@@ -27,7 +27,12 @@ namespace ScanDAL
                 for (int i = 0; i < pages; i++)
                 {
                     image.SelectActiveFrame(FrameDimension.Page, i);
-                    result.Add(SavePage(image, tiffCodec, compression));
+                    // The page is copied into an image of its own before saving: libgdiplus
+                    // saves every frame of a multi-page image, not the active one.
+                    using (Bitmap page = ((Bitmap)image).Clone(new Rectangle(0, 0, image.Width, image.Height), image.PixelFormat))
+                    {
+                        result.Add(SavePage(page, tiffCodec, compression));
+                    }
                 }
             }
             return result;
