@@ -300,8 +300,8 @@ namespace ScanDAL
         }
 
         /// <summary>
-        /// Only the file name's extension is checked, ignoring case. One DocumentScan instance
-        /// parses every entry, and each entry's format is chosen from its own name.
+        /// Only the file name's extension is checked, ignoring case. Each entry is parsed by a
+        /// DocumentScan of its own, and its format is chosen from its own name.
         /// </summary>
         public static List<ScanData> DoLoadDokumentsFromZipArchive(string file)
         {
@@ -330,7 +330,7 @@ namespace ScanDAL
 
                         // The crop flag is set only for .jpg and .jpeg entries. All other image
                         // types keep the full-size edge search.
-                        lstDS.AddRange(docScan.GetScanFromMemory(entryBytes, entry.Name.ToLower().EndsWith(".jpg") || entry.Name.ToLower().EndsWith(".jpeg"), entry.Name));
+                        lstDS.AddRange(new DocumentScan().GetScanFromMemory(entryBytes, entry.Name.ToLower().EndsWith(".jpg") || entry.Name.ToLower().EndsWith(".jpeg"), entry.Name));
                     }
                 }
             }
