@@ -64,6 +64,47 @@ namespace JALRINIX.DataService
                 new JobInfo(nameof(IJobScheduler.CheckForDatendienstInLocalDB), 10, _jobScheduler.CheckForDatendienstInLocalDB, null),
                 new JobInfo(nameof(IJobScheduler.ClearOldSessions), 60, _jobScheduler.ClearOldSessions, null),
                 new JobInfo(nameof(IJobScheduler.AutoFreigabeSonstige), 60, _jobScheduler.AutoFreigabeSonstige, null),
+                // The sync jobs in the order of SyncService.Sync; each checks its own activation
+                // flags and night mode, the optional ones run only when their CanExec allows it
+                // (SyncOblezaAktionen is no optional job, its CanExec always fails).
+                new JobInfo(nameof(IJobScheduler.SyncWaWiTyp), 60, _jobScheduler.SyncWaWiTyp, null),
+                new JobInfo(nameof(IJobScheduler.SyncApoInfo), 10, _jobScheduler.SyncApoInfo, null),
+                new JobInfo(nameof(IJobScheduler.SyncAlphascheine), 10, _jobScheduler.SyncAlphascheine, null),
+                new JobInfo(nameof(IJobScheduler.SyncRechnungen), 10, _jobScheduler.SyncRechnungen, null),
+                new JobInfo(nameof(IJobScheduler.SyncWareneingaenge), 10, _jobScheduler.SyncWareneingaenge, null),
+                new JobInfo(nameof(IJobScheduler.SyncRetouren), 10, _jobScheduler.SyncRetouren, null),
+                new JobInfo(nameof(IJobScheduler.SyncRetourenPush), 10, WhenCanExec(nameof(IJobScheduler.SyncRetourenPush), _jobScheduler.CanExecSyncRetourenPush, _jobScheduler.SyncRetourenPush), null),
+                new JobInfo(nameof(IJobScheduler.SyncRetourenGutschreibenPush), 10, WhenCanExec(nameof(IJobScheduler.SyncRetourenGutschreibenPush), _jobScheduler.CanExecSyncRetourenGutschreibenPush, _jobScheduler.SyncRetourenGutschreibenPush), null),
+                new JobInfo(nameof(IJobScheduler.PerformMatching), 10, _jobScheduler.PerformMatching, null),
+                new JobInfo(nameof(IJobScheduler.SyncRueckstaendeSAP), 10, _jobScheduler.SyncRueckstaendeSAP, null),
+                new JobInfo(nameof(IJobScheduler.SyncRueckstaendePushSAP), 10, WhenCanExec(nameof(IJobScheduler.SyncRueckstaendePushSAP), _jobScheduler.CanExecSyncRueckstaendePushSAP, _jobScheduler.SyncRueckstaendePushSAP), null),
+                new JobInfo(nameof(IJobScheduler.SyncRueckrufe), 10, _jobScheduler.SyncRueckrufe, null),
+                new JobInfo(nameof(IJobScheduler.SyncRueckstaendeERP), 10, WhenCanExec(nameof(IJobScheduler.SyncRueckstaendeERP), _jobScheduler.CanExecSyncRueckstaendeERP, _jobScheduler.SyncRueckstaendeERP), null),
+                new JobInfo(nameof(IJobScheduler.SyncRueckstaendePushERP), 10, WhenCanExec(nameof(IJobScheduler.SyncRueckstaendePushERP), _jobScheduler.CanExecSyncRueckstaendePushERP, _jobScheduler.SyncRueckstaendePushERP), null),
+                new JobInfo(nameof(IJobScheduler.SyncAktionen), 10, _jobScheduler.SyncAktionen, null),
+                new JobInfo(nameof(IJobScheduler.SyncAktionenERP), 10, WhenCanExec(nameof(IJobScheduler.SyncAktionenERP), _jobScheduler.CanExecSyncAktionenERP, _jobScheduler.SyncAktionenERP), null),
+                new JobInfo(nameof(IJobScheduler.SyncAktionenPushERP), 10, WhenCanExec(nameof(IJobScheduler.SyncAktionenPushERP), _jobScheduler.CanExecSyncAktionenPushERP, _jobScheduler.SyncAktionenPushERP), null),
+                new JobInfo(nameof(IJobScheduler.SyncDokumente), 10, _jobScheduler.SyncDokumente, null),
+                new JobInfo(nameof(IJobScheduler.CheckForDatendienstHTTPs), 60, _jobScheduler.CheckForDatendienstHTTPs, null),
+                new JobInfo(nameof(IJobScheduler.CheckNewVersionHTTPs), 60, _jobScheduler.CheckNewVersionHTTPs, null),
+            };
+        }
+
+        /// <summary>
+        /// An optional job (IJobScheduler: one with a CanExec…) runs only when CanExec allows it;
+        /// otherwise it reports the reason and waits its default time.
+        /// </summary>
+        private Func<JobResult> WhenCanExec(string name, Func<(bool CanExec, CannotExecuteReasonEnum Reason)> canExec, Func<JobResult> job)
+        {
+            return () =>
+            {
+                var (canRun, reason) = canExec();
+                if (canRun)
+                {
+                    return job();
+                }
+                _logger.LogInformation("{0} nicht ausgeführt: {1}", name, reason);
+                return new JobResult { MarkAsCompleted = true, Status = "nicht ausgeführt: " + reason };
             };
         }
 
