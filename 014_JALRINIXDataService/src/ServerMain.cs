@@ -104,13 +104,17 @@ namespace JALRINIX.DataService
             }
             catch (CommandException e)
             {
-                if (e.Message != null && e.InnerException == null && !string.IsNullOrEmpty(e.Message))
+                // Without a message of the command's own, Message holds the exception's default
+                // text; the exit code alone is the answer then.
+                var message = e.Message == new CommandException(e.ExitCode).Message ? null : e.Message;
+                var level = e.ExitCode == 0 ? LogLevel.Information : LogLevel.Error;
+                if (message != null && e.InnerException == null)
                 {
-                    logger.LogError(Constants.LogEvent_Console, e.Message);
+                    logger.Log(level, Constants.LogEvent_Console, message);
                 }
                 else if (e.InnerException != null)
                 {
-                    logger.LogError(Constants.LogEvent_Console, e.InnerException, e.Message);
+                    logger.Log(level, Constants.LogEvent_Console, e.InnerException, message ?? e.InnerException.Message);
                 }
                 return e.ExitCode;
             }
