@@ -258,7 +258,17 @@ namespace JALRINIX.Common
         public static String GetDownloadURLFavoriten()
         {
             // The file name in the download address follows DATENDIENST_HDT.
-            return @"https://service.example/hd/datendienst/" + DATENDIENST_HDT;
+            return GetUpdateServer(@"https://service.example") + "/hd/datendienst/" + DATENDIENST_HDT;
+        }
+
+        /// <summary>
+        /// Scheme and host of an update server: the appSetting UpdateServerUrl of the program's .config
+        /// (e.g. http://localhost:8323 for a server on this machine) when present, else the given fixed one.
+        /// </summary>
+        public static String GetUpdateServer(String fixedServer)
+        {
+            var server = System.Configuration.ConfigurationManager.AppSettings["UpdateServerUrl"];
+            return string.IsNullOrEmpty(server) ? fixedServer : server.TrimEnd('/');
         }
         #endregion
 

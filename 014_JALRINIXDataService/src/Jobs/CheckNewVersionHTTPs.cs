@@ -169,7 +169,7 @@ namespace JALRINIX.DataService.Jobs
 		/// </summary>
 		private string GetDownloadURL()
 		{
-			var strStart = "https://updates.example/hd/";
+			var strStart = Fixwerte.GetUpdateServer("https://updates.example") + "/hd/";
 			var strChannel = Fixwerte.GetReleaseChannelFromRegistry();
 			if (strChannel == null)
 			{
