@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using JALRINIX.Common;
+using JALRINIX.Common.Model;
+using JALRINIX.Common.Model.DAO;
+using Microsoft.Extensions.Logging;
+using Microsoft.Win32;
+using Unity;
+using Unity.Microsoft.Logging;
+using Xunit;
+
+namespace JALRINIX.DataService.Tests
+{
+    /// <summary>
+    /// The stand-in stubs/HttpServers on a free port with its sample data; the settings row and the Obleza
+    /// wholesaler row point the data service at it, the appSetting UpdateServerUrl of its .config the update
+    /// downloads, and Mono's registry (a folder of this run) says server installation and where the Import is.
+    /// </summary>
+    public sealed class OutsideServers : IDisposable
+    {
+        public readonly CreatedDatabase Db = new CreatedDatabase();
+        public readonly string Url;
+        public readonly UnityContainer Daos = new UnityContainer();
+        private readonly Process _servers;
+        private readonly string _config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JALRINIX.DataService.exe.config");
+        private readonly string _configText;
+
+        public OutsideServers()
+        {
+            var repo = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(repo, "JALRINIX.sln")))
+            {
+                repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = "http://localhost:" + port;
+            var stub = Path.Combine(repo, "stubs", "HttpServers");
+            _servers = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(stub, "bin", "Debug", "HttpServers.exe")}\" {port} \"{Path.Combine(stub, "data")}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            Assert.Contains("listening", _servers.StandardOutput.ReadLine());
+            _servers.StandardOutput.ReadToEndAsync();
+
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Db.DataFolder, "registry"));
+            using (var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            {
+                using (var key = machine.CreateSubKey(@"Software\Example Vendor\Example Suite"))
+                {
+                    key.SetValue("SetupTypeServer", 1);
+                }
+                using (var key = machine.CreateSubKey(Consts.REGPATH))
+                {
+                    key.SetValue("InstallationFolder", Path.Combine(repo, "015_JALRINIXImport", "bin", "Debug"));
+                }
+            }
+            _configText = File.ReadAllText(_config);
+            File.WriteAllText(_config, _configText.Replace("</appSettings>", $"<add key=\"UpdateServerUrl\" value=\"{Url}\" /></appSettings>"));
+
+            var (code, output) = Db.Run("/reset");
+            Assert.True(code == 0, output);
+            Execute("UPDATE [Einstellungen] SET [AVSRestUrl] = @url, [AVSUser] = 'avs', [AVSPassword] = 'avs-passwort', [AVSTraceEnabled] = 1, [WebserviceIDF] = '4711000'", ("@url", Url));
+            Execute("UPDATE [RekoLieferantConfig] SET [WebserviceActive] = 1, [WebserviceURL] = @url, [WebserviceUser] = 'apotheke', [WebservicePassword] = 'geheim', [WebserviceCustomerId] = '4711000' WHERE [Name] = 'Obleza'", ("@url", Url));
+
+            var loggerFactory = new LoggerFactory();
+            Daos.AddExtension(new LoggingExtension(loggerFactory));
+            ContainerSetup.ConfigureMsSQL(Daos, loggerFactory);
+        }
+
+        public void Execute(string sql, params (string, object)[] parameters)
+        {
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
+            using (var cmd = new SqlCommand(sql, cn))
+            {
+                cn.Open();
+                foreach (var (name, value) in parameters)
+                {
+                    cmd.Parameters.AddWithValue(name, value);
+                }
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        public void Dispose()
+        {
+            File.WriteAllText(_config, _configText);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", null);
+            _servers.Kill();
+            _servers.WaitForExit();
+            Daos.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Issue 16: the commands that reach ePharmGH, AVS REST and the update servers, run as the user runs them
+    /// (JALRINIX.DataService.exe as a process), against the stand-ins.
+    /// </summary>
+    [Collection("DataService port")]
+    public class OutsideServersTests : IClassFixture<OutsideServers>
+    {
+        private readonly OutsideServers _s;
+
+        public OutsideServersTests(OutsideServers servers) => _s = servers;
+
+        [Fact]
+        public void Avsresttest_calls_each_operation_and_stores_the_first_Mandant()
+        {
+            var start = DateTime.UtcNow;
+            var (code, output) = _s.Db.Run("/avsresttest");
+
+            Assert.True(code == 0, output);
+            Assert.Equal(1, _s.Daos.Resolve<IEinstellungenDao>().ReadAll(true).Single().AVSMandantId);
+            // AVSTraceEnabled: each answer lies in the log folder's jsonAVS as response_data_v1_<operation>_<time>.json
+            var answers = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "jsonAVS"), "response_data_v1_*.json")
+                .Where(f => File.GetLastWriteTimeUtc(f) >= start)
+                .GroupBy(f => Path.GetFileName(f).Split('_')[3])
+                .ToDictionary(g => g.Key, g => File.ReadAllText(g.OrderBy(File.GetLastWriteTimeUtc).Last()));
+            foreach (var operation in new[] { "GetMandantIds", "FindArtikelByKey", "GetAbsatzstatistik", "ReadAllGH", "GetGeneralInfo", "GetBestellInfo", "GetRetourenModifiedSince", "GetRueckstaende", "GetWareneingaengeModifiedSince", "InventoryInfoFor", "OffeneNachfragenFor" })
+            {
+                Assert.True(answers.ContainsKey(operation), operation + " missing in " + string.Join(", ", answers.Keys));
+                Assert.StartsWith("{\"ReturnValue\":1,", answers[operation]);
+            }
+            Assert.Contains("\"GHKennung\":\"KWI\"", answers["ReadAllGH"]);
+            Assert.Contains("\"PZN\":916638", answers["FindArtikelByKey"]);
+            Assert.DoesNotContain("\"PZN\":2229907", answers["FindArtikelByKey"]);
+        }
+
+        [Fact]
+        public void Avsresttest_with_a_wrong_password_ends_with_the_error_of_AVS()
+        {
+            _s.Execute("UPDATE [Einstellungen] SET [AVSPassword] = 'falsch', [AVSMandantId] = NULL");
+            try
+            {
+                var (code, output) = _s.Db.Run("/avsresttest");
+
+                Assert.True(code == (int)HDExitCodes.UnhandledException, output);
+                Assert.Contains("WebException: AVSRest: Benutzername oder Passwort ung", output);
+                Assert.Null(_s.Daos.Resolve<IEinstellungenDao>().ReadAll(true).Single().AVSMandantId);
+            }
+            finally
+            {
+                _s.Execute("UPDATE [Einstellungen] SET [AVSPassword] = 'avs-passwort'");
+            }
+        }
+
+        [Fact]
+        public void Checkddhttps_stores_the_Datendienst_file_that_checkddlocal_then_imports()
+        {
+            var (code, output) = _s.Db.Run("/checkddhttps");
+
+            Assert.True(code == 0, output);
+            Assert.Contains("Task 'CheckNewDatendienstHTTPs' => JobResult Status = HD_Datendienst_Excel erfolgreich in den Datenspeicher eingespielt", output);
+
+            (code, output) = _s.Db.Run("/checkddlocal");
+
+            Assert.True(code == 0, output);
+            Assert.Contains("Task 'CheckForDatendienst_InLocalDB' => JobResult Status = Datendienst erfolgreich importiert", output);
+        }
+
+        [Fact]
+        public void Forcegetupdate_downloads_the_update_and_stops_at_the_signature_check()
+        {
+            using (var service = _s.Db.Start())
+            {
+                var log = new List<string>();
+                service.OutputDataReceived += (_, e) => { lock (log) log.Add(e.Data); };
+                service.ErrorDataReceived += (_, e) => { };
+                service.BeginOutputReadLine();
+                service.BeginErrorReadLine();
+                try
+                {
+                    var started = Stopwatch.StartNew();
+                    while (!Seen(log, "WCF-Dienste auf") && started.Elapsed < TimeSpan.FromSeconds(60))
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
+                    Assert.True(Seen(log, "WCF-Dienste auf"), string.Join("\n", log));
+
+                    int before;
+                    lock (log) before = log.Count;
+                    var (code, output) = _s.Db.Run("/forcegetupdate");
+
+                    Assert.True(code == 0, output);
+                    Assert.True(Seen(log, "Task 'CheckNewVersionHTTPs' => JobResult Status = Fehler bei der Hashpr", before), string.Join("\n", log));
+                    Assert.True(Seen(log, "{MSI-File besch", before), string.Join("\n", log));
+                }
+                finally
+                {
+                    service.Kill();
+                    service.WaitForExit();
+                }
+            }
+        }
+
+        private static bool Seen(List<string> log, string text, int from = 0)
+        {
+            lock (log)
+            {
+                return log.Skip(from).Any(l => l != null && l.Contains(text));
+            }
+        }
+    }
+}
