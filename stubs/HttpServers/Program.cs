@@ -1,6 +1,6 @@
 // Stand-in for the outside HTTP servers that the data service (014) calls: ePharmGH REST, AVS REST and the
 // update servers. One small HTTP host on this machine; each server answers from its own subfolder of the data
-// folder (epharmgh/, avs/, hd/) and checks credentials as the real one does. See README.md beside this file.
+// folder (epharmgh/, avs/, hd/) and checks credentials as the real one does; the classes describe their data files.
 using System;
 using System.Configuration;
 using System.IO;
