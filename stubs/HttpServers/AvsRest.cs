@@ -79,8 +79,8 @@ namespace HttpServersStandIn
                 case "OffeneNachfragenFor":
                     return Json(Success("ArtikelNachfrageDtoList", Rows(mandant, "Nachfragen").Where(n => pzns.Contains((int)n["Artikel"]["PZN"]))));
                 case "InventoryInfoFor":
-                    var keys = body["InfosFor"].Select(k => k.ToString(Formatting.None)).ToList();
-                    return Json(Success("InventoryInfoDtoList", Rows(mandant, "Inventory").Where(i => keys.Contains(i["Artikel"].ToString(Formatting.None)))));
+                    var keys = body["InfosFor"].Select(k => ((int)k["PZN"], (string)k["Charge"])).ToList();
+                    return Json(Success("InventoryInfoDtoList", Rows(mandant, "Inventory").Where(i => keys.Contains(((int)i["Artikel"]["PZN"], (string)i["Artikel"]["Charge"])))));
                 case "GetAbsatzstatistik":
                     return Json(Success("ArtikelAbsatzstatistikDtoList", Rows(mandant, "Absatzstatistik")
                         .Where(a => pzns.Contains((int)a["PZN"]) && (int)a["Jahr"] >= ((DateTime)body["StartDatum"]).Year && (int)a["Jahr"] <= ((DateTime)body["EndDatum"]).Year)));
