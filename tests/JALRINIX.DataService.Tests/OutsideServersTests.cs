@@ -77,6 +77,34 @@ namespace JALRINIX.DataService.Tests
             ContainerSetup.ConfigureMsSQL(Daos, loggerFactory);
         }
 
+        /// <summary>
+        /// Runs the data service in a time zone in which it is about noon now: the ePharmGH jobs do not run in
+        /// the night mode, which follows the local clock.
+        /// </summary>
+        public (int ExitCode, string Output) RunAtNoon(params string[] args)
+        {
+            var offset = (36 - DateTime.UtcNow.Hour) % 24;
+            offset = offset > 14 ? offset - 24 : offset;
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JALRINIX.DataService.exe");
+            var startInfo = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = Path.GetDirectoryName(exe),
+            };
+            startInfo.EnvironmentVariables["SQLSERVER_STANDIN_DATA"] = Db.DataFolder;
+            startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+            startInfo.EnvironmentVariables["TZ"] = "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset);
+            using (var process = Process.Start(startInfo))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (process.ExitCode, output + error.Result);
+            }
+        }
+
         public void Execute(string sql, params (string, object)[] parameters)
         {
             using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
@@ -111,6 +139,43 @@ namespace JALRINIX.DataService.Tests
         private readonly OutsideServers _s;
 
         public OutsideServersTests(OutsideServers servers) => _s = servers;
+
+        [Fact]
+        public void Getepharmgh_stores_the_deliveries_of_the_days_and_their_documents()
+        {
+            var (code, output) = _s.RunAtNoon("/getepharmgh", "HER", "2025-03-03", "2025-03-04", "da");
+
+            Assert.True(code == 0, output);
+            var lieferscheine = _s.Daos.Resolve<IAlphascheinDao>().ReadAll(true).Where(a => a.Typ == AlphascheinTyp.Lieferschein).OrderBy(a => a.Belegnummer).ToList();
+            Assert.Equal(new[] { "LS-1001", "LS-1002" }, lieferscheine.Select(a => a.ExternalSystemRef));
+            Assert.Equal(new DateTime(2025, 3, 3), lieferscheine[0].Belegdatum);
+            Assert.Equal(39.20m, lieferscheine[0].Wert);
+            var positionen = _s.Daos.Resolve<IAlphascheinPositionDao>().FindByFKeyKopf(lieferscheine[0]).OrderBy(p => p.PosNr).ToList();
+            Assert.Equal(new int?[] { 4400, 916638 }, positionen.Select(p => p.PZN));
+            Assert.Equal(new[] { 3m, 2m }, positionen.Select(p => p.Menge));
+            var dokumente = _s.Daos.Resolve<IDokumentDao>().ReadAll(true).ToList();
+            Assert.Equal(new[] { "LS-1001", "LS-1002", "SG-1001" }, dokumente.Select(d => d.EPharmGhDocumentRef).OrderBy(r => r));
+            Assert.All(dokumente, d => Assert.NotNull(d.DokumentdatenId));
+        }
+
+        [Fact]
+        public void Getepharmgh_with_a_wrong_password_ends_unauthorized_and_stores_nothing()
+        {
+            _s.Execute("UPDATE [RekoLieferantConfig] SET [WebservicePassword] = 'falsch' WHERE [Name] = 'Obleza'");
+            try
+            {
+                var (code, output) = _s.RunAtNoon("/getepharmgh", "HER", "2025-03-10", "a");
+
+                Assert.True(code == 0, output);
+                Assert.Contains("Task 'SyncEPharmGhDeliveries' => JobResult Status = Fehler - ", output);
+                Assert.Contains("Unauthorized bei ePharmGH-Abruf", output);
+                Assert.DoesNotContain(_s.Daos.Resolve<IAlphascheinDao>().ReadAll(true), a => a.ExternalSystemRef == "LS-1003");
+            }
+            finally
+            {
+                _s.Execute("UPDATE [RekoLieferantConfig] SET [WebservicePassword] = 'geheim' WHERE [Name] = 'Obleza'");
+            }
+        }
 
         [Fact]
         public void Avsresttest_calls_each_operation_and_stores_the_first_Mandant()
