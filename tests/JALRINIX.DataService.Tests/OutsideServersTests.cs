@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -10,7 +9,6 @@ using JALRINIX.Common;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;
 using Microsoft.Extensions.Logging;
-using Microsoft.Win32;
 using Unity;
 using Unity.Microsoft.Logging;
 using Xunit;
@@ -18,13 +16,12 @@ using Xunit;
 namespace JALRINIX.DataService.Tests
 {
     /// <summary>
-    /// The stand-in stubs/HttpServers on a free port with its sample data; the settings row and the Obleza
-    /// wholesaler row point the data service at it, the appSetting UpdateServerUrl of its .config the update
-    /// downloads, and Mono's registry (a folder of this run) says server installation and where the Import is.
+    /// A server-mode installation (the README's registry steps, its InstallationFolder the Import's folder) with the
+    /// stand-in stubs/HttpServers on a free port and its sample data: the settings row and the Obleza wholesaler row
+    /// point the data service at it, the appSetting UpdateServerUrl of its .config the update downloads.
     /// </summary>
-    public sealed class OutsideServers : IDisposable
+    public sealed class OutsideServers : ServerInstallation, IDisposable
     {
-        public readonly CreatedDatabase Db = new CreatedDatabase();
         public readonly string Url;
         public readonly UnityContainer Daos = new UnityContainer();
         private readonly Process _servers;
@@ -38,6 +35,9 @@ namespace JALRINIX.DataService.Tests
             {
                 repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
             }
+            var values = Path.Combine(RegistryKeyFolder, "values.xml");
+            File.WriteAllText(values, File.ReadAllText(values).Replace(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(repo, "015_JALRINIXImport", "bin", "Debug")));
+
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -52,26 +52,12 @@ namespace JALRINIX.DataService.Tests
             Assert.Contains("listening", _servers.StandardOutput.ReadLine());
             _servers.StandardOutput.ReadToEndAsync();
 
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Db.DataFolder, "registry"));
-            using (var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
-            {
-                using (var key = machine.CreateSubKey(@"Software\Example Vendor\Example Suite"))
-                {
-                    key.SetValue("SetupTypeServer", 1);
-                }
-                using (var key = machine.CreateSubKey(Consts.REGPATH))
-                {
-                    key.SetValue("InstallationFolder", Path.Combine(repo, "015_JALRINIXImport", "bin", "Debug"));
-                }
-            }
             _configText = File.ReadAllText(_config);
             File.WriteAllText(_config, _configText.Replace("</appSettings>", $"<add key=\"UpdateServerUrl\" value=\"{Url}\" /></appSettings>"));
+            Sql("UPDATE [Einstellungen] SET [AVSRestUrl] = @url, [AVSUser] = 'avs', [AVSPassword] = 'avs-passwort', [AVSTraceEnabled] = 1, [WebserviceIDF] = '4711000'", ("@url", Url));
+            Sql("UPDATE [RekoLieferantConfig] SET [WebserviceActive] = 1, [WebserviceURL] = @url, [WebserviceUser] = 'apotheke', [WebservicePassword] = 'geheim', [WebserviceCustomerId] = '4711000' WHERE [Name] = 'Obleza'", ("@url", Url));
 
-            var (code, output) = Db.Run("/reset");
-            Assert.True(code == 0, output);
-            Execute("UPDATE [Einstellungen] SET [AVSRestUrl] = @url, [AVSUser] = 'avs', [AVSPassword] = 'avs-passwort', [AVSTraceEnabled] = 1, [WebserviceIDF] = '4711000'", ("@url", Url));
-            Execute("UPDATE [RekoLieferantConfig] SET [WebserviceActive] = 1, [WebserviceURL] = @url, [WebserviceUser] = 'apotheke', [WebservicePassword] = 'geheim', [WebserviceCustomerId] = '4711000' WHERE [Name] = 'Obleza'", ("@url", Url));
-
+            Fixwerte.SetConnStr($@"Data Source=(localdb)\JALRINIX;Initial Catalog={Consts.DB_NAME_HD};Integrated Security=True");
             var loggerFactory = new LoggerFactory();
             Daos.AddExtension(new LoggingExtension(loggerFactory));
             ContainerSetup.ConfigureMsSQL(Daos, loggerFactory);
@@ -85,44 +71,19 @@ namespace JALRINIX.DataService.Tests
         {
             var offset = (36 - DateTime.UtcNow.Hour) % 24;
             offset = offset > 14 ? offset - 24 : offset;
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JALRINIX.DataService.exe");
-            var startInfo = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                WorkingDirectory = Path.GetDirectoryName(exe),
-            };
-            startInfo.EnvironmentVariables["SQLSERVER_STANDIN_DATA"] = Db.DataFolder;
-            startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-            startInfo.EnvironmentVariables["TZ"] = "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset);
-            using (var process = Process.Start(startInfo))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return (process.ExitCode, output + error.Result);
-            }
+            return RunIn(null, "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset), args);
         }
 
-        public void Execute(string sql, params (string, object)[] parameters)
+        /// <summary>The DAOs read the stand-in's data folder of the test process: this installation's.</summary>
+        public T Dao<T>()
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
-            using (var cmd = new SqlCommand(sql, cn))
-            {
-                cn.Open();
-                foreach (var (name, value) in parameters)
-                {
-                    cmd.Parameters.AddWithValue(name, value);
-                }
-                cmd.ExecuteNonQuery();
-            }
+            Environment.SetEnvironmentVariable("SQLSERVER_STANDIN_DATA", DataFolder);
+            return Daos.Resolve<T>();
         }
 
         public void Dispose()
         {
             File.WriteAllText(_config, _configText);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", null);
             _servers.Kill();
             _servers.WaitForExit();
             Daos.Dispose();
@@ -146,14 +107,14 @@ namespace JALRINIX.DataService.Tests
             var (code, output) = _s.RunAtNoon("/getepharmgh", "HER", "2025-03-03", "2025-03-04", "da");
 
             Assert.True(code == 0, output);
-            var lieferscheine = _s.Daos.Resolve<IAlphascheinDao>().ReadAll(true).Where(a => a.Typ == AlphascheinTyp.Lieferschein).OrderBy(a => a.Belegnummer).ToList();
+            var lieferscheine = _s.Dao<IAlphascheinDao>().ReadAll(true).Where(a => a.Typ == AlphascheinTyp.Lieferschein).OrderBy(a => a.Belegnummer).ToList();
             Assert.Equal(new[] { "LS-1001", "LS-1002" }, lieferscheine.Select(a => a.ExternalSystemRef));
             Assert.Equal(new DateTime(2025, 3, 3), lieferscheine[0].Belegdatum);
             Assert.Equal(39.20m, lieferscheine[0].Wert);
-            var positionen = _s.Daos.Resolve<IAlphascheinPositionDao>().FindByFKeyKopf(lieferscheine[0]).OrderBy(p => p.PosNr).ToList();
+            var positionen = _s.Dao<IAlphascheinPositionDao>().FindByFKeyKopf(lieferscheine[0]).OrderBy(p => p.PosNr).ToList();
             Assert.Equal(new int?[] { 4400, 916638 }, positionen.Select(p => p.PZN));
             Assert.Equal(new[] { 3m, 2m }, positionen.Select(p => p.Menge));
-            var dokumente = _s.Daos.Resolve<IDokumentDao>().ReadAll(true).ToList();
+            var dokumente = _s.Dao<IDokumentDao>().ReadAll(true).ToList();
             Assert.Equal(new[] { "LS-1001", "LS-1002", "SG-1001" }, dokumente.Select(d => d.EPharmGhDocumentRef).OrderBy(r => r));
             Assert.All(dokumente, d => Assert.NotNull(d.DokumentdatenId));
         }
@@ -161,7 +122,7 @@ namespace JALRINIX.DataService.Tests
         [Fact]
         public void Getepharmgh_with_a_wrong_password_ends_unauthorized_and_stores_nothing()
         {
-            _s.Execute("UPDATE [RekoLieferantConfig] SET [WebservicePassword] = 'falsch' WHERE [Name] = 'Obleza'");
+            _s.Sql("UPDATE [RekoLieferantConfig] SET [WebservicePassword] = 'falsch' WHERE [Name] = 'Obleza'");
             try
             {
                 var (code, output) = _s.RunAtNoon("/getepharmgh", "HER", "2025-03-10", "a");
@@ -169,11 +130,11 @@ namespace JALRINIX.DataService.Tests
                 Assert.True(code == 0, output);
                 Assert.Contains("Task 'SyncEPharmGhDeliveries' => JobResult Status = Fehler - ", output);
                 Assert.Contains("Unauthorized bei ePharmGH-Abruf", output);
-                Assert.DoesNotContain(_s.Daos.Resolve<IAlphascheinDao>().ReadAll(true), a => a.ExternalSystemRef == "LS-1003");
+                Assert.DoesNotContain(_s.Dao<IAlphascheinDao>().ReadAll(true), a => a.ExternalSystemRef == "LS-1003");
             }
             finally
             {
-                _s.Execute("UPDATE [RekoLieferantConfig] SET [WebservicePassword] = 'geheim' WHERE [Name] = 'Obleza'");
+                _s.Sql("UPDATE [RekoLieferantConfig] SET [WebservicePassword] = 'geheim' WHERE [Name] = 'Obleza'");
             }
         }
 
@@ -181,10 +142,10 @@ namespace JALRINIX.DataService.Tests
         public void Avsresttest_calls_each_operation_and_stores_the_first_Mandant()
         {
             var start = DateTime.UtcNow;
-            var (code, output) = _s.Db.Run("/avsresttest");
+            var (code, output) = _s.Run("/avsresttest");
 
             Assert.True(code == 0, output);
-            Assert.Equal(1, _s.Daos.Resolve<IEinstellungenDao>().ReadAll(true).Single().AVSMandantId);
+            Assert.Equal(1, _s.Dao<IEinstellungenDao>().ReadAll(true).Single().AVSMandantId);
             // AVSTraceEnabled: each answer lies in the log folder's jsonAVS as response_data_v1_<operation>_<time>.json
             var answers = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "jsonAVS"), "response_data_v1_*.json")
                 .Where(f => File.GetLastWriteTimeUtc(f) >= start)
@@ -203,30 +164,30 @@ namespace JALRINIX.DataService.Tests
         [Fact]
         public void Avsresttest_with_a_wrong_password_ends_with_the_error_of_AVS()
         {
-            _s.Execute("UPDATE [Einstellungen] SET [AVSPassword] = 'falsch', [AVSMandantId] = NULL");
+            _s.Sql("UPDATE [Einstellungen] SET [AVSPassword] = 'falsch', [AVSMandantId] = NULL");
             try
             {
-                var (code, output) = _s.Db.Run("/avsresttest");
+                var (code, output) = _s.Run("/avsresttest");
 
                 Assert.True(code == (int)HDExitCodes.UnhandledException, output);
                 Assert.Contains("WebException: AVSRest: Benutzername oder Passwort ung", output);
-                Assert.Null(_s.Daos.Resolve<IEinstellungenDao>().ReadAll(true).Single().AVSMandantId);
+                Assert.Null(_s.Dao<IEinstellungenDao>().ReadAll(true).Single().AVSMandantId);
             }
             finally
             {
-                _s.Execute("UPDATE [Einstellungen] SET [AVSPassword] = 'avs-passwort'");
+                _s.Sql("UPDATE [Einstellungen] SET [AVSPassword] = 'avs-passwort'");
             }
         }
 
         [Fact]
         public void Checkddhttps_stores_the_Datendienst_file_that_checkddlocal_then_imports()
         {
-            var (code, output) = _s.Db.Run("/checkddhttps");
+            var (code, output) = _s.Run("/checkddhttps");
 
             Assert.True(code == 0, output);
             Assert.Contains("Task 'CheckNewDatendienstHTTPs' => JobResult Status = HD_Datendienst_Excel erfolgreich in den Datenspeicher eingespielt", output);
 
-            (code, output) = _s.Db.Run("/checkddlocal");
+            (code, output) = _s.Run("/checkddlocal");
 
             Assert.True(code == 0, output);
             Assert.Contains("Task 'CheckForDatendienst_InLocalDB' => JobResult Status = Datendienst erfolgreich importiert", output);
@@ -235,7 +196,7 @@ namespace JALRINIX.DataService.Tests
         [Fact]
         public void Forcegetupdate_downloads_the_update_and_stops_at_the_signature_check()
         {
-            using (var service = _s.Db.Start())
+            using (var service = _s.Start(null, null))
             {
                 var log = new List<string>();
                 service.OutputDataReceived += (_, e) => { lock (log) log.Add(e.Data); };
@@ -253,7 +214,7 @@ namespace JALRINIX.DataService.Tests
 
                     int before;
                     lock (log) before = log.Count;
-                    var (code, output) = _s.Db.Run("/forcegetupdate");
+                    var (code, output) = _s.Run("/forcegetupdate");
 
                     Assert.True(code == 0, output);
                     Assert.True(Seen(log, "Task 'CheckNewVersionHTTPs' => JobResult Status = Fehler bei der Hashpr", before), string.Join("\n", log));

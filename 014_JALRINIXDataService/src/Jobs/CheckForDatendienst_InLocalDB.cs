@@ -44,7 +44,7 @@ namespace JALRINIX.DataService.Jobs
 					// "[null]" is the default for a missing registry value; the tool path then
 					// stays null, File.Exists returns false for it, and the job reports the tool
 					// as missing.
-					var importdir = (Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Obleza Telnovia Apotheker-AG\Obleza Digital", "InstallationFolder", "[null]") ?? "[null]").ToString();
+					var importdir = Fixwerte.GetInstallationFolder() ?? "[null]";
 					string strPathImportEXE = null;
 
 					if (importdir != "[null]")
