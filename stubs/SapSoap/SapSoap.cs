@@ -22,8 +22,8 @@ namespace SapSoapStandIn
     /// element carrying selection attributes is dropped unless they fit the request's fields:
     /// <c>Date</c> must lie in the request's FromDate..ToDate (or from RecallsSince on), any other attribute must equal the request field of
     /// its name when the request gives that field. An attribute <c>File</c> puts that file of the customer's folder
-    /// in Base64 into the element. BackorderCancel_O answers each cancelled item with S when the customer's
-    /// BackorderOverview_O.xml holds it, and its later overviews leave the cancelled positions out. Every request
+    /// in Base64 into the element. BackorderCancel_O cancels the items that the customer's BackorderOverview_O.xml
+    /// holds and lists the others as failed, and its later overviews leave the cancelled positions out. Every request
     /// is recorded as <c>&lt;RecordFolder&gt;/&lt;n&gt;-&lt;Operation&gt;.xml</c>.
     /// Settings: appSettings of SapSoap.exe.config, each overridable as Key=Value on the command line.
     /// </summary>
@@ -177,7 +177,10 @@ namespace SapSoapStandIn
             return File.Exists(file) ? File.ReadAllLines(file) : new string[0];
         }
 
-        /// <summary>Cancels the requested backorder positions that the customer's backorder overview holds.</summary>
+        /// <summary>
+        /// Cancels the requested backorder positions that the customer's backorder overview holds; like the real
+        /// service it lists only the positions it could not cancel (status W), none when all were cancelled (S).
+        /// </summary>
         private static XElement Cancel(XElement request)
         {
             var folder = CustomerFolder(request);
@@ -185,24 +188,21 @@ namespace SapSoapStandIn
             var open = File.Exists(overview)
                 ? XElement.Load(overview).Descendants().Where(e => e.Attribute("OrderNumber") != null).Select(e => e.Attribute("OrderNumber").Value + "/" + e.Attribute("OrderPosition")?.Value).Except(Cancelled(folder)).ToList()
                 : new System.Collections.Generic.List<string>();
-            var answer = new XElement(request.Name.Namespace + "BackorderCancelResponse");
-            var items = new XElement("BackorderCancelItems");
-            var failed = 0;
+            var failed = new XElement("BackorderCancelItems");
             foreach (var item in request.Descendants().Where(e => e.Name.LocalName == "BackorderCancelItem"))
             {
                 var key = Field(item, "OrderNumber") + "/" + Field(item, "OrderPosition");
-                var ok = open.Contains(key);
-                if (ok)
+                if (open.Contains(key))
+                {
                     File.AppendAllText(Path.Combine(folder, CancelledFile), key + "\n");
-                else
-                    failed++;
-                items.Add(new XElement("BackorderCancelItem", new XElement("OrderNumber", Field(item, "OrderNumber")), new XElement("OrderPosition", Field(item, "OrderPosition")),
-                    new XElement("BackorderCancelResponseStatus", new XElement("MessageNumber", ok ? "000" : "001"), new XElement("MessageType", ok ? "S" : "E"),
-                        new XElement("MessageText", ok ? "Rückstand abgesagt" : "Rückstand nicht gefunden"))));
+                    continue;
+                }
+                failed.Add(new XElement("BackorderCancelItem", new XElement("OrderNumber", Field(item, "OrderNumber")), new XElement("OrderPosition", Field(item, "OrderPosition")),
+                    new XElement("BackorderCancelResponseStatus", new XElement("MessageNumber", "004"), new XElement("MessageType", "E"), new XElement("MessageText", "Rückstand nicht offen"))));
             }
-            answer.Add(new XElement("Status", new XElement("MessageType", failed == 0 ? "S" : "W"), new XElement("MessageText", failed == 0 ? "Absage durchgeführt" : $"{failed} Positionen nicht abgesagt")));
-            answer.Add(items);
-            return answer;
+            return new XElement(request.Name.Namespace + "BackorderCancelResponse",
+                new XElement("Status", new XElement("MessageType", failed.HasElements ? "W" : "S"), new XElement("MessageText", failed.HasElements ? "Nicht alle Positionen abgesagt" : "Absage durchgeführt")),
+                failed.HasElements ? failed : null);
         }
 
         private static XElement Status(XElement request, string type, string text) =>
