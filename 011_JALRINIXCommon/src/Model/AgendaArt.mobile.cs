@@ -23,7 +23,7 @@ namespace JALRINIX.Common.Model
         NichtAbholfaehigeHaendler = 15,
         DirektbestellungBearbeiten = 16,
         DatenexportBestellInfo = 17,
-        OffeneLieferungAutoBackorderCancelling = 18,
+        OffeneLieferungAutoBackorderCancelling = RueckstandAbsageSAP,
         BESTELLUNG_TEILGELIEFERT = 1003,
         Buchhaltung = 1004,
         Compliance = 1005,

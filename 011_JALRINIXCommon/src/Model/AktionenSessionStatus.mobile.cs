@@ -12,6 +12,6 @@ namespace JALRINIX.Common.Model
         Prepared = Prepare,
         Active = Aktiv,
         Geschlossen = Closed,
-        SAPGestartet = 5,
+        SAPGestartet = Prepare,
     }
 }

@@ -8,8 +8,8 @@ namespace JALRINIX.Common.Model
         NichtBeruecksichtigten = 1,
         Beruecksichtigen = 2,
         BeruecksichtigenRabatt = 3,
-        Keiner = 4,
-        Ignorieren = 5,
-        Pharma = 6,
+        Keiner = NichtBeruecksichtigten,
+        Ignorieren = Beruecksichtigen,
+        Pharma = BeruecksichtigenRabatt,
     }
 }

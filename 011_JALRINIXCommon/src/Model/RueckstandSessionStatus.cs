@@ -26,6 +26,6 @@ namespace JALRINIX.Common.Model
         Active = Aktiv,
         Closed = Geschlossen,
         Abgeschlossen = Geschlossen,
-        Bestaetigt = 3,
+        Bestaetigt = Aktiv,
     }
 }

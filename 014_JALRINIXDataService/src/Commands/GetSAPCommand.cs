@@ -151,7 +151,8 @@ namespace JALRINIX.DataService.Commands
             if (types.Contains('b'))
             {
                 // Backorders run inside a session. Any active session is closed first, a new one
-                // stays active during the sync, and it is confirmed afterwards.
+                // is prepared for the sync (the job fills the prepared session), and it is
+                // confirmed as the active one afterwards.
                 var lieferantRekoObleza = _einstellungenService.GetArchiveTreeModel(false).GetRekoWithGuid(ArchiveTreeService.GhOblezaGuid00);
 
                 var activeSession = _rueckstandSessionDao.GetActiveSession(lieferantRekoObleza);
@@ -166,7 +167,7 @@ namespace JALRINIX.DataService.Commands
                 var rueckstandSession = new RueckstandSessionPoco
                 {
                     Start = DateTime.Now,
-                    Status = RueckstandSessionStatus.Aktiv,
+                    Status = RueckstandSessionStatus.Prepare,
                     Vertriebsweg = new VertriebswegPoco
                     {
                         Id = 0
@@ -216,7 +217,7 @@ namespace JALRINIX.DataService.Commands
                 {
                     Start = DateTime.Now,
                     SAPCalculationTime = sapRefDate,
-                    Status = AktionenSessionStatus.Aktiv
+                    Status = AktionenSessionStatus.Prepare
                 };
                 _aktionenSessionDao.Insert(activeSession);
 
@@ -254,9 +255,9 @@ namespace JALRINIX.DataService.Commands
                     }
                 }
 
-                // Reloads the newest active session rather than reusing the inserted instance,
-                // then marks it as started.
-                activeSession = _aktionenSessionDao.GetNewestSessionWithState(AktionenSessionStatus.Aktiv);
+                // Reloads the newest prepared session rather than reusing the inserted instance,
+                // then marks it as started by SAP (it stays prepared for the ERP sync).
+                activeSession = _aktionenSessionDao.GetNewestSessionWithState(AktionenSessionStatus.Prepare);
                 activeSession.Status = AktionenSessionStatus.SAPGestartet;
                 _aktionenSessionDao.Update(activeSession);
             }

@@ -12,10 +12,10 @@ internal class RueckstandAbsagenCommand : ICommand
 {
     private readonly IJobScheduler _hdJobScheduler;
     private readonly IRueckstandSAPDao _rueckstandSAPDao;
-    private readonly IRueckstandService _rueckstandService;
+    private readonly RueckstandService _rueckstandService;
     private readonly IEinstellungenService _einstellungenService;
 
-    public RueckstandAbsagenCommand(IJobScheduler hdJobScheduler, IRueckstandService rueckstandService, IRueckstandSAPDao rueckstandSAPDao, IEinstellungenService einstellungenService)
+    public RueckstandAbsagenCommand(IJobScheduler hdJobScheduler, RueckstandService rueckstandService, IRueckstandSAPDao rueckstandSAPDao, IEinstellungenService einstellungenService)
     {
         _hdJobScheduler = hdJobScheduler;
         _rueckstandSAPDao = rueckstandSAPDao;
@@ -48,7 +48,7 @@ internal class RueckstandAbsagenCommand : ICommand
         einstellungen.WebserviceForce = true;
         _einstellungenService.Override(einstellungen, false);
 
-        ((RueckstandService)_rueckstandService).RueckstandAbsagen(found);
+        _rueckstandService.RueckstandAbsagen(found);
         // Push runs before the pull so the cancellation reaches SAP before the state is read back.
         _hdJobScheduler.SyncRueckstaendePushSAP();
         _hdJobScheduler.SyncRueckstaendeSAP();

@@ -497,10 +497,9 @@ namespace JALRINIX.Common.Model.Poco
         {
             get
             {
-                // Single throws if no child or more than one child has the given type. The indexer
-                // therefore relies on each type appearing exactly once, as CreateRekoSubNodes
-                // produces them.
-                return this.Children.Single(c => c.Typ == key);
+                // Single throws if more than one child has the given type; a type that
+                // CreateRekoSubNodes does not produce gives null.
+                return this.Children.SingleOrDefault(c => c.Typ == key);
             }
         }
 

@@ -114,7 +114,8 @@ namespace JALRINIX.Common.Services.Impl
 						AngelegtVon = _loginService.LoggedInUser,
 						Art = AgendaArt.RueckstandAbsageSAP,
 						Termin = _dateService.Now.AddDays(_einstellungenService.GetEinstellungen().AgendaTage),
-						ZuRueckstandSAP = rueckstand
+						ZuRueckstandSAP = rueckstand,
+						Status = AgendaStatus.AutoProcessed
 					};
 					_agendaDao.Insert(agenda);
 					_txManager.CommitTransaction();

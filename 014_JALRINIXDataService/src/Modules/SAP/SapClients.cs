@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using JALRINIX.Common.Model.Poco;
@@ -35,6 +36,23 @@ namespace JALRINIX.DataService.Modules.SAP
             };
             binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Basic;
             return binding;
+        }
+
+        /// <summary>
+        /// Under Mono the HTTP channel throws the WebException (e.g. the 401 of wrong credentials) itself; WCF on
+        /// .NET hands it on as the inner exception of a CommunicationException, which is where the jobs look for it
+        /// (SyncOblezaJob.DoRetry, GetSAPBelegInfoCommand).
+        /// </summary>
+        internal static TResult Invoke<TResult>(Func<TResult> call)
+        {
+            try
+            {
+                return call();
+            }
+            catch (WebException ex)
+            {
+                throw new CommunicationException(ex.Message, ex);
+            }
         }
 
         internal static EndpointAddress CreateAddress(string url, string serviceName)
@@ -75,7 +93,7 @@ namespace JALRINIX.DataService.Modules.SAP
             _client.ClientCredentials.UserName.Password = einstellungen.WebservicePassword;
         }
 
-        public AgreementResponseComplexType Agreement_O(AgreementRequestComplexType request) => _client.Agreement_O(request);
+        public AgreementResponseComplexType Agreement_O(AgreementRequestComplexType request) => SapClient<Agreement_O>.Invoke(() => _client.Agreement_O(request));
 
         public void Close() => _client.Close();
 
@@ -87,7 +105,7 @@ namespace JALRINIX.DataService.Modules.SAP
         public BackorderOverviewClient(EinstellungenPoco einstellungen) : base(einstellungen, "BackorderOverview_O") { }
 
         public BackorderOverview.ct_BackorderOverviewResponse_V1 BackorderOverview_O(BackorderOverview.ct_BackorderOverviewRequest_V1 request)
-            => Channel.BackorderOverview_O(new BackorderOverview.BackorderOverview_ORequest(request)).BackorderOverviewResponse_V1;
+            => Invoke(() => Channel.BackorderOverview_O(new BackorderOverview.BackorderOverview_ORequest(request)).BackorderOverviewResponse_V1);
     }
 
     public class BackorderCancelClient : SapClient<BackorderCancel.BackorderCancel_O>
@@ -95,7 +113,7 @@ namespace JALRINIX.DataService.Modules.SAP
         public BackorderCancelClient(EinstellungenPoco einstellungen) : base(einstellungen, "BackorderCancel_O") { }
 
         public BackorderCancel.BackorderCancelResponse BackorderCancel_O(BackorderCancel.BackorderCancelRequest request)
-            => Channel.BackorderCancel_O(new BackorderCancel.BackorderCancel_ORequest { BackorderCancelRequest = request }).BackorderCancelResponse;
+            => Invoke(() => Channel.BackorderCancel_O(new BackorderCancel.BackorderCancel_ORequest { BackorderCancelRequest = request }).BackorderCancelResponse);
     }
 
     public class BatchRecallClient : SapClient<BatchRecall.BatchRecall_O>
@@ -103,7 +121,7 @@ namespace JALRINIX.DataService.Modules.SAP
         public BatchRecallClient(EinstellungenPoco einstellungen) : base(einstellungen, "BatchRecall_O") { }
 
         public BatchRecall.BatchRecallReponse BatchRecall_O(BatchRecall.BatchRecallRequest request)
-            => Channel.BatchRecall_O(new BatchRecall.BatchRecall_ORequest { BatchRecallRequest = request }).BatchRecallResponse;
+            => Invoke(() => Channel.BatchRecall_O(new BatchRecall.BatchRecall_ORequest { BatchRecallRequest = request }).BatchRecallResponse);
     }
 
     public class ArchiveDocDownloadClient : SapClient<ArchiveDocDownload.ArchiveDocDownload_O>
@@ -111,7 +129,7 @@ namespace JALRINIX.DataService.Modules.SAP
         public ArchiveDocDownloadClient(EinstellungenPoco einstellungen) : base(einstellungen, "ArchiveDocDownload_O") { }
 
         public ArchiveDocDownload.ct_ArchiveDocDownloadResponse_V1 ArchiveDocDownload_O(ArchiveDocDownload.ct_ArchiveDocDownloadRequest_V1 request)
-            => Channel.ArchiveDocDownload_O(new ArchiveDocDownload.ArchiveDocDownload_ORequest { ArchiveDocDownloadRequest_V1 = request }).ArchiveDocDownloadResponse_V1;
+            => Invoke(() => Channel.ArchiveDocDownload_O(new ArchiveDocDownload.ArchiveDocDownload_ORequest { ArchiveDocDownloadRequest_V1 = request }).ArchiveDocDownloadResponse_V1);
     }
 
     public class DeliveryOverviewClient : SapClient<DeliveryOverview.DeliveryOverview_O>
@@ -119,7 +137,7 @@ namespace JALRINIX.DataService.Modules.SAP
         public DeliveryOverviewClient(EinstellungenPoco einstellungen) : base(einstellungen, "DeliveryOverview_O") { }
 
         public DeliveryOverview.ct_DeliveryOverviewResponse_V1 DeliveryOverview_O(DeliveryOverview.ct_DeliveryOverviewRequest_V1 request)
-            => Channel.DeliveryOverview_O(new DeliveryOverview.DeliveryOverview_ORequest { DeliveryOverviewRequest_V1 = request }).DeliveryOverviewResponse_V1;
+            => Invoke(() => Channel.DeliveryOverview_O(new DeliveryOverview.DeliveryOverview_ORequest { DeliveryOverviewRequest_V1 = request }).DeliveryOverviewResponse_V1);
     }
 
     public class DeliveryDetailClient : SapClient<JALRINIX.Dataservice.Modules.SAP.DeliveryDetail.DeliveryDetail_O>
@@ -127,7 +145,7 @@ namespace JALRINIX.DataService.Modules.SAP
         public DeliveryDetailClient(EinstellungenPoco einstellungen) : base(einstellungen, "DeliveryDetail_O") { }
 
         public JALRINIX.Dataservice.Modules.SAP.DeliveryDetail.ct_DeliveryDetailResponse_V1 DeliveryDetail_O(JALRINIX.Dataservice.Modules.SAP.DeliveryDetail.ct_DeliveryDetailRequest_V1 request)
-            => Channel.DeliveryDetail_O(new JALRINIX.Dataservice.Modules.SAP.DeliveryDetail.DeliveryDetail_ORequest { DeliveryDetailRequest_V1 = request }).DeliveryDetailResponse_V1;
+            => Invoke(() => Channel.DeliveryDetail_O(new JALRINIX.Dataservice.Modules.SAP.DeliveryDetail.DeliveryDetail_ORequest { DeliveryDetailRequest_V1 = request }).DeliveryDetailResponse_V1);
     }
 
     public class InvoiceOverviewClient : SapClient<InvoiceOverview.InvoiceOverview_O>
@@ -135,7 +153,7 @@ namespace JALRINIX.DataService.Modules.SAP
         public InvoiceOverviewClient(EinstellungenPoco einstellungen) : base(einstellungen, "InvoiceOverview_O") { }
 
         public InvoiceOverview.ct_InvoiceOverviewResponse_V1 InvoiceOverview_O(InvoiceOverview.ct_InvoiceOverviewRequest_V1 request)
-            => Channel.InvoiceOverview_O(new InvoiceOverview.InvoiceOverview_ORequest { InvoiceOverviewRequest_V1 = request }).InvoiceOverviewResponse_V1;
+            => Invoke(() => Channel.InvoiceOverview_O(new InvoiceOverview.InvoiceOverview_ORequest { InvoiceOverviewRequest_V1 = request }).InvoiceOverviewResponse_V1);
     }
 
     public class InvoiceDetailClient : SapClient<InvoiceDetail.InvoiceDetail_O>
@@ -143,6 +161,6 @@ namespace JALRINIX.DataService.Modules.SAP
         public InvoiceDetailClient(EinstellungenPoco einstellungen) : base(einstellungen, "InvoiceDetail_O") { }
 
         public InvoiceDetail.ct_InvoiceDetailResponse_V2 InvoiceDetail_O(InvoiceDetail.ct_InvoiceDetailRequest_V2 request)
-            => Channel.InvoiceDetail_O(new InvoiceDetail.InvoiceDetail_ORequest { InvoiceDetailRequest_V2 = request }).InvoiceDetailResponse_V2;
+            => Invoke(() => Channel.InvoiceDetail_O(new InvoiceDetail.InvoiceDetail_ORequest { InvoiceDetailRequest_V2 = request }).InvoiceDetailResponse_V2);
     }
 }

@@ -1,6 +1,6 @@
 namespace JALRINIX.DataService.Modules.SAP.Agreement {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://BRARENEX.at/ISD0109/OblezaPoint")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://partner.example/ISD0109/OblezaPoint")]
     public enum ReplacementComplexTypeType {
         
         V,
@@ -9,7 +9,7 @@ namespace JALRINIX.DataService.Modules.SAP.Agreement {
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://BRARENEX.at/ISD0109/OblezaPoint")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://partner.example/ISD0109/OblezaPoint")]
     public enum AgreementRequestComplexTypeEntity {
         
         all,
@@ -30,7 +30,7 @@ namespace JALRINIX.DataService.Modules.SAP.Agreement {
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://BRARENEX.at/ISD0109/OblezaPoint")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://partner.example/ISD0109/OblezaPoint")]
     public enum ConditionComplexTypeDiscountType {
 
         BR,

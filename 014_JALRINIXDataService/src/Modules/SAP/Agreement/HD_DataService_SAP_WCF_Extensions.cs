@@ -10,7 +10,7 @@ namespace JALRINIX.DataService.Modules.SAP.Agreement
     
     [GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3")]
     [DebuggerStepThroughAttribute()]
-    [XmlTypeAttribute(Namespace="http://HC.at/ISD0109/OblezaPoint")]
+    [XmlTypeAttribute(Namespace="http://partner.example/ISD0109/OblezaPoint")]
     public class ContractPositionComplexType {
         
         private System.DateTime keyDateField;
@@ -314,7 +314,7 @@ namespace JALRINIX.DataService.Modules.SAP.Agreement
     
     [GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3")]
     [DebuggerStepThroughAttribute()]
-    [XmlTypeAttribute(Namespace="http://HC.at/ISD0109/OblezaPoint")]
+    [XmlTypeAttribute(Namespace="http://partner.example/ISD0109/OblezaPoint")]
     public class ContractComplexType {
         
         private System.DateTime keyDateField;
@@ -552,7 +552,7 @@ namespace JALRINIX.DataService.Modules.SAP.Agreement
     
     [GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3")]
     [DebuggerStepThroughAttribute()]
-    [XmlTypeAttribute(Namespace="http://HC.at/ISD0109/OblezaPoint")]
+    [XmlTypeAttribute(Namespace="http://partner.example/ISD0109/OblezaPoint")]
     public class AgreementResponseComplexType {
         
         private System.DateTime keyDateField;
@@ -702,7 +702,7 @@ namespace JALRINIX.DataService.Modules.SAP.Agreement
     [MessageContractAttribute(IsWrapped=false)]
     public class Agreement_ORequest {
         
-        [MessageBodyMemberAttribute(Namespace="http://HC.at/ISD0109/OblezaPoint", Order=0)]
+        [MessageBodyMemberAttribute(Namespace="http://partner.example/ISD0109/OblezaPoint", Order=0)]
         public JALRINIX.DataService.Modules.SAP.Agreement.AgreementRequestComplexType AgreementRequest;
         
         public Agreement_ORequest() {
@@ -719,7 +719,7 @@ namespace JALRINIX.DataService.Modules.SAP.Agreement
     [MessageContractAttribute(IsWrapped=false)]
     public class Agreement_OResponse {
         
-        [MessageBodyMemberAttribute(Namespace="http://HC.at/ISD0109/OblezaPoint", Order=0)]
+        [MessageBodyMemberAttribute(Namespace="http://partner.example/ISD0109/OblezaPoint", Order=0)]
         public JALRINIX.DataService.Modules.SAP.Agreement.AgreementResponseComplexType AgreementResponse;
         
         public Agreement_OResponse() {
@@ -731,6 +731,7 @@ namespace JALRINIX.DataService.Modules.SAP.Agreement
     }
     
     [GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3")]
+    [ServiceContractAttribute(Namespace="http://partner.example/ISD0109/OblezaPoint", ConfigurationName="Agreement_O")]
     public interface Agreement_O {
         
         // CODEGEN: Generating message contract since the wrapper name (Agreement_ORequest) of message Agreement_ORequest does not match the default value (Agreement_O)

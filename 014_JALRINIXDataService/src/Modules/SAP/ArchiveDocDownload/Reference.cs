@@ -36,7 +36,7 @@ namespace JALRINIX.DataService.Modules.SAP.ArchiveDocDownload
 
     public partial class ct_ArchiveDocDownloadResponse_V1
     {
-        public object DocumentSource { get; set; }
+        public string DocumentSource { get; set; }
         public ct_Status Status { get; set; }
     }
 
