@@ -18,19 +18,18 @@ namespace SapSoapStandIn
     /// unwrapped body (one request element). Checks HTTP Basic credentials (User/Password): without them it sends
     /// the 401 challenge, wrong ones get 401 as well. The answer is the file
     /// <c>&lt;DataFolder&gt;/&lt;CustomerId&gt;/&lt;Operation&gt;.xml</c> (the response element, sent in the namespace of the
-    /// request element), from which every
-    /// element carrying selection attributes is dropped unless they fit the request's fields:
-    /// <c>Date</c> must lie in the request's FromDate..ToDate (or from RecallsSince on), any other attribute must equal the request field of
-    /// its name when the request gives that field. An attribute <c>File</c> puts that file of the customer's folder
-    /// in Base64 into the element. BackorderCancel_O cancels the items that the customer's BackorderOverview_O.xml
-    /// holds and lists the others as failed, and its later overviews leave the cancelled positions out. Every request
-    /// is recorded as <c>&lt;RecordFolder&gt;/&lt;n&gt;-&lt;Operation&gt;.xml</c>.
+    /// request element), from which every element carrying selection attributes is dropped unless they fit the
+    /// request's fields: <c>Date</c> must lie in the request's FromDate..ToDate (or from RecallsSince on), any other
+    /// attribute must equal the request field of its name when the request gives that field. An attribute
+    /// <c>File</c> puts that file of the customer's folder in Base64 into the element. BackorderCancel_O cancels the items that the customer's BackorderOverview_O.xml
+    /// holds and lists the others as failed, and its later overviews leave the cancelled positions out (kept in
+    /// <c>&lt;RecordFolder&gt;/&lt;CustomerId&gt;-BackorderCancelled.txt</c>). Every request is recorded as
+    /// <c>&lt;RecordFolder&gt;/&lt;n&gt;-&lt;Operation&gt;.xml</c>.
     /// Settings: appSettings of SapSoap.exe.config, each overridable as Key=Value on the command line.
     /// </summary>
     public static class SapSoap
     {
         private const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
-        private const string CancelledFile = "BackorderCancelled.txt";
         private static readonly string[] SelectionKeys = { "Date", "File" };
         private static string _dataFolder, _recordFolder, _user, _password;
         private static int _requestNumber;
@@ -131,7 +130,7 @@ namespace SapSoapStandIn
                 return Status(request, "E", $"Keine Daten für Kunde {Field(request, "CustomerId")} und {operation}");
             var data = XElement.Load(file);
             var answer = new XElement(request.Name.Namespace + data.Name.LocalName, data.Nodes());
-            var cancelled = operation == "BackorderOverview_O" ? Cancelled(folder) : new string[0];
+            var cancelled = operation == "BackorderOverview_O" ? Cancelled(request) : new string[0];
             foreach (var element in answer.DescendantsAndSelf().Where(e => e.HasAttributes).ToList())
             {
                 if (!Fits(element, request) || cancelled.Contains(element.Attribute("OrderNumber")?.Value + "/" + element.Attribute("OrderPosition")?.Value))
@@ -171,9 +170,12 @@ namespace SapSoapStandIn
             return true;
         }
 
-        private static string[] Cancelled(string folder)
+        /// <summary>The file in the record folder that keeps the customer's cancelled backorder positions.</summary>
+        private static string CancelledFile(XElement request) => Path.Combine(_recordFolder, Field(request, "CustomerId") + "-BackorderCancelled.txt");
+
+        private static string[] Cancelled(XElement request)
         {
-            var file = Path.Combine(folder, CancelledFile);
+            var file = CancelledFile(request);
             return File.Exists(file) ? File.ReadAllLines(file) : new string[0];
         }
 
@@ -186,7 +188,7 @@ namespace SapSoapStandIn
             var folder = CustomerFolder(request);
             var overview = Path.Combine(folder, "BackorderOverview_O.xml");
             var open = File.Exists(overview)
-                ? XElement.Load(overview).Descendants().Where(e => e.Attribute("OrderNumber") != null).Select(e => e.Attribute("OrderNumber").Value + "/" + e.Attribute("OrderPosition")?.Value).Except(Cancelled(folder)).ToList()
+                ? XElement.Load(overview).Descendants().Where(e => e.Attribute("OrderNumber") != null).Select(e => e.Attribute("OrderNumber").Value + "/" + e.Attribute("OrderPosition")?.Value).Except(Cancelled(request)).ToList()
                 : new System.Collections.Generic.List<string>();
             var failed = new XElement("BackorderCancelItems");
             foreach (var item in request.Descendants().Where(e => e.Name.LocalName == "BackorderCancelItem"))
@@ -194,7 +196,7 @@ namespace SapSoapStandIn
                 var key = Field(item, "OrderNumber") + "/" + Field(item, "OrderPosition");
                 if (open.Contains(key))
                 {
-                    File.AppendAllText(Path.Combine(folder, CancelledFile), key + "\n");
+                    File.AppendAllText(CancelledFile(request), key + "\n");
                     continue;
                 }
                 failed.Add(new XElement("BackorderCancelItem", new XElement("OrderNumber", Field(item, "OrderNumber")), new XElement("OrderPosition", Field(item, "OrderPosition")),
