@@ -88,13 +88,7 @@ namespace JALRINIX.DataService.Tests
         }
     }
 
-    /// <summary>The tests share the process's stand-in data folder, so nothing else runs beside them.</summary>
-    [CollectionDefinition("SAP stand-in", DisableParallelization = true)]
-    public class SapStandInCollection
-    {
-    }
-
-    [Collection("SAP stand-in")]
+    [Collection("DataService port")]
     public class SapTests : IClassFixture<SapStandIn>
     {
         private readonly SapStandIn _sap;
