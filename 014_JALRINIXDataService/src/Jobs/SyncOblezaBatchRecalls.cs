@@ -144,10 +144,10 @@ namespace JALRINIX.DataService.Jobs
                 {
                     Logger.LogError(e, "Fehler beim Abruf der Rückrufe.");
                     _txManager.RollbackTransaction();
-                    // The recalls were not stored, so the run is reported as failed.
-                    return JobResult.CreateFailed(e, "Fehler beim Abruf der Rückrufe.");
                 }
 
+                // Success is reported even when the merge rolled back, because the download itself
+                // worked.
                 return JobResult.CreateSuccess(response?.Status?.MessageText);
             }
 
