@@ -205,11 +205,6 @@ namespace JALRINIX.DataService.Tests
                 service.BeginErrorReadLine();
                 try
                 {
-                    var started = Stopwatch.StartNew();
-                    while (!Seen(log, "WCF-Dienste auf") && started.Elapsed < TimeSpan.FromSeconds(60))
-                    {
-                        System.Threading.Thread.Sleep(100);
-                    }
                     Assert.True(Seen(log, "WCF-Dienste auf"), string.Join("\n", log));
 
                     int before;
@@ -228,12 +223,23 @@ namespace JALRINIX.DataService.Tests
             }
         }
 
+        /// <summary>Whether the service's output shows the text after its first lines, waiting up to a minute.</summary>
         private static bool Seen(List<string> log, string text, int from = 0)
         {
-            lock (log)
+            var started = Stopwatch.StartNew();
+            do
             {
-                return log.Skip(from).Any(l => l != null && l.Contains(text));
+                lock (log)
+                {
+                    if (log.Skip(from).Any(l => l != null && l.Contains(text)))
+                    {
+                        return true;
+                    }
+                }
+                System.Threading.Thread.Sleep(100);
             }
+            while (started.Elapsed < TimeSpan.FromSeconds(60));
+            return false;
         }
     }
 }
