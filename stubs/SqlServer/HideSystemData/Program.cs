@@ -3,9 +3,11 @@
 // System.Data.Sql.SqlDataSourceEnumerator) made non-public, so
 // that the projects compile against the stand-in's types of those names (SqlServer.StandIn.dll).
 // At run time the real System.Data (Mono's) still serves DataTable and the rest.
-// Usage: HideSystemData <reference System.Data.dll> <output System.Data.dll>
+// Usage: HideSystemData <reference System.Data.dll> <output System.Data.dll> [type full name ...]
+// (with type names, those types of any reference assembly are hidden instead; stubs/ServiceControl).
 using System;
 using System.IO;
+using System.Linq;
 using Mono.Cecil;
 
 namespace HideSystemData
@@ -17,19 +19,20 @@ namespace HideSystemData
 
         static int Main(string[] args)
         {
-            if (args.Length != 2)
+            if (args.Length < 2)
             {
-                Console.Error.WriteLine("usage: HideSystemData <System.Data.dll> <output.dll>");
+                Console.Error.WriteLine("usage: HideSystemData <System.Data.dll> <output.dll> [type ...]");
                 return 2;
             }
             string source = args[0], target = args[1];
+            string[] hiddenNamespaces = args.Length > 2 ? new string[0] : HiddenNamespaces, hiddenTypes = args.Length > 2 ? args.Skip(2).ToArray() : HiddenTypes;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(target)));
             int hidden = 0;
             using (var assembly = AssemblyDefinition.ReadAssembly(source))
             {
                 foreach (TypeDefinition type in assembly.MainModule.Types)
                 {
-                    if ((Array.IndexOf(HiddenNamespaces, type.Namespace) < 0 && Array.IndexOf(HiddenTypes, type.FullName) < 0) || !type.IsPublic) continue;
+                    if ((Array.IndexOf(hiddenNamespaces, type.Namespace) < 0 && Array.IndexOf(hiddenTypes, type.FullName) < 0) || !type.IsPublic) continue;
                     type.Attributes = (type.Attributes & ~TypeAttributes.VisibilityMask) | TypeAttributes.NotPublic;
                     hidden++;
                 }
