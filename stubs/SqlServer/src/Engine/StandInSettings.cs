@@ -3,7 +3,8 @@
 // appSettings key "SqlServerStandIn.DataFolder" of the program's .config, else it is the folder
 // "SqlServerStandIn" beside the program (AppDomain base directory). Each catalog (Initial Catalog /
 // Database of the connection string, "master" when none is given) is one SQLite file
-// <data folder>/<catalog>.sqlite, shared by every process that points at the same folder.
+// <data folder>/<catalog>.mdf (a SQLite file under the name of SQL Server's data file), shared by
+// every process that points at the same folder.
 using System;
 using System.Configuration;
 using System.IO;
@@ -52,7 +53,7 @@ namespace SqlServerStandIn
             if (string.IsNullOrWhiteSpace(catalog)) catalog = "master";
             char[] invalid = Path.GetInvalidFileNameChars();
             string name = new string(catalog.Trim().Trim('[', ']').Select(c => invalid.Contains(c) ? '_' : c).ToArray());
-            return Path.Combine(DataFolder, name + ".sqlite");
+            return Path.Combine(DataFolder, name + ".mdf");
         }
 
         public static bool CatalogExists(string catalog) => File.Exists(CatalogFile(catalog)) && !File.Exists(CatalogFile(catalog) + ".detached");

@@ -1,11 +1,12 @@
 // Stand-in for MS SQL Server (see ../../README.md): the server administration the code sends.
-// BACKUP DATABASE x TO DISK = 'file' writes a copy of the catalog's SQLite file (VACUUM INTO) and
-// notes it in msdb's backupset; RESTORE FILELISTONLY lists the data and log file of a backup;
+// BACKUP DATABASE x TO DISK = 'file' (name and file also as variables) writes a copy of the
+// catalog's file (VACUUM INTO, then copied to the file with the program's own path mapping, as the
+// code's own file calls see it) and notes it in msdb's backupset; RESTORE FILELISTONLY lists the data and log file of a backup;
 // RESTORE DATABASE x FROM DISK = 'file' [WITH MOVE ..] puts the copy in place of the catalog.
 // sp_detach_db leaves the file where sys.master_files says it is and marks the catalog detached
-// (<catalog>.sqlite.detached); CREATE DATABASE .. FOR ATTACH takes the file given back (a copy when
-// it lies elsewhere). sys.databases and sys.master_files list the catalog files of the data folder
-// (the log file has the same path). xp_dirtree lists a folder, xp_delete_file deletes a file,
+// (<catalog>.mdf.detached); CREATE DATABASE .. FOR ATTACH takes the file given back (a copy when
+// it lies elsewhere). sys.databases and sys.master_files list the catalog files <name>.mdf of the
+// data folder (the log file <name>_log.ldf beside it is only named: the catalog file holds everything). xp_dirtree lists a folder, xp_delete_file deletes a file,
 // xp_fixeddrives reports the drive of the data folder, SERVERPROPERTY('MachineName') this machine.
 using System;
 using System.Collections.Generic;
@@ -32,7 +33,7 @@ DELETE FROM [sys.databases]; DELETE FROM [sys.master_files];";
                 cmd.ExecuteNonQuery();
             }
             int id = 0;
-            foreach (string file in Directory.GetFiles(StandInSettings.DataFolder, "*.sqlite").OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
+            foreach (string file in Directory.GetFiles(StandInSettings.DataFolder, "*.mdf").OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
             {
                 if (File.Exists(file + ".detached")) continue;
                 string name = Path.GetFileNameWithoutExtension(file);
@@ -40,11 +41,12 @@ DELETE FROM [sys.databases]; DELETE FROM [sys.master_files];";
                 using (var cmd = s.Connection.CreateCommand())
                 {
                     cmd.CommandText = @"INSERT INTO [sys.databases] VALUES ($n, $id, 0, 'ONLINE', $d, 'MULTI_USER', 'SIMPLE');
-INSERT INTO [sys.master_files] VALUES ($id, 1, $n, $f, 0, 'ROWS', $size), ($id, 2, $n || '_log', $f, 1, 'LOG', 0);";
+INSERT INTO [sys.master_files] VALUES ($id, 1, $n, $f, 0, 'ROWS', $size), ($id, 2, $n || '_log', $l, 1, 'LOG', 0);";
                     cmd.Parameters.AddWithValue("$n", name);
                     cmd.Parameters.AddWithValue("$id", id);
                     cmd.Parameters.AddWithValue("$d", File.GetCreationTime(file).ToString(TypeMap.DateTimeFormat, CultureInfo.InvariantCulture));
                     cmd.Parameters.AddWithValue("$f", file);
+                    cmd.Parameters.AddWithValue("$l", Path.Combine(Path.GetDirectoryName(file), name + "_log.ldf"));
                     cmd.Parameters.AddWithValue("$size", new FileInfo(file).Length / 8192);
                     cmd.ExecuteNonQuery();
                 }
@@ -79,21 +81,32 @@ INSERT INTO [sys.master_files] VALUES ($id, 1, $n, $f, 0, 'ROWS', $size), ($id, 
         public static void Backup(Session s, IDictionary<string, object> vars, List<Tok> w, int timeout)
         {
             if (!w[1].IsWord("DATABASE")) return;   // BACKUP LOG: accepted
-            string name = w[2].Name;
+            string name = w[2].Kind == TokKind.Variable ? Literal(s, vars, w, 2, timeout) : w[2].Name;
             int disk = w.FindIndex(x => x.IsWord("DISK"));
             string target = Literal(s, vars, w, disk + 2, timeout);
             if (!StandInSettings.CatalogExists(name)) throw new StandInSqlError("Database '" + name + "' does not exist. Make sure that the name is entered correctly.", 911);
+            string folder = Path.GetDirectoryName(target);
+            if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
+                throw new StandInSqlError("Cannot open backup device '" + target + "'. Operating system error 3(The system cannot find the path specified.).", 3201);
             string start = DateTime.Now.ToString(TypeMap.DateTimeFormat, CultureInfo.InvariantCulture);
-            if (File.Exists(target)) File.Delete(target);
-            using (var c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = StandInSettings.CatalogFile(name), Pooling = false, Mode = SqliteOpenMode.ReadOnly }.ToString()))
+            string copy = StandInSettings.CatalogFile(name) + ".backup-" + Guid.NewGuid().ToString("N");
+            try
             {
-                c.Open();
-                using (var cmd = c.CreateCommand())
+                using (var c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = StandInSettings.CatalogFile(name), Pooling = false, Mode = SqliteOpenMode.ReadOnly }.ToString()))
                 {
-                    cmd.CommandText = "VACUUM INTO $f";
-                    cmd.Parameters.AddWithValue("$f", target);
-                    cmd.ExecuteNonQuery();
+                    c.Open();
+                    using (var cmd = c.CreateCommand())
+                    {
+                        cmd.CommandText = "VACUUM INTO $f";
+                        cmd.Parameters.AddWithValue("$f", copy);
+                        cmd.ExecuteNonQuery();
+                    }
                 }
+                File.Copy(copy, target, true);
+            }
+            finally
+            {
+                File.Delete(copy);
             }
             EnsureMsdb();
             using (var c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = StandInSettings.CatalogFile("msdb"), Pooling = false }.ToString()))
