@@ -1013,7 +1013,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
                 cn.Open();
                 // The statement always works on the database named HD, whatever the connection's
                 // default catalog is. All four webservice fields become NULL.
-                using (var cmd = new SqlCommand(@"USE HD UPDATE Einstellungen SET WebserviceURL = null, WebserviceUser = null, WebservicePassword = null, WebserviceIDF = null"))
+                using (var cmd = new SqlCommand(@"USE " + QuoteIdentifier(Consts.DB_NAME_HD) + @" UPDATE Einstellungen SET WebserviceURL = null, WebserviceUser = null, WebservicePassword = null, WebserviceIDF = null"))
                 {
                     cmd.Connection = cn;
                     cmd.ExecuteNonQuery();
@@ -1027,7 +1027,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
                 cn.Open();
                 // Reads Channel from database HD regardless of the connection's catalog. It
                 // returns null when the table has no row or the value is NULL.
-                using (var cmd = new SqlCommand(@"USE HD SELECT Channel FROM Einstellungen"))
+                using (var cmd = new SqlCommand(@"USE " + QuoteIdentifier(Consts.DB_NAME_HD) + @" SELECT Channel FROM Einstellungen"))
                 {
                     cmd.Connection = cn;
                     return (string)cmd.ExecuteScalar();
