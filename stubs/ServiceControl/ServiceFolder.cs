@@ -2,7 +2,7 @@
 // Each service installed with ManagedInstallerClass is a file <folder>/<ServiceName>.service (lines
 // Key=Value: DisplayName, ImagePath, StartType, DependsOn, Account, UserName); a started service is
 // its program running in the background (a .exe under Mono through the runtime), its process id in
-// <ServiceName>.pid and its console output in <ServiceName>.log. The SQL Server instances are those
+// <ServiceName>.pid and its console output (of the last start) in <ServiceName>.log. The SQL Server instances are those
 // whose key Software\Microsoft\Microsoft SQL Server\MSSQL<version>.<instance> the registry holds
 // (their setup); each is the service MSSQL$<INSTANCE>, running unless <folder>/MSSQL$<INSTANCE>.stopped
 // exists. The folder is the environment variable SERVICECONTROL_STANDIN_FOLDER, else the appSettings
@@ -159,7 +159,7 @@ namespace ServiceControlStandIn
                 // in the background, detached from the caller's console: output to the log file
                 string runtime = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
                 string command = (program.Item1.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ? Quote(runtime) + " " : "") + Quote(program.Item1) + " " + program.Item2;
-                start = new ProcessStartInfo("/bin/sh", $"-c \"exec {command} >> {Quote(FileOf(serviceName, ".log"))} 2>&1 < /dev/null\"");
+                start = new ProcessStartInfo("/bin/sh", $"-c \"exec {command} > {Quote(FileOf(serviceName, ".log"))} 2>&1 < /dev/null\"");
             }
             else
             {
