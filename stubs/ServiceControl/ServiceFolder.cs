@@ -5,7 +5,8 @@
 // <ServiceName>.pid and its console output (of the last start) in <ServiceName>.log. The SQL Server instances are those
 // whose key Software\Microsoft\Microsoft SQL Server\MSSQL<version>.<instance> the registry holds
 // (their setup); each is the service MSSQL$<INSTANCE>, running unless <folder>/MSSQL$<INSTANCE>.stopped
-// exists. The folder is the environment variable SERVICECONTROL_STANDIN_FOLDER, else the appSettings
+// exists. Stopping sends the program SIGINT (Ctrl+C), again while it still starts, and ends it after
+// 60 s. The folder is the environment variable SERVICECONTROL_STANDIN_FOLDER, else the appSettings
 // key ServiceControlStandIn.Folder, else the folder ServiceControlStandIn beside the program.
 using System;
 using System.Collections.Generic;
@@ -84,8 +85,10 @@ namespace ServiceControlStandIn
         public static void Install(string serviceName, IDictionary<string, string> values)
         {
             if (IsInstalled(serviceName)) throw new InvalidOperationException($"Der angegebene Dienst ist bereits vorhanden: {serviceName}");
-            File.WriteAllLines(FileOf(serviceName, ".service"), values.Select(v => v.Key + "=" + v.Value));
+            Write(serviceName, values);
         }
+
+        public static void Write(string serviceName, IDictionary<string, string> values) => File.WriteAllLines(FileOf(serviceName, ".service"), values.Select(v => v.Key + "=" + v.Value));
 
         public static void Uninstall(string serviceName)
         {
@@ -96,6 +99,7 @@ namespace ServiceControlStandIn
                 while (Status(serviceName) != ServiceControllerStatus.Stopped) System.Threading.Thread.Sleep(250);
             }
             File.Delete(FileOf(serviceName, ".service"));
+            File.Delete(FileOf(serviceName, ".pid"));
             File.Delete(FileOf(serviceName, ".log"));
         }
 
@@ -115,15 +119,22 @@ namespace ServiceControlStandIn
             bool alive;
             if (Directory.Exists("/proc"))
             {
-                string stat = $"/proc/{pid}/stat", cmdline = $"/proc/{pid}/cmdline";
-                alive = File.Exists(stat) && !File.ReadAllText(stat).Split(')').Last().TrimStart().StartsWith("Z") && File.ReadAllText(cmdline).Contains(program);
+                // (an empty command line: the process is just starting its program)
+                try
+                {
+                    string commandLine = File.ReadAllText($"/proc/{pid}/cmdline");
+                    alive = !File.ReadAllText($"/proc/{pid}/stat").Split(')').Last().TrimStart().StartsWith("Z") && (commandLine.Length == 0 || commandLine.Contains(program));
+                }
+                catch (IOException)
+                {
+                    alive = false;
+                }
             }
             else
             {
                 try { alive = !System.Diagnostics.Process.GetProcessById(pid).HasExited; }
                 catch (ArgumentException) { alive = false; }
             }
-            if (!alive) File.Delete(pidFile);
             return alive ? pid : (int?)null;
         }
 
@@ -185,9 +196,19 @@ namespace ServiceControlStandIn
                 return;
             }
             int pid = RunningProcess(serviceName).Value;
-            // the stop request: SIGINT, which a program in the foreground takes as Ctrl+C
-            if (IsMono) kill(pid, 2);
-            else System.Diagnostics.Process.GetProcessById(pid).Kill();
+            if (!IsMono)
+            {
+                System.Diagnostics.Process.GetProcessById(pid).Kill();
+                return;
+            }
+            // the stop request: SIGINT, which a program in the foreground takes as Ctrl+C; repeated
+            // while the program still starts (it may not listen yet), and after 60 s it is ended
+            for (int i = 0; i < 240 && RunningProcess(serviceName) == pid; i++)
+            {
+                if (i % 8 == 0) kill(pid, 2);
+                System.Threading.Thread.Sleep(250);
+            }
+            if (RunningProcess(serviceName) == pid) kill(pid, 9);
         }
     }
 }
