@@ -2,12 +2,12 @@
 // Each service installed with ManagedInstallerClass is a file <folder>/<ServiceName>.service (lines
 // Key=Value: DisplayName, ImagePath, StartType, DependsOn, Account, UserName); a started service is
 // its program running in the background (a .exe under Mono through the runtime), its process id in
-// <ServiceName>.pid and its console output (of the last start) in <ServiceName>.log. The SQL Server instances are those
-// whose key Software\Microsoft\Microsoft SQL Server\MSSQL<version>.<instance> the registry holds
-// (their setup); each is the service MSSQL$<INSTANCE>, running unless <folder>/MSSQL$<INSTANCE>.stopped
-// exists. Stopping sends the program SIGINT (Ctrl+C), again while it still starts, and ends it after
-// 60 s. The folder is the environment variable SERVICECONTROL_STANDIN_FOLDER, else the appSettings
-// key ServiceControlStandIn.Folder, else the folder ServiceControlStandIn beside the program.
+// <ServiceName>.pid and its console output (of the last start) in <ServiceName>.log; stopping ends
+// the program (SIGTERM, after 60 s SIGKILL). The SQL Server instances are those whose key
+// Software\Microsoft\Microsoft SQL Server\MSSQL<version>.<instance> the registry holds (their setup);
+// each is the service MSSQL$<INSTANCE>, running unless <folder>/MSSQL$<INSTANCE>.stopped exists.
+// The folder is the environment variable SERVICECONTROL_STANDIN_FOLDER, else the appSettings key
+// ServiceControlStandIn.Folder, else the folder ServiceControlStandIn beside the program.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -201,13 +201,10 @@ namespace ServiceControlStandIn
                 System.Diagnostics.Process.GetProcessById(pid).Kill();
                 return;
             }
-            // the stop request: SIGINT, which a program in the foreground takes as Ctrl+C; repeated
-            // while the program still starts (it may not listen yet), and after 60 s it is ended
-            for (int i = 0; i < 240 && RunningProcess(serviceName) == pid; i++)
-            {
-                if (i % 8 == 0) kill(pid, 2);
-                System.Threading.Thread.Sleep(250);
-            }
+            // the stop request: SIGTERM (Mono takes no Ctrl+C without a terminal, and a caller started
+            // in the background hands its programs SIGINT ignored); after 60 s SIGKILL
+            kill(pid, 15);
+            for (int i = 0; i < 240 && RunningProcess(serviceName) == pid; i++) System.Threading.Thread.Sleep(250);
             if (RunningProcess(serviceName) == pid) kill(pid, 9);
         }
     }

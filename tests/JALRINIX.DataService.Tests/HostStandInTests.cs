@@ -10,14 +10,6 @@ using Xunit;
 namespace JALRINIX.DataService.Tests
 {
     /// <summary>
-    /// The data service's tests that open its port 323 (service mode) run one after the other.
-    /// </summary>
-    [CollectionDefinition("DataService port")]
-    public class DataServicePortCollection
-    {
-    }
-
-    /// <summary>
     /// A new installation as the README sets it up, in folders of its own: the SQL Server instance
     /// (its registry key with the data path, the stand-in's data folder), the catalogs from
     /// /createtables and /reset, the data service registered with /install; a network host with the
