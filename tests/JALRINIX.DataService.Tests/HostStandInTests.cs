@@ -47,6 +47,19 @@ namespace JALRINIX.DataService.Tests
 
         public (int ExitCode, string Output) RunWithInput(string input, params string[] args)
         {
+            using (var process = Start(args))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(input);
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (process.ExitCode, output + error.Result);
+            }
+        }
+
+        public Process Start(params string[] args)
+        {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JALRINIX.DataService.exe");
             var mono = Type.GetType("Mono.Runtime") != null;
             var startInfo = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + string.Join(" ", args.Select(a => "\"" + a + "\"")))
@@ -63,15 +76,7 @@ namespace JALRINIX.DataService.Tests
             startInfo.EnvironmentVariables["NETSHARE_STANDIN_ROOT"] = Path.Combine(Root, "net");
             startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
             startInfo.EnvironmentVariables["PATH"] = AppDomain.CurrentDomain.BaseDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-            using (var process = Process.Start(startInfo))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write(input);
-                process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return (process.ExitCode, output + error.Result);
-            }
+            return Process.Start(startInfo);
         }
 
         /// <summary>/start, then wait until the started service has opened its WCF services.</summary>
@@ -223,6 +228,39 @@ namespace JALRINIX.DataService.Tests
 
             Assert.True(exitCode == 0, output);
             Assert.Equal("Vor der Sicherung", _installation.Sql("SELECT ApothekenName FROM Einstellungen"));
+            File.Delete(backup);
+        }
+
+        [Fact]
+        public void Restoredb_restores_the_backups_put_into_its_restore_folder()
+        {
+            _installation.Sql("UPDATE Einstellungen SET Strasse = 'Vor der Sicherung'");
+            var (exitCode, output) = _installation.Run("/backupdatendb");
+            Assert.True(exitCode == 0, output);
+            var backup = Directory.GetFiles(Path.Combine(_installation.WorkFolder, "C:", "Temp"), Consts.DB_NAME_HD + "_Backup_*.bak").Max();
+            _installation.Sql("UPDATE Einstellungen SET Strasse = 'Nach der Sicherung'");
+
+            using (var process = _installation.Start("/restoredb"))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                var read = process.StandardOutput.ReadToEndAsync();
+                process.StandardInput.WriteLine();
+                process.StandardInput.Flush();
+                string restore = null;
+                for (var i = 0; i < 240 && restore == null; i++)
+                {
+                    Thread.Sleep(250);
+                    restore = Directory.GetDirectories(_installation.DataFolder, "restore_*").FirstOrDefault();
+                }
+                Assert.NotNull(restore);
+                File.Copy(backup, Path.Combine(restore, Consts.DB_NAME_HD + "_at_20260101120000.bak"));
+                process.StandardInput.WriteLine();
+                process.StandardInput.Close();
+                process.WaitForExit();
+                _installation.Run("/stop");
+                Assert.True(process.ExitCode == 0, read.Result + error.Result);
+            }
+            Assert.Equal("Vor der Sicherung", _installation.Sql("SELECT Strasse FROM Einstellungen"));
             File.Delete(backup);
         }
 
