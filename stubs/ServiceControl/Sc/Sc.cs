@@ -1,6 +1,6 @@
 // Stand-in for the Service Control Manager's command line sc.exe (see ../ServiceFolder.cs):
 // "sc config <service> start= <type> depend= <a/b>" changes the registration of an installed
-// service; "sc query <service>" shows its state. Exit code 0, else the Windows error number.
+// service; "sc query <service>" shows its state, "sc start|stop <service>" starts or stops it. Exit code 0, else the Windows error number.
 using System;
 using System.IO;
 using System.Linq;
@@ -13,9 +13,9 @@ namespace ServiceControlStandIn
 
         static int Main(string[] args)
         {
-            if (args.Length < 2 || !new[] { "config", "query" }.Contains(args[0], StringComparer.OrdinalIgnoreCase))
+            if (args.Length < 2 || !new[] { "config", "query", "start", "stop" }.Contains(args[0], StringComparer.OrdinalIgnoreCase))
             {
-                Console.Error.WriteLine("Syntax: sc config <Dienst> [start= <Typ>] [depend= <Dienste>] | sc query <Dienst>");
+                Console.Error.WriteLine("Syntax: sc config <Dienst> [start= <Typ>] [depend= <Dienste>] | sc query|start|stop <Dienst>");
                 return ErrorInvalidParameter;
             }
             string name = args[1];
@@ -24,7 +24,20 @@ namespace ServiceControlStandIn
                 Console.Error.WriteLine($"[SC] OpenService FEHLER {ErrorServiceDoesNotExist}:");
                 return ErrorServiceDoesNotExist;
             }
-            if (args[0].Equals("query", StringComparison.OrdinalIgnoreCase))
+            if (args[0].Equals("start", StringComparison.OrdinalIgnoreCase) || args[0].Equals("stop", StringComparison.OrdinalIgnoreCase))
+            {
+                try
+                {
+                    if (args[0].Equals("start", StringComparison.OrdinalIgnoreCase)) ServiceFolder.Start(name);
+                    else ServiceFolder.Stop(name);
+                }
+                catch (InvalidOperationException e)
+                {
+                    Console.Error.WriteLine("[SC] " + e.Message);
+                    return args[0].Equals("start", StringComparison.OrdinalIgnoreCase) ? 1056 : 1062;
+                }
+            }
+            if (!args[0].Equals("config", StringComparison.OrdinalIgnoreCase))
             {
                 Console.WriteLine($"SERVICE_NAME: {name}");
                 Console.WriteLine($"        STATE              : {ServiceFolder.Status(name)}");
