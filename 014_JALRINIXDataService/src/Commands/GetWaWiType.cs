@@ -37,9 +37,9 @@ namespace JALRINIX.DataService.Commands
             _einstellungenService.Set(einstellungenPoco);
             _hdJobScheduler.SyncWaWiTyp();
 
-            // The result is read from this local settings object after the job has run. If it is
-            // still NONE, the previous value is restored below.
-            var erkannter = einstellungenPoco.WawiTyp;
+            // The result is read from the settings the job has stored. If it is still NONE, the
+            // previous value is restored below.
+            var erkannter = _einstellungenService.GetEinstellungen().WawiTyp;
             _logger.LogInformation("\n---> WaWi-Typ ermittelt: {0}\n", erkannter.ToString());
 
             // Alten Wert wieder setzen wenn es doch nicht klappt
