@@ -36,12 +36,15 @@ namespace JALRINIX.DataService.Tests
     {
         public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "JALRINIX.ErpJobsTests." + Guid.NewGuid().ToString("N"));
         public readonly string ErpFolder;
+        public readonly string ServiceFolder;
         private readonly ErpServer _server;
 
         public ErpStandIn()
         {
             ErpFolder = Path.Combine(DataFolder, "ERP");
             Directory.CreateDirectory(ErpFolder);
+            ServiceFolder = Path.Combine(DataFolder, "Services");
+            Directory.CreateDirectory(ServiceFolder);
             var yesterday = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
             foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data"), "*.json"))
             {
@@ -63,9 +66,11 @@ namespace JALRINIX.DataService.Tests
             Sql("UPDATE [Einstellungen] SET [WebserviceIDF]=@idf, [ErpWebserviceActive]=1, [WawiTyp]=@wawi", new SqlParameter("@idf", "1101010"), new SqlParameter("@wawi", (int)WawiTyp.AIT2));
         }
 
-        public Process Start(params string[] args)
+        public Process Start(params string[] args) => Start("JALRINIX.DataService.exe", args);
+
+        public Process Start(string program, params string[] args)
         {
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JALRINIX.DataService.exe");
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program);
             var startInfo = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args))
             {
                 UseShellExecute = false,
@@ -75,14 +80,17 @@ namespace JALRINIX.DataService.Tests
             };
             startInfo.EnvironmentVariables["SQLSERVER_STANDIN_DATA"] = DataFolder;
             startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+            startInfo.EnvironmentVariables["SERVICECONTROL_STANDIN_FOLDER"] = ServiceFolder;
             var offset = 12 - DateTime.UtcNow.Hour;
             startInfo.EnvironmentVariables["TZ"] = offset > 0 ? "Etc/GMT-" + offset : "Etc/GMT+" + -offset;
             return Process.Start(startInfo);
         }
 
-        public string Run(params string[] args)
+        public string Run(params string[] args) => RunProgram("JALRINIX.DataService.exe", args);
+
+        public string RunProgram(string program, params string[] args)
         {
-            using (var process = Start(args))
+            using (var process = Start(program, args))
             {
                 var error = process.StandardError.ReadToEndAsync();
                 var output = process.StandardOutput.ReadToEnd();
@@ -168,6 +176,24 @@ namespace JALRINIX.DataService.Tests
             var position = Assert.Single(_erp.Dao<IKontraktPositionDao>().FindByFKeyZuAktionenSession(session));
             Assert.Equal(14, position.Lagerstand);
             Assert.Equal(AktionenSessionStatus.Aktiv, _erp.Dao<IAktionenSessionDao>().FindOneByKey(session).Status);
+        }
+
+        [Fact]
+        public void Getwawitype_finds_the_ERP_systems_running_service()
+        {
+            File.WriteAllText(Path.Combine(_erp.ServiceFolder, "AIT2DataService.service"),
+                "DisplayName=AIT2 DataService\nImagePath=\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AIT2Erp.exe") + "\"\n");
+            _erp.RunProgram("sc.exe", "start", "AIT2DataService");
+            try
+            {
+                var output = _erp.Run("/getwawitype");
+
+                Assert.Contains("WaWi-Typ ermittelt: AIT2", output);
+            }
+            finally
+            {
+                _erp.RunProgram("sc.exe", "stop", "AIT2DataService");
+            }
         }
 
         [Fact]
