@@ -103,11 +103,12 @@ namespace SqlServerStandIn
             try
             {
                 // SQLite transactions are serializable. RepeatableRead (the DAOs' read-then-write
-                // transactions) takes the write lock at once (BEGIN IMMEDIATE), so that two of them
-                // wait for each other instead of failing; the others begin deferred, so a transaction
-                // that only holds an application lock (sp_getapplock) blocks no writer.
-                bool immediate = isolationLevel == IsolationLevel.RepeatableRead;
-                s.Transaction = s.Connection.BeginTransaction(IsolationLevel.Serializable, deferred: !immediate);
+                // transactions) takes the write lock with its first statement, before it reads, so
+                // that two of them wait for each other instead of failing, and other connections
+                // write until then; the others begin deferred, so a transaction that only holds an
+                // application lock (sp_getapplock) blocks no writer.
+                s.Transaction = s.Connection.BeginTransaction(IsolationLevel.Serializable, deferred: true);
+                s.WriteLockPending = isolationLevel == IsolationLevel.RepeatableRead;
             }
             catch (SqliteException e) { throw WrapError(e); }
             return NewTransaction(s.Transaction, isolationLevel == IsolationLevel.Unspecified ? IsolationLevel.ReadCommitted : isolationLevel);
@@ -158,6 +159,7 @@ namespace SqlServerStandIn
             if (_connection.Session != null && _connection.Session.Transaction == _inner)
             {
                 _connection.Session.Transaction = null;
+                _connection.Session.WriteLockPending = false;
                 _connection.Session.ReleaseAppLocks(transactionOwned: true);
             }
             _inner.Dispose();

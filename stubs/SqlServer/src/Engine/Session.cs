@@ -36,6 +36,8 @@ namespace SqlServerStandIn.Engine
         public SqliteConnection Connection { get; private set; }
         public string Catalog { get; private set; }
         public SqliteTransaction Transaction { get; set; }
+        /// <summary>The open transaction takes SQLite's write lock with its first statement (RepeatableRead).</summary>
+        public bool WriteLockPending { get; set; }
         readonly HashSet<string> _attached = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public static void Init()
@@ -145,6 +147,13 @@ namespace SqlServerStandIn.Engine
 
         public SqliteCommand NewCommand(string sql, int timeout)
         {
+            if (WriteLockPending && Transaction != null)
+            {
+                // as SQL Server locks on first access, not at BEGIN TRAN: until then another
+                // connection may write (e.g. the settings, while a job's transaction is open)
+                WriteLockPending = false;
+                using (var lockCmd = NewCommand("DELETE FROM __standin_meta WHERE 0", timeout)) lockCmd.ExecuteNonQuery();
+            }
             var cmd = Connection.CreateCommand();
             cmd.CommandText = sql;
             cmd.Transaction = Transaction;
