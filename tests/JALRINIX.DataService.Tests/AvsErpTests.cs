@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using JALRINIX.Clients.SyncService;
+using JALRINIX.Common;
+using JALRINIX.Common.Model;
+using JALRINIX.Common.Model.DAO;
+using JALRINIX.Common.Model.Poco;
+using JALRINIX.Common.Services;
+using JALRINIX.Common.Services.Impl;
+using JALRINIX.Contracts.SyncService.Data;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Unity;
+using Xunit;
+
+namespace JALRINIX.DataService.Tests
+{
+    /// <summary>Tests that start the data service in service mode (port 323) run one at a time.</summary>
+    [CollectionDefinition("DataService port")]
+    public class DataServicePortCollection
+    {
+    }
+
+    /// <summary>
+    /// An installation with WawiTyp AVS: its own stand-in data folder (/createtables, /reset), the AVS
+    /// stand-in (stubs/AVS/avs.sh: PostgreSQL behind pgbouncer on a free port) with its sample rows,
+    /// and the settings pointing at it (AVSTNS); the DAOs of 011 read back what the jobs store.
+    /// </summary>
+    public sealed class AvsInstallation : IDisposable
+    {
+        public readonly CreatedDatabase Db = new CreatedDatabase();
+        public readonly IUnityContainer Services = new UnityContainer();
+        static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/AVS"));
+        readonly string _folder = Path.Combine(Path.GetTempPath(), "JALRINIX.AvsStandIn." + Guid.NewGuid().ToString("N"));
+
+        public AvsInstallation()
+        {
+            int port = FreePort();
+            var (exitCode, output) = Execute("bash", $"\"{Stubs}/avs.sh\" start \"{_folder}\" {port}", null);
+            if (exitCode != 0)
+                throw new InvalidOperationException($"The AVS stand-in did not start (stubs/AVS/avs.sh needs postgresql, pgbouncer, odbc-postgresql, unixodbc, postgresql-server-dev-all, gcc): {output}");
+            var reset = Db.Run("/reset");
+            Assert.True(reset.ExitCode == 0, reset.Output);
+
+            var loggerFactory = new LoggerFactory();
+            Services.AddExtension(new Unity.Microsoft.Logging.LoggingExtension(loggerFactory));
+            ContainerSetup.ConfigureServices(Services);
+            ContainerSetup.ConfigureMsSQL(Services, loggerFactory);
+            var einstellungen = Einstellungen.GetEinstellungen();
+            einstellungen.WawiTyp = WawiTyp.AVS;
+            einstellungen.AVSTNS = $"127.0.0.1;Port={port};Database=avs";
+            einstellungen.WebserviceIDF = "1234567";
+            einstellungen.ErpWebserviceActive = true;
+            Einstellungen.Set(einstellungen);
+        }
+
+        public IEinstellungenService Einstellungen => Services.Resolve<IEinstellungenService>();
+
+        public T Resolve<T>() => Services.Resolve<T>();
+
+        /// <summary>
+        /// The data service with the AVS driver mapping (ODBCSYSINI); the jobs pause at night
+        /// (22:45 to 06:45), so it runs in the time zone where it is noon now (same date as UTC).
+        /// </summary>
+        public Process Start(params string[] args)
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JALRINIX.DataService.exe");
+            var mono = Type.GetType("Mono.Runtime") != null;
+            var env = new Dictionary<string, string>
+            {
+                ["SQLSERVER_STANDIN_DATA"] = Db.DataFolder,
+                ["MONO_IOMAP"] = "all",
+                ["ODBCSYSINI"] = Stubs,
+                ["TZ"] = $"Etc/GMT{(DateTime.UtcNow.Hour <= 12 ? "-" : "+")}{Math.Abs(12 - DateTime.UtcNow.Hour)}",
+            };
+            return StartProcess(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + string.Join(" ", args), env);
+        }
+
+        public (int ExitCode, string Output) Run(params string[] args) => Wait(Start(args));
+
+        static Process StartProcess(string file, string arguments, IDictionary<string, string> env)
+        {
+            var startInfo = new ProcessStartInfo(file, arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+            };
+            foreach (var e in env ?? new Dictionary<string, string>()) startInfo.EnvironmentVariables[e.Key] = e.Value;
+            return Process.Start(startInfo);
+        }
+
+        static (int ExitCode, string Output) Wait(Process process)
+        {
+            using (process)
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (process.ExitCode, output + error.Result);
+            }
+        }
+
+        static (int ExitCode, string Output) Execute(string file, string arguments, IDictionary<string, string> env) => Wait(StartProcess(file, arguments, env));
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            Execute("bash", $"\"{Stubs}/avs.sh\" stop \"{_folder}\"", null);
+            Services.Dispose();
+        }
+    }
+
+    [Collection("DataService port")]
+    public class AvsErpTests : IClassFixture<AvsInstallation>
+    {
+        private readonly AvsInstallation _avs;
+
+        public AvsErpTests(AvsInstallation avs) => _avs = avs;
+
+        private void SetMandant(int? mandantId)
+        {
+            var einstellungen = _avs.Einstellungen.GetEinstellungen();
+            einstellungen.AVSMandantId = mandantId;
+            _avs.Einstellungen.Set(einstellungen);
+        }
+
+        [Fact]
+        public void Geterp_iwrb_with_the_mandant_unset_stores_pharmacy_goods_receipts_returns_and_backorders()
+        {
+            SetMandant(null);
+            // the backorders go into the active session of the wholesaler, as the client opens it
+            var obleza = _avs.Einstellungen.GetArchiveTreeModel().GetRekoWithGuid(ArchiveTreeService.GhOblezaGuid00);
+            _avs.Resolve<IRueckstandSessionDao>().Insert(new RueckstandSessionPoco
+            {
+                Start = DateTime.Now, Status = RueckstandSessionStatus.Active, Vertriebsweg = new VertriebswegPoco { Id = 0 }, RekoLieferant = obleza
+            });
+
+            var (exitCode, output) = _avs.Run("/geterp", "iwrb");
+
+            Assert.True(exitCode == 0, output);
+            var einstellungen = _avs.Einstellungen.GetEinstellungen();
+            Assert.Equal(1, einstellungen.AVSMandantId);
+            Assert.Equal(("Stadt-Apotheke Musterstadt", "Hauptplatz 5", "Wien (1010)"), (einstellungen.ApothekenName, einstellungen.Strasse, einstellungen.Ort));
+
+            var wareneingaenge = _avs.Resolve<IWareneingangDao>().ReadAll(true).OrderBy(w => w.Vorgangsnummer).ToList();
+            Assert.Equal(new[] { "100", "101" }, wareneingaenge.Select(w => w.Vorgangsnummer));
+            Assert.Equal(("2000001", "HER", false, 17, 97.80m), (wareneingaenge[0].IDF, wareneingaenge[0].GHKennung, wareneingaenge[0].IstDirektbestellung, wareneingaenge[0].Menge, wareneingaenge[0].Wert));
+            // the direct supplier has no IDF of its own: the mandant's IDF stands in
+            Assert.Equal(("1234567", true), (wareneingaenge[1].IDF, wareneingaenge[1].IstDirektbestellung));
+
+            var retoure = Assert.Single(_avs.Resolve<IRetoureDao>().ReadAll(true));
+            Assert.Equal(("200", 1234567, 2, "HER"), (retoure.Vorgangsnummer, retoure.PZN, retoure.Menge, retoure.GHKennung));
+
+            var rueckstaende = _avs.Resolve<IRueckstandWaWiDao>().ReadAll(true).OrderBy(r => r.PZN).ToList();
+            Assert.Equal(new[] { ("1234567", 4m), ("2345678", 1m) }, rueckstaende.Select(r => (r.PZN, r.Menge ?? 0)));
+            var nachfrage = Assert.Single(_avs.Resolve<IArtikelNachfrageDao>().ReadAll(true));
+            Assert.Equal(("Maria Muster", "holt morgen ab", 1), (nachfrage.Kunde, nachfrage.Bemerkung, nachfrage.Menge));
+        }
+    }
+}
