@@ -172,5 +172,38 @@ namespace JALRINIX.DataService.Tests
             var nachfrage = Assert.Single(_avs.Resolve<IArtikelNachfrageDao>().ReadAll(true));
             Assert.Equal(("Maria Muster", "holt morgen ab", 1), (nachfrage.Kunde, nachfrage.Bemerkung, nachfrage.Menge));
         }
+
+        /// <summary>An active promotions session, as the import leaves it: one contract with two positions.</summary>
+        private (AktionenSessionPoco Session, KontraktPositionPoco[] Positionen) ActiveAktionenSession()
+        {
+            var session = new AktionenSessionPoco { Start = DateTime.Now, SAPCalculationTime = DateTime.Now, Status = AktionenSessionStatus.Active };
+            _avs.Resolve<IAktionenSessionDao>().Insert(session);
+            var kontrakt = new KontraktPoco { ZuAktionenSession = session, Bezeichnung = "Schmerzmittel", Periode = KontraktPeriodeEnum.Gueltigkeitszeitraum, GueltigVon = DateTime.Today.AddDays(-30), NaechsteEndabrechnung = DateTime.Today.AddDays(60) };
+            _avs.Resolve<IKontraktDao>().Insert(kontrakt);
+            var positionen = new[] { 1234567, 2345678 }.Select(pzn => new KontraktPositionPoco
+            {
+                ZuKontrakt = kontrakt, ZuAktionenSession = session, PZN = pzn, GueltigVon = DateTime.Today.AddDays(-30), Mindestmenge = 1, AEP = 3.90m, MengeBestellung = 5
+            }).ToArray();
+            foreach (var kp in positionen) _avs.Resolve<IKontraktPositionDao>().Insert(kp);
+            return (session, positionen);
+        }
+
+        [Fact]
+        public void Getaktionenerp_force_loads_sales_orders_and_stock_into_the_active_session()
+        {
+            SetMandant(1);
+            var (session, _) = ActiveAktionenSession();
+
+            var (exitCode, output) = _avs.Run("/getaktionenerp", "force");
+
+            Assert.True(exitCode == 0, output);
+            Assert.Equal(AktionenSessionStatus.Active, _avs.Resolve<IAktionenSessionDao>().FindOneByKey(session).Status);
+            var lagerstand = _avs.Resolve<IKontraktPositionDao>().FindByFKeyZuAktionenSession(session, false).ToDictionary(kp => kp.PZN, kp => kp.Lagerstand);
+            Assert.Equal(12, lagerstand[1234567]);
+            var absatz = _avs.Resolve<IAbsatzstatistikDao>().FindByFKeyZuAktionenSession(session, false).Where(a => a.PZN == 1234567).ToList();
+            Assert.Contains(absatz, a => a.Jahr == DateTime.Today.Year);
+            var bestellInfos = _avs.Resolve<IAktionenBestellInfoDao>().FindByFKeyZuAktionenSession(session, false).Where(b => b.PZN == 1234567).ToList();
+            Assert.Equal(new[] { ("100", 10), ("300", 10), ("WAFO", 4) }, bestellInfos.Select(b => (b.Vorgangsnummer, b.Menge)).OrderBy(b => b.Vorgangsnummer));
+        }
     }
 }
