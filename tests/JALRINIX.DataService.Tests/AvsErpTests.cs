@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using JALRINIX.Clients.SyncService;
 using JALRINIX.Common;
+using JALRINIX.Common.DB;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
@@ -47,11 +48,13 @@ namespace JALRINIX.DataService.Tests
                 throw new InvalidOperationException($"The AVS stand-in did not start (stubs/AVS/avs.sh needs postgresql, pgbouncer, odbc-postgresql, unixodbc, postgresql-server-dev-all, gcc): {output}");
             var reset = Db.Run("/reset");
             Assert.True(reset.ExitCode == 0, reset.Output);
-
             var loggerFactory = new LoggerFactory();
             Services.AddExtension(new Unity.Microsoft.Logging.LoggingExtension(loggerFactory));
             ContainerSetup.ConfigureServices(Services);
             ContainerSetup.ConfigureMsSQL(Services, loggerFactory);
+            // this year's document database, as an installation in use has it (the AVS export files its CSV there)
+            var dokumentStore = ElroZo.DocumentStoreConnector.Instance = ElroZo.DocumentStoreConnector.Instance ?? new DocumentStoreConnectorEx();
+            dokumentStore.CreateOrUpdateDokDB(dokumentStore, DateTime.Today.Year, Services.Resolve<Common.Model.DAO.MsSQL.DokumentDBInfoDao>());
             var einstellungen = Einstellungen.GetEinstellungen();
             einstellungen.WawiTyp = WawiTyp.AVS;
             einstellungen.AVSTNS = $"127.0.0.1;Port={port};Database=avs";
@@ -204,6 +207,59 @@ namespace JALRINIX.DataService.Tests
             Assert.Contains(absatz, a => a.Jahr == DateTime.Today.Year);
             var bestellInfos = _avs.Resolve<IAktionenBestellInfoDao>().FindByFKeyZuAktionenSession(session, false).Where(b => b.PZN == 1234567).ToList();
             Assert.Equal(new[] { ("100", 10), ("300", 10), ("WAFO", 4) }, bestellInfos.Select(b => (b.Vorgangsnummer, b.Menge)).OrderBy(b => b.Vorgangsnummer));
+        }
+
+        [Fact]
+        public void Promotion_order_pushed_through_the_running_services_sync_becomes_an_export_task_for_the_wawi()
+        {
+            SetMandant(1);
+            var (session, positionen) = ActiveAktionenSession();
+            var agendaDao = _avs.Resolve<IAgendaDao>();
+            var bestellen = new AgendaPoco
+            {
+                ArchiveNode = _avs.Einstellungen.GetArchiveTreeModel().GetRekoWithGuid(ArchiveTreeService.GhOblezaGuid00),
+                Datum = DateTime.Now, Termin = DateTime.Now.AddDays(7), Art = AgendaArt.AktionenBestellen, ZuKP = positionen[0], ZuAktionenSession = session,
+                Aufgabe = "Bestellung von 5 x Aspirin", Status = default(AgendaStatus).ChangeToCanGenerallyExecuteAction().ChangeToCanExecuteAction().ChangeToCanBeAutoProcessed().ChangeToIsAutoProcessed()
+            };
+            agendaDao.Insert(bestellen);
+
+            using (var service = _avs.Start())
+            {
+                try
+                {
+                    service.ErrorDataReceived += (s, e) => { };
+                    service.BeginErrorReadLine();
+                    var started = new StringBuilder();
+                    string line;
+                    while ((line = service.StandardOutput.ReadLine()) != null && !line.Contains("WCF-Dienste auf"))
+                    {
+                        started.AppendLine(line);
+                    }
+                    Assert.True(line != null, started.ToString());
+                    var rest = service.StandardOutput.ReadToEndAsync();
+
+                    var clients = new UnityContainer();
+                    clients.RegisterInstance<ILogger>(NullLogger.Instance);
+                    AIT2DataServiceClients.SetupContainer(clients, DataServiceHost.GetServiceUri("localhost"));
+                    using (var sync = clients.Resolve<ISyncServiceClient>())
+                    {
+                        sync.Sync(new List<SynchronizedEntityEnum> { SynchronizedEntityEnum.AktionenBestellenPush });
+                    }
+                }
+                finally
+                {
+                    service.Kill();
+                    service.WaitForExit();
+                }
+            }
+
+            // AVS takes no orders: its answer is a task with the orders as a file to import in the WaWi
+            var agenden = agendaDao.FindAgendaEintraege();
+            var export = Assert.Single(agenden, a => a.Art == AgendaArt.DatenexportBestellInfo);
+            Assert.Equal("Dateiexport mit den Bestellungen für Import im WaWi-System erstellen.", export.Aufgabe);
+            var pushed = agenden.Single(a => a.Id == bestellen.Id);
+            Assert.False(pushed.Status.IsAutoProcessed());
+            Assert.Null(pushed.Fehlermeldung);
         }
     }
 }

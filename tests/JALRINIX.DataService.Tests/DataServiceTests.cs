@@ -73,6 +73,7 @@ namespace JALRINIX.DataService.Tests
         }
     }
 
+    [Collection("DataService port")]
     public class DataServiceTests : IClassFixture<CreatedDatabase>
     {
         private readonly CreatedDatabase _db;

@@ -99,16 +99,22 @@ namespace SqlServerStandIn
         internal StandInTransaction BeginStandInTransaction(IsolationLevel isolationLevel)
         {
             Session s = OpenSession();
-            if (s.Transaction != null) throw new InvalidOperationException("OleDb / SqlClient do not support parallel transactions.");
+            if (s.InTransaction) throw new InvalidOperationException("OleDb / SqlClient do not support parallel transactions.");
+            if (isolationLevel == IsolationLevel.RepeatableRead)
+            {
+                // RepeatableRead (the DAOs' read-then-write transactions) begins SQLite's transaction
+                // with its first writing statement, taking the write lock then (BEGIN IMMEDIATE), so
+                // that two of them wait for each other instead of failing; its reads before see the
+                // committed rows and lock nothing, so another connection may write meanwhile, as on
+                // SQL Server (e.g. the ERP's worker thread while a job's transaction is open)
+                s.BeginPending = true;
+                return NewTransaction(null, isolationLevel);
+            }
             try
             {
-                // SQLite transactions are serializable. RepeatableRead (the DAOs' read-then-write
-                // transactions) takes the write lock with its first statement, before it reads, so
-                // that two of them wait for each other instead of failing, and other connections
-                // write until then; the others begin deferred, so a transaction that only holds an
-                // application lock (sp_getapplock) blocks no writer.
+                // SQLite transactions are serializable. The other levels begin deferred, so a
+                // transaction that only holds an application lock (sp_getapplock) blocks no writer.
                 s.Transaction = s.Connection.BeginTransaction(IsolationLevel.Serializable, deferred: true);
-                s.WriteLockPending = isolationLevel == IsolationLevel.RepeatableRead;
             }
             catch (SqliteException e) { throw WrapError(e); }
             return NewTransaction(s.Transaction, isolationLevel == IsolationLevel.Unspecified ? IsolationLevel.ReadCommitted : isolationLevel);
@@ -125,8 +131,10 @@ namespace SqlServerStandIn
     {
         readonly StandInConnection _connection;
         SqliteTransaction _inner;
+        bool _open = true;
         readonly IsolationLevel _level;
 
+        /// <summary>inner null: a RepeatableRead transaction, whose SQLite transaction the session begins with its first write.</summary>
         internal StandInTransaction(StandInConnection connection, SqliteTransaction inner, IsolationLevel level)
         {
             _connection = connection;
@@ -134,44 +142,47 @@ namespace SqlServerStandIn
             _level = level;
         }
 
-        internal SqliteTransaction Inner => _inner;
-        protected override DbConnection DbConnection => _inner == null ? null : _connection;
+        internal SqliteTransaction Inner => _inner ?? (_open ? _connection.Session?.Transaction : null);
+        protected override DbConnection DbConnection => _open ? _connection : null;
         public override IsolationLevel IsolationLevel => _level;
 
         public override void Commit()
         {
-            if (_inner == null) throw new InvalidOperationException("This transaction has completed; it is no longer usable.");
-            try { _inner.Commit(); }
+            if (!_open) throw new InvalidOperationException("This transaction has completed; it is no longer usable.");
+            try { Inner?.Commit(); }
             catch (SqliteException e) { throw _connection.WrapError(e); }
             Finish();
         }
 
         public override void Rollback()
         {
-            if (_inner == null) throw new InvalidOperationException("This transaction has completed; it is no longer usable.");
-            try { _inner.Rollback(); }
+            if (!_open) throw new InvalidOperationException("This transaction has completed; it is no longer usable.");
+            try { Inner?.Rollback(); }
             catch (SqliteException e) { throw _connection.WrapError(e); }
             Finish();
         }
 
         void Finish()
         {
-            if (_connection.Session != null && _connection.Session.Transaction == _inner)
+            SqliteTransaction inner = Inner;
+            Session s = _connection.Session;
+            if (s != null && (inner != null ? s.Transaction == inner : s.BeginPending))
             {
-                _connection.Session.Transaction = null;
-                _connection.Session.WriteLockPending = false;
-                _connection.Session.ReleaseAppLocks(transactionOwned: true);
+                s.Transaction = null;
+                s.BeginPending = false;
+                s.ReleaseAppLocks(transactionOwned: true);
             }
-            _inner.Dispose();
+            inner?.Dispose();
             _inner = null;
+            _open = false;
         }
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && _inner != null)
+            if (disposing && _open)
             {
                 // like the providers: an open transaction is rolled back on Dispose
-                try { _inner.Rollback(); } catch (SqliteException) { }
+                try { Inner?.Rollback(); } catch (SqliteException) { }
                 Finish();
             }
             base.Dispose(disposing);

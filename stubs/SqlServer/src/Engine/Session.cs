@@ -36,8 +36,11 @@ namespace SqlServerStandIn.Engine
         public SqliteConnection Connection { get; private set; }
         public string Catalog { get; private set; }
         public SqliteTransaction Transaction { get; set; }
-        /// <summary>The open transaction takes SQLite's write lock with its first statement (RepeatableRead).</summary>
-        public bool WriteLockPending { get; set; }
+        /// <summary>A RepeatableRead transaction is open whose SQLite transaction begins with its first write.</summary>
+        public bool BeginPending { get; set; }
+        public bool InTransaction => Transaction != null || BeginPending;
+        static readonly System.Text.RegularExpressions.Regex ReadOnly = new System.Text.RegularExpressions.Regex(
+            @"^\s*(SELECT|WITH)\b(?![\s\S]*\b(INSERT|UPDATE|DELETE|REPLACE|CREATE|DROP|ALTER|INTO)\b)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         readonly HashSet<string> _attached = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public static void Init()
@@ -111,7 +114,7 @@ namespace SqlServerStandIn.Engine
         {
             string c = (catalog ?? "").Trim().Trim('[', ']');
             if (string.Equals(c, Catalog, StringComparison.OrdinalIgnoreCase)) return;
-            if (Transaction != null) throw new InvalidOperationException("USE / ChangeDatabase inside a transaction is not supported by the stand-in.");
+            if (InTransaction) throw new InvalidOperationException("USE / ChangeDatabase inside a transaction is not supported by the stand-in.");
             Connection.Dispose();
             Open(c);
         }
@@ -147,12 +150,10 @@ namespace SqlServerStandIn.Engine
 
         public SqliteCommand NewCommand(string sql, int timeout)
         {
-            if (WriteLockPending && Transaction != null)
+            if (BeginPending && !ReadOnly.IsMatch(sql))
             {
-                // as SQL Server locks on first access, not at BEGIN TRAN: until then another
-                // connection may write (e.g. the settings, while a job's transaction is open)
-                WriteLockPending = false;
-                using (var lockCmd = NewCommand("DELETE FROM __standin_meta WHERE 0", timeout)) lockCmd.ExecuteNonQuery();
+                BeginPending = false;
+                Transaction = Connection.BeginTransaction(IsolationLevel.Serializable, deferred: false);
             }
             var cmd = Connection.CreateCommand();
             cmd.CommandText = sql;
@@ -236,7 +237,7 @@ namespace SqlServerStandIn.Engine
                     pragma.ExecuteNonQuery();
                 }
             }
-            if (rw.WriteLock && Transaction != null)
+            if (rw.WriteLock && InTransaction)
             {
                 // TABLOCKX / XLOCK / UPDLOCK / HOLDLOCK: the transaction takes SQLite's write lock now and
                 // keeps it until it ends, so others wait here as they would for SQL Server's lock
@@ -269,7 +270,7 @@ namespace SqlServerStandIn.Engine
         /// </summary>
         public int GetAppLock(string resource, bool transactionOwned, int timeoutMs)
         {
-            if (transactionOwned && Transaction == null) return -999;
+            if (transactionOwned && !InTransaction) return -999;
             if (_appLocks.ContainsKey(resource)) return 0;
             string name = new string(resource.Select(ch => char.IsLetterOrDigit(ch) || ch == '_' ? ch : '_').ToArray());
             string file = StandInSettings.CatalogFile(Catalog) + ".applock-" + name;
