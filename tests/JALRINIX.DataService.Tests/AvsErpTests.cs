@@ -22,12 +22,6 @@ using Xunit;
 
 namespace JALRINIX.DataService.Tests
 {
-    /// <summary>Tests that start the data service in service mode (port 323) run one at a time.</summary>
-    [CollectionDefinition("DataService port")]
-    public class DataServicePortCollection
-    {
-    }
-
     /// <summary>
     /// An installation with WawiTyp AVS: its own stand-in data folder (/createtables, /reset), the AVS
     /// stand-in (stubs/AVS/avs.sh: PostgreSQL behind pgbouncer on a free port) with its sample rows,
