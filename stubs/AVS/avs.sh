@@ -12,8 +12,8 @@ cmd=${1:?start|stop}
 dir=$(realpath -m "${2:?folder}")
 here=$(cd "$(dirname "$0")" && pwd)
 pgbin=$(ls -d /usr/lib/postgresql/*/bin 2>/dev/null | sort -V | tail -1)
-for tool in "$pgbin/initdb" /usr/sbin/pgbouncer "$(command -v pg_config || true)"; do
-  [ -x "$tool" ] || { echo "avs.sh: $tool missing (apt-get install postgresql pgbouncer postgresql-server-dev-all)" >&2; exit 3; }
+for tool in "$pgbin/initdb" /usr/sbin/pgbouncer "$(command -v pg_config || true)" "$(command -v gcc || true)" "$(command -v python3 || true)"; do
+  [ -x "$tool" ] || { echo "avs.sh: ${tool:-a tool} missing (apt-get install postgresql postgresql-server-dev-all pgbouncer gcc python3; the program needs unixodbc odbc-postgresql)" >&2; exit 3; }
 done
 as_owner() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
 

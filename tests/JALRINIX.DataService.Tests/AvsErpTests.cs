@@ -39,7 +39,20 @@ namespace JALRINIX.DataService.Tests
             int port = FreePort();
             var (exitCode, output) = Execute("bash", $"\"{Stubs}/avs.sh\" start \"{_folder}\" {port}", null);
             if (exitCode != 0)
-                throw new InvalidOperationException($"The AVS stand-in did not start (stubs/AVS/avs.sh needs postgresql, pgbouncer, odbc-postgresql, unixodbc, postgresql-server-dev-all, gcc): {output}");
+                throw new InvalidOperationException($"The AVS stand-in did not start (stubs/AVS/avs.sh needs postgresql, pgbouncer, odbc-postgresql, unixodbc, postgresql-server-dev-all, gcc, python3): {output}");
+            try
+            {
+                Install(port);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        void Install(int port)
+        {
             var reset = Db.Run("/reset");
             Assert.True(reset.ExitCode == 0, reset.Output);
             var loggerFactory = new LoggerFactory();
@@ -62,7 +75,7 @@ namespace JALRINIX.DataService.Tests
         public T Resolve<T>() => Services.Resolve<T>();
 
         /// <summary>
-        /// The data service with the AVS driver mapping (ODBCSYSINI); the jobs pause at night
+        /// The data service with the AVS driver mapping (ODBCSYSINI, LC_NUMERIC); the jobs pause at night
         /// (22:45 to 06:45), so it runs in the time zone where it is noon now (same date as UTC).
         /// </summary>
         public Process Start(params string[] args)
@@ -74,6 +87,8 @@ namespace JALRINIX.DataService.Tests
                 ["SQLSERVER_STANDIN_DATA"] = Db.DataFolder,
                 ["MONO_IOMAP"] = "all",
                 ["ODBCSYSINI"] = Stubs,
+                // the PostgreSQL ODBC driver writes decimals with the C library's separator (de_AT: a comma), Mono's reader parses them invariantly
+                ["LC_NUMERIC"] = "C",
                 ["TZ"] = $"Etc/GMT{(DateTime.UtcNow.Hour <= 12 ? "-" : "+")}{Math.Abs(12 - DateTime.UtcNow.Hour)}",
             };
             return StartProcess(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + string.Join(" ", args), env);
@@ -120,6 +135,7 @@ namespace JALRINIX.DataService.Tests
         {
             Execute("bash", $"\"{Stubs}/avs.sh\" stop \"{_folder}\"", null);
             Services.Dispose();
+            try { Directory.Delete(_folder, true); } catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { }
         }
     }
 
