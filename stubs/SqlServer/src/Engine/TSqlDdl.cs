@@ -313,6 +313,9 @@ namespace SqlServerStandIn.Engine
             if (c.Identity) sb.Append(" INTEGER PRIMARY KEY AUTOINCREMENT");
             else
             {
+                // decimal/money get SQLite's REAL affinity ("Decimal REAL(15,2)"; TypeMap reads the first word), so whole
+                // values stay REAL and SUM, MIN, a / b over them come back as fractions (decimal), as on SQL Server
+                if (TypeMap.ClrTypeOf(type) == typeof(decimal)) type = type.Insert(type.IndexOf('(') < 0 ? type.Length : type.IndexOf('('), " REAL");
                 if (type.Length > 0) sb.Append(' ').Append(type);
                 if (pk) sb.Append(" PRIMARY KEY");
             }
