@@ -1,3 +1,9 @@
+using System.Diagnostics;
+using System.Text;
+using JALRINIX.Clients.SyncService;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Unity;
 using Xunit;
 
 namespace JALRINIX.DataService.Tests
@@ -9,5 +15,27 @@ namespace JALRINIX.DataService.Tests
     [CollectionDefinition("DataService port")]
     public class DataServicePortCollection
     {
+        /// <summary>
+        /// Reads the started service's output up to the hosting of its WCF services and gives the
+        /// container of 010's clients for it.
+        /// </summary>
+        public static UnityContainer ClientsOfStarted(Process service)
+        {
+            service.ErrorDataReceived += (s, e) => { };
+            service.BeginErrorReadLine();
+            var started = new StringBuilder();
+            string line;
+            while ((line = service.StandardOutput.ReadLine()) != null && !line.Contains("WCF-Dienste auf"))
+            {
+                started.AppendLine(line);
+            }
+            Assert.True(line != null, started.ToString());
+            service.StandardOutput.ReadToEndAsync();
+
+            var clients = new UnityContainer();
+            clients.RegisterInstance<ILogger>(NullLogger.Instance);
+            AIT2DataServiceClients.SetupContainer(clients, DataServiceHost.GetServiceUri("localhost"));
+            return clients;
+        }
     }
 }

@@ -114,20 +114,7 @@ namespace JALRINIX.DataService.Tests
             {
                 try
                 {
-                    service.ErrorDataReceived += (s, e) => { };
-                    service.BeginErrorReadLine();
-                    var started = new StringBuilder();
-                    string line;
-                    while ((line = service.StandardOutput.ReadLine()) != null && !line.Contains("WCF-Dienste auf"))
-                    {
-                        started.AppendLine(line);
-                    }
-                    Assert.True(line != null, started.ToString());
-                    var rest = service.StandardOutput.ReadToEndAsync();
-
-                    var clients = new UnityContainer();
-                    clients.RegisterInstance<ILogger>(NullLogger.Instance);
-                    AIT2DataServiceClients.SetupContainer(clients, DataServiceHost.GetServiceUri("localhost"));
+                    var clients = DataServicePortCollection.ClientsOfStarted(service);
 
                     using (var status = clients.Resolve<IStatusServiceClient>())
                     {
