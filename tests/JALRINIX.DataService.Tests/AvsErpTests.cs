@@ -36,7 +36,7 @@ namespace JALRINIX.DataService.Tests
 
         public AvsInstallation()
         {
-            int port = FreePort();
+            int port = DataServicePortCollection.FreePort();
             var (exitCode, output) = Execute("bash", $"\"{Stubs}/avs.sh\" start \"{_folder}\" {port}", null);
             if (exitCode != 0)
                 throw new InvalidOperationException($"The AVS stand-in did not start (stubs/AVS/avs.sh needs postgresql, pgbouncer, odbc-postgresql, unixodbc, postgresql-server-dev-all, gcc, python3): {output}");
@@ -89,7 +89,7 @@ namespace JALRINIX.DataService.Tests
                 ["ODBCSYSINI"] = Stubs,
                 // the PostgreSQL ODBC driver writes decimals with the C library's separator (de_AT: a comma), Mono's reader parses them invariantly
                 ["LC_NUMERIC"] = "C",
-                ["TZ"] = $"Etc/GMT{(DateTime.UtcNow.Hour <= 12 ? "-" : "+")}{Math.Abs(12 - DateTime.UtcNow.Hour)}",
+                ["TZ"] = DataServicePortCollection.TimeZoneWhereItIs(12),
             };
             return StartProcess(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + string.Join(" ", args), env);
         }
@@ -122,14 +122,6 @@ namespace JALRINIX.DataService.Tests
 
         static (int ExitCode, string Output) Execute(string file, string arguments, IDictionary<string, string> env) => Wait(StartProcess(file, arguments, env));
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         public void Dispose()
         {

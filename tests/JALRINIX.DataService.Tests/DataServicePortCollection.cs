@@ -1,4 +1,7 @@
+using System;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using JALRINIX.Clients.SyncService;
 using Microsoft.Extensions.Logging;
@@ -15,6 +18,27 @@ namespace JALRINIX.DataService.Tests
     [CollectionDefinition("DataService port")]
     public class DataServicePortCollection
     {
+        /// <summary>A port that is free on this machine now, for a stand-in server.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// The time zone (Etc/GMT±N) in which it is <paramref name="hour"/> o'clock now, on UTC's date where
+        /// the zones reach it: the jobs' night mode and schedules follow the local clock.
+        /// </summary>
+        public static string TimeZoneWhereItIs(int hour)
+        {
+            var offset = hour - DateTime.UtcNow.Hour;
+            offset = offset < -12 ? offset + 24 : offset;
+            return "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset);
+        }
+
         /// <summary>
         /// Reads the started service's output up to the hosting of its WCF services and gives the
         /// container of 010's clients for it.

@@ -51,10 +51,7 @@ namespace JALRINIX.DataService.Tests
                 File.WriteAllText(Path.Combine(ErpFolder, Path.GetFileName(file)), File.ReadAllText(file).Replace("2026-03-02T", yesterday + "T"));
             }
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var uri = "http://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/HD.DataService.WCF/ERP/";
-            listener.Stop();
+            var uri = "http://localhost:" + DataServicePortCollection.FreePort() + "/HD.DataService.WCF/ERP/";
             var config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JALRINIX.DataService.exe.config");
             var xml = XDocument.Load(config);
             xml.Descendants("add").Single(a => (string)a.Attribute("key") == "ErpServiceUri").SetAttributeValue("value", uri);
@@ -81,8 +78,7 @@ namespace JALRINIX.DataService.Tests
             startInfo.EnvironmentVariables["SQLSERVER_STANDIN_DATA"] = DataFolder;
             startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
             startInfo.EnvironmentVariables["SERVICECONTROL_STANDIN_FOLDER"] = ServiceFolder;
-            var offset = 12 - DateTime.UtcNow.Hour;
-            startInfo.EnvironmentVariables["TZ"] = offset > 0 ? "Etc/GMT-" + offset : "Etc/GMT+" + -offset;
+            startInfo.EnvironmentVariables["TZ"] = DataServicePortCollection.TimeZoneWhereItIs(12);
             return Process.Start(startInfo);
         }
 

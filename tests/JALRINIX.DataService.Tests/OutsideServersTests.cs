@@ -38,10 +38,7 @@ namespace JALRINIX.DataService.Tests
             var values = Path.Combine(RegistryKeyFolder, "values.xml");
             File.WriteAllText(values, File.ReadAllText(values).Replace(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(repo, "015_JALRINIXImport", "bin", "Debug")));
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = DataServicePortCollection.FreePort();
             Url = "http://localhost:" + port;
             var stub = Path.Combine(repo, "stubs", "HttpServers");
             _servers = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(stub, "bin", "Debug", "HttpServers.exe")}\" {port} \"{Path.Combine(stub, "data")}\"")
@@ -69,9 +66,7 @@ namespace JALRINIX.DataService.Tests
         /// </summary>
         public (int ExitCode, string Output) RunAtNoon(params string[] args)
         {
-            var offset = (36 - DateTime.UtcNow.Hour) % 24;
-            offset = offset > 14 ? offset - 24 : offset;
-            return RunIn(null, "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset), args);
+            return RunIn(null, DataServicePortCollection.TimeZoneWhereItIs(12), args);
         }
 
         /// <summary>The DAOs read the stand-in's data folder of the test process: this installation's.</summary>

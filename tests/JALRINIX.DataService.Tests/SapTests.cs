@@ -32,10 +32,7 @@ namespace JALRINIX.DataService.Tests
         public SapStandIn()
         {
             RecordFolder = Path.Combine(Db.DataFolder, "sap");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = DataServicePortCollection.FreePort();
 
             var baseDir = AppDomain.CurrentDomain.BaseDirectory;
             var mono = Type.GetType("Mono.Runtime") != null;

@@ -167,11 +167,7 @@ namespace JALRINIX.DataService.Tests
             _installation.Sql("INSERT INTO SyncState (Typ, DatumErfolgreich) VALUES (@t, @d)", ("@t", (int)SyncStatePoco.SyncTypeEnum.ClearOldSessions), ("@d", old));
             _installation.Sql("INSERT INTO Agenda (Datum, Aufgabe, Status, Art, ErledigtAm) VALUES (@d, 'ClearOldSessions', 1, 0, @d)", ("@d", old));
             // The job runs only outside 07:00-20:00 local time: a time zone in which it is 02:00 now.
-            var offset = (26 - DateTime.UtcNow.Hour) % 24;
-            offset = offset > 14 ? offset - 24 : offset;
-            var timeZone = "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset);
-
-            var (exitCode, output) = _installation.RunIn(null, timeZone, "/clearoldsessions");
+            var (exitCode, output) = _installation.RunIn(null, DataServicePortCollection.TimeZoneWhereItIs(2), "/clearoldsessions");
 
             Assert.True(exitCode == 0, output);
             Assert.Contains("Task 'ClearOldSessions' => JobResult Status = OK", output);
