@@ -41,5 +41,18 @@ namespace JALRINIX.Client.Modules.MainWindow
         {
             NotificationTyped.Confirmed = false;
         }
+
+        /// <summary>
+        /// The OK command sets Confirmed before the login is checked; a close other than the
+        /// confirmed one (Escape or the window button after a refused login) is no login.
+        /// </summary>
+        protected override Task<bool> OnCloseContent(CloseContentReason reason)
+        {
+            if (reason != CloseContentReason.Confirmed)
+            {
+                NotificationTyped.Confirmed = false;
+            }
+            return base.OnCloseContent(reason);
+        }
     }
 }
