@@ -13,6 +13,7 @@ using QUAVABEX.UI.Controls;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using JALRINIX.Client.Data;
+using JALRINIX.Client.Modules.Common;
 using JALRINIX.Client.Modules.Rechnungskontrolle;
 
 namespace JALRINIX.Client.Modules.OffeneLieferungen
@@ -145,6 +146,15 @@ namespace JALRINIX.Client.Modules.OffeneLieferungen
             // still receives it.
             if(e.Key == Key.Return && popup_mngBearb.IsOpen) {
                 popup_mngBearb.IsOpen = false;
+            }
+        }
+
+        private void DataGridRueckstand_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            // The quantity field of a header lost focus: the view model completes the header
+            // again where a corrected quantity asks for it.
+            if(ViewModel is OffeneLieferungenViewModel vm && vm.ActivePosition is RueckstandKopfVM kopf) {
+                vm.KopfBearbeitetImplicitCommand.Execute(kopf);
             }
         }
 

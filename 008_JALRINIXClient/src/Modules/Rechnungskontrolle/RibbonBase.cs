@@ -8,6 +8,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
     /// <summary>
     /// Ribbon strip of the Rechnungskontrolle tabs: the document-chain button (btnBelegkette,
     /// bound to the tab's ShowBelegketteMenuCommand and checked while a chain is active), the
+    /// document button with its load/scan popup (DocumentPopupCommand), the
     /// commands every document tab offers (the ones on a position act on the active position),
     /// then the tab's own elements. Dialogs that open above the document find it in the main window and
     /// stretch down to its top edge.
@@ -26,6 +27,12 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             btnBelegkette.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsBelegketteActive") { Mode = BindingMode.OneWay });
             SetDock(btnBelegkette, Dock.Left);
             Children.Add(btnBelegkette);
+            var btnDokumente = new ToggleButton { Content = "Dokumente" };
+            btnDokumente.SetBinding(ButtonBase.CommandProperty, new Binding("DocumentPopupCommand"));
+            btnDokumente.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsDocumentScanPopupOpen") { Mode = BindingMode.OneWay });
+            SetDock(btnDokumente, Dock.Left);
+            Children.Add(btnDokumente);
+            Children.Add(new JALRINIX.Client.Controls.DocumentPopup { PlacementTarget = btnDokumente });
             foreach (var (text, command, parameter) in new[] {
                 ("Belegkette starten", "StarteBelegketteCommand", null), ("Zum Vorgänger", "StarteBelegketteCommand", "ZuVorgaenger"),
                 ("Zu erledigt", "StarteBelegketteCommand", "ZuErledigt"), ("Beleg bearbeiten", "BelegBearbeitenCommand", null),
