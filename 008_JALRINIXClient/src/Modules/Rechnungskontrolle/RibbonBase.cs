@@ -8,7 +8,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
     /// <summary>
     /// Ribbon strip of the Rechnungskontrolle tabs: the document-chain button (btnBelegkette,
     /// bound to the tab's ShowBelegketteMenuCommand and checked while a chain is active), the
-    /// commands every document tab offers (the ones on a position act on the active position),
+    /// bulk-approval toggle (checked while it is on), the commands every document tab offers (the ones on a position act on the active position),
     /// then the tab's own elements. Dialogs that open above the document find it in the main window and
     /// stretch down to its top edge.
     /// </summary>
@@ -26,7 +26,15 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             btnBelegkette.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsBelegketteActive") { Mode = BindingMode.OneWay });
             SetDock(btnBelegkette, Dock.Left);
             Children.Add(btnBelegkette);
+            var btnSammelfreigabe = new ToggleButton { Content = "Sammelfreigabe" };
+            btnSammelfreigabe.SetBinding(ButtonBase.CommandProperty, new Binding("ToggleSammelfreigabeModusCommand"));
+            btnSammelfreigabe.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsSammelfreigabeActive") { Mode = BindingMode.OneWay });
+            btnSammelfreigabe.SetBinding(ToolTipProperty, new Binding("SammelfreigabeButtonTooltip"));
+            SetDock(btnSammelfreigabe, Dock.Left);
+            Children.Add(btnSammelfreigabe);
             foreach (var (text, command, parameter) in new[] {
+                ("Freigabe", "FreigabeCommand", null), ("Freigabe aufheben", "FreigabeAufhebenCommand", null),
+                ("Freigabe umschalten", "FreigabeOrAufhebenCommand", null), ("Bemerkung", "BemerkungCommand", null),
                 ("Belegkette starten", "StarteBelegketteCommand", null), ("Zum Vorgänger", "StarteBelegketteCommand", "ZuVorgaenger"),
                 ("Zu erledigt", "StarteBelegketteCommand", "ZuErledigt"), ("Beleg bearbeiten", "BelegBearbeitenCommand", null),
                 ("Beleg löschen", "BelegLoeschenCommand", null), ("Wareneingang aufteilen", "BelegAufteilenCommandWarenEingang", null),
