@@ -48,6 +48,29 @@ namespace JALRINIX.Programs.Tests
         }
 
         [Fact]
+        public void Export_WritesTheBelegdatumWithATimeAsADayNumberWithADecimalPoint()
+        {
+            var (code, output) = Import("/import", Renumbered("Beleg.xlsx", "4711000001", "4711001504"));
+            Assert.True(code == 0, output);
+            _p.Execute("UPDATE [Alphaschein] SET [Belegdatum] = @d WHERE [Belegnummer] = @nr", ("@d", new DateTime(2024, 3, 15, 18, 0, 0)), ("@nr", "4711001504"));
+            var exportDir = Path.GetDirectoryName(_p.ImportExe);
+            var before = Directory.GetFiles(exportDir, "Beleg_Daten_*.xlsx");
+
+            (code, output) = Import("/export");
+
+            Assert.True(code == 0, output);
+            var written = Directory.GetFiles(exportDir, "Beleg_Daten_*.xlsx").Except(before).Single();
+            try
+            {
+                Assert.Equal("45366.75", Programs.Sheet(written, "Alpha_Köpfe").First(row => row.FirstOrDefault() == "4711001504")[1]);
+            }
+            finally
+            {
+                File.Delete(written);
+            }
+        }
+
+        [Fact]
         public void ConvertAktionen_WritesPricesAndDatesOfTheMergeAndTextFile_AndTheWorkbookImportsAgain()
         {
             var target = Path.Combine(_p.Work, Guid.NewGuid().ToString("N") + "_Aktionen.xlsx");

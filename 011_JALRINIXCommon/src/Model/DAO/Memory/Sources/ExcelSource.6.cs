@@ -133,7 +133,7 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
             {
                 var lstLine = new List<string>();
                 lstLine.Add(objKopf.Belegnummer);
-                lstLine.Add(objKopf.Belegdatum.ToOADate().ToString());
+                lstLine.Add(objKopf.Belegdatum.ToOADate().ToString(_ciEnUs));
                 lstLine.Add(objKopf.Vertriebsweg?.Id.ToString());
                 lstLine.Add("Alpha");
                 lstLine.Add(objKopf.Auftragsart.ToString());
