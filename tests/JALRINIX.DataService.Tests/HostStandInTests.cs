@@ -223,10 +223,17 @@ namespace JALRINIX.DataService.Tests
             var backup = Directory.GetFiles(Path.Combine(_installation.WorkFolder, "C:", "Temp"), Consts.DB_NAME_HD + "_Backup_*.bak").Single();
 
             _installation.Sql("UPDATE Einstellungen SET ApothekenName = 'Nach der Sicherung'");
+            // a server installation: the program's registry key, whose ReleaseChannel the restore writes
+            var key = Directory.CreateDirectory(Path.Combine(_installation.Root, "registry", "LocalMachine", "software", "example vendor", "example suite"));
+            File.WriteAllText(Path.Combine(key.FullName, "values.xml"), "<values>\n<value name=\"ReleaseChannel\" type=\"string\">Prod</value>\n</values>\n");
             (exitCode, output) = _installation.RunWithInput("\n", "/restoredatendb", backup);
+            var status = _installation.Status();
             _installation.Run("/stop");
+            key.Delete(true);
 
             Assert.True(exitCode == 0, output);
+            Assert.Contains("Alle Operationen erfolgreich abgeschlossen!", output);
+            Assert.Contains(Running, status);
             Assert.Equal("Vor der Sicherung", _installation.Sql("SELECT ApothekenName FROM Einstellungen"));
             File.Delete(backup);
         }

@@ -122,8 +122,8 @@ welche Sie derzeit nicht besitzen.
         }
         else
         {
-            var oblezaKey = Fixwerte.GetOblezaDigitalKey();
-            // GetOblezaDigitalKey may return null; the null-conditional calls skip the write
+            var oblezaKey = Fixwerte.GetOblezaDigitalKeyWriteable();
+            // GetOblezaDigitalKeyWriteable may return null; the null-conditional calls skip the write
             // silently in that case.
             oblezaKey?.SetValue(@"ReleaseChannel", GetReleaseChannel());
             oblezaKey?.Close();
