@@ -1,7 +1,9 @@
 // Stand-in for the Windows Service Control Manager (see ServiceFolder.cs): installutil's
 // ManagedInstallerClass.InstallHelper. It runs the [RunInstaller(true)] installers of the assembly
-// given ("/u" uninstalls; "/name=value" options reach the installers' Context), then registers in
-// ServiceFolder, or removes from it, each ServiceInstaller's service with the process installer's account.
+// given ("/u" uninstalls; "/name=value" options reach the installers' Context as name -> value, "/name"
+// as name -> ""), then registers in ServiceFolder, or removes from it, each ServiceInstaller's service
+// with the process installer's account. As .NET's Installer, OnBeforeInstall and OnAfterInstall (or
+// OnBeforeUninstall and OnAfterUninstall) run before and after that; Mono's Installer calls neither.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,16 +33,25 @@ namespace System.Configuration.Install
                 && t.GetCustomAttributes(typeof(RunInstallerAttribute), false).Cast<RunInstallerAttribute>().Any(a => a.RunInstaller)))
             {
                 var installer = (Installer)Activator.CreateInstance(type);
-                installer.Context = new InstallContext(null, options);
+                installer.Context = new InstallContext();
+                foreach (string option in options)
+                {
+                    int eq = option.IndexOf('=');
+                    installer.Context.Parameters[eq < 0 ? option.Substring(1) : option.Substring(1, eq - 1)] = eq < 0 ? "" : option.Substring(eq + 1);
+                }
                 var all = Flatten(installer).ToList();
                 var process = all.OfType<ServiceProcessInstaller>().FirstOrDefault();
                 if (uninstall)
                 {
+                    Call(installer, "OnBeforeUninstall", null);
                     installer.Uninstall(null);
                     foreach (var service in all.OfType<ServiceInstaller>()) ServiceFolder.Uninstall(service.ServiceName);
+                    Call(installer, "OnAfterUninstall", null);
                     continue;
                 }
-                installer.Install(new Hashtable());
+                var state = new Hashtable();
+                Call(installer, "OnBeforeInstall", state);
+                installer.Install(state);
                 foreach (var service in all.OfType<ServiceInstaller>())
                 {
                     ServiceFolder.Install(service.ServiceName, new Dictionary<string, string>
@@ -53,8 +64,12 @@ namespace System.Configuration.Install
                         ["UserName"] = process?.Username ?? "",
                     });
                 }
+                Call(installer, "OnAfterInstall", state);
             }
         }
+
+        static void Call(Installer installer, string method, IDictionary state) =>
+            typeof(Installer).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(installer, new object[] { state });
 
         static bool IsOption(string arg) => Regex.IsMatch(arg, @"^[/-]\w+(=.*)?$");
 

@@ -209,9 +209,12 @@ namespace JALRINIX.DataService.Tests
             Assert.True(exitCode == 0, output);
             Assert.Contains("Dienst wurde nicht gefunden!", _installation.Status());
 
-            (exitCode, output) = _installation.Run("/install");
+            (exitCode, output) = _installation.Run("/install", "Apotheke", "Geheim");
             Assert.True(exitCode == 0, output);
             Assert.Contains(Stopped, _installation.Status());
+            var registration = File.ReadAllText(Path.Combine(_installation.ServiceFolder, "JALRINIX.DataService.service"));
+            Assert.Contains("Account=User", registration);
+            Assert.Contains("UserName=Apotheke", registration);
         }
 
         [Fact]
