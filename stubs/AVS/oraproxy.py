@@ -23,7 +23,7 @@ def name_derived_tables(sql):
             i = j
             continue
         if ch == "(":
-            opened.append(bool(re.search(r"\bFROM\s*$", sql[:i], re.I)))
+            opened.append(bool(re.search(r"\bFROM\s*$", sql[:i], re.I) and re.match(r"\s*SELECT\b", sql[i + 1:], re.I)))
         elif ch == ")" and opened:
             if opened.pop() and FOLLOWERS.match(sql, i + 1):
                 n += 1
