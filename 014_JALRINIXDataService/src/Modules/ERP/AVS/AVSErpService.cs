@@ -210,6 +210,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVS
             // The document helper is resolved with the "typ" override set to Agenda, so that order
             // exports are filed against agenda entries.
             _documentHelperService = container.Resolve<IDocumentHelperService>(new ParameterOverride("typ", JALRINIX.Common.Services.Impl.DocumentHelperService.ZuordnungsTyp.Agenda));
+            _dokumentDBInfoDao = container.Resolve<IDokumentDBInfoDao>();
         }
 
 
@@ -227,6 +228,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVS
         private readonly ITransactionManagerSingleDS _txManager;
         private readonly IAgendaDao _agendaDao;
         private readonly IDocumentHelperService _documentHelperService;
+        private readonly IDokumentDBInfoDao _dokumentDBInfoDao;
         /// <summary>
         /// Holds one CSV row of an order export. Values are copied by reflection from any type that
         /// has int properties named PZN and Menge.
@@ -1038,6 +1040,10 @@ namespace JALRINIX.DataService.Modules.ERP.AVS
         {
             var einstellungen = _einstellungenService.GetEinstellungen();
             var agendaTage = einstellungen.AgendaTage;
+            // This year's document database is made before the transaction: spCreateDokDB and
+            // spUpdateDokDB run on connections of their own and would wait for the transaction's
+            // locks (it writes the agenda row and reads DokumentDBInfo).
+            ElroZo.DocumentStoreConnector.Instance.CreateOrUpdateDokDB(ElroZo.DocumentStoreConnector.Instance, DateTime.Now.Year, _dokumentDBInfoDao);
 
             try
             {
