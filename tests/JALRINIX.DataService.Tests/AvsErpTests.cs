@@ -32,12 +32,12 @@ namespace JALRINIX.DataService.Tests
         public readonly CreatedDatabase Db = new CreatedDatabase();
         public readonly IUnityContainer Services = new UnityContainer();
         static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/AVS"));
-        readonly string _folder = Path.Combine(Path.GetTempPath(), "JALRINIX.AvsStandIn." + Guid.NewGuid().ToString("N"));
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "JALRINIX.AvsStandIn." + Guid.NewGuid().ToString("N"));
 
         public AvsInstallation()
         {
             int port = DataServicePortCollection.FreePort();
-            var (exitCode, output) = Execute("bash", $"\"{Stubs}/avs.sh\" start \"{_folder}\" {port}", null);
+            var (exitCode, output) = Execute("bash", $"\"{Stubs}/avs.sh\" start \"{Folder}\" {port}", null);
             if (exitCode != 0)
                 throw new InvalidOperationException($"The AVS stand-in did not start (stubs/AVS/avs.sh needs postgresql, pgbouncer, odbc-postgresql, unixodbc, postgresql-server-dev-all, gcc, python3): {output}");
             try
@@ -59,9 +59,6 @@ namespace JALRINIX.DataService.Tests
             Services.AddExtension(new Unity.Microsoft.Logging.LoggingExtension(loggerFactory));
             ContainerSetup.ConfigureServices(Services);
             ContainerSetup.ConfigureMsSQL(Services, loggerFactory);
-            // this year's document database, as an installation in use has it (the AVS export files its CSV there)
-            var dokumentStore = ElroZo.DocumentStoreConnector.Instance = ElroZo.DocumentStoreConnector.Instance ?? new DocumentStoreConnectorEx();
-            dokumentStore.CreateOrUpdateDokDB(dokumentStore, DateTime.Today.Year, Services.Resolve<Common.Model.DAO.MsSQL.DokumentDBInfoDao>());
             var einstellungen = Einstellungen.GetEinstellungen();
             einstellungen.WawiTyp = WawiTyp.AVS;
             einstellungen.AVSTNS = $"127.0.0.1;Port={port};Database=avs";
@@ -125,9 +122,9 @@ namespace JALRINIX.DataService.Tests
 
         public void Dispose()
         {
-            Execute("bash", $"\"{Stubs}/avs.sh\" stop \"{_folder}\"", null);
+            Execute("bash", $"\"{Stubs}/avs.sh\" stop \"{Folder}\"", null);
             Services.Dispose();
-            try { Directory.Delete(_folder, true); } catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { }
+            try { Directory.Delete(Folder, true); } catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { }
         }
     }
 
@@ -176,6 +173,8 @@ namespace JALRINIX.DataService.Tests
             Assert.Equal(new[] { ("1234567", 4m), ("2345678", 1m) }, rueckstaende.Select(r => (r.PZN, r.Menge ?? 0)));
             var nachfrage = Assert.Single(_avs.Resolve<IArtikelNachfrageDao>().ReadAll(true));
             Assert.Equal(("Maria Muster", "holt morgen ab", 1), (nachfrage.Kunde, nachfrage.Bemerkung, nachfrage.Menge));
+            // the proxy names derived tables only, not the bracketed joins of the ODBC driver's own queries
+            Assert.DoesNotContain("invalid reference to FROM-clause", File.ReadAllText(Path.Combine(_avs.Folder, "postgresql.log")));
         }
 
         /// <summary>An active promotions session, as the import leaves it: one contract with two positions.</summary>
