@@ -163,4 +163,25 @@ namespace JALRINIX.DataService.Tests
             }
         }
     }
+
+    /// <summary>
+    /// A second backorder fetch (/getsap b) after the fixture's: its own installation, as it adds a session of backorders.
+    /// </summary>
+    [Collection("DataService port")]
+    public class SecondGetsapTests : IClassFixture<SapStandIn>
+    {
+        private readonly SapStandIn _sap;
+
+        public SecondGetsapTests(SapStandIn sap) => _sap = sap;
+
+        [Fact]
+        public void Second_getsap_b_stores_the_backorders_again_in_its_new_session()
+        {
+            var (exitCode, output) = _sap.Db.Run("/getsap", "02.11.2026", "b");
+
+            Assert.True(exitCode == 0, output);
+            // DBVersion077 dropped the constraint Rueckstand_UQ: each session holds its own rows of an order position
+            Assert.Equal(4, _sap.Daos.Resolve<IRueckstandSAPDao>().ReadAll(false).Count(r => r.BestellnummerSAP == "4500012345"));
+        }
+    }
 }

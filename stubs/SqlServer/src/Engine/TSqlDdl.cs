@@ -364,6 +364,7 @@ namespace SqlServerStandIn.Engine
             var constraints = new List<string>();
             var uniqueIndexes = new List<(string name, List<string> cols)>();
             List<string> pkCols = null;
+            string pkName = null;
             foreach (var p in parts)
             {
                 if (!IsTableConstraint(p)) { columns.Add(ConvertColumn(p, s.Catalog)); continue; }
@@ -374,7 +375,9 @@ namespace SqlServerStandIn.Engine
                 {
                     int paren = p.FindIndex(i, x => x.IsSym("("));
                     var cols = ColumnList(p, paren);
-                    if (p[i].IsWord("PRIMARY")) pkCols = cols;
+                    if (p[i].IsWord("PRIMARY")) { pkCols = cols; pkName = cname; }
+                    // a named constraint becomes the index <table>$<name> (as ADD CONSTRAINT), so DROP CONSTRAINT finds it
+                    else if (cname != null) uniqueIndexes.Add((cname, cols));
                     else constraints.Add("UNIQUE (" + string.Join(", ", cols.Select(Session.Quote)) + ")");
                 }
                 // FOREIGN KEY / CHECK: accepted (see the top comment)
@@ -383,7 +386,8 @@ namespace SqlServerStandIn.Engine
             if (pkCols != null)
             {
                 bool identityIsPk = identity != null && pkCols.Count == 1 && string.Equals(pkCols[0], identity.Name, StringComparison.OrdinalIgnoreCase);
-                if (!identityIsPk)
+                if (!identityIsPk && pkName != null) uniqueIndexes.Insert(0, (pkName, pkCols));
+                else if (!identityIsPk)
                 {
                     if (identity != null) constraints.Add("UNIQUE (" + string.Join(", ", pkCols.Select(Session.Quote)) + ")");
                     if (identity == null) constraints.Insert(0, "PRIMARY KEY (" + string.Join(", ", pkCols.Select(Session.Quote)) + ")");
@@ -391,6 +395,8 @@ namespace SqlServerStandIn.Engine
             }
             string sql = "CREATE " + (table.StartsWith("#") ? "TEMP " : "") + "TABLE " + prefix + Session.Quote(table) + " (\n  " + string.Join(",\n  ", columns.Select(c => c.Sql).Concat(constraints)) + "\n)";
             Run(s, sql, timeout);
+            foreach (var (name, cols) in uniqueIndexes)
+                Run(s, "CREATE UNIQUE INDEX " + prefix + Session.Quote(table + "$" + name) + " ON " + Session.Quote(table) + " (" + string.Join(", ", cols.Select(Session.Quote)) + ")", timeout);
             if (identity != null && identity.Seed != 1)
                 Run(s, "INSERT INTO " + prefix + "sqlite_sequence (name, seq) VALUES (@n, @v)", timeout, ("@n", table), ("@v", identity.Seed - 1));
         }
