@@ -192,6 +192,16 @@ namespace JALRINIX.DataService.Tests
         }
 
         [Fact]
+        public void DropDBTables_with_a_missing_catalog_reports_it_and_makes_no_catalog()
+        {
+            var (exitCode, output) = _installation.Run("/dropdbtables", "HD");
+
+            Assert.True(exitCode != 0, output);
+            Assert.Contains("Database 'HD' does not exist.", output);
+            Assert.False(File.Exists(Path.Combine(_installation.DataFolder, "HD.mdf")));
+        }
+
+        [Fact]
         public void ShowUpdateUI_keeps_its_window_open()
         {
             var (exitCode, output) = _installation.RunIn("xvfb-run -a timeout 5", null, "/showupdateui");

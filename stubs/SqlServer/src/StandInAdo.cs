@@ -82,7 +82,7 @@ namespace SqlServerStandIn
         {
             if (Session == null) throw new InvalidOperationException("The connection is not open.");
             try { Session.ChangeCatalog(databaseName); }
-            catch (SqliteException e) { throw WrapError(e); }
+            catch (Exception e) when (e is SqliteException || e is StandInSqlError) { throw WrapError(e); }
             _catalog = Session.Catalog;
         }
 

@@ -115,6 +115,8 @@ namespace SqlServerStandIn.Engine
             string c = (catalog ?? "").Trim().Trim('[', ']');
             if (string.Equals(c, Catalog, StringComparison.OrdinalIgnoreCase)) return;
             if (InTransaction) throw new InvalidOperationException("USE / ChangeDatabase inside a transaction is not supported by the stand-in.");
+            // as on SQL Server, USE / ChangeDatabase don't make a catalog (master is always there)
+            if (!string.Equals(c, "master", StringComparison.OrdinalIgnoreCase) && !StandInSettings.CatalogExists(c)) throw new StandInSqlError("Database '" + c + "' does not exist. Make sure that the name is entered correctly.", 911);
             Connection.Dispose();
             Open(c);
         }
