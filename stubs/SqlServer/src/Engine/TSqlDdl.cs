@@ -3,8 +3,8 @@
 // types); IDENTITY becomes INTEGER PRIMARY KEY AUTOINCREMENT (seeded), character columns compare
 // case-insensitively (COLLATE NOCASE, as SQL Server's default collation), DEFAULTs are rewritten.
 // ALTER TABLE ADD / ALTER COLUMN / DROP COLUMN and ADD CONSTRAINT .. DEFAULT rebuild the table where
-// SQLite can't alter in place; PRIMARY KEY / UNIQUE constraints added later become unique indexes
-// named <table>$<constraint>; CREATE INDEX names are kept per table the same way. sp_rename renames
+// SQLite can't alter in place; PRIMARY KEY / UNIQUE constraints added later or named in CREATE TABLE
+// become unique indexes named <table>$<constraint>; CREATE INDEX names are kept per table the same way. sp_rename renames
 // tables, columns and indexes. CREATE / DROP SEQUENCE use __standin_sequences, CREATE / ALTER / DROP
 // PROCEDURE __standin_procedures. CREATE DATABASE makes the catalog's file, DROP DATABASE deletes it.
 // Accepted without effect, as nothing later relies on them: FOREIGN KEY and CHECK constraints (SQLite
