@@ -3,8 +3,8 @@
 // types); IDENTITY becomes INTEGER PRIMARY KEY AUTOINCREMENT (seeded), character columns compare
 // case-insensitively (COLLATE NOCASE, as SQL Server's default collation), DEFAULTs are rewritten.
 // ALTER TABLE ADD / ALTER COLUMN / DROP COLUMN and ADD CONSTRAINT .. DEFAULT rebuild the table where
-// SQLite can't alter in place; PRIMARY KEY / UNIQUE constraints added later become unique indexes
-// named <table>$<constraint>; CREATE INDEX names are kept per table the same way. sp_rename renames
+// SQLite can't alter in place; PRIMARY KEY / UNIQUE constraints added later or named in CREATE TABLE
+// become unique indexes named <table>$<constraint>; CREATE INDEX names are kept per table the same way. sp_rename renames
 // tables, columns and indexes. CREATE / DROP SEQUENCE use __standin_sequences, CREATE / ALTER / DROP
 // PROCEDURE __standin_procedures. CREATE DATABASE makes the catalog's file, DROP DATABASE deletes it.
 // Accepted without effect, as nothing later relies on them: FOREIGN KEY and CHECK constraints (SQLite
@@ -364,6 +364,7 @@ namespace SqlServerStandIn.Engine
             var constraints = new List<string>();
             var uniqueIndexes = new List<(string name, List<string> cols)>();
             List<string> pkCols = null;
+            string pkName = null;
             foreach (var p in parts)
             {
                 if (!IsTableConstraint(p)) { columns.Add(ConvertColumn(p, s.Catalog)); continue; }
@@ -374,7 +375,9 @@ namespace SqlServerStandIn.Engine
                 {
                     int paren = p.FindIndex(i, x => x.IsSym("("));
                     var cols = ColumnList(p, paren);
-                    if (p[i].IsWord("PRIMARY")) pkCols = cols;
+                    if (p[i].IsWord("PRIMARY")) { pkCols = cols; pkName = cname; }
+                    // a named constraint becomes the index <table>$<name> (as ADD CONSTRAINT), so DROP CONSTRAINT finds it
+                    else if (cname != null) uniqueIndexes.Add((cname, cols));
                     else constraints.Add("UNIQUE (" + string.Join(", ", cols.Select(Session.Quote)) + ")");
                 }
                 // FOREIGN KEY / CHECK: accepted (see the top comment)
@@ -383,7 +386,8 @@ namespace SqlServerStandIn.Engine
             if (pkCols != null)
             {
                 bool identityIsPk = identity != null && pkCols.Count == 1 && string.Equals(pkCols[0], identity.Name, StringComparison.OrdinalIgnoreCase);
-                if (!identityIsPk)
+                if (!identityIsPk && pkName != null) uniqueIndexes.Insert(0, (pkName, pkCols));
+                else if (!identityIsPk)
                 {
                     if (identity != null) constraints.Add("UNIQUE (" + string.Join(", ", pkCols.Select(Session.Quote)) + ")");
                     if (identity == null) constraints.Insert(0, "PRIMARY KEY (" + string.Join(", ", pkCols.Select(Session.Quote)) + ")");
@@ -391,6 +395,8 @@ namespace SqlServerStandIn.Engine
             }
             string sql = "CREATE " + (table.StartsWith("#") ? "TEMP " : "") + "TABLE " + prefix + Session.Quote(table) + " (\n  " + string.Join(",\n  ", columns.Select(c => c.Sql).Concat(constraints)) + "\n)";
             Run(s, sql, timeout);
+            foreach (var (name, cols) in uniqueIndexes)
+                Run(s, "CREATE UNIQUE INDEX " + prefix + Session.Quote(table + "$" + name) + " ON " + Session.Quote(table) + " (" + string.Join(", ", cols.Select(Session.Quote)) + ")", timeout);
             if (identity != null && identity.Seed != 1)
                 Run(s, "INSERT INTO " + prefix + "sqlite_sequence (name, seq) VALUES (@n, @v)", timeout, ("@n", table), ("@v", identity.Seed - 1));
         }
