@@ -12,6 +12,7 @@ using System.Windows.Xps.Serialization;
 using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Documents;
+using System.Runtime.ExceptionServices;
 using QUAVABEX.Threading;
 
 namespace ElroZo
@@ -47,8 +48,11 @@ namespace ElroZo
 
             // XPS pages are rendered on a separate STA thread because WPF objects require
             // single-threaded apartment; Join blocks until all pages are added.
+            Exception workerError = null;
             Thread t = new Thread(() =>
             {
+              try
+              {
                 // hole alle Dokumente
                 foreach (ScanDAL.ScanData sd in lstSDA)
                 {
@@ -75,10 +79,19 @@ namespace ElroZo
                         AddPage(doc, sd.ImageBytes, sd.Rotation);
                     }
                 }
+              }
+              catch (Exception ex)
+              {
+                workerError = ex;
+              }
             });
             t.SetApartmentState(ApartmentState.STA);
             t.Start2("GetPDFFromScanData");
             t.Join();
+            if (workerError != null)
+            {
+                ExceptionDispatchInfo.Capture(workerError).Throw();
+            }
             // notfalls die optionalen Beleg anfügen
             if (lstOptionalBeleg != null)
             {
@@ -298,7 +311,7 @@ namespace ElroZo
                 // is still valid and re-registers if not.
                 if (ClientAliveSystem_ClientName == null)
                 {
-                    ClientAliveSystem_GetId();
+                    try { ClientAliveSystem_GetId(); } catch { }
                 }
 
                 ClientAliveSystem_WaitForSeconds(WAITSECONDS);
@@ -307,7 +320,7 @@ namespace ElroZo
                     // Prüfe ob der Client noch gültig ist... ansonsten melde dich wieder an
                     if (!ClientAliveSystem_Alive())
                     {
-                        ClientAliveSystem_GetId();
+                        try { ClientAliveSystem_GetId(); } catch { }
                     }
                 }
             }
