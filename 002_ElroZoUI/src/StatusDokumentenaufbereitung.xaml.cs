@@ -209,7 +209,7 @@ namespace ElroZo.UI
             }
             // If nothing is still running, no later completion would close the window, so it
             // closes here on the UI thread.
-            if (GetCount() == 0 && _bCancel)
+            if (GetCount() == 0 && (_bCancel || _files.Count == 0))
             {
                 _canClose = true;
                 Dispatcher.Invoke(() =>
@@ -253,21 +253,24 @@ namespace ElroZo.UI
         public int DocumentCount { get; private set; }
 
         /// <summary>
-        /// This runs on a thread-pool continuation. Every outcome that is neither faulted nor
-        /// cancelled frees its slot and advances the bar.
+        /// This runs on a thread-pool continuation. Every outcome, including a faulted or
+        /// cancelled task, frees its slot and advances the bar.
         /// </summary>
         private void HdScanExited(Task<ScanDAL.HDScan.ScanExitCode> t, string filePath = null)
         {
             if (t.IsFaulted)
             {
                 _logger.LogError(t.Exception, "Fehler beim Einlesen in die Queue.");
-                // A faulted or cancelled task returns before RemoveProc, so its slot stays
-                // counted, and the bar and the closing check in UpdateStatusFinished do not
-                // advance for it.
+                // A faulted or cancelled task still frees its slot and advances the bar and the
+                // closing check in UpdateStatusFinished.
+                RemoveProc();
+                UpdateStatusFinished();
                 return;
             }
             if (t.Status != TaskStatus.RanToCompletion)
             {
+                RemoveProc();
+                UpdateStatusFinished();
                 return;
             }
             var res = t.Result;
