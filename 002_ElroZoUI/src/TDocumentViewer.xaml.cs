@@ -1502,6 +1502,10 @@ namespace ElroZo.UI {
 					file = System.IO.Path.GetTempPath() + Guid.NewGuid().ToString() + ".xlsx";
 				else if (CurrentDocument.Typ == "DOX")
 					file = System.IO.Path.GetTempPath() + Guid.NewGuid().ToString() + ".docx";
+				else if (IsExecutableType(CurrentDocument.Typ)) {
+					_connector.ShowError("Dieser Dateityp kann nicht geöffnet werden.");
+					return;
+				}
 				else
 					file = System.IO.Path.GetTempPath() + Guid.NewGuid().ToString() + "." + CurrentDocument.Typ;
 
@@ -1516,6 +1520,15 @@ namespace ElroZo.UI {
 					_connector.ShowError("Fehler beim Öffnen der Datei.");
 				}
 			}
+		}
+
+		private static bool IsExecutableType(string typ) {
+			if (string.IsNullOrEmpty(typ) || !typ.All(char.IsLetterOrDigit))
+				return true;
+
+			return new[] { "exe", "com", "bat", "cmd", "scr", "pif", "vbs", "vbe", "js", "jse", "wsf", "wsh",
+				"ps1", "psm1", "msi", "msp", "hta", "cpl", "lnk", "reg", "jar", "dll", "url", "inf", "scf",
+				"msc", "application", "gadget", "sct", "xbap" }.Contains(typ.ToLowerInvariant());
 		}
 
 		public const string IMGURI = @"pack://application:,,,/ElroZo.UI;component/Images/";
