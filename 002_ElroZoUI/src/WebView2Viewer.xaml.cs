@@ -623,7 +623,7 @@ namespace ElroZo.UI
                 {
                     // Only the file name is sent to pdf.js, which loads it from the virtual file
                     // host.
-                    _webView.CoreWebView2.Navigate($@"https://{VIEWER_DOMAIN}/web/viewer.html?file=https://{FILE_DOMAIN}/" + Uri.EscapeUriString(filename));
+                    _webView.CoreWebView2.Navigate($@"https://{VIEWER_DOMAIN}/web/viewer.html?file=" + Uri.EscapeDataString($@"https://{FILE_DOMAIN}/" + Uri.EscapeDataString(filename)));
                 }
                 else
                 {
