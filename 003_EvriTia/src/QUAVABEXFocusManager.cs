@@ -460,7 +460,12 @@ namespace EvriTia
                 System.Threading.Thread.Sleep(400);
                 disp.Invoke((Action)delegate()
                 {
-                    feSelect.Focus();
+                    if (feSelect is IPopupPreviewKeyDown)
+                        (feSelect as IPopupPreviewKeyDown).SetFocus();
+                    else if (feSelect is DatePicker)
+                        (feSelect as DatePicker).SetFocus();
+                    else
+                        feSelect.Focus();
                 });
             });
             thd.Start2("QUAVABEXFocusManager.SelectWithDelay");
