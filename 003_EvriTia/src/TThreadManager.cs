@@ -60,7 +60,7 @@ namespace EvriTia
         {
             lock( _threads )
             {
-                _threads.Add( new TThreadInfo( start, threadName ) { Operation = top, ShouldStartOnlyLast = bShouldStartOnlyLast, CreatedAt = _CreatedAt++ } );
+                _threads.Add( new TThreadInfo( new ThreadStart( () => start( parameter ) ), threadName ) { Operation = top, ShouldStartOnlyLast = bShouldStartOnlyLast, CreatedAt = _CreatedAt++ } );
             }
         }
 
@@ -78,8 +78,8 @@ namespace EvriTia
                 // The groups are copied first because _threads is changed while they are walked.
                 foreach( var g in _threads.GroupBy( n => n.Operation ).ToList() )
                 {
-                    // A kind counts as busy only while one of its threads reports Running.
-                    bool atLeastOneIsActive = g.FirstOrDefault( n => n.ThreadState == ThreadState.Running ) != null;
+                    // A kind counts as busy while one of its threads is alive.
+                    bool atLeastOneIsActive = g.FirstOrDefault( n => n.ThreadIsAlive ) != null;
 
                     if( !atLeastOneIsActive )
                     {
