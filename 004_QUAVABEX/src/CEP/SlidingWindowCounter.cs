@@ -87,6 +87,7 @@ namespace QUAVABEX.CEP {
 				return;
 			_sliceCounts[index.Idx]++;
 			_sum++;
+			ResetStatistics ();
 		}
 
 		private Index IndexFromTime (DateTime utc) {
