@@ -46,7 +46,7 @@ namespace QUAVABEX.Collections
                     // carries true.
                     first = false;
                     yield return tmp;
-                } while (!tmp.Item2);
+                } while (!tmp.Item3);
             }
         }
 
