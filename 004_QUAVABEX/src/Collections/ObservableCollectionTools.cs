@@ -106,6 +106,9 @@ namespace QUAVABEX.Collections {
 			public void AddHandler () {
 				if (IsAdded)
 					return;
+				// Brings the handler's snapshot up to date with the current items; while IsAdded
+				// is false the handler ignores the event and only refreshes its snapshot.
+				_collectionChanged(_collection, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 				// The flag is set before subscribing so the collection handler treats the
 				// collection as active from the first event.
 				IsAdded = true;
