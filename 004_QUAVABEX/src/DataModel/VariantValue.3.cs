@@ -66,7 +66,7 @@ namespace QUAVABEX.DataModel
                 return false;
             }
 
-            value = (T0) Value;
+            value = Value == null ? default(T0) : (T0) Value;
             return true;
         }
 
@@ -535,7 +535,7 @@ namespace QUAVABEX.DataModel
                 return false;
             }
 
-            value = (T0) Value;
+            value = Value == null ? default(T0) : (T0) Value;
             return true;
         }
 
