@@ -51,7 +51,7 @@ namespace QUAVABEX.DataModel
                 return false;
             }
 
-            value = (T0)Value;
+            value = Value is T0 v ? v : default;
             return true;
         }
 
@@ -70,7 +70,7 @@ namespace QUAVABEX.DataModel
         /// <summary>
         /// Uses the same exact-type test as Is&lt;T&gt;, so a base or interface type throws.
         /// </summary>
-        public T Get<T>() => Is<T>() ? (T)Value : throw new InvalidOperationException("The variant does currently not store the requested type.");
+        public T Get<T>() => Is<T>() ? (Value is T v ? v : default(T)) : throw new InvalidOperationException("The variant does currently not store the requested type.");
 
         public bool TryGet(byte index, out object value)
         {
@@ -110,7 +110,7 @@ namespace QUAVABEX.DataModel
             switch (Index)
             {
                 case 0:
-                    t0Visit((T0)Value);
+                    t0Visit(Value is T0 v0 ? v0 : default(T0));
                     return;
                 case 1:
                     t1Visit((T1)Value);
