@@ -79,11 +79,20 @@ namespace QUAVABEX.Http
             System.Net.HttpListenerRequest request = context.Request;
             System.Net.HttpListenerResponse response = context.Response;
 
-            HandleRequest(request, response);
-
-            // If a handler throws, this line is never reached and the listener stops accepting
-            // requests.
-            _listener.BeginGetContext(new AsyncCallback(GetContextCallback), null);
+            try
+            {
+                HandleRequest(request, response);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Http request handling failed");
+                try { response.Abort(); } catch (Exception) { }
+            }
+            finally
+            {
+                // The listener keeps accepting requests even if a handler throws.
+                _listener.BeginGetContext(new AsyncCallback(GetContextCallback), null);
+            }
         }
 
         // This method passes the request to the first handler that claims it. If no handler
