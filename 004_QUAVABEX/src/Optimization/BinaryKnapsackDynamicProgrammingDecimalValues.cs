@@ -34,6 +34,10 @@ namespace QUAVABEX.Optimization
          int maxWeight)
       {
          var mem = SolveInternal(elements, maxWeight);
+         if (mem.Count == 0)
+         {
+            return new Result(new HashSet<T>(), 0, 0);
+         }
          // Ties are resolved by ArgMax over the last row; the index is the exact total weight. If
          // no weight is reachable, the best value is 0 and the element set comes back empty.
          var (value, weight) = mem[mem.Count - 1].WithIndex().ArgMax(valWeight => valWeight.Item1);
@@ -49,6 +53,10 @@ namespace QUAVABEX.Optimization
          int maxWeight)
       {
          var mem = SolveInternal(elements, maxWeight);
+         if (mem.Count == 0)
+         {
+            return new List<Result>();
+         }
          // Zero cells are unreachable weights and are dropped, so the list holds only exact
          // weights that can be filled. Index 0 is always dropped.
          return mem[mem.Count - 1].WithIndex()
