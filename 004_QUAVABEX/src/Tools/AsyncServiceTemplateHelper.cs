@@ -104,9 +104,9 @@ namespace QUAVABEX.Tools
       {
          // Build the prefix.
          var name = GetFriendlyElementTypeName_Internal(type, postfix, GetFriendlyFullTypeName);
-         if (name != "void")
+         if (name != "void" && !type.IsGenericParameter)
          {
-            // void stays bare. A type without a namespace gets just "global::". Example: List<int>
+            // void and generic parameters stay bare. A type without a namespace gets just "global::". Example: List<int>
             // becomes "global::System.Collections.Generic.List<global::System.Int32>".
             name = "global::" + type.Namespace + (type.Namespace == null ? "" : ".") + name;
          }
