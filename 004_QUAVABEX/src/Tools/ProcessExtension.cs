@@ -23,8 +23,7 @@ namespace QUAVABEX.Tools
             var tcs = new TaskCompletionSource<int?>();
 
             // Exited is only raised when EnableRaisingEvents is true. The handler is attached
-            // after this, so an exit that already happened before may never complete the task.
-            process.EnableRaisingEvents = true;
+            // before this, and an exit that already happened is checked afterwards.
             process.Exited += (sender, args) =>
             {
                 int? exitCode =null;
@@ -46,6 +45,18 @@ namespace QUAVABEX.Tools
                 // Completes with null when sender is not a Process or ExitCode could not be read.
                 tcs.TrySetResult(exitCode);
             };
+            process.EnableRaisingEvents = true;
+
+            // Falls der Prozess bereits beendet war, bevor der Handler registriert wurde.
+            bool alreadyExited = false;
+            try { alreadyExited = process.HasExited; } catch (System.InvalidOperationException) { }
+            if (alreadyExited)
+            {
+                int? exitCode = null;
+                try { exitCode = process.ExitCode; }
+                catch (System.Exception ex) { logger?.LogError(ex, "Fehler beim Abfragen des Exitcodes."); }
+                tcs.TrySetResult(exitCode);
+            }
 
             //Falls eine Task-Cancellation aufgerufen wird.
             if (cancellationToken != default)
