@@ -80,7 +80,7 @@ namespace QUAVABEX.Logging
                 // the first queued item does not roll over straight away.
                 if (DateTime.Now.TimeOfDay > this._logConfig.RolloverTimeOfDay.Value)
                 {
-                    _lastRolloverDate = DateTime.UtcNow.Date;
+                    _lastRolloverDate = DateTime.Today;
                 }
 
                 // Only with rollover enabled are the paths of files this process opened collected,
@@ -471,9 +471,9 @@ namespace QUAVABEX.Logging
             if (!_logConfig.RolloverTimeOfDay.HasValue)
                 return;
 
-            // Rollover needs a new UTC calendar date and a local time past the configured time of
+            // Rollover needs a new local calendar date and a local time past the configured time of
             // day; _lastRolloverDate keeps it to once per date.
-            if (_lastRolloverDate != DateTime.UtcNow.Date && DateTime.Now.TimeOfDay > _logConfig.RolloverTimeOfDay.Value && IsLoggingInitialized)
+            if (_lastRolloverDate != DateTime.Today && DateTime.Now.TimeOfDay > _logConfig.RolloverTimeOfDay.Value && IsLoggingInitialized)
             {
                 void AddToLogRollover(LogOutputBufferItem item)
                 {
@@ -486,7 +486,7 @@ namespace QUAVABEX.Logging
                 // Rollover messages are written directly rather than queued, because this code
                 // runs on the output task while it drains the queue.
                 CloseLogFile();
-                _lastRolloverDate = DateTime.UtcNow.Date;
+                _lastRolloverDate = DateTime.Today;
                 var baseDir = _logConfig.BaseOutputDir;
                 if (!InitLogFile(baseDir, true))
                     AddToLogRollover(CreateLogOutputBufferItem(LogType.Error,
@@ -625,6 +625,7 @@ namespace QUAVABEX.Logging
                     if (_logOutputTask == null)
                     {
                         _stoppedOutputTask.Reset();
+                        _logOutputBufferDirty.Set();
                         // The continuation clears the task field so the next item starts a new
                         // task if the previous one ended by an exception.
                         _logOutputTask = Task.Run((Action)LogOutputTask).ContinueWith(t =>
