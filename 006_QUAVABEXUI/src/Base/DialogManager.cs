@@ -88,7 +88,7 @@ namespace QUAVABEX.UI.Base
 
 		/// <summary>
 		/// Each window is closed on its own dispatcher. The returned task completes only after
-		/// every window has raised Closed or its close failed.
+		/// every window's close call has run (raising Closed if it closed) or failed.
 		/// </summary>
 		private async Task CloseDialogsAsync(List<DialogEntry> dialogList)
 		{
@@ -99,7 +99,7 @@ namespace QUAVABEX.UI.Base
 				var tcs = new TaskCompletionSource<object>();
 				dialog.Window.Closed += (sender, e) =>
 				{
-					tcs.SetResult(null);
+					tcs.TrySetResult(null);
 				};
 				var dispatcherTask = dialog.Window.Dispatcher.InvokeAsync(() =>
 				{
@@ -111,6 +111,7 @@ namespace QUAVABEX.UI.Base
 						currentValueRequestAware.FinishInteraction = null;
 					}
 					dialog.Window.Close();
+					tcs.TrySetResult(null);
 				}, DispatcherPriority.Normal);
 				taskList.Add((tcs, dispatcherTask, dialog));
 			}
