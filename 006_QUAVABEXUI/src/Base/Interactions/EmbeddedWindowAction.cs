@@ -186,6 +186,7 @@ namespace QUAVABEX.UI.Base.Interactions
         public override void Close(Action<bool> closeCallback)
         {
             Host.CloseEmbeddedWindow(ShouldAnimate);
+            closeCallback?.Invoke(true);
         }
 
 
