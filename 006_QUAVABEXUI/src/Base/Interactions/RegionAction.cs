@@ -23,7 +23,7 @@ namespace QUAVABEX.UI.Base.Interactions
     public class RegionAction : ViewAction
     {
         public static readonly DependencyProperty RegionNameProperty =
-            DependencyProperty.Register("RegionName", typeof(string), typeof(WindowAction), new PropertyMetadata(null));
+            DependencyProperty.Register("RegionName", typeof(string), typeof(RegionAction), new PropertyMetadata(null));
 
         public string RegionName
         {
@@ -32,7 +32,7 @@ namespace QUAVABEX.UI.Base.Interactions
         }
 
         public static readonly DependencyProperty OnlyNavigateIfNotificationRefEqProperty =
-            DependencyProperty.Register("OnlyNavigateIfNotificationRefEq", typeof(bool), typeof(WindowAction), new PropertyMetadata(false));
+            DependencyProperty.Register("OnlyNavigateIfNotificationRefEq", typeof(bool), typeof(RegionAction), new PropertyMetadata(false));
 
         public bool OnlyNavigateIfNotificationRefEq
         {
