@@ -213,7 +213,7 @@ using Prism.Common;
                         {
                             parent = LogicalTreeHelper.GetParent(parent);
                         }
-                        while (!(parent is FrameworkElement) || (parent as FrameworkElement).DataContext == null);
+                        while (parent != null && (!(parent is FrameworkElement) || (parent as FrameworkElement).DataContext == null));
                     }
                 }
 
