@@ -58,7 +58,8 @@ namespace QUAVABEX.UI.Base.Regions
                         // Wir nehmen relativ zur Reihenfolge der Aktivierungen immer die letzte
                         // die noch in der Liste der Views enthalten ist.
                         if (!ActiveViews.Any()
-                            && Views.Any())
+                            && Views.Any()
+                            && _orderOfActivation.Any())
                         {
                             Activate(_orderOfActivation.Last());
                         }
