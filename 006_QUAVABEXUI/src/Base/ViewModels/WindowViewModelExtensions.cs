@@ -36,9 +36,8 @@ namespace QUAVABEX.UI.Base.ViewModels
         /// </summary>
         public static async Task RunOnGuiThreadAsync(this IWindowViewModel vm, Func<Task> action)
         {
-            // The awaited operation is the dispatcher queueing; the async lambda itself may still
-            // be running when this task completes.
-            await vm.CurrentDispatcher.BeginInvoke((Func<Task>)(async () => await action()));
+            // The returned task completes when the async lambda itself has finished on the UI thread.
+            await vm.CurrentDispatcher.InvokeAsync((Func<Task>)(async () => await action())).Task.Unwrap();
         }
 
         /// <summary>
