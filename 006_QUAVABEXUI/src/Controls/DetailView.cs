@@ -139,6 +139,7 @@ namespace QUAVABEX.UI.Controls
       {
         _parentWindow.SizeChanged -= this._parentWindow_SizeChanged;
         _parentWindow.ZoomChanged -= this._parentWindow_ZoomChanged;
+        this.ZoomFactorExtra = _zoomFactorExtraBase;
       }
     }
 
