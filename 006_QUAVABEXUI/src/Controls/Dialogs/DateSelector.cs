@@ -102,6 +102,8 @@ namespace QUAVABEX.UI.Controls.Dialogs
                 dateSelector.Close();
             };
 
+            var ownerDisabled = false;
+
             dateSelector.Loaded += (sender, args) =>
             {
                 try
@@ -126,6 +128,7 @@ namespace QUAVABEX.UI.Controls.Dialogs
                             // before showing, so the native window behaves modally towards this
                             // dialog.
                             var res = BaseWindow.EnableWindow(hWndActualOwner, false);
+                            ownerDisabled = true;
 
                             BDSUILog.Logger.LogTrace("Owner (0x{0:X}) deaktiviert. Resultat: {1}", hWndActualOwner, res);
 
@@ -186,6 +189,11 @@ namespace QUAVABEX.UI.Controls.Dialogs
 
 
             dateSelector.ShowDialog();
+
+            if (ownerDisabled)
+            {
+                BaseWindow.EnableWindow(hWndActualOwner, true);
+            }
 
 
             // The view model's result is returned; whether it was confirmed is read from its
