@@ -94,11 +94,12 @@ namespace QUAVABEX.UI.Controls
 
         /// <summary>
         /// Wiring happens on Loaded rather than in the constructor, so the container style can
-        /// build on whatever ItemContainerStyle was set in XAML. A second Loaded, for example after
-        /// re-parenting, adds the handlers again and wraps the style once more.
+        /// build on whatever ItemContainerStyle was set in XAML. It runs only on the first Loaded;
+        /// a later Loaded, for example after re-parenting, does not repeat it.
         /// </summary>
         private void ListView_Loaded(object sender, RoutedEventArgs e)
         {
+            Loaded -= ListView_Loaded;
             PreviewMouseMove += ListView_PreviewMouseMove;
             PreviewDragEnter += ListView_PreviewDragEnter;
             PreviewDragLeave += ListView_PreviewDragLeave;
