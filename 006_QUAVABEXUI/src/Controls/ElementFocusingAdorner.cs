@@ -70,10 +70,10 @@ namespace QUAVABEX.UI.Controls
             }
 
             // The window's top-left is taken in the adorned element's coordinates, so the
-            // rectangle covers the whole window from the adorner's origin. The window's
-            // LayoutTransform must be a ScaleTransform, or the division fails.
+            // rectangle covers the whole window from the adorner's origin. A window
+            // LayoutTransform that is not a ScaleTransform is treated as unscaled.
             var topleft = window.TransformToVisual(AdornedElement).Transform(new Point(0, 0));
-            var layoutScale = window.LayoutTransform as ScaleTransform;
+            var layoutScale = window.LayoutTransform as ScaleTransform ?? new ScaleTransform(1, 1);
 
             return new Rect(topleft, new Size(window.RenderSize.Width / layoutScale.ScaleY,
                 window.RenderSize.Height / layoutScale.ScaleX));
