@@ -68,7 +68,7 @@ namespace QUAVABEX.UI.Controls
         public static readonly DependencyProperty IsStatistikProperty =
             DependencyProperty.Register("IsStatistik", typeof(bool),
                 typeof(Expander),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
 
         public static readonly DependencyProperty StatistikButtonCommandProperty =
             DependencyProperty.Register("StatistikButtonCommand", typeof(ICommand),
@@ -78,7 +78,7 @@ namespace QUAVABEX.UI.Controls
         public static readonly DependencyProperty StatistikButtonVisibilityProperty =
             DependencyProperty.Register("StatistikButtonVisibility", typeof(Visibility),
                 typeof(Expander),
-                new PropertyMetadata(null));
+                new PropertyMetadata(Visibility.Visible));
 
         public Expander()
         {
