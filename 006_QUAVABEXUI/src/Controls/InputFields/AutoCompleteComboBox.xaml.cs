@@ -245,9 +245,10 @@ namespace QUAVABEX.UI.Controls.InputFields
 						bSelectionForbidden = true;
 					}
 					// Clearing the selection while a typed filter is active is refused, except for
-					// DoFiltering's own temporary clearing. This keeps the typed text and its
+					// DoFiltering's own temporary clearing and an explicit reset (ResetSelection or
+					// a click on the 'no elements' text). This keeps the typed text and its
 					// filter intact.
-					if (!bSelectionForbidden && newItem == null && newItem != _TheCreateElement && !string.IsNullOrEmpty(_filterText) && changeType != SelectedItemChangeType.TemporaryFilter)
+					if (!bSelectionForbidden && newItem == null && newItem != _TheCreateElement && !string.IsNullOrEmpty(_filterText) && changeType != SelectedItemChangeType.TemporaryFilter && changeType != SelectedItemChangeType.PublicResetSelection && changeType != SelectedItemChangeType.MouseUp)
 					{
 						bSelectionForbidden = true;
 					}
