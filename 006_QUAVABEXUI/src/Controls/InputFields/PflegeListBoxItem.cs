@@ -283,10 +283,14 @@ namespace QUAVABEX.UI.Controls.InputFields
         }
 
         /// <summary>
-        /// This event hides the base event. Background changes go to the base event,
-        /// BezeichnungGesamt changes to this one.
+        /// This event hides the base event and passes its handlers on to it, so Background and
+        /// BezeichnungGesamt changes both reach them.
         /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
+        public new event PropertyChangedEventHandler PropertyChanged
+        {
+            add { base.PropertyChanged += value; }
+            remove { base.PropertyChanged -= value; }
+        }
 
         public string BezeichnungGesamt
         {
@@ -332,8 +336,7 @@ namespace QUAVABEX.UI.Controls.InputFields
 
         private void NotifyPropertyChanged(string info)
         {
-            if (PropertyChanged != null)
-                PropertyChanged(this, new PropertyChangedEventArgs(info));
+            RaisePropertyChanged(info);
         }
     }
 }
