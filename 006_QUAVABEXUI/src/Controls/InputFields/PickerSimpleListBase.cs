@@ -80,7 +80,7 @@ namespace QUAVABEX.UI.Controls.InputFields
         protected void ListViewSuggestions_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             e.Handled = true;
-            SelectItem(sender as ListBoxItem);
+            SelectItem(e.OriginalSource is DependencyObject source ? ContainerFromElement(source) as ListBoxItem : null);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace QUAVABEX.UI.Controls.InputFields
         /// </summary>
         protected void ListViewSuggestions_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (sender is ListBoxItem listViewItem)
+            if (e.OriginalSource is DependencyObject source && ContainerFromElement(source) is ListBoxItem listViewItem)
             {
                 if (listViewItem.DataContext is T sugItem)
                 {
