@@ -27,7 +27,7 @@ namespace QUAVABEX.UI.Controls.InputFields
             };
             // The caret is moved past the new run so the next character is placed after it.
             CaretPosition = r.ElementEnd;
-            base.OnTextInput(new TextCompositionEventArgs(e.Device, e.TextComposition));
+            e.Handled = true;
         }
     }
 }
