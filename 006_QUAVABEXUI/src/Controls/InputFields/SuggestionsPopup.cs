@@ -439,6 +439,8 @@ namespace QUAVABEX.UI.Controls.InputFields
             if (_parentWindow != null)
             {
                 _parentWindow.Deactivated -= ParentWindow_Deactivated;
+                var win1 = _parentWindow as BaseWindow;
+                if (win1 != null) win1.ZoomChanged -= Wnd_ZoomChanged;
             }
         }
 
