@@ -206,7 +206,9 @@ namespace QUAVABEX.UI.Controls
         private void Close()
         {
             //要同时把父窗口和窗口容器的处理停止
-            Window.GetWindow(this).LayoutTransform.Changed -= Transform_Changed;
+            Transform ownerTransform = Window.GetWindow(this).LayoutTransform;
+            if (!ownerTransform.IsFrozen)
+                ownerTransform.Changed -= Transform_Changed;
             _hostWindow.Owner.PreviewMouseDown -= Owner_PreviewMouseDown;
             _hostWindow.Close();
             _hostWindow = null;
@@ -224,7 +226,7 @@ namespace QUAVABEX.UI.Controls
             Transform transform = Window.GetWindow(this).LayoutTransform;
             if (this.Content is ScrollViewer)
             {
-                if (IsInZoomArea)//处于缩放区域
+                if (IsInZoomArea && transform is ScaleTransform)//处于缩放区域
                 {
                     //本身容器添加一个反向的缩放
                     LayoutTransform = (Transform)(Window.GetWindow(this).LayoutTransform as ScaleTransform).Inverse;
@@ -242,9 +244,10 @@ namespace QUAVABEX.UI.Controls
             {
                 (this.Content as Grid).LayoutTransform = transform; //缩放与父窗口相同
             }
-            // The handler is added on every open, and Close removes it from the owner's transform.
-            // Open and Close must stay paired, or handlers pile up.
-            transform.Changed += new EventHandler(Transform_Changed);
+            // The handler is added on every open unless the transform is frozen, and Close removes
+            // it from the owner's transform. Open and Close must stay paired, or handlers pile up.
+            if (!transform.IsFrozen)
+                transform.Changed += new EventHandler(Transform_Changed);
             //更新整个界面的布局
             UpdateLayout();
             //重定位窗口位置
