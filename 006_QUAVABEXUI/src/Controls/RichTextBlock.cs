@@ -23,7 +23,7 @@ namespace QUAVABEX.UI.Controls
 			XamlProperty = DependencyProperty.Register(nameof(Xaml), typeof(string), typeof(RichTextBlock), new PropertyMetadata(null, new PropertyChangedCallback(OnXamlChanged)));
 			IsSelectedProperty = DependencyProperty.Register(nameof(IsSelected), typeof(bool), typeof(RichTextBlock), new PropertyMetadata(false, new PropertyChangedCallback(OnIsSelectedChanged)));
 			IsMarkedProperty = DependencyProperty.Register(nameof(IsMarked), typeof(bool), typeof(RichTextBlock), new PropertyMetadata(false, new PropertyChangedCallback(OnIsMarkedChanged)));
-			ShouldDeferSingleProperty = DependencyProperty.Register("ShouldDefer", typeof(bool), typeof(RichTextBlock), new PropertyMetadata(false));
+			ShouldDeferSingleProperty = DependencyProperty.Register(nameof(ShouldDeferSingle), typeof(bool), typeof(RichTextBlock), new PropertyMetadata(false));
 			ShouldDeferBlocksProperty = DependencyProperty.Register(nameof(ShouldDeferBlocks), typeof(bool), typeof(RichTextBlock), new PropertyMetadata(false));
 			SkipUpdateProperty = DependencyProperty.Register(nameof(SkipUpdate), typeof(bool), typeof(RichTextBlock), new PropertyMetadata(false));
 
