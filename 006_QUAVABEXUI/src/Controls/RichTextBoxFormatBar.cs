@@ -53,9 +53,10 @@ namespace QUAVABEX.UI.Controls
                 // AddValueChanged keeps a reference to this bar until it is removed, so it is
                 // removed on Unloaded and at dispatcher shutdown. The flag keeps one add paired
                 // with one remove.
-                DependencyPropertyDescriptor.FromProperty(TargetProperty, typeof(RichTextBox)).RemoveValueChanged(this, OnTargetChanged);
+                DependencyPropertyDescriptor.FromProperty(TargetProperty, typeof(RichTextBoxFormatBar)).RemoveValueChanged(this, OnTargetChanged);
             }
             _targetPropertyChangeRegistered = false;
+            Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
 
         }
 
@@ -375,6 +376,8 @@ namespace QUAVABEX.UI.Controls
             // The template parts only exist once the template has produced a visual child. Each
             // handler is removed before it is added, so repeated Loaded events do not attach it
             // twice.
+            Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
+            Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
             if (VisualChildrenCount > 0)
             {
                 // Assumes the template holds a ColorPicker whose parent is a StackPanel inside
@@ -393,7 +396,8 @@ namespace QUAVABEX.UI.Controls
                 _btnHilfe.Click += BtnHilfe_Click;
                 if (!_targetPropertyChangeRegistered)
                 {
-                    DependencyPropertyDescriptor.FromProperty(TargetProperty, typeof(RichTextBox)).AddValueChanged(this, OnTargetChanged); ;
+                    DependencyPropertyDescriptor.FromProperty(TargetProperty, typeof(RichTextBoxFormatBar)).AddValueChanged(this, OnTargetChanged); ;
+                    OnTargetChanged(this, EventArgs.Empty);
                 }
                 _targetPropertyChangeRegistered = true;
             }
