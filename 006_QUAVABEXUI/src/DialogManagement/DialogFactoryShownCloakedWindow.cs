@@ -189,14 +189,22 @@ namespace QUAVABEX.UI.DialogManagement
 
                     // Shortfall is count minus queued, e.g. count 3 with 1 queued is missing 2.
                     // Only the type with the biggest shortfall is built in a pass.
-                    var dialogsToCreate = _preBuiltDialogs.Select(x => (x.Key, x.Value, _config.TypeConfig[x.Key].delay, missing: _config.TypeConfig[x.Key].count - x.Value.Count)).Where(x => x.missing > 0).OrderByDescending(x => x.missing);
+                    var dialogsToCreate = _preBuiltDialogs.Select(x => (x.Key, x.Value, _config.TypeConfig[x.Key].delay, missing: _config.TypeConfig[x.Key].count - x.Value.Count)).Where(x => x.missing > 0).OrderByDescending(x => x.missing).ToList();
                     var dialogToCreate = dialogsToCreate.FirstOrDefault();
 
                     if (dialogToCreate.Key != null)
                     {
                         var asyncDialog = DialogHandle.CreatePreFabDialogAsync(dialogToCreate.Key, _loggerFactory, _logException, _showCustomExceptionMessage);
                         // Builds run one at a time on this thread.
-                        asyncDialog.Wait();
+                        try
+                        {
+                            asyncDialog.Wait();
+                        }
+                        catch (AggregateException e)
+                        {
+                            _logger.LogError(e, "Fehler beim Vorab-Erstellen eines Dialogs.");
+                            continue;
+                        }
                         dialogToCreate.Value.Enqueue(asyncDialog);
                         // Something is still missing, so a zero delay starts the next pass at once
                         // instead of waiting for the next request.
