@@ -30,6 +30,8 @@ namespace QUAVABEX.UI
             var keyConverter = new System.Windows.Forms.KeysConverter();
             // Parses the uppercased character as a Key member name, so 'a' yields Key.A. Text that
             // matches no member makes Enum.Parse throw.
+            if (c >= '0' && c <= '9')
+                return Key.D0 + (c - '0');
             return (Key)Enum.Parse(typeof(Key), char.ToUpper(c).ToString());
         }
 
