@@ -92,7 +92,7 @@ namespace QUAVABEX.UI.XAMLExtensions
                         // value never leaves two handlers on one element.
                         if (oldNotifyPropertyChanged != null && PropertyChangedCallbacks.TryGetValue(d, out PropertyChangedEventHandler oldHandler))
                         {
-                            oldNotifyPropertyChanged.PropertyChanged -= oldHandler;
+                            PropertyChangedEventManager.RemoveHandler(oldNotifyPropertyChanged, new EventHandler<PropertyChangedEventArgs>(oldHandler), string.Empty);
                             PropertyChangedCallbacks.Remove(d);
                         }
 
@@ -117,8 +117,9 @@ namespace QUAVABEX.UI.XAMLExtensions
 
                             // The table holds the handler only as long as d is alive, so it can be
                             // found for removal later without keeping d alive.
-                            PropertyChangedCallbacks.Add(d, NotifyPropertyChanged_PropertyChanged);
-                            newNotifyPropertyChanged.PropertyChanged += NotifyPropertyChanged_PropertyChanged;
+                            PropertyChangedEventHandler handler = NotifyPropertyChanged_PropertyChanged;
+                            PropertyChangedCallbacks.Add(d, handler);
+                            PropertyChangedEventManager.AddHandler(newNotifyPropertyChanged, new EventHandler<PropertyChangedEventArgs>(handler), string.Empty);
                         }
                     }
 
