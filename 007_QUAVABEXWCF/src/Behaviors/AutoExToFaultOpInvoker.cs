@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
@@ -46,7 +47,7 @@ namespace QUAVABEX.WCF.Behaviors
                 }
             }
 
-            _allHandledExceptionsToDetail = distinctExc.ToDictionary(x => x, x => x);
+            _allHandledExceptionsToDetail = new ConcurrentDictionary<Type, Type>(distinctExc.ToDictionary(x => x, x => x));
             _logger = logger;
         }
 
