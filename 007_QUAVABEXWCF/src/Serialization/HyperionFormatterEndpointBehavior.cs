@@ -25,7 +25,8 @@ namespace QUAVABEX.WCF.Serialization
         public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
         {
             foreach (var op in endpoint.Contract.Operations)
-                op.Behaviors.Add(new HyperionFormatterOperationBehavior());
+                if (op.Behaviors.Find<HyperionFormatterOperationBehavior>() == null)
+                    op.Behaviors.Add(new HyperionFormatterOperationBehavior());
         }
 
         public void Validate(ServiceEndpoint endpoint)
