@@ -278,7 +278,7 @@ namespace JALRINIX.Client.Behaviors
                     object dataRecordDataItem = dataRecord.DataItem;
                     Type dataRecordType = dataRecordDataItem.GetType();
 
-                    if (dragInfo.Data is DraggingData data)
+                    if (dragInfo.Data is DraggingData data && data.Items.Count > 0)
                     {
                         // Only the first dragged item is compared and passed on. Any further
                         // selected items are ignored here.
