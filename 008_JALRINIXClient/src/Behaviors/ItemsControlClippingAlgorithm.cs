@@ -96,7 +96,7 @@ namespace JALRINIX.Client.Behaviors
                         // Heights add up in order, and once the sum passes the limit, this item
                         // and all later ones are hidden. With a 100 high control, epsilon 0.1 and
                         // 40 high items, the sums 40 and 80 stay visible and 120 is hidden.
-                        bool setHidden = height > _itemsControl.ActualHeight - _epsilon;
+                        bool setHidden = height > _itemsControl.ActualHeight + _epsilon;
 
                         // Hidden, unlike Collapsed, keeps the item's layout space. The panel's
                         // height therefore does not change merely because items are hidden.
