@@ -218,11 +218,11 @@ namespace JALRINIX.Client.Controls
 
             // A set keeps the active record from being toggled twice when it is also selected,
             // which would undo its own mark.
-            var records = new HashSet<DataRecord>(this.xamDataGrid.SelectedItems.Records.Cast<DataRecord>());
+            var records = new HashSet<DataRecord>(this.xamDataGrid.SelectedItems.Records.OfType<DataRecord>());
             // A summary record has no data item to mark, so it is left out.
-            if (this.xamDataGrid.ActiveRecord != null && xamDataGrid.ActiveRecord.GetType() != typeof(SummaryRecord))
+            if (this.xamDataGrid.ActiveRecord is DataRecord activeRecord && xamDataGrid.ActiveRecord.GetType() != typeof(SummaryRecord))
             {
-                records.Add((DataRecord)this.xamDataGrid.ActiveRecord);
+                records.Add(activeRecord);
             }
 
             var markedItems = new List<IIdentifyVM>(this.MarkedItems.OfType<IIdentifyVM>());
@@ -295,9 +295,15 @@ namespace JALRINIX.Client.Controls
                                 xamDataGrid.SelectedItems.Records.Clear();
                                 xamDataGrid.SelectedItems.Records.Add(xamDataGrid.ActiveRecord);
                                 xamDataGrid.Records.CollapseAll(false);
-                                // After collapsing everything the record is activated again
-                                // through the top-level collection, using its index there.
-                                xamDataGrid.Records[xamDataGrid.ActiveRecord.Index].IsActive = true;
+                                // After collapsing everything the record's top-level ancestor is
+                                // activated through the top-level collection, using its index there.
+                                var topLevelRecord = xamDataGrid.ActiveRecord;
+                                while (topLevelRecord.ParentRecord != null)
+                                {
+                                    topLevelRecord = topLevelRecord.ParentRecord;
+                                }
+
+                                xamDataGrid.Records[topLevelRecord.Index].IsActive = true;
                                 xamDataGrid.BringRecordIntoView(xamDataGrid.ActiveRecord);
                             }
                             else
@@ -379,7 +385,7 @@ namespace JALRINIX.Client.Controls
                         xamDataGrid.SelectedItems.Records.AddRange(records.ToArray());
                         // The active record must be part of the selection; if it is not, the first
                         // selected item becomes active.
-                        if (xamDataGrid.SelectedItems.Any(s => s == xamDataGrid.ActiveRecord) == false)
+                        if (records.Any() && xamDataGrid.SelectedItems.Any(s => s == xamDataGrid.ActiveRecord) == false)
                         {
                             xamDataGrid.ActiveRecord = xamDataGrid.SelectedItems.First() as Record;
                         }
@@ -497,9 +503,8 @@ namespace JALRINIX.Client.Controls
                     // List for selected records
                     foreach (var selItem in xamDataGrid.SelectedItems)
                     {
-                        // This cast throws if a selected item is not a DataRecord.
-                        var rec = (DataRecord)selItem;
-                        if (!(rec.IsFilteredOut == true))
+                        // Selected items that are not data records are skipped.
+                        if (selItem is DataRecord rec && !(rec.IsFilteredOut == true))
                         {
                             selectedRecords.Add(rec);
                         }
