@@ -441,8 +441,17 @@ namespace JALRINIX.Client.Controls
                 {
                     // Recycled or reloaded checkboxes take their state from the marked list by
                     // key, so marks survive row virtualization.
-                    cb.IsChecked = MarkedItems.OfType<IIdentifyVM>()
-                        .Any(x => x.IsEqualKey(drp.DataRecord.DataItem as IIdentifyVM));
+                    var wasChanging = _markedItemsChanging;
+                    _markedItemsChanging = true;
+                    try
+                    {
+                        cb.IsChecked = MarkedItems.OfType<IIdentifyVM>()
+                            .Any(x => x.IsEqualKey(drp.DataRecord.DataItem as IIdentifyVM));
+                    }
+                    finally
+                    {
+                        _markedItemsChanging = wasChanging;
+                    }
                     // Without a predicate every row can be marked.
                     cb.IsEnabled = CanMarkPredicate?.Invoke(drp.DataRecord.DataItem) ?? true;
                 }
