@@ -38,8 +38,10 @@ namespace JALRINIX.Client.Controls
 
             await DataGridExpoerterHelper.DoExport(dataGrid, _dataItemsToExport, getCellValuelText, addDataArray, setColumnHeaderText, setCellText);
 
-            // The data array only exists if DoExport invoked addDataArray; the loop relies on that
-            // having happened.
+            // The data array only exists if DoExport invoked addDataArray; without it there is
+            // nothing to copy.
+            if (data == null)
+                return;
             for (int i = 0; i < data.GetLength(0); i++)
             {
                 StringBuilder line = new StringBuilder();
