@@ -33,6 +33,9 @@ namespace Microsoft.Office.Interop.Excel
         public Window ActiveWindow { get; }
         public bool Visible { get; set; }
         public XlWindowState WindowState { get; set; } = XlWindowState.xlNormal;
+
+        /// <summary>Ends the instance: its workbooks are closed unsaved.</summary>
+        public void Quit() => Workbooks.Clear();
     }
 
     public class Windows
@@ -63,6 +66,10 @@ namespace Microsoft.Office.Interop.Excel
             return wb;
         }
 
+        internal void Remove(Workbook workbook) => _workbooks.Remove(workbook);
+
+        internal void Clear() => _workbooks.Clear();
+
         public IEnumerator GetEnumerator() => _workbooks.GetEnumerator();
     }
 
@@ -76,6 +83,9 @@ namespace Microsoft.Office.Interop.Excel
 
         public Application Application { get; }
         public Sheets Worksheets { get; }
+
+        /// <summary>Closes the workbook; nothing is saved to a file here.</summary>
+        public void Close(object SaveChanges, object Filename, object RouteWorkbook) => Application.Workbooks.Remove(this);
 
         /// <summary>Builds a pivot table on the sheet of the destination range.</summary>
         public object PivotTableWizard(object SourceType, object SourceData, object TableDestination, object TableName,

@@ -99,8 +99,18 @@ namespace JALRINIX.Client.Controls
 
                 await DataGridExpoerterHelper.DoExport(dataGrid, null, getCellValuelText, initWrite, writeHeaderCell, writeValueCell);
 
+                if (data == null)
+                {
+                    excelWorkbook.Close(false, missing, missing);
+                    excelApp.Quit();
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(excelWorkSheetContent);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(excelWorkbook);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(excelApp);
+                    return;
+                }
+
                 // Writes the whole block in one call; cell-by-cell writes across COM would be far
-                // slower. Throws if DoExport found no records, because data is then still null.
+                // slower. Data is never null here, because the no-records case returned above.
                 excelWorkSheetContent.Range["A1", Type.Missing].Resize[data.GetLength(0), data.GetLength(1)].Value = data;
                 excelWorkSheetContent.Application.ActiveWindow.SplitRow = 1;
                 // Freezes the row above the split, keeping the header visible while scrolling.
