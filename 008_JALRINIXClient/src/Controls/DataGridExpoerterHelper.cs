@@ -24,7 +24,7 @@ namespace JALRINIX.Client.Controls
             // thread.
             await dataGrid.Dispatcher.InvokeAsync(() =>
             {
-                foreach (var record in dataGrid.RecordManager.GetFilteredInDataRecords().AsParallel())
+                foreach (var record in dataGrid.RecordManager.GetFilteredInDataRecords())
                 {
                     if (IsSelectable(record))
                     {
