@@ -286,10 +286,10 @@ namespace JALRINIX.Client.Modules.Aktionen
 
                 var youngestCell = this.GetYoungestCell(Absatzstatistik);
 
-                // The field index is used as the month, so a selected cell must be in fields 1 to
-                // 12.
-                DateTime oldest = new DateTime((int)oldestCell.Record.Cells[0].Value, oldestCell.Field.Index, 1);
-                DateTime youngest = new DateTime((int)youngestCell.Record.Cells[0].Value, youngestCell.Field.Index, 1);
+                // The field index is used as the month; a selected year cell (field 0) counts as
+                // January of its year.
+                DateTime oldest = new DateTime((int)oldestCell.Record.Cells[0].Value, Math.Max(1, oldestCell.Field.Index), 1);
+                DateTime youngest = new DateTime((int)youngestCell.Record.Cells[0].Value, Math.Max(1, youngestCell.Field.Index), 1);
                 // The handler is unsubscribed so that writing the range back does not trigger
                 // SetSelectionAbsatzstatistik and reselect the grid a second time.
                 _context.PropertyChanged -= this.OnViewModelPropertyChanged;
