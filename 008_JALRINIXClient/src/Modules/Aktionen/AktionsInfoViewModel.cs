@@ -225,10 +225,10 @@ namespace JALRINIX.Client.Modules.Aktionen
         /// </summary>
         public string AktionUeberschrift => "Aktion (Kontrakt " + KontraktZeile?.ZuKontrakt.SAPId + ")";
         /// <summary>
-        /// If CurrentKondition is null this throws, unlike the text properties, which guard against
-        /// it.
+        /// If CurrentKondition is null the number stays empty, like the text properties, which guard
+        /// against it.
         /// </summary>
-        public string EinschreibungUeberschrift => "Einschreibung (Kontrakt " + KontraktZeile?.CurrentKondition.EinschreiberSAPId + ")";
+        public string EinschreibungUeberschrift => "Einschreibung (Kontrakt " + KontraktZeile?.CurrentKondition?.EinschreiberSAPId + ")";
         #endregion
 
         #region Private Member Functions
