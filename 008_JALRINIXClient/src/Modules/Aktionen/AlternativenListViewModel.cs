@@ -404,8 +404,9 @@ namespace JALRINIX.Client.Modules.Aktionen
 
                 await this.ShowMessageBox($"{import.Count} manuelle Alternativen importiert.", MessageType.Information);
 
-                // This count comes from the dictionary filled by the last ReloadData, which ran
-                // before this import. The automatic import recomputes the warnings first.
+                // The warnings are recomputed right after the manual import, so the count below
+                // reflects the imported data.
+                _warningsDictionary = _alternativenService.CalculateWarnings();
                 var warningsAnzahl = _warningsDictionary?.Count ?? 0;
                 if (warningsAnzahl > 0)
                 {
