@@ -581,7 +581,8 @@ namespace JALRINIX.Client.Modules.Aktionen
                     else
                     {
                         // MG
-                        MengeOld = Menge = null;
+                        MengeOld = null;
+                        Menge = null;
                         // An MG starts with Menge null and a snapshot of its positions for
                         // Abbrechen.
                         SetOldMGPositions();
