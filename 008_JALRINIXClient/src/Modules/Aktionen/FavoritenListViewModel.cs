@@ -95,7 +95,14 @@ namespace JALRINIX.Client.Modules.Aktionen
         {
             base.OnLoadContent(initialLoad);
 
-            await ReloadData();
+            try
+            {
+                await ReloadData();
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, "");
+            }
         }
 
         /// <summary>
@@ -225,6 +232,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             {
                 // Cancel removes the placeholder that was inserted at index 0.
                 Positionen.RemoveAt(0);
+                ActivePosition = selectedFavorit;
                 if(ActivePosition != null)
                     SelectedPositions = new object[] { ActivePosition };
             }   
@@ -241,6 +249,7 @@ namespace JALRINIX.Client.Modules.Aktionen
         {
             // Same placeholder pattern as duplicating, starting from the service's default
             // favourite.
+            var previousPosition = ActivePosition;
             var newFavorit = new FavoritenVM(_favoritenService.GetDefaultFavoriten());
             Positionen.Insert(0, newFavorit);
 
@@ -278,8 +287,11 @@ namespace JALRINIX.Client.Modules.Aktionen
             else
             {
                 Positionen.RemoveAt(0);
+                ActivePosition = previousPosition;
                 if (ActivePosition != null)
                     SelectedPositions = new object[] { ActivePosition };
+                else
+                    SelectedPositions = new object[0];
             }
         }
         #endregion
@@ -322,9 +334,10 @@ namespace JALRINIX.Client.Modules.Aktionen
             }
 
             // Runs after a successful delete, after a failed delete and after the privilege
-            // message. ActivePosition is not restored, so it still refers to an instance that is
-            // no longer in Positionen.
+            // message. ActivePosition is then looked up again in the rebuilt Positionen.
             await ReloadData();
+            ActivePosition = Positionen?.FirstOrDefault(u => u.Id == selectedFavorit.Id);
+            SelectedPositions = ActivePosition != null ? new object[] { ActivePosition } : new object[0];
         }
         #endregion
 
