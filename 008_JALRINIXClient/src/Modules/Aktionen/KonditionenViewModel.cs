@@ -899,6 +899,8 @@ namespace JALRINIX.Client.Modules.Aktionen
             {
                 _aktionenViewModel.RegionContext.SessionViewModel.RabattUpdated -= SessionViewModelOnRabattUpdated;
             }
+
+            KontraktZeile = null;
         }
 
         private void OnRegionContextOnPropertyChanged( object sender, System.ComponentModel.PropertyChangedEventArgs e )
@@ -986,9 +988,9 @@ namespace JALRINIX.Client.Modules.Aktionen
                     // 10 = 120. Integer division truncates.
                     int faktor = (k.EinschreiberBis.Value.Date - k.EinschreiberVon.Value.Date).Days + 1;
                     // The divisor is one on the first enrolment day, so it never reaches zero from
-                    // today onward. If today lies before EinschreiberVon, the divisor becomes zero
-                    // or negative.
-                    int divisor = (DateTime.Today - k.EinschreiberVon.Value.Date).Days + 1;
+                    // today onward. If today lies before EinschreiberVon, the divisor is held at
+                    // one, as on the first day.
+                    int divisor = Math.Max( 1, (DateTime.Today - k.EinschreiberVon.Value.Date).Days + 1 );
 
                     PrognoseBisher = k.EinkaufMenge * faktor / divisor;
                     PrognoseSession = (k.EinkaufMenge + SessionRabatt.Value.MengeBestellung) * faktor / divisor;
@@ -1022,7 +1024,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                                                    k.EinschreiberZielmenge;
 
                     int faktor = (k.EinschreiberBis.Value.Date - k.EinschreiberVon.Value.Date).Days + 1;
-                    int divisor = (DateTime.Today - k.EinschreiberVon.Value.Date).Days + 1;
+                    int divisor = Math.Max( 1, (DateTime.Today - k.EinschreiberVon.Value.Date).Days + 1 );
 
                     // Same projection formula as in UpdateValuesBasedOnSessionRabatt, here applied
                     // to the quantity passed in. For a mixed-group staffel, BuildStaffelnFor
