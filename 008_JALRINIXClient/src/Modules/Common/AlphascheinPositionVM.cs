@@ -229,11 +229,19 @@ namespace JALRINIX.Client.Modules.Common
             {
                 freigabe._freigegebenDurch = FreigabeBenutzer;
             }
+            else
+            {
+                freigabe._freigegebenDurch = null;
+            }
 
             if (FreigegebenAm != null)
             {
                 // Only the date is kept; the release time of day is dropped.
                 freigabe._freigegebenAm = FreigegebenAm.Value.ToString("dd.MM.yyyy") ?? "";
+            }
+            else
+            {
+                freigabe._freigegebenAm = null;
             }
 
             Freigabe = freigabe;
