@@ -206,10 +206,10 @@ namespace JALRINIX.Client.Modules.Common
                 return false;
             var otherTyped = (AlphascheinPositionZuschlagVM)other;
             // Before the server assigns an Id, two surcharges count as the same entry when they
-            // share the parent position Id and the description; this dereferences Position on both
-            // sides, so neither may be null here.
+            // share the parent position Id and the description; a missing parent position counts
+            // as having no Id.
             if (Id == 0 || otherTyped.Id == 0) // noch nicht in der DB (= keine Daten vom Server geladen)
-                return Position.Id == otherTyped.Position.Id && Bezeichnung == otherTyped.Bezeichnung;
+                return Position?.Id == otherTyped.Position?.Id && Bezeichnung == otherTyped.Bezeichnung;
             // Once both sides carry a database Id, key equality is left to the POCO.
             return otherTyped.Poco.EqualsKey(Poco);
         }
