@@ -1312,9 +1312,9 @@ namespace JALRINIX.Client.Modules.Common
 					switch (this.ZuschlagTyp)
 					{
 						case ZuschlagTyp.Blitzservice:
-							// Only the last three characters of the number are shown. This throws
-							// when Belegnummer is shorter than three characters or null.
-							return "Blitzservice LS ..." + Belegnummer.Substring(Belegnummer.Length - 3);
+							// Only the last three characters of the number are shown. A shorter or
+							// missing Belegnummer is shown as it is.
+							return "Blitzservice LS ..." + (Belegnummer?.Length >= 3 ? Belegnummer.Substring(Belegnummer.Length - 3) : Belegnummer);
 					}
 
 				if (!this.IstZuschlag)
