@@ -869,9 +869,8 @@ namespace JALRINIX.Client.Modules.Common
                 bool EvidenzErledigt = Evidenz.ErledigtAm != null;
                 bool PosFreigegeben = AlphascheinPosition?.Freigegeben ?? false;
                 bool RetourFreigegeben = EvidenzRetoure?.ErledigtAm != null;
-                // When there is no position line and ErledigtDurch is null, both sides are null
-                // and compare equal, so this is true.
-                bool isSelectedPos = AlphascheinPosition?.Id == Evidenz.ErledigtDurch?.Id;
+                // A match without a position line never counts as the selected position.
+                bool isSelectedPos = AlphascheinPosition != null && AlphascheinPosition.Id == Evidenz.ErledigtDurch?.Id;
                 bool isSelectedRetoure = Evidenz.Id == EvidenzRetoure?.ErledigtDurchEvidenz?.Id;
                 // Precedence: the three "not settled" checks are grouped by &&, and then ORed with
                 // the two self-selection checks.
