@@ -580,7 +580,7 @@ namespace JALRINIX.Client.Modules.Common
                 // Retoure labels hold a process number plus an optional external number in
                 // parentheses. The last space-separated word would be the wrong number, so no bare
                 // number is returned for them.
-                if (BelegnummerMitTyp.StartsWith("Retoure"))
+                if (BelegnummerMitTyp?.StartsWith("Retoure") != false)
                     return "";
                 // This takes the text after the last space, e.g. "RG 4711" gives "4711". Labels
                 // without a space, such as "???" or "", come back unchanged.
