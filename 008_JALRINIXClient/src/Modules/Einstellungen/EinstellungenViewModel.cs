@@ -1076,12 +1076,14 @@ namespace JALRINIX.Client.Modules.Einstellungen
             catch (UserFriendlyErrorException e)
             {
                 await this.HandleUserFriendlyErrorException(e, () => { _txManager.RollbackTransaction(); });
+                return;
             }
             catch (Exception e)
             {
                 _logger.LogError(e, "Fehler beim Speichern der Einstellungen.");
                 _txManager.RollbackTransaction();
                 await this.ShowMessageBox("Fehler beim Speichern der Einstellungen.\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.", MessageType.Info, null);
+                return;
             }
 
             if (matchingNecessary)
