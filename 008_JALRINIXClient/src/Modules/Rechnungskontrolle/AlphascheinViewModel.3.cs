@@ -282,9 +282,9 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                             // Fresh data is copied into the old position object, which then
                             // replaces the fresh one, so existing references to that position keep
                             // pointing at current data.
-                            oldPos.Poco.CopyDeepIntoInternal(pos);
-                            pos.AlphascheinPosition = f;
-                            pos.KopfFull = f;
+                            pos.CopyDeepIntoInternal(oldPos.Poco);
+                            oldPos.Poco.AlphascheinPosition = f;
+                            oldPos.Poco.KopfFull = f;
                             f.AlphascheinPositionen.Replace(pos, oldPos.Poco);
                         }
                         catch (Exception e)
