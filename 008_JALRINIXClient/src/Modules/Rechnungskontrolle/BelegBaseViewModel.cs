@@ -139,8 +139,8 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         /// is possible, it returns a completed task and does nothing.
         /// </summary>
         protected Task FreigabeOrAufhebenExec(IFreigabeVM freigabeVM)
-            => FreigabeCanExec(freigabeVM) ? Freigabe(freigabeVM) : (FreigabeAufhebenCanExec(freigabeVM) ? FreigabeAufheben(freigabeVM) : Task.CompletedTask);
-        protected bool FreigabeOrAufhebenCanExec(IFreigabeVM freigabeVM) => FreigabeCanExec(freigabeVM) || FreigabeAufhebenCanExec(freigabeVM);
+            => FreigabeCanExec(freigabeVM) ? Freigabe(freigabeVM) : (!IsSammelfreigabeActive && FreigabeAufhebenCanExec(freigabeVM) ? FreigabeAufheben(freigabeVM) : Task.CompletedTask);
+        protected bool FreigabeOrAufhebenCanExec(IFreigabeVM freigabeVM) => FreigabeCanExec(freigabeVM) || (!IsSammelfreigabeActive && FreigabeAufhebenCanExec(freigabeVM));
 
         public ICommand FreigabeCommand { get; }
         public ICommand FreigabeAufhebenCommand { get; }
