@@ -79,9 +79,11 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle {
             hostElement.SizeChanged += HostElement_SizeChanged;
 
             Closed += (sender, args) => {
-                hostElement.Loaded -= HostElement_Loaded;
-                hostElement.Unloaded -= HostElement_Unloaded;
-                hostElement.SizeChanged -= HostElement_SizeChanged;               
+                if (!_hostElementWeak.TryGetTarget(out var closedHost))
+                    return;
+                closedHost.Loaded -= HostElement_Loaded;
+                closedHost.Unloaded -= HostElement_Unloaded;
+                closedHost.SizeChanged -= HostElement_SizeChanged;               
             };
 
             // The handler captures only a weak reference, so the host window's LocationChanged
@@ -159,7 +161,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle {
                     double hostElementScreenPositionYWindowStarting = hostElement.PointToScreenWithoutScaling(new Point(0, 0)).Y;
                     _isDragging = true;
                     _startingPoint = this.PointToScreen(e.GetPosition(this));
-                    _previousLinealVerticalPosition = this.PointToScreen(new Point(0, 0)).Y - hostElementScreenPositionYWindowStarting;
+                    _previousLinealVerticalPosition = this.PointToScreenWithoutScaling(new Point(0, 0)).Y - hostElementScreenPositionYWindowStarting;
                     this.CaptureMouse();
 
                     // A press more than 500 ms after the last release starts a new jump distance;
