@@ -840,7 +840,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         {
             await base.ReloadData();
 
-            if (IsBelegketteActive)
+            if (IsBelegketteActive && !IsDialog)
             {
                 var localBelegketteInfo = this.BelegketteInfo;
                 await LoadPositionen(delegate (ArchiveNodePoco rekoLieferant, CancellationToken ct)
