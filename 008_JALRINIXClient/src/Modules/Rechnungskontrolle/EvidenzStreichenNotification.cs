@@ -151,9 +151,9 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                                 {
                                     // A new match is added only if neither the active nor the
                                     // deleted list already holds the position, compared by key via
-                                    // Evidenz.ZuPosition; a null ZuPosition never counts as the
-                                    // same.
-                                    if (!notification.MatchPositionen.Any(p => ((BasePoco)p.Evidenz.ZuPosition)?.EqualsKey(alphaPosition) ?? false) && !notification.DeletedPositionen.Any(p => ((BasePoco)p.Evidenz.ZuPosition)?.EqualsKey(alphaPosition) ?? false))
+                                    // AlphascheinPosition or Evidenz.ZuPosition; a null one never
+                                    // counts as the same.
+                                    if (!notification.MatchPositionen.Any(p => BetrifftPosition(p, alphaPosition)) && !notification.DeletedPositionen.Any(p => BetrifftPosition(p, alphaPosition)))
                                     {
                                         notification.MatchPositionen.Add(new EvidenzMatchPoco
                                         {
@@ -166,7 +166,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                                     // A previously removed match is revived rather than
                                     // duplicated: it leaves DeletedPositionen before joining
                                     // MatchPositionen as Aktiv, so it sits in exactly one list.
-                                    var geloeschtePosition = notification.DeletedPositionen.FirstOrDefault(p => ((BasePoco)p.Evidenz.ZuPosition)?.EqualsKey(alphaPosition) ?? false);
+                                    var geloeschtePosition = notification.DeletedPositionen.FirstOrDefault(p => BetrifftPosition(p, alphaPosition));
                                     if (geloeschtePosition != null)
                                     {
                                         notification.DeletedPositionen.Remove(geloeschtePosition);
@@ -217,6 +217,12 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             // Reached only with ShouldOpenSearch false, holding the final match and deletion
             // lists.
             return notification;
+        }
+
+        private static bool BetrifftPosition(EvidenzMatchPoco p, AlphascheinPositionPoco alphaPosition)
+        {
+            return (((BasePoco)p.AlphascheinPosition)?.EqualsKey(alphaPosition) ?? false)
+                || (((BasePoco)p.Evidenz.ZuPosition)?.EqualsKey(alphaPosition) ?? false);
         }
     }
 }
