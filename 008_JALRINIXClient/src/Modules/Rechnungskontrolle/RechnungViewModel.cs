@@ -1441,7 +1441,7 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
             // For suppliers whose reko tab is inactive or archived, every unmatched position is
             // treated as matched by its full value, so stale documents no longer show as open
             // differences. A missing node is treated as active.
-            if(new ArchiveNodeAktivStatus[]{ArchiveNodeAktivStatus.Inaktiv, ArchiveNodeAktivStatus.Archiviert}.Contains(rt.RekoLieferant[ArchiveNodeTyp.RekoTab]?.AktivStatusCoerced ?? ArchiveNodeAktivStatus.Aktiv))
+            if(new ArchiveNodeAktivStatus[]{ArchiveNodeAktivStatus.Inaktiv, ArchiveNodeAktivStatus.Archiviert}.Contains(rt.RekoLieferant?[ArchiveNodeTyp.RekoTab]?.AktivStatusCoerced ?? ArchiveNodeAktivStatus.Aktiv))
             {
                 foreach (var dataGridPos in rv.TageslieferscheinPositionen)
                 {
