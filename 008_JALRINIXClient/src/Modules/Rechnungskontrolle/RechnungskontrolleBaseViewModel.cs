@@ -242,6 +242,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             EventAggregator.GetEvent<RechnungskontrolleSearchTextChanged>().Unsubscribe(UpdateSearchText);
             EventAggregator.GetEvent<BelegketteStartEvent>().Unsubscribe(StarteBelegkette);
             EventAggregator.GetEvent<BelegketteEndeEvent>().Unsubscribe(EndBelegkette);
+            RegionContext.PropertyChanged -= RegionContextPropertyChanged;
         }
 
         protected override async Task ReloadData()
