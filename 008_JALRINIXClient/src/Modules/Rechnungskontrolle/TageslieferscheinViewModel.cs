@@ -670,9 +670,9 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
 
                 if (displayMsgBox)
                 {
-                    // freigabeObject must be an IFreigabeVM here. A position sequence passed for a
-                    // multi-position release would make this cast yield null.
-                    if (!(freigabeObject as IFreigabeVM).Status.IstManuell)
+                    // freigabeObject is an IFreigabeVM, or the position sequence of a
+                    // multi-position release, which counts as manual only if all its positions are.
+                    if (!(freigabeObject is IFreigabeVM einzeln ? einzeln.Status.IstManuell : freigabeNecessary.All(p => p.Status.IstManuell)))
                     {
                         if (freigabeNecessary.Any(a => !a.DidMatchTageslieferschein
                                                     && !a.IstDifferenz && !a.IstZuschlag && !a.EvidenzAngelegt))
