@@ -287,9 +287,8 @@ namespace JALRINIX.Client.Modules.Rueckrufe
         {
             if (this.SelectedPositionen?.FirstOrDefault() is RueckrufVM)
             {
-                // Cast throws if the selection mixes recalls and charge rows, since only the first
-                // item was type-checked.
-                var ruckrufe = this.SelectedPositionen?.Cast<RueckrufVM>().ToList();
+                // Only recall items are taken; charge rows in the selection are skipped.
+                var ruckrufe = this.SelectedPositionen?.OfType<RueckrufVM>().ToList();
 
                 if (ruckrufe != null)
                 {
@@ -309,12 +308,12 @@ namespace JALRINIX.Client.Modules.Rueckrufe
         }
 
         /// <summary>
-        /// Unlike mark-done, the item types are not checked before the Cast, so a selection
-        /// containing a charge row throws here. The reload happens even when nothing is selected.
+        /// Only recall items are taken; charge rows in the selection are skipped. The reload
+        /// happens even when nothing is selected.
         /// </summary>
         private async Task ExecuteErledigenAufheben()
         {
-            var rueckrufe = this.SelectedPositionen?.Cast<RueckrufVM>().ToList();
+            var rueckrufe = this.SelectedPositionen?.OfType<RueckrufVM>().ToList();
             if (rueckrufe != null)
             {
                 this._rueckrufService.RueckrufAufheben(rueckrufe.Select(r => r.Poco));
