@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -141,6 +142,8 @@ namespace JALRINIX.Client.Modules.StartPage
 		public ImmutableList<ModulButtonViewModel> InfoModules { get; }
 
 		private List<string> _fibuParameterErrorList;
+
+		private readonly SemaphoreSlim _reloadByPkLock = new SemaphoreSlim(1, 1);
 
 		private string _filePath = @"C:\Temp\HD.Demodaten";
 
@@ -1529,47 +1532,55 @@ namespace JALRINIX.Client.Modules.StartPage
 						?.Select(a => new AgendaVM(a))
 							?? new AgendaVM[] { }));
 
-					// Both counts load in parallel, and IsLoadingAllData stays true until both
+					// The counts load in parallel, and IsLoadingAllData stays true until all
 					// have finished.
-					await Task.WhenAll(new Task[] { LoadRechnungskontrolle(), LoadRueckrufe() });
+					await Task.WhenAll(new Task[] { LoadRechnungskontrolle(), LoadRueckrufe(), FibuExport.IsFeatureEnabled ? LoadFibuExport() : Task.CompletedTask });
 				}
 			}
 		}
 
 		private Task LoadPositionenReloadByPK(params AgendaPoco[] primaryKeys) => LoadPositionenReloadByPK((IReadOnlyCollection<AgendaPoco>)primaryKeys);
 		/// <summary>
-		/// Refreshes only the given keys in the list as it was when the call was made. A key the
+		/// Refreshes only the given keys in the current list; calls run one after another. A key the
 		/// service no longer returns, for example because of its status or kind, is removed. A key
 		/// that was not in the list is not added. For example, old [A,B,C] with keys B (changed)
 		/// and C (gone) gives [A,B'].
 		/// </summary>
-		private Task LoadPositionenReloadByPK(IReadOnlyCollection<AgendaPoco> primaryKeys)
+		private async Task LoadPositionenReloadByPK(IReadOnlyCollection<AgendaPoco> primaryKeys)
 		{
-			var oldPositions = this.Agenda;
-			return LoadPositionen(() =>
+			await _reloadByPkLock.WaitAsync();
+			try
 			{
-				var newPositions = new List<AgendaVM>();
-				var removedPks = new List<AgendaPoco>();
-
-				foreach (var pk in primaryKeys)
+				var oldPositions = this.Agenda;
+				await LoadPositionen(() =>
 				{
-					var newPosition = _agendaService.FindOneByKeyEager(pk, true);
-					if (newPosition == null)
-					{
-						removedPks.Add(pk);
-					}
-					else
-					{
-						newPositions.Add(new AgendaVM(newPosition));
-					}
-				}
+					var newPositions = new List<AgendaVM>();
+					var removedPks = new List<AgendaPoco>();
 
-				// Es kann sein, dass die Position (wegen Status oder Art) nicht mehr angezeigt werden soll
-				return oldPositions
-						.Where(a => !removedPks.Contains(a.Poco, AgendaPoco.KeyEqComparer))
-						.Select(a => newPositions.SingleOrDefault(n => AgendaPoco.CompareKey(n.Poco, a.Poco) == 0) ?? a)
-						.ToList();
-			});
+					foreach (var pk in primaryKeys)
+					{
+						var newPosition = _agendaService.FindOneByKeyEager(pk, true);
+						if (newPosition == null)
+						{
+							removedPks.Add(pk);
+						}
+						else
+						{
+							newPositions.Add(new AgendaVM(newPosition));
+						}
+					}
+
+					// Es kann sein, dass die Position (wegen Status oder Art) nicht mehr angezeigt werden soll
+					return oldPositions
+							.Where(a => !removedPks.Contains(a.Poco, AgendaPoco.KeyEqComparer))
+							.Select(a => newPositions.SingleOrDefault(n => AgendaPoco.CompareKey(n.Poco, a.Poco) == 0) ?? a)
+							.ToList();
+				});
+			}
+			finally
+			{
+				_reloadByPkLock.Release();
+			}
 		}
 
 		/// <summary>
