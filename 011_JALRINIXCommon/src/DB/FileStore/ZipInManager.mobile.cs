@@ -105,7 +105,7 @@ namespace JALRINIX.Common.DB.FileStore
 
         internal void Extract(ZipEntry zipEntry, MemoryStream msTemp)
         {
-            ZipFile zf = new ZipFile(inStream);
+            ZipFile zf = _zipfile;
             byte[] buf = new byte[1024 * 4];
             StreamUtils.Copy(zf.GetInputStream(zipEntry), msTemp, buf);
         }
