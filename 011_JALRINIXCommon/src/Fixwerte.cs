@@ -77,10 +77,10 @@ namespace JALRINIX.Common
         public static void SetConnStr(String connStr)
         {
             _connStr = connStr;
-            // Derived once when the string is set. The prefix test is case-sensitive, so only a
-            // lower-case "(localdb)\" data source counts as LocalDB. A malformed connection string
+            // Derived once when the string is set. The prefix test ignores case, so any casing of
+            // a "(localdb)\" data source counts as LocalDB. A malformed connection string
             // throws here before _connStr is used anywhere.
-            _inMemory = new SqlConnectionStringBuilder(connStr).DataSource.StartsWith(@"(localdb)\");
+            _inMemory = new SqlConnectionStringBuilder(connStr).DataSource.StartsWith(@"(localdb)\", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -444,8 +444,12 @@ namespace JALRINIX.Common
             }
             set
             {
-                // Registry.SetValue creates the key if needed and stores the int as a DWORD.
-                Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Example Vendor\Example Suite", "MSIExecPId", value);
+                // CreateSubKey creates the key in the 32-bit view if needed; the int is stored as a DWORD.
+                using (var localMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (var subKey = localMachine.CreateSubKey(@"Software\Example Vendor\Example Suite"))
+                {
+                    subKey.SetValue("MSIExecPId", value, RegistryValueKind.DWord);
+                }
             }
         }
 
