@@ -38,9 +38,9 @@ namespace JALRINIX.Common.Model.DAO.Memory
         /// </summary>
         public ICollection<AktionenProduktVerknuepfungPoco> FindByFKeyZuAktionenSession(AktionenSessionPoco foreignKey, bool includeRelations)
         {
-            // Compares sessions with == instead of EqualsKey, and returns stored instances rather
+            // Compares sessions with EqualsKey, and returns stored instances rather
             // than copies.
-            return _memorySource.AktionenProduktVerknuepfungPocos.Where(v => v.ZuAktionenSession == foreignKey).ToList();
+            return _memorySource.AktionenProduktVerknuepfungPocos.Where(v => v.ZuAktionenSession != null && v.ZuAktionenSession.EqualsKey(foreignKey)).ToList();
         }
     }
 }
