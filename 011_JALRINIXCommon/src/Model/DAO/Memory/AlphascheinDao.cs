@@ -279,6 +279,8 @@ namespace JALRINIX.Common.Model.DAO.Memory {
             // Grouping below reads RekoLieferant.Id, so notes without a supplier are dropped when
             // no supplier is given.
             alphas = alphas.Where(t => t.RekoLieferant != null); // evtl. externe Werte wollen wiederum keinen RL
+         } else {
+            alphas = alphas.Where(t => t.RekoLieferant != null && t.RekoLieferant.EqualsKey(rekoLieferant));
          }
 
          if(von != null || bis != null) {
