@@ -97,9 +97,9 @@ namespace JALRINIX.Common.Model.DAO.Memory
 
         public void Insert(EvidenzMatchPoco poco)
         {
-            // Ids start at 0 because _currentId is never seeded from the existing rows, unlike in
-            // the other memory stores. Any rows already in the source can therefore clash with new
-            // ids.
+            // New ids continue after the highest id already in the source, so rows already in the
+            // source do not clash with new ids.
+            if (_list.Count > 0) _currentId = Math.Max(_currentId, _list.Max(e => e.Id) + 1);
             poco.Id = _currentId++;
 
             _list.Add(poco);
