@@ -91,9 +91,8 @@ namespace JALRINIX.Common.Model.DAO.Memory
 
             if (rekoLieferant != null)
             {
-                // Compares by reference, so only the same RekoLieferant instance matches, not an
-                // equal key.
-                result = result.Where(g => g.RekoLieferant == rekoLieferant);
+                // Compares by Id, so an equal key matches as well as the same RekoLieferant instance.
+                result = result.Where(g => g.RekoLieferant != null && g.RekoLieferant.Id == rekoLieferant.Id);
             }  
 
             if (freigegeben != null)
@@ -237,10 +236,14 @@ namespace JALRINIX.Common.Model.DAO.Memory
             }
 
             // Without a given RekoLieferant, notes lacking one are dropped so the grouping below
-            // can read its Id; a given RekoLieferant does not filter.
+            // can read its Id; a given RekoLieferant keeps only notes with its Id.
             if (rekoLieferant == null)
             {
                 gutschriften = gutschriften.Where(t => t.RekoLieferant != null);
+            }
+            else
+            {
+                gutschriften = gutschriften.Where(t => t.RekoLieferant != null && t.RekoLieferant.Id == rekoLieferant.Id);
             }
 
             // Date ranges are not supported here and throw instead of being ignored.
