@@ -73,8 +73,11 @@ namespace JALRINIX.Common.Model.DAO.Memory
         {
             // Each insert takes the next id even if the object already has one; the object itself
             // is stored.
+            var table = GetMemTable();
+            if (table.Any())
+                CurrentId = Math.Max(CurrentId, table.Max(x => GetId(x)) + 1);
             SetId(poco, CurrentId++);
-            GetMemTable().Add(poco);
+            table.Add(poco);
         }
 
         public int Insert(IEnumerable<T> pocos)
