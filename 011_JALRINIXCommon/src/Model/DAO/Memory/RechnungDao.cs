@@ -204,10 +204,14 @@ namespace JALRINIX.Common.Model.DAO.Memory
             }
 
             // Without a supplier, invoices lacking one are dropped so the grouping below can read
-            // the supplier id. A given supplier is not used as a filter here.
+            // the supplier id. A given supplier keeps only invoices with that supplier id.
             if (rekoLieferant == null)
             {
                 qry = qry.Where(t => t.RekoLieferant != null);
+            }
+            else
+            {
+                qry = qry.Where(t => t.RekoLieferant != null && t.RekoLieferant.Id == rekoLieferant.Id);
             }
 
             // Date filtering is not supported by this count and throws whenever either bound is
