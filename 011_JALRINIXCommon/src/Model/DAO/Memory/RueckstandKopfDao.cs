@@ -11,14 +11,14 @@ namespace JALRINIX.Common.Model.DAO.Memory
         private IMemorySource _memorySource;
         private int _currentId;
         /// <summary>
-        /// The next id is one past the largest id in RueckstandSAPPocos, and at least 1.
+        /// The next id is one past the largest id in RueckstandKopfPocos, and at least 1.
         /// </summary>
         public RueckstandKopfDao(IMemorySource memorySource)
         {
             _memorySource = memorySource;
-            if (_memorySource.RueckstandSAPPocos.Any())
+            if (_memorySource.RueckstandKopfPocos.Any())
             {
-                _currentId = _memorySource.RueckstandSAPPocos.Max(m => m.Id) + 1;
+                _currentId = _memorySource.RueckstandKopfPocos.Max(m => m.Id) + 1;
             }
             if (_currentId < 1)
             {
