@@ -212,6 +212,11 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                                 {
                                     // Values beyond the cells of the template row throw, since
                                     // cells[j] is indexed without a bound check.
+                                    if (cells[j].Parent == null && values[j] != null)
+                                    {
+                                        cells[j].CellReference = ConvertNumberToColumnName(j) + newline.RowIndex.Value;
+                                        newline.InsertBefore(cells[j], cells.Skip(j + 1).First(c => c.Parent != null));
+                                    }
                                     WriteExcelCell(cells[j], workbookPart, values[j], null);
                                 }
                                 for (int j = values.Count; j < cells.Count; j++)
@@ -398,8 +403,11 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                 _sharedStringPart = sharedStringPart;
                 foreach (SharedStringItem item in sharedStringPart.SharedStringTable.Elements<SharedStringItem>())
                 {
-                    // Add throws if the table holds the same text twice.
-                    _lstDict.Add(item.InnerText, i);
+                    // If the table holds the same text twice, the first index is kept.
+                    if (!_lstDict.ContainsKey(item.InnerText))
+                    {
+                        _lstDict.Add(item.InnerText, i);
+                    }
                     i++;
                 }
             }
@@ -464,6 +472,16 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
             Regex regexCharacters = new Regex("[A-Za-z]+");
 
             return regexCharacters.Match(cellReference).Value;
+        }
+
+        private static string ConvertNumberToColumnName(int columnNumber)
+        {
+            string columnName = string.Empty;
+            for (int n = columnNumber + 1; n > 0; n = (n - 1) / 26)
+            {
+                columnName = (char)('A' + (n - 1) % 26) + columnName;
+            }
+            return columnName;
         }
 
         /// <summary>
