@@ -32,9 +32,9 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
 
                 var poco = new AlphascheinPositionZuschlagPoco();
                 { // Füllen
-                    // The id is the sheet row index, not a running count, so skipped blank rows
-                    // leave gaps, and ids from different surcharge sheets can collide.
-                    poco.Id = i; 
+                    // The id is a running count over all surcharges, so ids stay unique across
+                    // the surcharge sheets.
+                    poco.Id = AlphascheinPositionZuschlagPocos.Count + 1; 
                     poco.IstAnwendbar = true;
                     // Belegnummer;Pos.-Nr;Bezeichnung;Summe
                     int kopf = this.AlphascheinPocos.Single(n => n.Belegnummer == lstLine[0] && n.Typ == AlphascheinTyp.Received).Id;
@@ -405,10 +405,9 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                         // values, e.g. lines of 12.50 and 7.25 give Pos 2 and Wert 19.75.
                         kopf.Pos += 1;
                         kopf.Wert += poco.NettoWert;
-                        // A null quantity plus any value stays null, so after the first line Menge
-                        // remains null unless it was set elsewhere beforehand; the header is new
-                        // here and starts without a quantity.
-                        kopf.Menge = (kopf.Menge ?? (decimal?)null) + poco.Menge;
+                        // The header is new here and starts without a quantity, which counts as
+                        // zero, so Menge sums the quantities of its lines.
+                        kopf.Menge = (kopf.Menge ?? 0) + poco.Menge;
                         AlphascheinPositionPocos.Add(poco);
                     }
                 }
@@ -432,9 +431,9 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
 
                     var poco = new AlphascheinPositionZuschlagPoco();
                     { // Füllen
-                        // Ids restart at the row index for each of the two sheets, so surcharges
-                        // from the daily and the receipt sheet can share an id.
-                        poco.Id = i;
+                        // Ids run on across both sheets, so surcharges from the daily and the
+                        // receipt sheet never share an id.
+                        poco.Id = AlphascheinPositionZuschlagPocos.Count + 1;
                         poco.IstAnwendbar = true;
                         var kopf = this.AlphascheinPocos.Single(n => n.Belegnummer == lstLine[1] && n.Typ == AlphascheinTyp.InvoicePosition);
                         // FirstOrDefault returns null when no line item matches, and reading .Id
