@@ -225,7 +225,7 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources
                             .FirstOrDefault(w => w.Vorgangsnummer == match.WareneingangPosition.Kopf.Vorgangsnummer);
                         if (we != null)
                         {
-                            if (match.Alphaschein != null || match.AlphascheinPosition != null)
+                            if (match.Alphaschein != null || match.AlphascheinPosition?.Kopf != null)
                             {
                                 // The supplier of the matched Alphaschein is copied onto the
                                 // Wareneingang header, from the position's Kopf when no header is
