@@ -365,7 +365,7 @@ namespace JALRINIX.Common.Model.DAO.Memory.Sources {
 				}
 				poco.Bezeichnung = lstLine[9];
 				poco.Menge = Parse(() => poco.Menge, x => decimal.Round(decimal.Parse(x), 4), lstLine, 12);
-				poco.MengeApi = poco.MengeApi;
+				poco.MengeApi = poco.Menge;
 				poco.MengeEffektivApi = poco.Menge;
 				// Empty price and value cells read as 0; whitespace-only cells still throw because
 				// only IsNullOrEmpty is checked.
