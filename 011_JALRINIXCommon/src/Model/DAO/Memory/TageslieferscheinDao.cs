@@ -192,11 +192,15 @@ namespace JALRINIX.Common.Model.DAO.Memory
                 qResult = qResult.Where(t => t.FreigegebenAm.HasValue == freigegeben.Value);
             }
             // With no supplier given, notes without a supplier are dropped, because the grouping
-            // below reads RekoLieferant.Id. With a supplier given, no filtering by supplier
-            // happens here.
+            // below reads RekoLieferant.Id. With a supplier given, only notes of that supplier
+            // are kept.
             if (rekoLieferant == null)
             {
                 qResult = qResult.Where(t => t.RekoLieferant != null);
+            }
+            else
+            {
+                qResult = qResult.Where(t => t.RekoLieferant != null && t.RekoLieferant.Id == rekoLieferant.Id);
             }
             // Date filters are not supported; any value for von or bis throws.
             if(von.HasValue || bis.HasValue)
