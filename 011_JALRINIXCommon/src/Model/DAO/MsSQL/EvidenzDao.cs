@@ -1170,6 +1170,10 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             {
                 whereClause.AddCNFClause(string.Join(" OR ", orConditions));
             }
+            else
+            {
+                return new List<EvidenzPoco>();
+            }
 
             return FindEager(whereClause);
         }
