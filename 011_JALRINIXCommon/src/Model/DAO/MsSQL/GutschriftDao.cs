@@ -1126,7 +1126,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 }
                 else
                 {
-                    gutschrift.Key.Positionen = gutschrift.Select(x => x.Item3).GroupBy(p => p.Id).Select(p => p.First()).ToList();
+                    gutschrift.Key.Positionen = gutschrift.Select(x => x.Item3).GroupBy(p => p.Id).Select(p => MergePositionRows(p)).ToList();
                 }
 
                 // The Alphaschein is taken from the first row. All rows of a group carry the same
@@ -1142,6 +1142,19 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             }
 
             return result;
+        }
+
+        private static AlphascheinPositionPoco MergePositionRows(IEnumerable<AlphascheinPositionPoco> rows)
+        {
+            var first = rows.First();
+            foreach (var row in rows.Skip(1))
+            {
+                first.StueckFolgeevidenz += row.StueckFolgeevidenz;
+                first.BetragFolgeevidenz += row.BetragFolgeevidenz;
+                first.HatUnerledigteEvidenzen = first.HatUnerledigteEvidenzen || row.HatUnerledigteEvidenzen;
+                first.HatErledigteEvidenzen = first.HatErledigteEvidenzen || row.HatErledigteEvidenzen;
+            }
+            return first;
         }
 
         public GutschriftPoco FindEager(AlphascheinPoco alphaschein)
