@@ -846,7 +846,9 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 // The command is created after BeginTransaction so that, if the factory enlists
                 // commands in the current local transaction, the MAX read and the following insert
                 // share that transaction.
-                using (var cmd = this._cmdFactory.CreateOleDbCommand($"Select Max(Positionsnummer) From [Retoure]" +
+                // UPDLOCK and HOLDLOCK lock the key range of this Vorgangsnummer until the
+                // transaction ends, so a concurrent caller waits instead of reading the same maximum.
+                using (var cmd = this._cmdFactory.CreateOleDbCommand($"Select Max(Positionsnummer) From [Retoure] WITH (UPDLOCK, HOLDLOCK)" +
                                                                      $"\r\nWhere [Vorgangsnummer] {(newRetoure.Vorgangsnummer == null ? "is NULL" : "= ?")}"))
                 {
                     // OLE DB parameters are positional. The parameter count must match the number
