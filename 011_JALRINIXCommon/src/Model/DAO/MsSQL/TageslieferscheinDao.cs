@@ -1107,8 +1107,8 @@ FROM Tageslieferschein tag
             // add data to POCO
             int tempEvidenzDifferenzAlphabelegCount = -1;
             // These two hold the first surcharge of each kind and are declared outside the note
-            // loop. The minimum-quantity one is only filled while it is still null, so a later
-            // note can reuse the first note's surcharge for its approval date and remark.
+            // loop. The minimum-quantity one is reset for each note and only filled while it is
+            // still null, so it holds that note's first such surcharge.
             AlphascheinPositionZuschlagPoco tempBlitzserviceZuschlag = null;
             AlphascheinPositionZuschlagPoco tempMindermengeZuschlag = null;
             var result = new List<TageslieferscheinPoco>();
@@ -1123,6 +1123,7 @@ FROM Tageslieferschein tag
                 decimal tempMatchesWert = 0;
                 decimal tempZuschlaegeTLWert = 0;
                 decimal tempZuschlaegeTLSumme = 0;
+                tempMindermengeZuschlag = null;
 
                 tl.TageslieferscheinPositionen = new List<AlphascheinPoco>();
 
@@ -1293,8 +1294,7 @@ FROM Tageslieferschein tag
                 } // end foreach alpha scheine
 
                 // The minimum-quantity row is only built when the summed net value is positive.
-                // Its approval fields come from the first such surcharge found in this call, which
-                // may belong to an earlier note.
+                // Its approval fields come from the first such surcharge found for this note.
                 if (tempZuschlaegeTLWert > 0)
                 {
                     // Mindermengenzuschlag anhängen
