@@ -653,8 +653,8 @@ namespace JALRINIX.Common.Model.Poco
 					}
 				}
 				// Versuche zu Zahlen zu parsen. Andernfalls ist es ein Alphanummerischer Wert.
-				var yZwei = decimal.TryParse(x.Belegnummer.Trim(), out decimal ZweiAlsZahl);
-				var yEins = decimal.TryParse(y.Belegnummer.Trim(), out decimal EinsAlsZahl);
+				var yZwei = decimal.TryParse(x.Belegnummer?.Trim(), out decimal ZweiAlsZahl);
+				var yEins = decimal.TryParse(y.Belegnummer?.Trim(), out decimal EinsAlsZahl);
 				// When only one number parses, the numeric one sorts first. For example, "100"
 				// comes before "A100".
 				if (yZwei != yEins)
