@@ -492,7 +492,7 @@ namespace JALRINIX.Common.Model.Poco
 
 
                     begin = firstDayOfTheQuarter.AddMonths(from);
-                    end   = lastDayOfTheQuarter.AddMonths(to);
+                    end   = firstDayOfTheQuarter.AddMonths(to + 3).AddDays(-1);
                 }
 
 
@@ -643,6 +643,10 @@ namespace JALRINIX.Common.Model.Poco
                 return false;
             }
             if (other.CustomFilter1IsChecked != CustomFilter1IsChecked)
+            {
+                return false;
+            }
+            if (other.CustomFilter2IsChecked != CustomFilter2IsChecked)
             {
                 return false;
             }
