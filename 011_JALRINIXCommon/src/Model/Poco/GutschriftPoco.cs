@@ -354,10 +354,9 @@ namespace JALRINIX.Common.Model.Poco
 				}
 
 				// A Belegnummer that parses as a decimal sorts by numeric value, so "9" comes
-				// before "10". A null Belegnummer throws here, because Trim is called on it before
-				// parsing.
-				bool xIsNumber = Decimal.TryParse(x.Belegnummer.Trim(), out var xDecimal);
-				bool yIsNumber = Decimal.TryParse(y.Belegnummer.Trim(), out var yDecimal);
+				// before "10". A null Belegnummer counts as not numeric.
+				bool xIsNumber = Decimal.TryParse(x.Belegnummer?.Trim(), out var xDecimal);
+				bool yIsNumber = Decimal.TryParse(y.Belegnummer?.Trim(), out var yDecimal);
 
 				// When only one of the two numbers is numeric, the numeric one sorts first. For
 				// example, "123" comes before "A-7" on the same day.
