@@ -347,13 +347,15 @@ namespace JALRINIX.Common.Services.Impl
                bool changed = false;
                foreach (AktionenAuftragRabattPoco auftragRabatt in rabattGeplant.AuftragRabatte)
                {
+                  int staffelMenge = mgMenge;
+                  decimal staffelWert = mgWert;
                   if (position.ZuKontrakt.BerechnungTyp == KontraktBerechnungTyp.Auftragsrabatt
                      || position.ZuKontrakt.BerechnungTyp == KontraktBerechnungTyp.Sofortrabatt)
                   {
-                     (mgMenge, mgWert, _) = staffelBasisProAuftrag[auftragRabatt.ZuAktionenAuftrag.BelegNummer];
+                     (staffelMenge, staffelWert, _) = staffelBasisProAuftrag[auftragRabatt.ZuAktionenAuftrag.BelegNummer];
                      // With Auftragsrabatt and Sofortrabatt the tier is chosen again for each
                      // order from that order's own basis.
-                     staffel = MischgruppePoco.GetActiveStaffelFor(mgMenge, mgWert, mgStaffeln);
+                     staffel = MischgruppePoco.GetActiveStaffelFor(staffelMenge, staffelWert, mgStaffeln);
                   }
 
                   if (auftragRabatt.ZuAktionenAuftrag.Ueberweiser && mgKp.ZuKontrakt.Ueberweiser != KontraktUeberweiserEnum.BeruecksichtigenRabatt)
@@ -383,8 +385,8 @@ namespace JALRINIX.Common.Services.Impl
                      if (rabatt > auftragRabatt.RabattCalc.GetValueOrDefault())
                      {
                         auftragRabatt.RabattCalc = rabatt;
-                        auftragRabatt.MengeStaffel = mgMenge;
-                        auftragRabatt.WertStaffel = mgWert;
+                        auftragRabatt.MengeStaffel = staffelMenge;
+                        auftragRabatt.WertStaffel = staffelWert;
                         changed = true;
                         usedStaffel = staffel;
                         auftraegeProcessed.Add(auftragRabatt.ZuAktionenAuftrag);
