@@ -235,7 +235,8 @@ namespace JALRINIX.Common.Services.Impl
                     if (former.RabattForKontrakt != staffelGeplantNew.RabattForKontrakt
                         || former.RabattGlobally != staffelGeplantNew.RabattGlobally
                         || former.RabattBereitsAusbezahlt != staffelGeplantNew.RabattBereitsAusbezahlt
-                        || former.RabattFillupAbzug != staffelGeplantNew.RabattFillupAbzug)
+                        || former.RabattFillupAbzug != staffelGeplantNew.RabattFillupAbzug
+                        || former.RabattBisherKorrektur != staffelGeplantNew.RabattBisherKorrektur)
                     {
                         rabattModel.Update(kontraktPos, staffel, staffelGeplantNew);
                     }
