@@ -68,7 +68,7 @@ namespace JALRINIX.Common.Services.Impl
 				{
 					// Copies the new quantity to every position of the same article, not only this
 					// one, so they stay consistent.
-					foreach (KontraktPositionPoco current in kp.SameArtikel.Where(kp => kp.MengeBestellung != newMenge || kp.MengeBestellung == 0))
+					foreach (KontraktPositionPoco current in kp.SameArtikel.Where(kp => kp.MengeBestellung != menge || kp.MengeBestellung == 0))
 					{
 						current.MengeBestellung = menge;
 						current.FreigegebenDurch = user;
