@@ -181,13 +181,13 @@ namespace JALRINIX.Common.Services.Impl
                 }
                 else
                 {
-                    // When the period lies within one month, both shares are multiplied, which
-                    // weights that month's sales by the product of the two fractions.
+                    // When the period lies within one month, only the covered share counts, which
+                    // is the remaining share plus the elapsed share minus one.
                     var anteilAktMonat = 1 - Convert.ToDecimal(this._ekfBasisDatum.Day) / Convert.ToDecimal(DateTime.DaysInMonth(this._ekfBasisDatum.Year, this._ekfBasisDatum.Month));
                     var anteilLetztesMonat = Convert.ToDecimal(bevorratungszeitraum.Day) /
                                              Convert.ToDecimal(DateTime.DaysInMonth(bevorratungszeitraum.Year, bevorratungszeitraum.Month));
 
-                    mengeIm1Jahr += this.AbsatzMitSteigerung.Where(x => x.Key == fromMonthKey).Sum(val => val.Value * anteilAktMonat * anteilLetztesMonat);
+                    mengeIm1Jahr += this.AbsatzMitSteigerung.Where(x => x.Key == fromMonthKey).Sum(val => val.Value * (anteilAktMonat + anteilLetztesMonat - 1));
                 }
 
                 return (int)Math.Round(mengeIm1Jahr);
