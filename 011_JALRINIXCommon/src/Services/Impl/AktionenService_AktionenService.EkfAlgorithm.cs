@@ -249,7 +249,7 @@ namespace JALRINIX.Common.Services.Impl
 						{
 							mg.Ekf = ekf;
 						}
-						else mg.Ekf += kp.Ekf;
+						else if (mg.Ekf != -1_000_000_000) mg.Ekf += kp.Ekf;
 					}
 				}
 
