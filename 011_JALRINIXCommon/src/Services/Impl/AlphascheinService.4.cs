@@ -136,10 +136,9 @@ namespace JALRINIX.Common.Services.Impl
                             }
                             else
                             {
-                                // Once true it stays true for the remaining iterations, so one
-                                // linked invoice that carries an approval number makes all later
-                                // invoices get a null marker.
-                                needsCommit = needsCommit || r.FreigegebenNummer.HasValue;
+                                // Computed per invoice from the entry value and the invoice's own
+                                // approval number.
+                                var rNeedsCommit = needsCommit || r.FreigegebenNummer.HasValue;
 
                                 if (gsVorgaenger.FreigegebenDurch != null)
                                 {
@@ -155,14 +154,14 @@ namespace JALRINIX.Common.Services.Impl
                                         // only when no approval number is involved, so a later
                                         // approval of this delivery note can approve the invoice
                                         // again.
-                                        r.GutschriftFreigabeAufgehoben = needsCommit ? null : alphaschein.Gutschrift;
+                                        r.GutschriftFreigabeAufgehoben = rNeedsCommit ? null : alphaschein.Gutschrift;
                                         _rechnungDao.Update(r);
                                     }
                                 }
                                 else if (r.FreigegebenAm.HasValue)
                                 {
                                     r = _rechnungService.Value.FindByPkEager(r);
-                                    r.GutschriftFreigabeAufgehoben = needsCommit ? null : alphaschein.Gutschrift;
+                                    r.GutschriftFreigabeAufgehoben = rNeedsCommit ? null : alphaschein.Gutschrift;
                                     _rechnungService.Value.FreigabeAufheben(r, ref matchInfo);
                                 }
                             }
