@@ -440,7 +440,7 @@ namespace JALRINIX.Common.Services.Impl
                 // gleichartige Matches zusammenfassen
                 var (mitPosition, ohnePosition) = toInsert.SplitBy(m => m.AlphascheinPosition != null);
                 var ohnePositionGruppen = new List<IEnumerable<AlphascheinMatchPoco>>();
-                ohnePositionGruppen.Add(ohnePosition);
+                ohnePositionGruppen.AddRange(ohnePosition.GroupBy(m => m.Alphaschein != null));
                 foreach (var grpByPosition in ohnePositionGruppen.Concat(mitPosition.GroupBy(m => m.AlphascheinPosition, AlphascheinPositionPoco.KeyEqComparer)).ToList())
                 {
                     foreach (var grpByWePosition in grpByPosition.GroupBy(m => m.WareneingangPosition, WareneingangPositionPoco.NullKeyEqComparer).ToList())
