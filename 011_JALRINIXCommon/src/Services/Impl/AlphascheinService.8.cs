@@ -86,7 +86,7 @@ public partial class AlphascheinService : IAlphascheinService
                                             // keeps the candidate.
                                             if (!(p.Matches_Menge < p.Menge || splitWePos)
                                                 && datumWe != a.Belegdatum.Date
-                                                && alphaKopfByBestellNummer?.Belegdatum != a.Belegdatum.Date)
+                                                && alphaKopfByBestellNummer?.Belegdatum.Date != a.Belegdatum.Date)
                                             {
                                                 return false;
                                             }
