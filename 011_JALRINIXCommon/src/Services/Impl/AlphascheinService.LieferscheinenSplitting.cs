@@ -122,10 +122,10 @@ namespace JALRINIX.Common.Services.Impl
                                 _alphascheinDao.Update(vorhpoco);
                             }
 
-                            // The document is touched only when the supplier or the invoice value
-                            // changed; a change of the deduction flag alone was already saved
-                            // above.
-                            if (!vorhpoco.RekoLieferant.EqualsKey(teil.RekoLieferant) || teil.WertRechnung != vorhpoco.WertRechnung)
+                            // The document is touched only when the supplier, the delivery value
+                            // or the invoice value changed; a change of the deduction flag alone
+                            // was already saved above.
+                            if (!vorhpoco.RekoLieferant.EqualsKey(teil.RekoLieferant) || teil.WertRechnung != vorhpoco.WertRechnung || teil.Wert != vorhpoco.Wert)
                             {
                                 // Änderungen am Beleg selbst
 
