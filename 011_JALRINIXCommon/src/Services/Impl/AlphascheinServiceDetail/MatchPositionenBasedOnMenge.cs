@@ -74,9 +74,9 @@ namespace JALRINIX.Common.Services.Impl.AlphascheinServiceDetail
 
                     if (wePos.Menge == 0)
                     {
-                        // A receipt line with zero quantity ends the inner loop for this
-                        // order-slip line, so receipt lines after it in sort order are not tried.
-                        break;
+                        // A receipt line with zero quantity is skipped, and the receipt lines
+                        // after it in sort order are still tried.
+                        continue;
                     }
 
                     // In exact mode a receipt line pairs only when its quantity equals the
