@@ -115,19 +115,27 @@ namespace JALRINIX.Common.Services.Impl
             // Serializable, so that looking up or creating the Beleg and inserting the document
             // record happen as one unit.
             _txManager.BeginTransaction(IsolationLevel.Serializable);
-            BelegPoco belegPoco = HandleBelegForAddDocument(forPoco, archTreeModel);
-            DBDokumentStoreResult dbDokument = DocumentStore.AddToStore(data, now.Year, _dokumentDBInfoDao);
-            var dokPoco = new DokumentPoco
+            try
             {
-                DokumentDBInfoNr = _dokumentDBInfoDao.FindOneByName(dbDokument.DokumentDB.Name).DokumentDBInfoNr,
-                DokumentdatenId = dbDokument.DokumentId,
-                Beleg = belegPoco,
-                Name = docName,
-                Typ = docTyp,
-                IstEigen = istEigen
-            };
-            _dokumentDao.Insert(dokPoco);
-            _txManager.CommitTransaction();
+                BelegPoco belegPoco = HandleBelegForAddDocument(forPoco, archTreeModel);
+                DBDokumentStoreResult dbDokument = DocumentStore.AddToStore(data, now.Year, _dokumentDBInfoDao);
+                var dokPoco = new DokumentPoco
+                {
+                    DokumentDBInfoNr = _dokumentDBInfoDao.FindOneByName(dbDokument.DokumentDB.Name).DokumentDBInfoNr,
+                    DokumentdatenId = dbDokument.DokumentId,
+                    Beleg = belegPoco,
+                    Name = docName,
+                    Typ = docTyp,
+                    IstEigen = istEigen
+                };
+                _dokumentDao.Insert(dokPoco);
+                _txManager.CommitTransaction();
+            }
+            catch
+            {
+                _txManager.RollbackTransaction();
+                throw;
+            }
         }
 
         /// <summary>
@@ -186,27 +194,50 @@ namespace JALRINIX.Common.Services.Impl
                     _txManager.BeginTransaction(IsolationLevel.Serializable);
 
                     // Falls das übergebene Zuordungsobject schon eine Belegnr hat, muss der Beleg nicht neu angelegt werden, 
-                    BelegPoco belegPoco = HandleBelegForAddDocument(forPoco, archTreeModel);
+                    BelegPoco belegPoco;
+                    try
+                    {
+                        belegPoco = HandleBelegForAddDocument(forPoco, archTreeModel);
+                    }
+                    catch
+                    {
+                        _txManager.RollbackTransaction();
+                        throw;
+                    }
+
+                    if (belegPoco == null)
+                    {
+                        _txManager.RollbackTransaction();
+                    }
 
                     if (belegPoco != null)
                     {
-                        // The high-resolution bitmap is preferred, and the plain image bytes are
-                        // used only when it is null.
-                        DBDokumentStoreResult dbDokument = ElroZo.DocumentStore.AddToStore(addedItem.BitmapHighRes ?? addedItem.ImageBytes, now.Year, _dokumentDBInfoDao);
-                        var dokPoco = new DokumentPoco
+                        DokumentPoco dokPoco;
+                        try
                         {
-                            DokumentDBInfoNr = _dokumentDBInfoDao.FindOneByName(dbDokument.DokumentDB.Name).DokumentDBInfoNr,
-                            DokumentdatenId = dbDokument.DokumentId,
-                            Beleg = belegPoco,
-                            Typ = addedItem.Typ,
-                            Zeitpunkt = now,
-                            IstEigen = true,
-                            SortOrder = dokumente.IndexOf(addedItem)
-                        };
+                            // The high-resolution bitmap is preferred, and the plain image bytes are
+                            // used only when it is null.
+                            DBDokumentStoreResult dbDokument = ElroZo.DocumentStore.AddToStore(addedItem.BitmapHighRes ?? addedItem.ImageBytes, now.Year, _dokumentDBInfoDao);
+                            dokPoco = new DokumentPoco
+                            {
+                                DokumentDBInfoNr = _dokumentDBInfoDao.FindOneByName(dbDokument.DokumentDB.Name).DokumentDBInfoNr,
+                                DokumentdatenId = dbDokument.DokumentId,
+                                Beleg = belegPoco,
+                                Typ = addedItem.Typ,
+                                Zeitpunkt = now,
+                                IstEigen = true,
+                                SortOrder = dokumente.IndexOf(addedItem)
+                            };
 
-                        // neuen Dokumentendatensatz anlegen
-                        _dokumentDao.Insert(dokPoco);
-                        _txManager.CommitTransaction();
+                            // neuen Dokumentendatensatz anlegen
+                            _dokumentDao.Insert(dokPoco);
+                            _txManager.CommitTransaction();
+                        }
+                        catch
+                        {
+                            _txManager.RollbackTransaction();
+                            throw;
+                        }
 
                         // Temporäre ScanDatei der KillCmd-List ClientAliveSystem wieder zuführen. Hierfür reicht es, wenn die ClientDatei gelöscht wird, da der Server die Datei sowieso beim saveToDatei löscht.
                         ElroZo.DocumentManager.ClientAliveSystem_DeleteTemporaryScanWithThread(addedItem.TemporaryReference);
@@ -601,9 +632,10 @@ namespace JALRINIX.Common.Services.Impl
         {
             DocumentAttached removeDocument = dokument;
             _dokumentDao.Delete(removeDocument.DBDokument);
-            // The Beleg is deleted together with the document, including Belege that were found
-            // rather than created.
-            _belegDao.Delete(removeDocument.DBBeleg);
+            // The Beleg is deleted together with its last remaining document, including Belege
+            // that were found rather than created.
+            if (!_dokumentDao.FindByFKeyBeleg(removeDocument.DBBeleg, true).Any())
+                _belegDao.Delete(removeDocument.DBBeleg);
         }
 
         private void SortDokumente(IList<DocumentAttached> dokumentList)
