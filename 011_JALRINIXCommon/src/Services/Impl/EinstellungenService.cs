@@ -263,8 +263,8 @@ namespace JALRINIX.Common.Services.Impl
         public void DisableWebservice()
         {
             var einstellungen = GetEinstellungen();
-            // Both flags must be on; if only one is active nothing is changed or saved.
-            if (einstellungen != null && einstellungen.SapWebserviceActive && einstellungen.ErpWebserviceActive)
+            // If either flag is on, both are turned off and saved.
+            if (einstellungen != null && (einstellungen.SapWebserviceActive || einstellungen.ErpWebserviceActive))
             {
                 einstellungen.SapWebserviceActive = false;
                 einstellungen.ErpWebserviceActive = false;
