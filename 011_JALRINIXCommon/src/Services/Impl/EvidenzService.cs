@@ -98,7 +98,7 @@ namespace JALRINIX.Common.Services.Impl
                         if (match.EvidenzRetoure?.ZuRetoure != null)
                         {
                             var retoure = _retoureDao.FindOneByKey(match.EvidenzRetoure.ZuRetoure);
-                            if (_evidenzMatchDao.FindByFKeyEvidenzRetoure(evidenz).Count == 1)
+                            if (_evidenzMatchDao.FindByFKeyEvidenzRetoure(match.EvidenzRetoure).Count == 1)
                             {
                                 if (evidenz.Menge == retoure.Menge)
                                 {
