@@ -346,7 +346,7 @@ namespace JALRINIX.Common.Services.Impl
 			// Documents marked IstEigen are left out, so only attached scans and export files are
 			// returned.
 			var dokumente = _dokumentDao.FindDokumentsByFibuExport(pk)
-				.Where(d => !d.dokumentPoco.IstEigen);
+				.Where(d => d.dokumentPoco == null || !d.dokumentPoco.IstEigen);
 
 			//hier werden die OpenDoc Scans geladen
 			var dokummenteZumRendern = new List<Attachment>();
