@@ -296,7 +296,7 @@ namespace JALRINIX.Common.Services.Impl
                         };
                     }
                 }
-                else if (poco.Wert > poco.Matches_Wert)
+                else if (poco.Wert > reDiffWert)
                 {
                     var evWert = Math.Round(poco.Wert - reDiffWert, 2);
                     if (evWert != 0)
