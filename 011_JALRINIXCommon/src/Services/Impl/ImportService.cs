@@ -239,7 +239,7 @@ namespace JALRINIX.Common.Services.Impl
             var pznToRueckstandKopf = new Dictionary<string, RueckstandKopfPoco>();
             
             RueckstandSessionPoco rueckstandSessionPoco = null;
-            if (memorySource.RueckstandSAPPocos.Any())
+            if (memorySource.RueckstandWaWiPocos.Any() || memorySource.RueckstandSAPPocos.Any())
             {
                 rueckstandSessionPoco = GetRueckstandSessionForImport();
             }
