@@ -247,7 +247,33 @@ namespace JALRINIX.Common.Services.Impl
 
         private void Watcher_Created(object sender, FileSystemEventArgs e)
         {
-            ProcessFile(e.FullPath, Interlocked.Increment(ref _fileCounter));
+            var path = e.FullPath;
+            Task.Run(() =>
+            {
+                if (WaitUntilFileReady(path))
+                {
+                    ProcessFile(path, Interlocked.Increment(ref _fileCounter));
+                }
+            });
+        }
+
+        private static bool WaitUntilFileReady(string path)
+        {
+            while (File.Exists(path))
+            {
+                try
+                {
+                    using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                    {
+                        return true;
+                    }
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(500);
+                }
+            }
+            return false;
         }
 
         private void ProcessFile(string name, int i)
