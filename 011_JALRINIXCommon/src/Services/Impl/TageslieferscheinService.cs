@@ -699,6 +699,7 @@ namespace JALRINIX.Common.Services.Impl
                 _tageslieferscheinDao.Update(updatedTl);
 
 
+                var alteFreigegebenNummer = tageslieferschein.FreigegebenNummer;
                 tageslieferschein = _tageslieferscheinDao.FindOneByKey(tageslieferschein, true);
                 
                 var tageslieferscheinList = new List<TageslieferscheinPoco>();
@@ -760,7 +761,7 @@ namespace JALRINIX.Common.Services.Impl
                         else
                         {
                             // Freigabe verknüpfter Belege aufheben
-                            var nummerAufheben = tlByLink.FreigegebenNummer != null || tageslieferschein.FreigegebenNummer != null;
+                            var nummerAufheben = tlByLink.FreigegebenNummer != null || alteFreigegebenNummer != null;
 
                             if (tlByLink.FreigegebenDurch != null)
                             {                                                                
@@ -904,7 +905,8 @@ namespace JALRINIX.Common.Services.Impl
                         _txManager.BeginTransaction(IsolationLevel.RepeatableRead);
                         foreach (var tageslieferscheinPoco in freigabeAufhebungPerNummer)
                         {
-                            UpdateFreigabe(tageslieferscheinPoco, default, default, false, default, ref matchInfo);
+                            UpdateFreigabe(tageslieferscheinPoco, default, default,
+                                tageslieferscheinPoco.Typ == TageslieferscheinTyp.ExpectedInvoice, default, ref matchInfo);
                         }
 
                         _txManager.CommitTransaction();
