@@ -62,7 +62,7 @@ namespace JALRINIX.Common.Services
         /// </summary>
         public bool Equals(SyncState other)
         {
-            return From.Equals(other.From) && IsEnabled == other.IsEnabled && LastFullSyncWawi.Equals(other.LastFullSyncWawi) && LastFullSyncObleza.Equals(other.LastFullSyncObleza) && LastFullSyncTech.Equals(other.LastFullSyncTech) && LastFullSyncEPharmGh.Equals(other.LastFullSyncEPharmGh) 
+            return From.Equals(other.From) && IsEnabled == other.IsEnabled && LastFullSyncWawi.Equals(other.LastFullSyncWawi) && LastFullSyncObleza.Equals(other.LastFullSyncObleza) && LastFullSyncTech.Equals(other.LastFullSyncTech) && LastFullSyncEPharmGh.Equals(other.LastFullSyncEPharmGh) && LastFullSyncForUser.Equals(other.LastFullSyncForUser)
                 && EPharmGhStatus.Count == other.EPharmGhStatus.Count && EPharmGhStatus.Zip(other.EPharmGhStatus, (first, second) => first.node.EqualsKey(second.node) && Equals(first.lastRun, second.lastRun)).All(a => a)
                 && Status.Count == other.Status.Count && Status.Zip(other.Status, (first, second) => first.syncType == second.syncType && Equals(first.updateTime, second.updateTime) && first.disabled == second.disabled).All(a => a);
         }
