@@ -147,9 +147,10 @@ namespace JALRINIX.DataService.Commands
                                 break;
                         }
 
-                        // cat is assigned again here, so the logged text reflects BillCategory.
-                        // The label in catsrc still names the SD category whenever that is set.
+                        // cat is assigned again here only when no SD category is set, so the
+                        // logged text then reflects BillCategory, matching the label in catsrc.
                         ccstype = row.BillCategory;
+                        if (sdtype == null)
                         switch (ccstype)
                         {
                             case "03":
