@@ -64,7 +64,7 @@ internal class RestoreDBCommand : DBCommand
         try
         {
             var oblezaKey = Fixwerte.GetOblezaDigitalKeyWriteable();
-            oblezaKey.DeleteSubKey(@"ReleaseChannel", false);
+            oblezaKey.DeleteValue(@"ReleaseChannel", false);
             oblezaKey.Close();
         }
         catch (Exception ex)
