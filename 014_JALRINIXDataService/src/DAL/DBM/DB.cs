@@ -185,12 +185,12 @@ namespace JALRINIX.DataService.DAL.DBM
                         {
                             // Rows whose Node contains "_UPD_" belong to update processes and are
                             // not counted as users. The own host is skipped through the "host_..."
-                            // prefix, and the "_%" pattern needs at least one more character after
-                            // the host name.
-                            cmd.CommandText = "SELECT COUNT(*) FROM ClientAliveSystem WHERE Node NOT LIKE @Node AND Node NOT LIKE '%_UPD_%'";
+                            // prefix, and the escaped "\_%" pattern needs a literal underscore
+                            // after the host name.
+                            cmd.CommandText = "SELECT COUNT(*) FROM ClientAliveSystem WHERE Node NOT LIKE @Node ESCAPE '\\' AND Node NOT LIKE '%_UPD_%'";
                             // The parameter size is 25, so a longer pattern is cut to 25
                             // characters before it is compared.
-                            cmd.Parameters.Add("@Node", SqlDbType.NVarChar, 25).Value = hostnameToIgnore + "_%";
+                            cmd.Parameters.Add("@Node", SqlDbType.NVarChar, 25).Value = hostnameToIgnore + "\\_%";
                         }
                         else
                         {
