@@ -249,10 +249,12 @@ namespace JALRINIX.DataService.DAL.DBM
                                         Logger?.LogInformation("Datenbankversion {ToVersion} erfolgreich eingespielt und commited.", upgradeToVersion);
                                         st.Dispose();
 
-                                        // Advances from the chain entry, not from the database, so
-                                        // the version each step writes must match its ToVersion.
+                                        // Re-reads the version under the table lock in the new
+                                        // transaction, so steps committed meanwhile by another process are not repeated.
                                         dbVersionCurrent = upgradeToVersion;
                                         st = cn.BeginTransaction();
+                                        dbVersionSelect.Transaction = st;
+                                        dbVersionCurrent = dbVersionSelect.ExecuteScalar() as string;
                                     }
                                     else
                                     {
