@@ -72,7 +72,8 @@ namespace JALRINIX.DataService.DAL.DBM
       "
             });
 
-            // Key constraints become <type>_<schema>_<table>, for example PK_dbo_Rechnung; the
+            // Key constraints become <type>_<schema>_<table>, for example PK_dbo_Rechnung, with a
+            // running number appended for further constraints of the same type on a table; the
             // type is collated explicitly so it can be joined to the catalog names.
             lstCreates.Add(new DBDefinition
             {
@@ -88,6 +89,9 @@ namespace JALRINIX.DataService.DAL.DBM
           	d.type COLLATE Latin1_General_CI_AS 
           	+'_' +Schema_Name(d.schema_id)
               +'_'+ t.name 
+              + CASE WHEN ROW_NUMBER() OVER (PARTITION BY d.parent_object_id, d.type ORDER BY d.object_id) > 1
+                THEN '_' + CAST(ROW_NUMBER() OVER (PARTITION BY d.parent_object_id, d.type ORDER BY d.object_id) AS VARCHAR(10))
+                ELSE '' END
           FROM sys.key_constraints d
           INNER JOIN sys.tables t ON
               t.object_id  = d.parent_object_id
