@@ -24,10 +24,11 @@ namespace JALRINIX.DataService.DAL.DBM
 
     public void InitUpgrade()
     {
-      // Adding a NOT NULL column without a default only succeeds while the table has no rows.
+      // Existing rows get the current time through a temporary default, which is dropped again afterwards.
       lstUpgrade.Add(new DBDefinition() { Name = "AktionenSession",
         CommandAlter = @"
-ALTER TABLE [AktionenSession] Add [SAPCalculationTime] DateTime NOT NULL
+ALTER TABLE [AktionenSession] Add [SAPCalculationTime] DateTime NOT NULL CONSTRAINT [DF_AktionenSession_SAPCalculationTime] DEFAULT (GETDATE());
+ALTER TABLE [AktionenSession] DROP CONSTRAINT [DF_AktionenSession_SAPCalculationTime];
 "
       });
       
