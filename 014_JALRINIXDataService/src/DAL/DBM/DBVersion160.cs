@@ -102,7 +102,7 @@ DELETE FROM Rechnung WHERE Typ = 0 AND UPPER(Belegnummer) LIKE 'ERWR%';
 -- Erwartete Tageslieferscheinköpfe für alle bisherigen Positionen anlegen
 INSERT INTO Tageslieferschein (Typ, Belegnummer, Belegdatum, RekoLieferant_Id, Wert, Auftragsart, Vertriebsweg_Id)
 (
-SELECT 0, a.Belegnummer, a.Belegdatum, a.RekoLieferant_Id, 0, 0, t.Vertriebsweg_Id
+SELECT DISTINCT 0, a.Belegnummer, a.Belegdatum, a.RekoLieferant_Id, 0, 0, t.Vertriebsweg_Id
 FROM Tageslieferschein t
 JOIN Alphaschein a on a.Tageslieferschein_Id = t.Id 
 WHERE t.Typ = 0
