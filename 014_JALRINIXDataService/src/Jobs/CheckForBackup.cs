@@ -583,7 +583,7 @@ namespace JALRINIX.DataService.Jobs
 					curSTATE = STATE_DELETE_SOURCE;
 					// Deletes the target copy again after both branches; it is already gone at
 					// this point, so no file may be left under the name.
-					File.Delete(Path.Combine(settings.SicherungsstreckePfad, TMP_backupname));
+					try { File.Delete(Path.Combine(settings.SicherungsstreckePfad, TMP_backupname)); } catch { }
 					return new Tuple<bool, int>(true, 0);
 				}
 
