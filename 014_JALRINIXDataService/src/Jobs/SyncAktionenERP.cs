@@ -255,6 +255,7 @@ namespace JALRINIX.DataService.Jobs
             var absatzstatistikPocosDict = absatzstatistikPocos.GroupBy(a => a.PZN).ToImmutableDictionary(a => a.Key, a => a.OrderBy(o => o.Jahr).ToList());
             var bestellInfoPocosOld = new List<AktionenBestellInfoPoco>();
             var pznsHandled = new HashSet<int>();
+            var vorgaengerHandled = new HashSet<(int, int)>();
             
             foreach (var kp in kps.Where(k => k.Vorgaenger != null))
             {
@@ -263,6 +264,10 @@ namespace JALRINIX.DataService.Jobs
 
                 foreach (var vorgaenger in kp.Vorgaenger)
                 {
+                    if (!vorgaengerHandled.Add((kp.PZN, vorgaenger.RefPZN)))
+                    {
+                        continue;
+                    }
                     var artikelVorgaenger = artikelDict.GetValueOrDefault(vorgaenger.RefPZN);
                     if (artikelKp == null && artikelVorgaenger != null)
                     {
