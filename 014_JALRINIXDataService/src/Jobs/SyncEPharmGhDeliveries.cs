@@ -366,7 +366,7 @@ namespace JALRINIX.DataService.Jobs
                             var belegNrNew = string.Empty;
                             if (!string.IsNullOrEmpty(deliveryDocRefNr))
                             {
-                                var relevantAlphascheins = _alphDao.FindByExternalSystemRef(document.DocNr, new[] { AlphascheinTyp.Lieferschein, AlphascheinTyp.Tageslieferschein }, RekoLieferantToCheckForDoc, dateFromData.Date, dateFromData.Date).ToImmutableList();
+                                var relevantAlphascheins = _alphDao.FindByExternalSystemRef(deliveryDocRefNr, new[] { AlphascheinTyp.Lieferschein, AlphascheinTyp.Tageslieferschein }, RekoLieferantToCheckForDoc, dateFromData.Date, dateFromData.Date).ToImmutableList();
                                 if (relevantAlphascheins.Any())
                                 {
                                     var alphaschein = relevantAlphascheins.First();
