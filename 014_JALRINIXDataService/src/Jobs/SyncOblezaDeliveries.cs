@@ -267,7 +267,7 @@ namespace JALRINIX.DataService.Jobs
                         // nonzero quantities only, so the header position count equals what will
                         // be stored.
                         var countPositionsReceived = resDet?.Rows.Row
-                            .Where((r) => r.Positions.Position != null)
+                            .Where((r) => r.Positions?.Position != null)
                             .SelectMany((r) => r.Positions.Position)
                             .Where((p) => p.Quantity != 0)
                             .Count() ?? 0;
@@ -411,7 +411,7 @@ namespace JALRINIX.DataService.Jobs
 
             // A missing result or any open delivery keeps the day open. Releasing and success are
             // only reached once nothing is open any more.
-            if (res.Rows == null || res.Rows.Row?.Length > 0)
+            if (res == null || res.Rows == null || res.Rows.Row?.Length > 0)
             {
                 Logger.LogInformation("Alphascheine Offene Alphascheine gefunden, Tag offen halten.");
                 return false;
