@@ -73,8 +73,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVS
 
         /// <summary>
         /// The result is cached for the life of the process once it is not empty. An empty result
-        /// is read again on every call. When there are no rows, Read returns false and reading the
-        /// value from the reader does not succeed.
+        /// is read again on every call. When there are no rows, null is returned.
         /// </summary>
         private static String GetGlobalIDF()
         {
@@ -87,7 +86,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVS
                 cmd.Prepare();
                 using (OdbcDataReader dr = cmd.ExecuteReader())
                 {
-                    dr.Read();
+                    if (!dr.Read()) return null;
                     _globalIDF = dr.GetValue<string>("IDF");
                     return _globalIDF;
                 }
