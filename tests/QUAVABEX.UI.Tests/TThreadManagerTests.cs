@@ -48,5 +48,34 @@ namespace QUAVABEX.UI.Tests
                 manager.Shutdown();
             }
         }
+
+        [Fact]
+        public void QueuedJobOfAKind_WaitsWhileTheRunningOneIsBlocked_AndGetsItsParameter()
+        {
+            var manager = TThreadManager.Current;
+            var gate = new ManualResetEventSlim(false);
+            var firstRuns = new ManualResetEventSlim(false);
+            object received = null;
+            var secondRan = new ManualResetEventSlim(false);
+
+            // CleanUp is called here too, as the polling thread may already be shut down.
+            manager.StartThread("blocked", () => { firstRuns.Set(); gate.Wait(5000); }, TThreadOperation.LoadDokument);
+            manager.CleanUp();
+            Assert.True(firstRuns.Wait(5000));
+            manager.StartThread("second", p => { received = p; secondRan.Set(); }, TThreadOperation.LoadDokument, "Beleg 7");
+            Thread.Sleep(100);
+            manager.CleanUp();
+            try
+            {
+                Assert.False(secondRan.Wait(500));
+            }
+            finally
+            {
+                gate.Set();
+            }
+
+            Assert.True(SpinWait.SpinUntil(() => { manager.CleanUp(); return secondRan.Wait(100); }, 5000));
+            Assert.Equal("Beleg 7", received);
+        }
     }
 }
