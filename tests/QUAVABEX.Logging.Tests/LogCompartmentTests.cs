@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Microsoft.Extensions.Logging;
 using Unity;
 using Unity.Microsoft.Logging;
@@ -58,6 +59,30 @@ namespace QUAVABEX.Logging.Tests
             Assert.DoesNotContain("zu fein", text);
             Assert.DoesNotContain("unterdrückt", text);
             Assert.Contains("Logging Task beendet!", text);
+            Directory.Delete(baseDir, true);
+        }
+
+        [Fact]
+        public void Compartment_StartedAfterAStoppedOne_WritesItsStartMessageWithoutFurtherEntries()
+        {
+            var firstDir = NewTempDir();
+            Assert.True(new LogCompartment(new LogConfig { BaseOutputDir = firstDir, OutputDir = "Logs" }, "UnitTest").StopLogging());
+            // the stopped output task ends
+            Thread.Sleep(300);
+            var baseDir = NewTempDir();
+            var compartment = new LogCompartment(new LogConfig { BaseOutputDir = baseDir, OutputDir = "Logs" }, "UnitTest");
+            var file = Directory.GetFiles(Path.Combine(baseDir, "Logs"), "UnitTest_*.log").Single();
+            string Text()
+            {
+                using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (var reader = new StreamReader(stream, Encoding.Unicode))
+                    return reader.ReadToEnd();
+            }
+
+            var written = SpinWait.SpinUntil(() => Text().Contains(" gestartet"), 5000);
+            Assert.True(compartment.StopLogging());
+            Assert.True(written);
+            Directory.Delete(firstDir, true);
             Directory.Delete(baseDir, true);
         }
 
