@@ -30,7 +30,8 @@ namespace QUAVABEX.WCF.Behaviors
             {
                 foreach (var operation in endpoint.Contract.Operations)
                 {
-                    operation.Behaviors.Add(new AutoExToFaultOpBehavior(_logger)); // Behaviors: dieselbe Sammlung, OperationBehaviors fehlt unter Mono
+                    if (operation.Behaviors.Find<AutoExToFaultOpBehavior>() == null)
+                        operation.Behaviors.Add(new AutoExToFaultOpBehavior(_logger)); // Behaviors: dieselbe Sammlung, OperationBehaviors fehlt unter Mono
                 }
             }
         }
