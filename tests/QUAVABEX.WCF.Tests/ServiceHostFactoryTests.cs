@@ -7,6 +7,7 @@ using QUAVABEX.WCF.Behaviors;
 using QUAVABEX.WCF.Config;
 using QUAVABEX.WCF.Serialization;
 using Unity;
+using Unity.Wcf;
 using Xunit;
 
 namespace QUAVABEX.WCF.Tests
@@ -107,6 +108,32 @@ namespace QUAVABEX.WCF.Tests
             {
                 channelFactory.Abort();
                 host.Close();
+            }
+        }
+
+        [Fact]
+        public void Host_WithOneContractOnTwoHyperionEndpoints_OpensAndServes()
+        {
+            var port = FreePort();
+            var container = new UnityContainer();
+            container.RegisterType<IBasis, Basis>();
+            var host = new UnityServiceHost(container, typeof(Rechner), new Uri($"http://localhost:{port}/Test/"));
+            host.Description.Behaviors.Add(new AutoExToFaultServiceBehavior(null));
+            foreach (var address in new[] { "Eins", "Zwei" })
+                host.AddServiceEndpoint(typeof(IRechner), new BasicHttpBinding(), address).EndpointBehaviors.Add(new HyperionFormatterEndpointBehavior());
+            var channelFactory = new ChannelFactory<IRechner>(new BasicHttpBinding(),
+                new EndpointAddress($"http://localhost:{port}/Test/Zwei"));
+            foreach (var operation in channelFactory.Endpoint.Contract.Operations)
+                operation.Behaviors.Add(new HyperionFormatterOperationBehavior());
+            try
+            {
+                host.Open();
+                Assert.Equal(110, channelFactory.CreateChannel().Addiere(4, 6));
+            }
+            finally
+            {
+                channelFactory.Abort();
+                host.Abort();
             }
         }
     
