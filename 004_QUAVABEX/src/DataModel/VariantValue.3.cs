@@ -153,7 +153,7 @@ namespace QUAVABEX.DataModel
                 throw new InvalidOperationException("The variant does currently not store the requested type.");
             }
 
-            return (T) Value;
+            return Value == null ? default(T) : (T) Value;
         }
 
         /// <summary>
@@ -217,7 +217,7 @@ namespace QUAVABEX.DataModel
             switch (Index)
             {
                 case 0:
-                    t0Visit((T0) Value);
+                    t0Visit(Value == null ? default(T0) : (T0) Value);
                     return;
                 case 1:
                     t1Visit((T1) Value);
@@ -630,7 +630,7 @@ namespace QUAVABEX.DataModel
                 throw new InvalidOperationException("The variant does currently not store the requested type.");
             }
 
-            return (T) Value;
+            return Value == null ? default(T) : (T) Value;
         }
 
         /// <summary>
@@ -689,7 +689,7 @@ namespace QUAVABEX.DataModel
             switch (Index)
             {
                 case 0:
-                    t0Visit((T0) Value);
+                    t0Visit(Value == null ? default(T0) : (T0) Value);
                     return;
                 case 1:
                     t1Visit((T1) Value);
