@@ -61,7 +61,7 @@ namespace QUAVABEX.DataModel
 				return false;
 			}
 
-			value = (T0) Value;
+			value = Value == null ? default(T0) : (T0) Value;
 			return true;
 		}
 
@@ -98,7 +98,7 @@ namespace QUAVABEX.DataModel
 			if (!Is<T>())
 				throw new InvalidOperationException("The variant does currently not store the requested type.");
 
-			return (T) Value;
+			return Value == null ? default(T) : (T) Value;
 		}
 
 		/// <summary>
@@ -153,7 +153,7 @@ namespace QUAVABEX.DataModel
 		{
 			switch (Index)
 			{
-				case 0: { t0Visit((T0) Value);break; }
+				case 0: { t0Visit(Value == null ? default(T0) : (T0) Value);break; }
 				case 1: { t1Visit((T1) Value);break; }
 				case 2: { t2Visit((T2) Value);break; }
 				// Index is only ever set from the literals 0 to 2 or after TypeOfIdx has accepted
@@ -315,7 +315,7 @@ namespace QUAVABEX.DataModel
 				return false;
 			}
 
-			value = (T0) Value;
+			value = Value == null ? default(T0) : (T0) Value;
 			return true;
 		}
 
@@ -360,7 +360,7 @@ namespace QUAVABEX.DataModel
 			if (!Is<T>())
 				throw new InvalidOperationException("The variant does currently not store the requested type.");
 
-			return (T) Value;
+			return Value == null ? default(T) : (T) Value;
 		}
 
 		/// <summary>
@@ -403,7 +403,7 @@ namespace QUAVABEX.DataModel
 		{
 			switch (Index)
 			{
-				case 0: { t0Visit((T0) Value);break; }
+				case 0: { t0Visit(Value == null ? default(T0) : (T0) Value);break; }
 				case 1: { t1Visit((T1) Value);break; }
 				case 2: { t2Visit((T2) Value);break; }
 				case 3: { t3Visit((T3) Value);break; }
@@ -561,7 +561,7 @@ namespace QUAVABEX.DataModel
 				return false;
 			}
 
-			value = (T0) Value;
+			value = Value == null ? default(T0) : (T0) Value;
 			return true;
 		}
 
@@ -618,7 +618,7 @@ namespace QUAVABEX.DataModel
 			if (!Is<T>())
 				throw new InvalidOperationException("The variant does currently not store the requested type.");
 
-			return (T) Value;
+			return Value == null ? default(T) : (T) Value;
 		}
 
 		/// <summary>
@@ -662,7 +662,7 @@ namespace QUAVABEX.DataModel
 		{
 			switch (Index)
 			{
-				case 0: { t0Visit((T0) Value);break; }
+				case 0: { t0Visit(Value == null ? default(T0) : (T0) Value);break; }
 				case 1: { t1Visit((T1) Value);break; }
 				case 2: { t2Visit((T2) Value);break; }
 				case 3: { t3Visit((T3) Value);break; }
@@ -833,7 +833,7 @@ namespace QUAVABEX.DataModel
 				return false;
 			}
 
-			value = (T0) Value;
+			value = Value == null ? default(T0) : (T0) Value;
 			return true;
 		}
 
@@ -902,7 +902,7 @@ namespace QUAVABEX.DataModel
 			if (!Is<T>())
 				throw new InvalidOperationException("The variant does currently not store the requested type.");
 
-			return (T) Value;
+			return Value == null ? default(T) : (T) Value;
 		}
 
 		/// <summary>
@@ -946,7 +946,7 @@ namespace QUAVABEX.DataModel
 		{
 			switch (Index)
 			{
-				case 0: { t0Visit((T0) Value);break; }
+				case 0: { t0Visit(Value == null ? default(T0) : (T0) Value);break; }
 				case 1: { t1Visit((T1) Value);break; }
 				case 2: { t2Visit((T2) Value);break; }
 				case 3: { t3Visit((T3) Value);break; }
