@@ -92,7 +92,7 @@ namespace QUAVABEX.DataModel
                 return false;
             }
 
-            value = (T0) Value;
+            value = Value == null ? default(T0) : (T0) Value;
             return true;
         }
 
@@ -202,7 +202,7 @@ namespace QUAVABEX.DataModel
                 throw new InvalidOperationException(
                     "The variant does currently not store the requested type.");
 
-            return (T) Value;
+            return Value == null ? default(T) : (T) Value;
         }
 
         /// <summary>
@@ -260,7 +260,7 @@ namespace QUAVABEX.DataModel
             switch (Index)
             {
                 case 0:
-                    t0Visit((T0) Value);
+                    t0Visit(Value == null ? default(T0) : (T0) Value);
                     return;
                 case 1:
                     t1Visit((T1) Value);
@@ -645,7 +645,7 @@ namespace QUAVABEX.DataModel
                 return false;
             }
 
-            value = (T0) Value;
+            value = Value == null ? default(T0) : (T0) Value;
             return true;
         }
 
@@ -766,7 +766,7 @@ namespace QUAVABEX.DataModel
                 throw new InvalidOperationException(
                     "The variant does currently not store the requested type.");
 
-            return (T) Value;
+            return Value == null ? default(T) : (T) Value;
         }
 
         /// <summary>
@@ -816,7 +816,7 @@ namespace QUAVABEX.DataModel
             switch (Index)
             {
                 case 0:
-                    t0Visit((T0) Value);
+                    t0Visit(Value == null ? default(T0) : (T0) Value);
                     return;
                 case 1:
                     t1Visit((T1) Value);
