@@ -1,0 +1,26 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Microsoft.Extensions.Logging.Abstractions;
+using QUAVABEX.CEP;
+using QUAVABEX.Collections;
+using QUAVABEX.DataModel;
+using QUAVABEX.Http;
+using QUAVABEX.Tools;
+using Xunit;
+
+namespace QUAVABEX.Tests
+{
+    public class ToolsTests
+    {
+        [Fact]
+        public void WithIsFirstAndIsLastYieldsEveryElement()
+        {
+            var flags = new[] { "a", "b", "c" }.WithIsFirstAndIsLast().Select(t => (t.Item1, t.Item2, t.Item3));
+            Assert.Equal(new[] { ("a", true, false), ("b", false, false), ("c", false, true) }, flags);
+        }
+    }
+}
