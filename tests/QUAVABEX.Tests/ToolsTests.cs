@@ -22,5 +22,15 @@ namespace QUAVABEX.Tests
             var flags = new[] { "a", "b", "c" }.WithIsFirstAndIsLast().Select(t => (t.Item1, t.Item2, t.Item3));
             Assert.Equal(new[] { ("a", true, false), ("b", false, false), ("c", false, true) }, flags);
         }
+
+        [Fact]
+        public void SlidingWindowCounterAvgCountsAnEventAfterAnEarlierRead()
+        {
+            var counter = new SlidingWindowCounter<object>(SlidingWindowCounter<object>.DateTimeUtcNowGetter,
+                TimeSpan.FromHours(1), TimeSpan.FromMinutes(1));
+            Assert.Equal(0, counter.Avg);
+            counter.ReceiveEvent(null);
+            Assert.Equal(1 / 60.0, counter.Avg);
+        }
     }
 }
