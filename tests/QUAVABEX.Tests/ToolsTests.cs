@@ -32,5 +32,14 @@ namespace QUAVABEX.Tests
             counter.ReceiveEvent(null);
             Assert.Equal(1 / 60.0, counter.Avg);
         }
+
+        [Fact]
+        public void DefaultVariantGivesTheDefaultOfItsFirstValueType()
+        {
+            Assert.True(default(VariantValue<int, string>).TryGet(out int zwei));
+            Assert.Equal(0, zwei);
+            Assert.True(default(VariantValue<int, string, string, string, string, string, string>).TryGet(out int sieben));
+            Assert.Equal(0, sieben);
+        }
     }
 }
