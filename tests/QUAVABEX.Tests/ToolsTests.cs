@@ -41,5 +41,19 @@ namespace QUAVABEX.Tests
             Assert.True(default(VariantValue<int, string, string, string, string, string, string>).TryGet(out int sieben));
             Assert.Equal(0, sieben);
         }
+
+        [Fact]
+        public void WaitForExitAsyncCompletesForAnAlreadyExitedProcess()
+        {
+            using (var process = new Process { StartInfo = new ProcessStartInfo("sh", "-c \"exit 3\"") { UseShellExecute = false }, EnableRaisingEvents = true })
+            {
+                process.Start();
+                process.WaitForExit();
+                Assert.True(process.HasExited);
+                var exit = process.WaitForExitAsync();
+                Assert.True(exit.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal(3, exit.Result);
+            }
+        }
     }
 }
