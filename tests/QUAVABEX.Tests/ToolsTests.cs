@@ -55,5 +55,38 @@ namespace QUAVABEX.Tests
                 Assert.Equal(3, exit.Result);
             }
         }
+
+        private class FailsOnceHandler : IHttpReqHandler
+        {
+            private int _calls;
+
+            public bool ClaimsHandling(HttpListenerRequest request) => true;
+
+            public void Handle(HttpListenerRequest request, HttpListenerResponse response)
+            {
+                if (_calls++ == 0)
+                    throw new IOException("Verbindung getrennt");
+                var body = Encoding.UTF8.GetBytes("ok");
+                response.OutputStream.Write(body, 0, body.Length);
+            }
+        }
+
+        [Fact]
+        public void SimpleHttpServerAnswersAfterAHandlerThrew()
+        {
+            var server = new SimpleHttpServer(NullLogger.Instance, new FailsOnceHandler());
+            var url = $"http://localhost:{server.Port}/datei.txt";
+            try { Get(url); } catch (WebException) { }
+            Assert.Equal("ok", Get(url));
+        }
+
+        private static string Get(string url)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Timeout = 10000;
+            using (var response = request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return reader.ReadToEnd();
+        }
     }
 }
