@@ -41,5 +41,21 @@ namespace QUAVABEX.UI.Tests
             // a was activated after b, so a comes back, not the first view in the region.
             Assert.Equal(new[] { a }, region.ActiveViews.ToArray());
         }
+
+        [Fact]
+        public void RemovingTheOnlyActivatedView_LeavesTheNeverActivatedViewInactive()
+        {
+            var region = new SingleActiveRegionReactivation();
+            object a = new object(), b = new object();
+            region.Add(a);
+            region.Add(b);
+            region.Activate(a);
+
+            region.Remove(a);
+
+            // b was never activated, so nothing is reactivated and b stays in the region.
+            Assert.Empty(region.ActiveViews);
+            Assert.Equal(new[] { b }, region.Views.ToArray());
+        }
     }
 }
