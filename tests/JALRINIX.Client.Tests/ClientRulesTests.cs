@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using JALRINIX.Client.Modules.Aktionen;
 using JALRINIX.Client.Modules.Common;
 using JALRINIX.Client.Modules.StartPage;
 using JALRINIX.Client.Services.Impl;
@@ -85,6 +86,22 @@ namespace JALRINIX.Client.Tests
             Assert.Same(a.ZuKPKondition, a.KpThenMgKondition);
             Assert.Same(a.ZuMGKondition, a.MgThenKpKondition);
             Assert.Same(b.ZuMGKondition, b.KpThenMgKondition);
+        }
+
+        /// <summary>
+        /// An enrolled tier whose enrolment starts tomorrow gets a projection, as on its first
+        /// day, instead of dividing by zero days.
+        /// </summary>
+        [Fact]
+        public void EnrolmentStartingTomorrowProjectsAsOnItsFirstDay()
+        {
+            var kondition = new KonditionPoco { Id = 7, EinschreiberVon = DateTime.Today.AddDays(1), EinschreiberBis = DateTime.Today.AddDays(10) };
+            var staffel = new KonditionStaffelVM(new KonditionStaffelPoco { Id = 1, ZuMGKondition = kondition, ZuKPKondition = kondition }, (KontraktPositionVM)null,
+                new Dictionary<KonditionPoco, KonditionVM>(KonditionPoco.KeyEqComparer), new Dictionary<KonditionPoco, KonditionVM>(KonditionPoco.KeyEqComparer));
+
+            var disp = new KonditionenViewModel.StaffelDispVM(staffel, new RabattGeplant(5, 0m, 0m, null, null, 0), null);
+
+            Assert.Equal(50, disp.PrognoseSession);
         }
     }
 }
