@@ -103,5 +103,18 @@ namespace JALRINIX.Client.Tests
 
             Assert.Equal(50, disp.PrognoseSession);
         }
+
+        /// <summary>
+        /// A return match without a position line is locked once its expected obligation was
+        /// settled by another return.
+        /// </summary>
+        [Fact]
+        public void MatchOfEvidenzSettledByAnotherReturnIsLocked()
+        {
+            var evidenz = new EvidenzPoco { Id = 1, Art = EvidenzArt.Gutschrift, Menge = 1, ErledigtAm = DateTime.Today, ErledigtDurchEvidenz = new EvidenzPoco { Id = 3 } };
+            var match = new EvidenzMatchVM(new EvidenzMatchPoco { Evidenz = evidenz, EvidenzRetoure = new EvidenzPoco { Id = 2, Art = EvidenzArt.Retoure, Menge = 1 } });
+
+            Assert.False(match.IsOKEnabled);
+        }
     }
 }
