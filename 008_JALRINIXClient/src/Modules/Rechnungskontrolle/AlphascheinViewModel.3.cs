@@ -158,7 +158,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         {
             await base.ReloadData();
 
-            if (IsBelegketteActive)
+            if (IsBelegketteActive && !IsDialog)
             {
                 await LoadPositionenReloadByPK(BelegketteInfo.AlphascheinResult.Result.ToArray());
             }
