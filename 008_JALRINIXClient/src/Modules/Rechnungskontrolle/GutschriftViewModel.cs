@@ -1075,7 +1075,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
 
             // In belegkette mode only the documents of the chain for this tab's type are reloaded,
             // instead of the whole supplier list.
-            if (IsBelegketteActive)
+            if (IsBelegketteActive && !IsDialog)
             {
                 if (_gutschriftTyp == GutschriftTyp.Gutschrift)
                 {
