@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using JALRINIX.Common;
 using JALRINIX.Common.Model.Poco;
+using JALRINIX.DataService.DAL.DBM;
 using Xunit;
 
 namespace JALRINIX.DataService.Tests
@@ -172,6 +173,18 @@ namespace JALRINIX.DataService.Tests
             Assert.True(exitCode == 0, output);
             Assert.Contains("Task 'ClearOldSessions' => JobResult Status = OK", output);
             Assert.Equal(0, Convert.ToInt32(_installation.Sql("SELECT COUNT(*) FROM Agenda WHERE Aufgabe = 'ClearOldSessions'")));
+        }
+
+        [Fact]
+        public void IsUserInDBActive_ignores_the_own_hosts_clients_but_not_those_of_a_host_whose_name_starts_alike()
+        {
+            _installation.Sql("DELETE FROM ClientAliveSystem");
+            _installation.Sql("exec spClientAliveSystem_GetId 'a', 'PC1_11', 0, 0");
+            Fixwerte.SetConnStr($@"Data Source=(localdb)\JALRINIX;Initial Catalog={Consts.DB_NAME_HD};Integrated Security=True");
+
+            Assert.False(DB.IsUserInDBActive(false, "PC1"));
+            _installation.Sql("exec spClientAliveSystem_GetId 'b', 'PC10_22', 0, 0");
+            Assert.True(DB.IsUserInDBActive(false, "PC1"));
         }
 
         [Fact]
