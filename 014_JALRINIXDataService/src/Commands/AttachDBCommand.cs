@@ -84,9 +84,9 @@ namespace JALRINIX.DataService.Commands
                 try
                 {
                     var hd = Fixwerte.GetOblezaDigitalKeyWriteable();
-                    // Passing false means a missing ReleaseChannel subkey is not an error. Any
+                    // Passing false means a missing ReleaseChannel value is not an error. Any
                     // other failure is only logged and the attach continues.
-                    hd.DeleteSubKey("ReleaseChannel", false);
+                    hd.DeleteValue("ReleaseChannel", false);
                     hd.Close();
                 }
                 catch (Exception e)
