@@ -59,11 +59,11 @@ namespace JALRINIX.DataService.Commands
             WriteLine("Der RegistryKey des ReleaseChannels wird zurückgesetzt.");
             try
             {
-                // A failure while removing the registry subkey is logged and does not stop the
+                // A failure while removing the registry value is logged and does not stop the
                 // command from finishing.
                 var regKey1 = Fixwerte.GetOblezaDigitalKeyWriteable();
-                // With false, a subkey that does not exist raises no error.
-                regKey1.DeleteSubKey("ReleaseChannel", false);
+                // With false, a value that does not exist raises no error.
+                regKey1.DeleteValue("ReleaseChannel", false);
                 regKey1.Close();
             }
             catch (System.Exception ex)
