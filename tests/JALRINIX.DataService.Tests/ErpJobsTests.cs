@@ -175,6 +175,38 @@ namespace JALRINIX.DataService.Tests
         }
 
         [Fact]
+        public void Getaktionenerp_adds_the_predecessors_stock_once_to_a_PZN_in_two_contracts()
+        {
+            _erp.Sql("INSERT INTO [AktionenSession]([Start],[Status],[SAPCalculationTime],[SessionLadeschritt]) VALUES (@start, @status, @start, 0)",
+                new SqlParameter("@start", DateTime.Now), new SqlParameter("@status", (int)AktionenSessionStatus.Aktiv));
+            var session = _erp.Dao<IAktionenSessionDao>().GetNewestSessionWithState(AktionenSessionStatus.Aktiv);
+            try
+            {
+                foreach (var bezeichnung in new[] { "Winteraktion", "Fruehjahrsaktion" })
+                {
+                    _erp.Sql("INSERT INTO [Kontrakt]([ZuAktionenSession_Id],[Bezeichnung],[GueltigVon],[Periode],[AbruferMaximaldauer],[AbruferWiederholungen],[Mindestwert],[Ueberweiser],[Auszahlung],[Ueberschneidung],[NaechsteEndabrechnung]) VALUES (@session, @bezeichnung, @von, 1, 0, 0, 0, 0, 0, 0, @von)",
+                        new SqlParameter("@session", session.Id), new SqlParameter("@bezeichnung", bezeichnung), new SqlParameter("@von", DateTime.Today));
+                    _erp.Sql("INSERT INTO [KontraktPosition]([ZuKontrakt_Id],[PZN],[GueltigVon],[Mindestmenge],[SuchtgiftKennzeichen],[AEP],[MengeBestellung],[ZuAktionenSession_Id]) SELECT MAX([Id]), 1234567, @von, 5, 0, 2.34, 0, @session FROM [Kontrakt]",
+                        new SqlParameter("@session", session.Id), new SqlParameter("@von", DateTime.Today));
+                }
+                // Satzart 0: 2345678 is the predecessor of 1234567
+                _erp.Sql("INSERT INTO [AktionenProduktVerknuepfung]([ZuAktionenSession_Id],[PZN],[Satzart],[RefPZN]) VALUES (@session, 1234567, 0, 2345678)",
+                    new SqlParameter("@session", session.Id));
+
+                var output = _erp.Run("/getaktionenerp", "force");
+
+                Assert.Contains("Task 'SyncAktionenERP' => JobResult Status = OK", output);
+                // 14 of its own and 3 of the predecessor 2345678
+                Assert.Equal(new[] { 17, 17 }, _erp.Dao<IKontraktPositionDao>().FindByFKeyZuAktionenSession(session).Select(p => p.Lagerstand));
+            }
+            finally
+            {
+                _erp.Sql("UPDATE [AktionenSession] SET [Status] = @status WHERE [Id] = @id",
+                    new SqlParameter("@status", (int)AktionenSessionStatus.Geschlossen), new SqlParameter("@id", session.Id));
+            }
+        }
+
+        [Fact]
         public void Getwawitype_finds_the_ERP_systems_running_service()
         {
             File.WriteAllText(Path.Combine(_erp.ServiceFolder, "AIT2DataService.service"),
