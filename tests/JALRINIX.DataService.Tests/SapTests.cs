@@ -120,6 +120,16 @@ namespace JALRINIX.DataService.Tests
         }
 
         [Fact]
+        public void Getsap_stores_the_other_deliveries_of_a_day_with_a_delivery_without_positions()
+        {
+            // 8100004800's detail row has no Positions element
+            var (exitCode, output) = _sap.Db.Run("/getsap", "23.11.2026", "a");
+
+            Assert.True(exitCode == 0, output);
+            Assert.Contains(Dao<IAlphascheinDao>().ReadAll(false), a => a.Belegnummer == "8100004801" && a.Typ == AlphascheinTyp.Original);
+        }
+
+        [Fact]
         public void Getsapbeleginfo_prints_the_delivery_details()
         {
             var (exitCode, output) = _sap.Db.Run("/getsapbeleginfo", "8100004711");
