@@ -237,4 +237,27 @@ namespace JALRINIX.DataService.Tests
             return false;
         }
     }
+
+    /// <summary>
+    /// A Jacoby fetch (/getepharmgh JGM): its own installation, as it adds documents and delivery notes.
+    /// </summary>
+    [Collection("DataService port")]
+    public class JacobyEPharmGhTests : IClassFixture<OutsideServers>
+    {
+        private readonly OutsideServers _s;
+
+        public JacobyEPharmGhTests(OutsideServers servers) => _s = servers;
+
+        [Fact]
+        public void Getepharmgh_files_a_Jacoby_narcotic_note_under_the_number_of_the_delivery_note_it_references()
+        {
+            _s.Sql("UPDATE [RekoLieferantConfig] SET [GHKennungen] = 'JGM80', [WebserviceActive] = 1, [WebserviceURL] = @url, [WebserviceUser] = 'apotheke', [WebservicePassword] = 'geheim', [WebserviceCustomerId] = '4711000' WHERE [Name] = 'Jacoby'", ("@url", _s.Url));
+
+            var (code, output) = _s.RunAtNoon("/getepharmgh", "JGM", "2025-03-05", "da");
+
+            Assert.True(code == 0, output);
+            // SG-2001 references LS-2001, stored under its SuppDocInfo J-2001
+            Assert.Equal("J-2001", _s.Sql("SELECT b.[Bezeichnung] FROM [Beleg] b JOIN [Dokument] d ON d.[Beleg_Id] = b.[Id] WHERE d.[EPharmGhDocumentRef] = 'SG-2001'"));
+        }
+    }
 }
