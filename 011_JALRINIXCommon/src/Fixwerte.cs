@@ -630,7 +630,7 @@ namespace JALRINIX.Common
 
             // Named-pipe and LocalDB data sources both resolve to "localhost".
             if (connString.DataSource.StartsWith(@"np:\\") ||
-                connString.DataSource.StartsWith(@"(localdb)\"))
+                connString.DataSource.StartsWith(@"(localdb)\", StringComparison.OrdinalIgnoreCase))
                 return "localhost";
             else
                 return connString.DataSource.TakeWhile(x => x != '\\').Aggregate("", (s, c) => s + c.ToString());
