@@ -73,9 +73,9 @@ namespace JALRINIX.Common.Model.DAO.Memory
 
             if (rekoLieferant != null)
             {
-                // Supplier match uses reference equality, so a key-only supplier instance with the
-                // same id finds nothing.
-                pocos = pocos.Where(g => g.RekoLieferant == rekoLieferant).ToList();
+                // Supplier match compares the Id, so a key-only supplier instance with the same id
+                // matches too.
+                pocos = pocos.Where(g => g.RekoLieferant != null && g.RekoLieferant.Id == rekoLieferant.Id).ToList();
             }
             if (freigegeben != null)
             {
@@ -124,7 +124,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
         {
             if (rekoLieferant != null)
             {
-                pocos = pocos.Where(g => g.RekoLieferant == rekoLieferant).ToList();
+                pocos = pocos.Where(g => g.RekoLieferant != null && g.RekoLieferant.Id == rekoLieferant.Id).ToList();
             }
             if (typen != null)
             {
