@@ -62,5 +62,23 @@ namespace JALRINIX.Common.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void WriteXlsx_keeps_a_value_for_a_column_the_template_row_leaves_out()
+        {
+            var path = WriteWorkbook();
+            try
+            {
+                ExcelHelper.WriteXlsx(path, "Daten", new List<List<string>> { new List<string> { "Aspirin", "20", "12.5" } });
+
+                var rows = new List<List<string>>();
+                ExcelHelper.ReadXlsx(NullLogger.Instance, path, "Daten", rows);
+                Assert.Equal(new[] { "Aspirin", "20", 12.5m.ToString() }, rows[1].GetRange(0, 3));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
