@@ -104,5 +104,16 @@ CREATE INDEX I_AktionenAuftrag_ZuAktionenSession_Id ON dbo.AktionenAuftrag (  Zu
             tx.RollbackTransaction();
             Assert.Equal(2, dao.ReadAll().Count);
         }
+
+        [Fact]
+        public void MixedCaseLocalDbDataSourceKeepsItsOwnLoginAndServesLocalhost()
+        {
+            Fixwerte.SetConnStr(@"Data Source=(LocalDB)\JALRINIX;Initial Catalog=HdDao;Integrated Security=True");
+
+            var connStr = new SqlConnectionStringBuilder(Fixwerte.GetConnString());
+            Assert.True(connStr.IntegratedSecurity);
+            Assert.Equal("", connStr.UserID);
+            Assert.Equal("localhost", Fixwerte.GetServerDNSName());
+        }
     }
 }
