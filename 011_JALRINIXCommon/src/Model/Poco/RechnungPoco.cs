@@ -560,10 +560,10 @@ namespace JALRINIX.Common.Model.Poco
 					return (!b ? 1 : -1);
 
 				//nach Belegnummer (numerische Belegnummern numerisch sortieren, sonst waere nach stringCompare #10 vor #5)
-				bool numeric_x = decimal.TryParse(x.Belegnummer.Trim(), out decimal val_x);
-				// Both numbers are trimmed before parsing, so " 5" still parses as 5. Belegnummer
-				// must be non-null on both sides, because Trim is called on it.
-				bool numeric_y = decimal.TryParse(y.Belegnummer.Trim(), out decimal val_y);
+				bool numeric_x = decimal.TryParse(x.Belegnummer?.Trim(), out decimal val_x);
+				// Both numbers are trimmed before parsing, so " 5" still parses as 5. A null
+				// Belegnummer counts as not numeric.
+				bool numeric_y = decimal.TryParse(y.Belegnummer?.Trim(), out decimal val_y);
 				// A numeric number sorts before a non-numeric one. For example, "5" comes before
 				// "R-1".
 				if (numeric_x != numeric_y)

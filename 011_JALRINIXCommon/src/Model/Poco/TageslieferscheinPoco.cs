@@ -650,11 +650,10 @@ namespace JALRINIX.Common.Model.Poco {
                     if (!xExpected) return +1;
                     else return -1;
                 }
-                // Trim throws when Belegnummer is null, so the sort expects every note to carry a
-                // receipt number. decimal.TryParse uses the current culture, so "1,5" or "1.5" may
-                // parse differently from one machine to another.
-                var xParsed = decimal.TryParse(x.Belegnummer.Trim(), out var xi);
-                var yParsed = decimal.TryParse(y.Belegnummer.Trim(), out var yi);
+                // A null Belegnummer counts as not numeric. decimal.TryParse uses the current
+                // culture, so "1,5" or "1.5" may parse differently from one machine to another.
+                var xParsed = decimal.TryParse(x.Belegnummer?.Trim(), out var xi);
+                var yParsed = decimal.TryParse(y.Belegnummer?.Trim(), out var yi);
                 // Notes whose receipt number parses as a decimal come before those that do not, on
                 // the same day and kind. For example, "123" sorts before "A-5".
                 if (xParsed != yParsed)
