@@ -66,5 +66,38 @@ namespace JALRINIX.Common.Tests
                 Assert.Equal(5m, match.Menge);
             }
         }
+
+        [Fact]
+        public void A_zero_quantity_receipt_line_does_not_keep_the_other_receipt_lines_of_the_pzn_from_matching()
+        {
+            using (var c = new ServiceContainer())
+            {
+                BuildArchiveTree(c);
+                var reko = c.Resolve<IEinstellungenService>().GetArchiveTreeModel(false).GetRekoWithGuid(ArchiveTreeService.GhOblezaGuid00);
+
+                var alpha = new AlphascheinPoco { Id = 1, Typ = AlphascheinTyp.Received, Belegnummer = "A1", Belegdatum = new DateTime(2026, 3, 2), RekoLieferant = reko, Menge = 5, Wert = 50m };
+                var alphaPos = new AlphascheinPositionPoco { Id = 1, Kopf = alpha, PosNr = 1, PosNrSAP = 1, PZN = 1234567, Bezeichnung = "Artikel", Menge = 5, NettoWert = 50m, NettoPreis = 10m, Typ = "" };
+                var we = new WareneingangPoco { Id = 1, Vorgangsnummer = "V1", GHKennung = "PHO10", DatumErstellt = new DateTime(2026, 3, 3), WawiBearbeitetAm = new DateTime(2026, 3, 3), RekoLieferant = reko, Menge = 5, Wert = 48m };
+                // The goods came at another price than delivered, so only the plain quantity pass
+                // can pair them; a receipt line of the same PZN with nothing received (value per
+                // piece 0) sorts before the line that holds the goods.
+                var weLeer = new WareneingangPositionPoco { Id = 1, Kopf = we, PosNr = 1, PZN = 1234567, Bezeichnung = "Artikel", Menge = 0, Wert = 0m, NettoPreis = 10m };
+                var wePos = new WareneingangPositionPoco { Id = 2, Kopf = we, PosNr = 2, PZN = 1234567, Bezeichnung = "Artikel", Menge = 5, Wert = 48m, NettoPreis = 9.60m };
+                c.Source.AlphascheinPocos.Add(alpha);
+                c.Source.AlphascheinPositionPocos.Add(alphaPos);
+                c.Source.WareneingangPocos.Add(we);
+                c.Source.WareneingangPositionPocos.Add(weLeer);
+                c.Source.WareneingangPositionPocos.Add(wePos);
+                c.Source.AlphascheinMatchPocos.Add(new AlphascheinMatchPoco { Id = 1, Alphaschein = alpha, AlphascheinPosition = alphaPos, Menge = 5 });
+                c.Source.AlphascheinMatchPocos.Add(new AlphascheinMatchPoco { Id = 2, WareneingangPosition = weLeer, Menge = 0 });
+                c.Source.AlphascheinMatchPocos.Add(new AlphascheinMatchPoco { Id = 3, WareneingangPosition = wePos, Menge = 5 });
+
+                Assert.True(c.Resolve<IAlphascheinService>().PerformWareneingangMatching());
+
+                var match = Assert.Single(c.Source.AlphascheinMatchPocos, m => m.AlphascheinPosition != null && m.WareneingangPosition != null);
+                Assert.Equal(2, match.WareneingangPosition.Id);
+                Assert.Equal(5m, match.Menge);
+            }
+        }
     }
 }
