@@ -71,5 +71,19 @@ namespace JALRINIX.Common.Tests
                 Assert.Null(none);
             }
         }
+
+        [Fact]
+        public void Disabling_the_webservices_turns_off_one_left_on_alone()
+        {
+            using (var c = new ServiceContainer())
+            {
+                // The SAP jobs switch off only the SAP fetch after an error.
+                c.Source.EinstellungenPocos.Add(new EinstellungenPoco { Id = 1, Channel = "Test", ApothekenName = "", Ort = "", Strasse = "", SapWebserviceActive = false, ErpWebserviceActive = true });
+
+                c.Resolve<IEinstellungenService>().DisableWebservice();
+
+                Assert.False(c.Resolve<IEinstellungenService>().GetEinstellungen().ErpWebserviceActive);
+            }
+        }
     }
 }
