@@ -85,5 +85,19 @@ namespace JALRINIX.Common.Tests
                 Assert.False(c.Resolve<IEinstellungenService>().GetEinstellungen().ErpWebserviceActive);
             }
         }
+
+        [Fact]
+        public void An_unmatched_credit_note_gets_a_proposal_for_its_whole_value()
+        {
+            using (var c = new ServiceContainer())
+            {
+                var gutschrift = new GutschriftPoco { Id = 1, Typ = GutschriftTyp.GutschriftInvoicePosition, Wert = 30m, Matches_Wert = null };
+
+                var vorschlag = Assert.Single(c.Resolve<IGutschriftService>().GetEvidenzen(gutschrift));
+
+                Assert.Equal(EvidenzArt.Gutschrift, vorschlag.Art);
+                Assert.Equal(30m, vorschlag.Betrag);
+            }
+        }
     }
 }
