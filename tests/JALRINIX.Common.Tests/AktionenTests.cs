@@ -5,6 +5,7 @@ using System.Linq;
 using JALRINIX.Common.Model;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
+using JALRINIX.Common.Services.IAktionenServiceData;
 using Xunit;
 
 namespace JALRINIX.Common.Tests
@@ -84,6 +85,41 @@ namespace JALRINIX.Common.Tests
 
                 // Ordering 10 pieces (100.00) reaches the 5 % tier: 5.00 / 100.00^2.
                 Assert.Equal(0.0005m, kp.Ekf);
+            }
+        }
+
+        [Fact]
+        public void Storing_a_mixed_group_order_writes_each_position_its_share()
+        {
+            using (var c = new ServiceContainer())
+            {
+                var (session, kp1) = Setup(c);
+                var kontrakt = kp1.ZuKontrakt;
+                var mg = new MischgruppePoco { Id = 1, ZuKontrakt = kontrakt, ZuAktionenSession = session, Bezeichnung = "MG", GueltigVon = new DateTime(2026, 1, 1) };
+                c.Source.MischgruppePocos.Add(mg);
+                var mgKondition = new KonditionPoco { Id = 2, ZuMischgruppe = mg, ZuAktionenSession = session, GueltigVon = new DateTime(2026, 1, 1), Rabattform = RabattformEnum.Barrabatt };
+                c.Source.KonditionPocos.Add(mgKondition);
+                c.Source.KonditionStaffelPocos.Add(new KonditionStaffelPoco { Id = 3, ZuMGKondition = mgKondition, ZuAktionenSession = session, Staffelmenge = 10, FaktorRabatt = 0.05m });
+                kp1.TeilVonMg = mg;
+                // The first position still holds 10 pieces, as many as the group gets now.
+                kp1.MengeBestellung = 10;
+                var kp2 = new KontraktPositionPoco
+                {
+                    Id = 2, ZuKontrakt = kontrakt, ZuAktionenSession = session, PZN = 2345678, Bezeichnung = "Artikel 2",
+                    GueltigVon = new DateTime(2026, 1, 1), AEP = 10.00m, TeilVonMg = mg,
+                };
+                c.Source.KontraktPositionPocos.Add(kp2);
+                c.Source.KonditionPocos.Add(new KonditionPoco { Id = 3, ZuKontraktPosition = kp2, ZuAktionenSession = session, GueltigVon = new DateTime(2026, 1, 1), Rabattform = RabattformEnum.Barrabatt });
+                var aktionen = c.Resolve<IAktionenService>();
+                var model = aktionen.GetFullDataFor(session);
+                aktionen.ApplyUpdate(aktionen.CalculateRabatt(model));
+
+                aktionen.UpdateRabatt(model, model.Kontrakte.Single().Mischgruppen.Single(), 10, null, MgOrderDistribution.Einschreibung, true,
+                    ImmutableDictionary<int, List<AbsatzstatistikPoco>>.Empty,
+                    ImmutableDictionary<int, (AktionenAlternativeInSessionPoco, List<AktionenAlternativeInSessionPoco>)>.Empty);
+
+                // Spread evenly: 5 pieces each.
+                Assert.Equal(new[] { 5, 5 }, c.Source.KontraktPositionPocos.OrderBy(k => k.Id).Select(k => k.MengeBestellung));
             }
         }
     }
