@@ -549,10 +549,9 @@ namespace JALRINIX.Client.Modules.Common
                             if (!string.IsNullOrEmpty(ZuAlphaschein.Belegnummer))
                             {
                                 // This keeps only the last three characters of the document
-                                // number. A number shorter than three characters makes Substring
-                                // throw. The two spaces after the surcharge type are part of the
-                                // shown text.
-                                artikel = ZuschlagTyp + "  LS ..." + ZuAlphaschein.Belegnummer?.Substring(ZuAlphaschein.Belegnummer.Length - 3);
+                                // number; a shorter number is shown as it is. The two spaces after
+                                // the surcharge type are part of the shown text.
+                                artikel = ZuschlagTyp + "  LS ..." + (ZuAlphaschein.Belegnummer?.Length >= 3 ? ZuAlphaschein.Belegnummer.Substring(ZuAlphaschein.Belegnummer.Length - 3) : ZuAlphaschein.Belegnummer);
                             }
                         }
                         else

@@ -1729,7 +1729,7 @@ namespace JALRINIX.Common.Services.Impl
                 }
                 else if (evidenz.ZuAlphaschein != null && evidenz.ZuTageslieferschein != null)
                 {
-                    bsposName = evidenz.ZuschlagTyp + "  LS ..." + evidenz.ZuAlphaschein.Belegnummer?.Substring(evidenz.ZuAlphaschein.Belegnummer.Length - 3);
+                    bsposName = evidenz.ZuschlagTyp + "  LS ..." + (evidenz.ZuAlphaschein.Belegnummer?.Length >= 3 ? evidenz.ZuAlphaschein.Belegnummer.Substring(evidenz.ZuAlphaschein.Belegnummer.Length - 3) : evidenz.ZuAlphaschein.Belegnummer);
                 }
                 else if (evidenz.ZuAlphaschein != null)
                 {
