@@ -195,25 +195,12 @@ namespace JALRINIX.Common.Services.Impl
 
                     // Falls das übergebene Zuordungsobject schon eine Belegnr hat, muss der Beleg nicht neu angelegt werden, 
                     BelegPoco belegPoco;
+                    DokumentPoco dokPoco = null;
                     try
                     {
                         belegPoco = HandleBelegForAddDocument(forPoco, archTreeModel);
-                    }
-                    catch
-                    {
-                        _txManager.RollbackTransaction();
-                        throw;
-                    }
 
-                    if (belegPoco == null)
-                    {
-                        _txManager.RollbackTransaction();
-                    }
-
-                    if (belegPoco != null)
-                    {
-                        DokumentPoco dokPoco;
-                        try
+                        if (belegPoco != null)
                         {
                             // The high-resolution bitmap is preferred, and the plain image bytes are
                             // used only when it is null.
@@ -233,12 +220,19 @@ namespace JALRINIX.Common.Services.Impl
                             _dokumentDao.Insert(dokPoco);
                             _txManager.CommitTransaction();
                         }
-                        catch
-                        {
-                            _txManager.RollbackTransaction();
-                            throw;
-                        }
+                    }
+                    catch
+                    {
+                        _txManager.RollbackTransaction();
+                        throw;
+                    }
 
+                    if (belegPoco == null)
+                    {
+                        _txManager.RollbackTransaction();
+                    }
+                    else
+                    {
                         // Temporäre ScanDatei der KillCmd-List ClientAliveSystem wieder zuführen. Hierfür reicht es, wenn die ClientDatei gelöscht wird, da der Server die Datei sowieso beim saveToDatei löscht.
                         ElroZo.DocumentManager.ClientAliveSystem_DeleteTemporaryScanWithThread(addedItem.TemporaryReference);
 
