@@ -24,7 +24,7 @@ namespace QUAVABEX.Tools
 
             // Exited is only raised when EnableRaisingEvents is true. The handler is attached
             // before this, and an exit that already happened is checked afterwards.
-            process.Exited += (sender, args) =>
+            System.EventHandler onExited = (sender, args) =>
             {
                 int? exitCode =null;
                 if (sender is Process p)
@@ -45,6 +45,7 @@ namespace QUAVABEX.Tools
                 // Completes with null when sender is not a Process or ExitCode could not be read.
                 tcs.TrySetResult(exitCode);
             };
+            process.Exited += onExited;
             process.EnableRaisingEvents = true;
 
             // Falls der Prozess bereits beendet war, bevor der Handler registriert wurde.
@@ -52,10 +53,7 @@ namespace QUAVABEX.Tools
             try { alreadyExited = process.HasExited; } catch (System.InvalidOperationException) { }
             if (alreadyExited)
             {
-                int? exitCode = null;
-                try { exitCode = process.ExitCode; }
-                catch (System.Exception ex) { logger?.LogError(ex, "Fehler beim Abfragen des Exitcodes."); }
-                tcs.TrySetResult(exitCode);
+                onExited(process, System.EventArgs.Empty);
             }
 
             //Falls eine Task-Cancellation aufgerufen wird.
