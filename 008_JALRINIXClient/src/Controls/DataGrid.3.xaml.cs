@@ -219,8 +219,8 @@ namespace JALRINIX.Client.Controls
             // A set keeps the active record from being toggled twice when it is also selected,
             // which would undo its own mark.
             var records = new HashSet<DataRecord>(this.xamDataGrid.SelectedItems.Records.OfType<DataRecord>());
-            // A summary record has no data item to mark, so it is left out.
-            if (this.xamDataGrid.ActiveRecord is DataRecord activeRecord && xamDataGrid.ActiveRecord.GetType() != typeof(SummaryRecord))
+            // Only a data record has a data item to mark; summary and group rows are left out.
+            if (this.xamDataGrid.ActiveRecord is DataRecord activeRecord)
             {
                 records.Add(activeRecord);
             }
