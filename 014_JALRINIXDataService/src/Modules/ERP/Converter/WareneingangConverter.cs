@@ -120,6 +120,8 @@ namespace JALRINIX.DataService.Modules.ERP.Converter
             // 1. A split batch's value is then its paid quantity times the full value, rather than
             // a division error.
             if (modifiedNoNaturalrabatt <= 0) modifiedNoNaturalrabatt = 1; // Value; prevent division by zero
+            var originalWertAep = wep.WertAep;
+            var originalWertKonditioniert = wep.WertKonditioniert;
 
             result.Add(wep);
 
@@ -138,9 +140,9 @@ namespace JALRINIX.DataService.Modules.ERP.Converter
                     // Continuing the example, the 3-unit batch takes both free units and the first
                     // batch keeps Menge 7, free 0, WertAep 70.
                     splitWep.NaturalrabattMenge = Math.Min(wep.NaturalrabattMenge, splitWep.Menge);
-                    splitWep.WertAep = (splitWep.Menge - splitWep.NaturalrabattMenge) * wep.WertAep / modifiedNoNaturalrabatt;
+                    splitWep.WertAep = (splitWep.Menge - splitWep.NaturalrabattMenge) * originalWertAep / modifiedNoNaturalrabatt;
 
-                    splitWep.WertKonditioniert = (splitWep.Menge - splitWep.NaturalrabattMenge) * wep.WertKonditioniert / modifiedNoNaturalrabatt;
+                    splitWep.WertKonditioniert = (splitWep.Menge - splitWep.NaturalrabattMenge) * originalWertKonditioniert / modifiedNoNaturalrabatt;
 
                     // Subtracting rather than recomputing keeps the sums over all batches equal to
                     // the delivered totals, so rounding differences stay on the first batch.
@@ -182,6 +184,8 @@ namespace JALRINIX.DataService.Modules.ERP.Converter
             // and 1 used when nothing is paid for.
             decimal modifiedNoNaturalrabatt = wep.Menge - wep.NaturalrabattMenge;
             if (modifiedNoNaturalrabatt <= 0) modifiedNoNaturalrabatt = 1; // Value; prevent division by zero
+            var originalWertAep = wep.WertAep;
+            var originalWertKonditioniert = wep.WertKonditioniert;
 
             result.Add(wep);
             if (dto.ChargenMitMengen != null)
@@ -194,8 +198,8 @@ namespace JALRINIX.DataService.Modules.ERP.Converter
                     splitWep.Charge = charge.Item1;
                     splitWep.Menge = charge.Item2;
                     splitWep.NaturalrabattMenge = Math.Min(wep.NaturalrabattMenge, splitWep.Menge);
-                    splitWep.WertAep = (splitWep.Menge - splitWep.NaturalrabattMenge) * wep.WertAep / modifiedNoNaturalrabatt;
-                    splitWep.WertKonditioniert = (splitWep.Menge - splitWep.NaturalrabattMenge) * wep.WertKonditioniert / modifiedNoNaturalrabatt;
+                    splitWep.WertAep = (splitWep.Menge - splitWep.NaturalrabattMenge) * originalWertAep / modifiedNoNaturalrabatt;
+                    splitWep.WertKonditioniert = (splitWep.Menge - splitWep.NaturalrabattMenge) * originalWertKonditioniert / modifiedNoNaturalrabatt;
 
                     wep.Menge -= splitWep.Menge;
                     wep.NaturalrabattMenge -= splitWep.NaturalrabattMenge;
