@@ -300,11 +300,12 @@ namespace JALRINIX.Import
                 // AlphascheinPosition
                 if (newMatch.AlphascheinPosition != null && !memorySource.AlphascheinPositionPocos.Contains(newMatch.AlphascheinPosition))
                 {
-                    // At this point newMatch.Alphaschein is already resolved or null. A position
-                    // is chosen by its SAP position number within that header.
-                    AlphascheinPositionPoco tmpPosition = _alphascheinPositionDao.FindByFKeyKopf(newMatch.Alphaschein ?? _alphascheinDao.FindByBelegnummer(newMatch.Alphaschein.Belegnummer,
+                    // At this point newMatch.Alphaschein is already resolved or null; when null, the
+                    // header is looked up by the position's Kopf. A position is chosen by its SAP
+                    // position number within that header.
+                    AlphascheinPositionPoco tmpPosition = newMatch.AlphascheinPosition.Kopf == null ? null : _alphascheinPositionDao.FindByFKeyKopf(newMatch.Alphaschein ?? _alphascheinDao.FindByBelegnummer(newMatch.AlphascheinPosition.Kopf.Belegnummer,
                          new AlphascheinTyp[] { AlphascheinTyp.Received },
-                         new ArchiveNodePoco[] { newMatch.Alphaschein.RekoLieferant }).SingleOrDefault(), true)
+                         new ArchiveNodePoco[] { newMatch.AlphascheinPosition.Kopf.RekoLieferant }).SingleOrDefault(), true)
                         .SingleOrDefault(pos => pos.PosNrSAP == newMatch.AlphascheinPosition.PosNrSAP);
                     if (tmpPosition == null)
                     {
