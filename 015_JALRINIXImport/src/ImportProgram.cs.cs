@@ -187,7 +187,8 @@ namespace JALRINIX.Import
                 });
                 SentrySdk.EndSession(SessionEndStatus.Crashed);
                 // Stops only when a debugger is attached; otherwise this has no effect.
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 // Other exception types escape this handler and skip this shutdown.
                 ShutdownAndExit(1);
 
