@@ -200,15 +200,18 @@ namespace Obleza.DB {
 					connections[dataSource].Value = conn;
 				}
 				//sicherstellen das die aktuelle Verbindung benutzbar ist
-				else if (conn.State == ConnectionState.Closed) {
-					_logger.LogInformationWC("Datenbankverbindung wird erneut geöffnet...", nameof(GetOrCreateRawConnection));
-					// A closed connection may still be in the idle list; it is opened first and
-					// then removed so CloseAllIdleConnections does not close it again.
-					conn.Open();
-					if (RemoveIdleConnection(conn)) { _logger.LogWarningWC("Datenbankverbindung wurde in den inaktiven Verbindungen gefunden. Dies kann passieren wenn die Verbindung manuell geschlossen wurde.", nameof(GetOrCreateRawConnection)); }
-				}
-				else if (RemoveIdleConnection(conn) == false) {
-					_logger.LogWarningWC("Datenbankverbindung wurde nicht in den inaktiven Verbindungen gefunden.", nameof(GetOrCreateRawConnection));
+				else {
+					// The connection is removed from the idle list first, so CloseAllIdleConnections
+					// cannot close it after the state check or the open below.
+					bool wasIdle = RemoveIdleConnection(conn);
+					if (conn.State == ConnectionState.Closed) {
+						_logger.LogInformationWC("Datenbankverbindung wird erneut geöffnet...", nameof(GetOrCreateRawConnection));
+						conn.Open();
+						if (wasIdle) { _logger.LogWarningWC("Datenbankverbindung wurde in den inaktiven Verbindungen gefunden. Dies kann passieren wenn die Verbindung manuell geschlossen wurde.", nameof(GetOrCreateRawConnection)); }
+					}
+					else if (wasIdle == false) {
+						_logger.LogWarningWC("Datenbankverbindung wurde nicht in den inaktiven Verbindungen gefunden.", nameof(GetOrCreateRawConnection));
+					}
 				}
 				return conn;
 			}
