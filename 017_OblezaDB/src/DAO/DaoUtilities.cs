@@ -379,16 +379,18 @@ namespace Obleza.DB.DAO
                 }
             }
 
-            // If DoReadAll throws, a store created here is not reset and stays set for later calls
-            // on this thread.
-            var result = DoReadAll(includeRelations);
-
-            if (createdRelationsDataStore)
+            // A store created here is reset afterwards, even if DoReadAll throws.
+            try
             {
-                relationsDataStore.Value = null;
+                return DoReadAll(includeRelations);
             }
-
-            return result;
+            finally
+            {
+                if (createdRelationsDataStore)
+                {
+                    relationsDataStore.Value = null;
+                }
+            }
         }
     }
 
@@ -425,15 +427,18 @@ namespace Obleza.DB.DAO
                 }
             }
 
-            // If DoFindByKey throws, a store created here stays set for this thread.
-            var result = DoFindByKey(primaryKeys, includeRelations);
-
-            if (createdRelationsDataStore)
+            // A store created here is reset afterwards, even if DoFindByKey throws.
+            try
             {
-                relationsDataStore.Value = null;
+                return DoFindByKey(primaryKeys, includeRelations);
             }
-
-            return result;
+            finally
+            {
+                if (createdRelationsDataStore)
+                {
+                    relationsDataStore.Value = null;
+                }
+            }
         }
     }
 
