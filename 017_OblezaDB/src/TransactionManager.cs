@@ -92,11 +92,15 @@ namespace Obleza.DB {
 					RollbackTransaction(singleDataTx);
 				}
 				else {
-					singleDataTx.Value.tx.Commit();
-					singleDataTx.Value.tx.Dispose();
-					// Gives back the reference taken in BeginTransaction.
-					singleDataTx.Value.connection.Dispose();
-					singleDataTx.Value = null;
+					try {
+						singleDataTx.Value.tx.Commit();
+					}
+					finally {
+						singleDataTx.Value.tx.Dispose();
+						// Gives back the reference taken in BeginTransaction.
+						singleDataTx.Value.connection.Dispose();
+						singleDataTx.Value = null;
+					}
 					_logger.LogDebug("CommitTransaction: war erfolgreich.");
 				}
 			}
@@ -113,10 +117,14 @@ namespace Obleza.DB {
 
 		private void RollbackTransaction(ThreadLocal<TransactionLevel> singleDataTx) {
 			if (singleDataTx.Value.nestedTransactions <= 0) {
-				singleDataTx.Value.tx.Rollback();
-				singleDataTx.Value.tx.Dispose();
-				singleDataTx.Value.connection.Dispose();
-				singleDataTx.Value = null;
+				try {
+					singleDataTx.Value.tx.Rollback();
+				}
+				finally {
+					singleDataTx.Value.tx.Dispose();
+					singleDataTx.Value.connection.Dispose();
+					singleDataTx.Value = null;
+				}
 				_logger.LogDebug("RollbackTransaction");
 			}
 			else {
