@@ -45,7 +45,7 @@ public class ScanProcessHelper
 		// Already cancelled: return without starting the process at all.
 		if (cancellationToken.IsCancellationRequested)
 		{
-			tcs.SetCanceled();
+			tcs.TrySetCanceled();
 			return tcs.Task;
 		}
 		Process process = createProcess();
