@@ -253,7 +253,8 @@ namespace JALRINIX.Import
             }
             catch (Exception ex)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 _logger.LogError(ex, "Fehler beim Einlesen der Daten aus Excel.");
 
                 if (_txManager.GetCurrentTransaction() != null)
@@ -405,7 +406,8 @@ namespace JALRINIX.Import
             }
             catch (Exception ex)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 _logger.LogError(ex, "Fehler beim Einlesen der Daten aus Excel.");
 
                 if (_txManager.GetCurrentTransaction() != null)
@@ -444,7 +446,8 @@ namespace JALRINIX.Import
             }
             catch (Exception ex)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 _logger.LogError(ex, "Fehler beim Export der Daten ins Excel.");
 
                 if (_txManager.GetCurrentTransaction() != null)
@@ -473,7 +476,8 @@ namespace JALRINIX.Import
             }
             catch (Exception ex)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 _logger.LogError(ex, "Fehler beim Export der Daten ins Excel.");
 
                 if (_txManager.GetCurrentTransaction() != null)
@@ -498,7 +502,8 @@ namespace JALRINIX.Import
             }
             catch (Exception ex)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 _logger.LogError(ex, "Fehler beim Export der Daten ins Excel.");
 
                 if (_txManager.GetCurrentTransaction() != null)
@@ -542,7 +547,8 @@ namespace JALRINIX.Import
             }
             catch (Exception ex)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 _logger.LogError(ex, "Fehler beim Einlesen der Daten aus Excel.");
 
                 if (_txManager.GetCurrentTransaction() != null)
