@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
 
 namespace JALRINIX.Programs.Tests
@@ -32,6 +35,35 @@ namespace JALRINIX.Programs.Tests
             Assert.Equal(1L, Convert.ToInt64(_p.Scalar("SELECT COUNT(*) FROM [Alphaschein] WHERE [Belegnummer] = @nr AND [Typ] = 1", ("@nr", "4711000001"))));
             Assert.Equal(2L, Convert.ToInt64(_p.Scalar("SELECT COUNT(*) FROM [WareneingangPosition]")));
             Assert.Equal(2L, Convert.ToInt64(_p.Scalar("SELECT COUNT(*) FROM [AlphascheinMatch] WHERE [AlphascheinPosition_Id] IS NOT NULL AND [WareneingangPosition_Id] IS NOT NULL")));
+        }
+
+        [Fact]
+        public void Import_OfAMatchSheet_MatchesPositionsStoredByAnEarlierImport()
+        {
+            var (code, output) = Import("/importfresh", _p.Example("import", "Beleg.xlsx"), _p.Example("import", "Wareneingang.xlsx"));
+            Assert.True(code == 0, output);
+            var match = Out("Match.xlsx");
+            WriteSheet(match, "AlphaPosMatch", new[] { "Belegnummer", "PosNrSAP", "Vorgangsnummer", "PosNr", "Menge" }, new[] { "4711000001", "10", "WE-0001", "1", "5" });
+
+            (code, output) = Import("/import", "_", "_", match);
+
+            Assert.True(code == 0, output);
+            Assert.Equal(1L, Convert.ToInt64(_p.Scalar(@"SELECT COUNT(*) FROM [AlphascheinMatch] m
+                JOIN [AlphascheinPosition] a ON a.[Id] = m.[AlphascheinPosition_Id] JOIN [WareneingangPosition] w ON w.[Id] = m.[WareneingangPosition_Id]
+                WHERE a.[PosNrSAP] = 10 AND w.[PosNr] = 1")));
+        }
+
+        private static void WriteSheet(string path, string name, params string[][] rows)
+        {
+            using (var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
+            {
+                var wb = doc.AddWorkbookPart();
+                wb.AddNewPart<WorkbookStylesPart>().Stylesheet = new Stylesheet();
+                var ws = wb.AddNewPart<WorksheetPart>();
+                ws.Worksheet = new Worksheet(new SheetData(rows.Select((r, i) => new Row(r.Select((v, j) =>
+                    new Cell { CellReference = (char)('A' + j) + (i + 1).ToString(), DataType = CellValues.InlineString, InlineString = new InlineString(new Text(v)) })))));
+                wb.Workbook = new Workbook(new Sheets(new Sheet { Name = name, SheetId = 1, Id = wb.GetIdOfPart(ws) }));
+            }
         }
 
         [Fact]
