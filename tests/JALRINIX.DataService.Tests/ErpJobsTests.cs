@@ -149,6 +149,9 @@ namespace JALRINIX.DataService.Tests
             var wareneingang = _erp.Dao<IWareneingangDao>().FindOneByVorgangsnummer("WE000101");
             Assert.True(wareneingang != null, output);
             Assert.Equal("1101010", wareneingang.IDF);
+            // a position of 10 worth 23.40 in batches of 4, 3 and 3: each batch its share of the whole value
+            var chargen = _erp.Dao<IWareneingangPositionDao>().FindByFKeyKopf(wareneingang, false).Where(p => p.PZN == 1234567).ToDictionary(p => p.Charge, p => p.WertAep);
+            Assert.Equal(new Dictionary<string, decimal> { ["CH2026A"] = 9.36m, ["CH2026B"] = 7.02m, ["CH2026C"] = 7.02m }, chargen);
             var retoure = _erp.Dao<IRetoureDao>().FindOneByVorgangsnummerAndPositionsnummer("R000001", 1);
             Assert.True(retoure != null, output);
             Assert.Equal(2345678, retoure.PZN);
