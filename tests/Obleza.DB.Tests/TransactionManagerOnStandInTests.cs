@@ -127,6 +127,26 @@ namespace Obleza.DB.Tests
         }
 
         [Fact]
+        public void ACommitOrRollbackThatFailsStillEndsTheTransactionOfTheThread()
+        {
+            foreach (Action<OblezaDataSource> end in new Action<OblezaDataSource>[] { _tx.CommitTransaction, _tx.RollbackTransaction })
+            {
+                _tx.BeginTransaction(Ds, IsolationLevel.ReadCommitted);
+                _tx.GetCurrentTransaction(Ds).Rollback();  // ended underneath, as by a lost connection
+                Assert.ThrowsAny<InvalidOperationException>(() => end(Ds));
+                Assert.Null(_tx.GetCurrentTransaction(Ds));
+            }
+
+            _tx.BeginTransaction(Ds, IsolationLevel.ReadCommitted);
+            Insert("Danach", 1m, true, DateTime.Now, DateTime.Today, Guid.NewGuid());
+            _tx.CommitTransaction(Ds);
+            using (var cmd = _factory.CreateOleDbCommand(Ds, "SELECT COUNT(*) FROM [Artikel]"))
+            {
+                Assert.Equal(1, (int)cmd.ExecuteScalar());
+            }
+        }
+
+        [Fact]
         public void ASqlErrorSurfacesAsOleDbException()
         {
             var e = Assert.Throws<OleDbException>(() => Exec("INSERT INTO [Artikel] ([Preis]) VALUES (1)"));
