@@ -129,13 +129,13 @@ namespace JALRINIX.Common.Services.Impl
                     IstEigen = istEigen
                 };
                 _dokumentDao.Insert(dokPoco);
-                _txManager.CommitTransaction();
             }
             catch
             {
                 _txManager.RollbackTransaction();
                 throw;
             }
+            _txManager.CommitTransaction();
         }
 
         /// <summary>
@@ -218,7 +218,6 @@ namespace JALRINIX.Common.Services.Impl
 
                             // neuen Dokumentendatensatz anlegen
                             _dokumentDao.Insert(dokPoco);
-                            _txManager.CommitTransaction();
                         }
                     }
                     catch
@@ -233,6 +232,8 @@ namespace JALRINIX.Common.Services.Impl
                     }
                     else
                     {
+                        _txManager.CommitTransaction();
+
                         // Temporäre ScanDatei der KillCmd-List ClientAliveSystem wieder zuführen. Hierfür reicht es, wenn die ClientDatei gelöscht wird, da der Server die Datei sowieso beim saveToDatei löscht.
                         ElroZo.DocumentManager.ClientAliveSystem_DeleteTemporaryScanWithThread(addedItem.TemporaryReference);
 
