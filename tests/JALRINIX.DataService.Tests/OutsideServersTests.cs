@@ -86,7 +86,7 @@ namespace JALRINIX.DataService.Tests
     }
 
     /// <summary>
-    /// Issue 16: the commands that reach ePharmGH, AVS REST and the update servers, run as the user runs them
+    /// The commands that reach ePharmGH, AVS REST and the update servers, run as the user runs them
     /// (JALRINIX.DataService.exe as a process), against the stand-ins.
     /// </summary>
     [Collection("DataService port")]

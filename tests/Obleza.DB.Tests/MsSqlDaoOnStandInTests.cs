@@ -18,7 +18,7 @@ using Xunit;
 namespace Obleza.DB.Tests
 {
     /// <summary>
-    /// Issue 5: rows written and read through one of 011's MsSQL DAOs (AktionenAuftragDao), joined
+    /// Rows written and read through one of 011's MsSQL DAOs (AktionenAuftragDao), joined
     /// as the programs join it (ContainerSetup.ConfigureMsSQL, Fixwerte.SetConnStr), on a table
     /// made by the upgrade chain's T-SQL (DBVersion153).
     /// </summary>
