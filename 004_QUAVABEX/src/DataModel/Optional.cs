@@ -79,8 +79,8 @@ namespace QUAVABEX.DataModel
         /// <summary>
         /// lhs must not be null. Equality is by presence and value, not by reference.
         /// </summary>
-        public static bool operator ==(Optional<T> lhs, Optional<T> rhs) => lhs.Equals((IOptional<T>)rhs);
+        public static bool operator ==(Optional<T> lhs, Optional<T> rhs) => lhs.Equals(rhs);
 
-        public static bool operator !=(Optional<T> lhs, Optional<T> rhs) => !lhs.Equals((IOptional<T>)rhs);
+        public static bool operator !=(Optional<T> lhs, Optional<T> rhs) => !lhs.Equals(rhs);
     }
 }

@@ -378,7 +378,7 @@ namespace QUAVABEX.DataModel
         /// When two type parameters are the same type, the overloaded constructors and conversions
         /// become ambiguous. MakeN names the slot explicitly instead.
         /// </summary>
-        public VariantValue(T0 value) : this((object) value, 0) {}
+        public VariantValue(T0 value) : this(value, 0) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8> Make0(T0 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8>(value, 0);
@@ -399,7 +399,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T0>();
         }
 
-        public VariantValue(T1 value) : this((object) value, 1) {}
+        public VariantValue(T1 value) : this(value, 1) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8> Make1(T1 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8>(value, 1);
@@ -414,7 +414,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T1>();
         }
 
-        public VariantValue(T2 value) : this((object) value, 2) {}
+        public VariantValue(T2 value) : this(value, 2) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8> Make2(T2 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8>(value, 2);
@@ -429,7 +429,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T2>();
         }
 
-        public VariantValue(T3 value) : this((object) value, 3) {}
+        public VariantValue(T3 value) : this(value, 3) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8> Make3(T3 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8>(value, 3);
@@ -444,7 +444,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T3>();
         }
 
-        public VariantValue(T4 value) : this((object) value, 4) {}
+        public VariantValue(T4 value) : this(value, 4) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8> Make4(T4 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8>(value, 4);
@@ -459,7 +459,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T4>();
         }
 
-        public VariantValue(T5 value) : this((object) value, 5) {}
+        public VariantValue(T5 value) : this(value, 5) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8> Make5(T5 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8>(value, 5);
@@ -474,7 +474,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T5>();
         }
 
-        public VariantValue(T6 value) : this((object) value, 6) {}
+        public VariantValue(T6 value) : this(value, 6) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8> Make6(T6 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8>(value, 6);
@@ -489,7 +489,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T6>();
         }
 
-        public VariantValue(T7 value) : this((object) value, 7) {}
+        public VariantValue(T7 value) : this(value, 7) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8> Make7(T7 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8>(value, 7);
@@ -504,7 +504,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T7>();
         }
 
-        public VariantValue(T8 value) : this((object) value, 8) {}
+        public VariantValue(T8 value) : this(value, 8) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8> Make8(T8 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8>(value, 8);
@@ -931,7 +931,7 @@ namespace QUAVABEX.DataModel
         /// <summary>
         /// Ambiguous when two type parameters are the same type. MakeN selects the slot explicitly.
         /// </summary>
-        public VariantValue(T0 value) : this((object) value, 0) {}
+        public VariantValue(T0 value) : this(value, 0) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make0(T0 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 0);
@@ -946,7 +946,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T0>();
         }
 
-        public VariantValue(T1 value) : this((object) value, 1) {}
+        public VariantValue(T1 value) : this(value, 1) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make1(T1 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 1);
@@ -961,7 +961,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T1>();
         }
 
-        public VariantValue(T2 value) : this((object) value, 2) {}
+        public VariantValue(T2 value) : this(value, 2) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make2(T2 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 2);
@@ -976,7 +976,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T2>();
         }
 
-        public VariantValue(T3 value) : this((object) value, 3) {}
+        public VariantValue(T3 value) : this(value, 3) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make3(T3 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 3);
@@ -991,7 +991,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T3>();
         }
 
-        public VariantValue(T4 value) : this((object) value, 4) {}
+        public VariantValue(T4 value) : this(value, 4) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make4(T4 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 4);
@@ -1006,7 +1006,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T4>();
         }
 
-        public VariantValue(T5 value) : this((object) value, 5) {}
+        public VariantValue(T5 value) : this(value, 5) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make5(T5 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 5);
@@ -1021,7 +1021,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T5>();
         }
 
-        public VariantValue(T6 value) : this((object) value, 6) {}
+        public VariantValue(T6 value) : this(value, 6) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make6(T6 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 6);
@@ -1036,7 +1036,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T6>();
         }
 
-        public VariantValue(T7 value) : this((object) value, 7) {}
+        public VariantValue(T7 value) : this(value, 7) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make7(T7 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 7);
@@ -1051,7 +1051,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T7>();
         }
 
-        public VariantValue(T8 value) : this((object) value, 8) {}
+        public VariantValue(T8 value) : this(value, 8) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make8(T8 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 8);
@@ -1066,7 +1066,7 @@ namespace QUAVABEX.DataModel
             return variant.Get<T8>();
         }
 
-        public VariantValue(T9 value) : this((object) value, 9) {}
+        public VariantValue(T9 value) : this(value, 9) {}
 
         public static VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9> Make9(T9 value)
             => new VariantValue<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9>(value, 9);

@@ -63,7 +63,7 @@ namespace QUAVABEX.Text
 			// The ASC form must start with the message header, end with the EOT trailer and be
 			// longer than 8 characters. The trailer is not checked when onlyID is set.
 			if (data.StartsWith(ASC_MESSAGE_HEADER)
-				&& ((onlyID) || data.EndsWith(((char) ASC_MESSAGE_TRAILER).ToString()))
+				&& ((onlyID) || data.EndsWith(ASC_MESSAGE_TRAILER.ToString()))
 				&& data.Length > 8)
 			{
 				// "[)>06^9N" is 8 characters long, so the PPN is taken as the next 12. Nothing

@@ -76,7 +76,7 @@ namespace QUAVABEX.Time
         {
             // Gregorian Easter from the year alone. OS is the day counted from 1 March: 22 means
             // 22 March and 32 means 1 April.
-            var Y = (int)jahr;
+            var Y = jahr;
             var C = Y / 100;
             var H = 15 + (3 * C + 3) / 4 - (8 * C + 13) / 25;
 

@@ -63,7 +63,7 @@ namespace QUAVABEX.WCF.Config
             _uriTcp = uriTcp ?? throw new ArgumentNullException(nameof(uriTcp));
             _uriHttp = uriHttp ?? throw new ArgumentNullException(nameof(uriHttp));
             _uriPipe = uriPipe ?? throw new ArgumentNullException(nameof(uriPipe));
-            _serviceBehaviors = serviceBehaviors ?? (IServiceBehavior[]) Array.Empty<IServiceBehavior>();
+            _serviceBehaviors = serviceBehaviors ?? Array.Empty<IServiceBehavior>();
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         }
 
