@@ -400,8 +400,7 @@ namespace QUAVABEX.Logging
                 AppendExceptionLogString(logBuilder, logItem.Exception, exceptionDetailProviders, logItem.ExceptionData);
             }
 
-            var result = logBuilder.ToString();
-            return result;
+            return logBuilder.ToString();
         }
 
         private void LogStartMessage()

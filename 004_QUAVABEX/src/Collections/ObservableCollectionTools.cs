@@ -152,8 +152,7 @@ namespace QUAVABEX.Collections {
 			// Next target slot; every element of order that is found in collection is placed there
 			// in turn, and elements absent from collection are skipped.
 			int curNextWritePos = newStartingIdx;
-			var orderedAttributedAdr = order;
-			foreach (var effected in orderedAttributedAdr) {
+			foreach (var effected in order) {
 				var oldIndex = collection.IndexOf(effected);
 				if (oldIndex == -1)
 					continue;

@@ -54,8 +54,7 @@ namespace QUAVABEX.Disposable
 
             if (counter == 0)
             {
-                var rawObject = _rawObject;
-                rawObject.Dispose();
+                _rawObject.Dispose();
                 OnAfterDispose();
             }
         }

@@ -233,7 +233,7 @@ namespace QUAVABEX.Text
 								pos += 6;
 								break;
 							default:
-								var progV = ReadVariableLength(data, ref pos);
+								ReadVariableLength(data, ref pos);
 								break;
 						}
 					}

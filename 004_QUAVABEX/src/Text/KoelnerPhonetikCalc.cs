@@ -173,8 +173,7 @@ namespace QUAVABEX.Text
 			var encs = new List<string>();
 			foreach (var s in words)
 			{
-				string enc = CleanDoublesAndZeros(GetEncoding(eRegelR, s));
-				encs.Add(enc);
+				encs.Add(CleanDoublesAndZeros(GetEncoding(eRegelR, s)));
 			}
 
 			return string.Join(" ", encs.Where(s => !string.IsNullOrWhiteSpace(s)));

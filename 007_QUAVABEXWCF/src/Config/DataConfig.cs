@@ -87,8 +87,7 @@ namespace QUAVABEX.WCF.Config
             // Modes without a registered loader leave InitialData unchanged instead of throwing.
             if(IsLoadingRequired(forMode))
             {
-                var loadedData = LoadingData[forMode].Invoke();
-                InitialData = loadedData;
+                InitialData = LoadingData[forMode].Invoke();
             }
         }
 
