@@ -20,11 +20,11 @@ namespace QUAVABEX.Collections
 
                 Tuple<TSource, bool> Next() => new Tuple<TSource, bool>(enumerator.Current, !enumerator.MoveNext());
 
-                Tuple<TSource, bool> tmp;
+                Tuple<TSource, bool> current;
                 do {
-                    tmp = Next();
-                    yield return tmp;
-                } while (!tmp.Item2);
+                    current = Next();
+                    yield return current;
+                } while (!current.Item2);
             }
         }
 
@@ -38,15 +38,15 @@ namespace QUAVABEX.Collections
                 Tuple<TSource, bool, bool> Next() =>
                     new Tuple<TSource, bool, bool>(enumerator.Current, first, !enumerator.MoveNext());
 
-                Tuple<TSource, bool, bool> tmp;
+                Tuple<TSource, bool, bool> current;
                 do {
-                    tmp = Next();
+                    current = Next();
 
                     // This is cleared after Next() has captured the flag, so only the first tuple
                     // carries true.
                     first = false;
-                    yield return tmp;
-                } while (!tmp.Item3);
+                    yield return current;
+                } while (!current.Item3);
             }
         }
 
@@ -112,12 +112,12 @@ namespace QUAVABEX.Collections
             // predicate runs once per element.
             thiz = thiz.ToArray();
 
-            var c = thiz.Count();
+            var count = thiz.Count();
             ICollection<T> matched;
             ICollection<T> unmatched;
             // Under 10,000 elements List is used; at or above that LinkedList avoids large
             // reallocations. Callers get only ICollection either way.
-            if (c < 10_000) {
+            if (count < 10_000) {
                 matched = new List<T>();
                 unmatched = new List<T>();
             }

@@ -35,8 +35,8 @@ namespace QUAVABEX.Disposable
                 var counter = _counter;
                 if (counter <= 0)
                     throw new ObjectDisposedException("Das Objekt in RefCountedIDisposable wurde bereits freigegeben.");
-                var comparand = Interlocked.CompareExchange(ref _counter, counter + 1, counter);
-                if (counter == comparand)
+                var original = Interlocked.CompareExchange(ref _counter, counter + 1, counter);
+                if (counter == original)
                     return this;
             }
         }

@@ -23,8 +23,8 @@ namespace QUAVABEX.Http
         {
             // The URL template must hold "{0}" exactly once, because that single spot becomes both
             // the regex capture group and the string.Format slot for the file id.
-            var pph = absoluteBaseUrl.IndexOf("{0}");  //PathPlaceHolder
-            if (pph == -1 || absoluteBaseUrl.IndexOf("{0}", pph + 3) != -1)
+            var placeholderIndex = absoluteBaseUrl.IndexOf("{0}");
+            if (placeholderIndex == -1 || absoluteBaseUrl.IndexOf("{0}", placeholderIndex + 3) != -1)
                 throw new ArgumentException("Der Pfad enthält nicht genau einmal '{0}'.", nameof(absoluteBaseUrl));
 
             _absoluteBaseUrl = absoluteBaseUrl;

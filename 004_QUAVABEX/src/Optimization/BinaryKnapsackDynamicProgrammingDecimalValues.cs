@@ -129,11 +129,11 @@ namespace QUAVABEX.Optimization
                   continue;
                }
 
-               var remWweight = w - _getWeight(c);
+               var remWeight = w - _getWeight(c);
 
-               var valRemWeight = remWweight == 0
+               var valRemWeight = remWeight == 0
                   ? 0
-                  : (prev != null ? prev[remWweight] : 0);
+                  : (prev != null ? prev[remWeight] : 0);
 
                var val = valRemWeight + _getValue(c);
 
@@ -141,7 +141,7 @@ namespace QUAVABEX.Optimization
                // cell means "exact weight w" rather than "at most w". Example: weights {2,3},
                // capacity 4: cell 4 stays 0 because 4-3=1 and 4-2=2 are not both exactly fillable
                // from earlier rows.
-               if (remWweight != 0 && valRemWeight == 0)
+               if (remWeight != 0 && valRemWeight == 0)
                {
                   cur[w] = valWoC;
                   continue;

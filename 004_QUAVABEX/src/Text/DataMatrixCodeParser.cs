@@ -105,7 +105,7 @@ namespace QUAVABEX.Text
 						case "8P":
 							// This only checks that the value is numeric. The string itself is
 							// stored, so leading zeros are kept.
-							if (long.TryParse(value, out var x))
+							if (long.TryParse(value, out _))
 								dm.GTIN = value;
 							else
 								throw new FormatException("Ungültige GTIN (keine Nummer): " + value);

@@ -23,19 +23,19 @@ namespace QUAVABEX.Tools
             const int c_LinkerTimestampOffset = 8;
             // At least 4 bytes for the offset read, and large enough for the whole file header
             // struct.
-            var b = new byte[System.Math.Max(Marshal.SizeOf(typeof(_IMAGE_FILE_HEADER)), 4)];
+            var buffer = new byte[System.Math.Max(Marshal.SizeOf(typeof(_IMAGE_FILE_HEADER)), 4)];
             if (File.Exists(filePath))
             {
                using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                {
                   stream.Position = c_PeHeaderOffset;
-                  stream.Read(b, 0, 4);
-                  stream.Position = BitConverter.ToUInt32(b, 0); // COFF header offset
+                  stream.Read(buffer, 0, 4);
+                  stream.Position = BitConverter.ToUInt32(buffer, 0); // COFF header offset
                   // Skips the 4-byte signature so the next read starts at the COFF file header.
-                  stream.Read(b, 0, 4);  // "PE\0\0"
-                  stream.Read(b, 0, b.Length);
+                  stream.Read(buffer, 0, 4);  // "PE\0\0"
+                  stream.Read(buffer, 0, buffer.Length);
                }
-               var pinnedHandle = GCHandle.Alloc(b, GCHandleType.Pinned);
+               var pinnedHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
                try
                {
                   var coffHeader = (_IMAGE_FILE_HEADER)Marshal.PtrToStructure(pinnedHandle.AddrOfPinnedObject(), typeof(_IMAGE_FILE_HEADER));

@@ -58,16 +58,16 @@ namespace QUAVABEX.Tools
       {
          return string.Join(", ", method.GetParameters().Select(p =>
          {
-            string d = "";
+            string modifier = "";
             if (p.IsOut)
             {
-               d = "out ";
+               modifier = "out ";
             }
             else if (p.ParameterType.IsByRef)
             {
-               d = "ref ";
+               modifier = "ref ";
             }
-            return d + p.Name;
+            return modifier + p.Name;
          }));
       }
 
