@@ -71,7 +71,7 @@ namespace QUAVABEX.Text
 					{ sb.Append("5"); }
 					else if (curChar.Equals('R'))
 					{
-						// R gives 7 only with NICHT_VORHANDEN or at the first position. Otherwise
+						// R gives 7 only with Immer7 or at the first position. Otherwise
 						// it produces nothing.
 						if (eRegelR == ERegelR.Immer7 || index == 0)
 						{ sb.Append("7"); }
