@@ -63,7 +63,7 @@ namespace QUAVABEX.Text
 			// The ASC form must start with the message header, end with the EOT trailer and be
 			// longer than 8 characters. The trailer is not checked when onlyID is set.
 			if (data.StartsWith(ASC_MESSAGE_HEADER)
-				&& ((onlyID) || data.EndsWith(((char) ASC_MESSAGE_TRAILER).ToString()))
+				&& ((onlyID) || data.EndsWith(ASC_MESSAGE_TRAILER.ToString()))
 				&& data.Length > 8)
 			{
 				// "[)>06^9N" is 8 characters long, so the PPN is taken as the next 12. Nothing
@@ -105,7 +105,7 @@ namespace QUAVABEX.Text
 						case "8P":
 							// This only checks that the value is numeric. The string itself is
 							// stored, so leading zeros are kept.
-							if (long.TryParse(value, out var x))
+							if (long.TryParse(value, out _))
 								dm.GTIN = value;
 							else
 								throw new FormatException("Ungültige GTIN (keine Nummer): " + value);
@@ -233,7 +233,7 @@ namespace QUAVABEX.Text
 								pos += 6;
 								break;
 							default:
-								var progV = ReadVariableLength(data, ref pos);
+								ReadVariableLength(data, ref pos);
 								break;
 						}
 					}
