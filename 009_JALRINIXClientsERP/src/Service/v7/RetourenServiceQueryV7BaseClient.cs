@@ -69,7 +69,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 // optional.
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -80,7 +80,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -91,7 +91,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);

@@ -79,7 +79,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 // the lost connection handler is optional.
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -90,7 +90,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -101,7 +101,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -165,7 +165,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -176,7 +176,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -187,7 +187,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -251,7 +251,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -262,7 +262,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -273,7 +273,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);

@@ -70,7 +70,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 // handler depends on the flag.
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -81,7 +81,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -92,7 +92,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -144,7 +144,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -155,7 +155,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -166,7 +166,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -217,7 +217,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -228,7 +228,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -239,7 +239,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -290,7 +290,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -301,7 +301,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
@@ -312,7 +312,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
                 InitServiceClient();
                 if (_useLostConnectionHandler)
                 {
-                    ServiceClientConfig.LostConnectionHandler((Exception)e);
+                    ServiceClientConfig.LostConnectionHandler(e);
                 }
 
                 throw new LostWCFRemoteException(@"", e);
