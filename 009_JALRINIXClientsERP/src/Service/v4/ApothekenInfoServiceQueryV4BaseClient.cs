@@ -52,7 +52,7 @@ namespace JALRINIX.Clients.ERP.Service.v4
                 }
                 // The cast to the v1 interface picks which inherited GetGeneralInfo is called,
                 // because v4 reaches it through its base contracts.
-                return tmpRemoteService.GetGeneralInfo();
+                return ((JALRINIX.Contracts.ERP.Service.v1.IApothekenInfoServiceQuery)(tmpRemoteService)).GetGeneralInfo();
             }
             catch (System.ServiceModel.FaultException ex)
             {

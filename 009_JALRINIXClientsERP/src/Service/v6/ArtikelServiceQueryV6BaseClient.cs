@@ -49,7 +49,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
                 }
                 // The channel object implements the v4 interface through inheritance, so this cast
                 // succeeds. The call still uses the v6 endpoint address.
-                return remoteService.FindByKey(artikel);
+                return ((JALRINIX.Contracts.ERP.Service.v4.IArtikelServiceQuery)remoteService).FindByKey(artikel);
 
             }
             catch (FaultException ex)
@@ -120,7 +120,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
                 {
                     remoteService = _remoteService;
                 }
-                return remoteService.OffeneNachfragenFor(artikel);
+                return ((JALRINIX.Contracts.ERP.Service.v4.IArtikelServiceQuery)remoteService).OffeneNachfragenFor(artikel);
 
             }
             catch (FaultException ex)
@@ -190,7 +190,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
                 }
                 // If a concurrent Close has just cleared the field, remoteService is null here.
                 // That NullReferenceException is not caught by any of the handlers below.
-                return remoteService.InventoryInfoFor(infosFor);
+                return ((JALRINIX.Contracts.ERP.Service.v4.IArtikelServiceQuery)remoteService).InventoryInfoFor(infosFor);
 
             }
             catch (FaultException ex)

@@ -48,7 +48,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
                 }
                 // The call goes through the v4 interface. The endpoint is still the one set by the
                 // constructor.
-                return remoteService.ReadAllGH();
+                return ((JALRINIX.Contracts.ERP.Service.v4.IGeschaeftspartnerServiceQuery)remoteService).ReadAllGH();
 
             }
             catch (FaultException ex)

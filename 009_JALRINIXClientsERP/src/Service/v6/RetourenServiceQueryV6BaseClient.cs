@@ -54,7 +54,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
                 // The cast selects the v2 declaration of GetRetourenModifiedSince; the channel is
                 // created from the v6 contract, so this only works if that contract inherits the
                 // v2 one.
-                return service.GetRetourenModifiedSince(since);
+                return ((JALRINIX.Contracts.ERP.Service.v2.IRetourenServiceQuery)service).GetRetourenModifiedSince(since);
             }
             catch (FaultException ex)
             {

@@ -45,7 +45,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
 					remoteService = _remoteService;
 				}
 				// The cast selects the v3 declaration of GetRueckstaende.
-				var result = remoteService.GetRueckstaende();
+				var result = ((JALRINIX.Contracts.ERP.Service.v3.IWareneingangsServiceQuery)remoteService).GetRueckstaende();
 				return result;
 			}
 			catch (FaultException ex)
@@ -115,7 +115,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
 				{
 					remoteService = _remoteService;
 				}
-				var result = remoteService.GetWareneingaengeModifiedSince(since);
+				var result = ((JALRINIX.Contracts.ERP.Service.v1.IWareneingangsServiceQuery)remoteService).GetWareneingaengeModifiedSince(since);
 				return result;
 			}
 			catch (FaultException ex)
@@ -181,7 +181,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
 				{
 					remoteService = _remoteService;
 				}
-				var result = remoteService.FindOneByKey(wareneingang);
+				var result = ((JALRINIX.Contracts.ERP.Service.v1.IWareneingangsServiceQuery)remoteService).FindOneByKey(wareneingang);
 				return result;
 			}
 			catch (FaultException ex)

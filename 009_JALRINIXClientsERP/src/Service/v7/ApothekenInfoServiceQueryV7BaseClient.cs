@@ -136,7 +136,7 @@ namespace JALRINIX.Clients.ERP.Service.v7
 				{
 					remote = _remoteService;
 				}
-				return remote.GetGeneralInfo();
+				return ((global::JALRINIX.Contracts.ERP.Service.v6.IApothekenInfoServiceQuery) remote).GetGeneralInfo();
 			}
 			catch (FaultException faultException) //thrown by the service.
 			{

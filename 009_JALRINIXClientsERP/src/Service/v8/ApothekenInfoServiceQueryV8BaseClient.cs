@@ -62,7 +62,7 @@ namespace JALRINIX.Clients.ERP.Service.v8
 
                 // The call goes through the v6 contract, so the request uses that contract's
                 // operation.
-                return tmpService.GetGeneralInfo();
+                return ((JALRINIX.Contracts.ERP.Service.v6.IApothekenInfoServiceQuery)tmpService).GetGeneralInfo();
             }
             catch (System.ServiceModel.FaultException e)
             {

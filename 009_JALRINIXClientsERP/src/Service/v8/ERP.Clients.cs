@@ -165,7 +165,7 @@ namespace JALRINIX.Clients.ERP.Service.v8
 				}
 				// The call goes through the v7 contract interface; the v8 channel implements it by
 				// inheritance.
-				return remote.GetBestellInfo(artikel, startDatum, endDatum);
+				return ((global::JALRINIX.Contracts.ERP.Service.v7.IWareneingangsServiceQuery) remote).GetBestellInfo(artikel, startDatum, endDatum);
 			}
 			catch (FaultException faultException) //thrown by the service.
 			{
@@ -233,7 +233,7 @@ namespace JALRINIX.Clients.ERP.Service.v8
 				{
 					remote = _remoteService;
 				}
-				return remote.GetRueckstaende();
+				return ((global::JALRINIX.Contracts.ERP.Service.v3.IWareneingangsServiceQuery) remote).GetRueckstaende();
 			}
 			catch (FaultException faultException) //thrown by the service.
 			{
@@ -297,7 +297,7 @@ namespace JALRINIX.Clients.ERP.Service.v8
 				{
 					remote = _remoteService;
 				}
-				return remote.GetWareneingaengeModifiedSince(since);
+				return ((global::JALRINIX.Contracts.ERP.Service.v1.IWareneingangsServiceQuery) remote).GetWareneingaengeModifiedSince(since);
 			}
 			catch (FaultException faultException) //thrown by the service.
 			{
@@ -361,7 +361,7 @@ namespace JALRINIX.Clients.ERP.Service.v8
 				{
 					remote = _remoteService;
 				}
-				return remote.FindOneByKey(wareneingang);
+				return ((global::JALRINIX.Contracts.ERP.Service.v1.IWareneingangsServiceQuery) remote).FindOneByKey(wareneingang);
 			}
 			catch (FaultException faultException) //thrown by the service.
 			{

@@ -62,7 +62,7 @@ namespace JALRINIX.Clients.ERP.Service.v8
 
                 // ReadAllGH is reached through the v4 contract, so the request uses that
                 // contract's operation.
-                return tmpService.ReadAllGH();
+                return ((JALRINIX.Contracts.ERP.Service.v4.IGeschaeftspartnerServiceQuery)tmpService).ReadAllGH();
             }
             catch (System.ServiceModel.FaultException e)
             {

@@ -43,7 +43,7 @@ namespace JALRINIX.Clients.ERP.Service.v9
 				{
 					service = this._remoteService;
 				}
-				return service.FindByKey(artikel);
+				return ((Contracts.ERP.Service.v8.IArtikelServiceQuery)service).FindByKey(artikel);
 			}
 			catch (FaultException f)
 			{
@@ -104,7 +104,7 @@ namespace JALRINIX.Clients.ERP.Service.v9
 				{
 					service = this._remoteService;
 				}
-				return service.OffeneNachfragenFor(artikel);
+				return ((Contracts.ERP.Service.v8.IArtikelServiceQuery)service).OffeneNachfragenFor(artikel);
 			}
 			catch (FaultException f)
 			{
@@ -165,7 +165,7 @@ namespace JALRINIX.Clients.ERP.Service.v9
 				{
 					service = this._remoteService;
 				}
-				return service.InventoryInfoFor(infosFor);
+				return ((Contracts.ERP.Service.v8.IArtikelServiceQuery)service).InventoryInfoFor(infosFor);
 			}
 			catch (FaultException f)
 			{
@@ -226,7 +226,7 @@ namespace JALRINIX.Clients.ERP.Service.v9
 				{
 					service = this._remoteService;
 				}
-				return service.GetAbsatzstatistik(artikel, startDatum, endDatum);
+				return ((Contracts.ERP.Service.v8.IArtikelServiceQuery)service).GetAbsatzstatistik(artikel, startDatum, endDatum);
 			}
 			catch (FaultException f)
 			{
