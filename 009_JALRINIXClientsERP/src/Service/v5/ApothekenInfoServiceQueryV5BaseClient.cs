@@ -35,8 +35,7 @@ namespace JALRINIX.Clients.ERP.Service.v5
 				{
 					remoteService = _remoteService;
 				}
-				var result = remoteService.GetGeneralInfo();
-				return result;
+				return remoteService.GetGeneralInfo();
 			}
 			catch (FaultException ex)
 			{

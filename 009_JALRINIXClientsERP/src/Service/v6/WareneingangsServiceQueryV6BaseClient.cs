@@ -45,8 +45,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
 					remoteService = _remoteService;
 				}
 				// The cast selects the v3 declaration of GetRueckstaende.
-				var result = ((JALRINIX.Contracts.ERP.Service.v3.IWareneingangsServiceQuery)remoteService).GetRueckstaende();
-				return result;
+				return ((JALRINIX.Contracts.ERP.Service.v3.IWareneingangsServiceQuery)remoteService).GetRueckstaende();
 			}
 			catch (FaultException ex)
 			{
@@ -115,8 +114,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
 				{
 					remoteService = _remoteService;
 				}
-				var result = ((JALRINIX.Contracts.ERP.Service.v1.IWareneingangsServiceQuery)remoteService).GetWareneingaengeModifiedSince(since);
-				return result;
+				return ((JALRINIX.Contracts.ERP.Service.v1.IWareneingangsServiceQuery)remoteService).GetWareneingaengeModifiedSince(since);
 			}
 			catch (FaultException ex)
 			{
@@ -181,8 +179,7 @@ namespace JALRINIX.Clients.ERP.Service.v6
 				{
 					remoteService = _remoteService;
 				}
-				var result = ((JALRINIX.Contracts.ERP.Service.v1.IWareneingangsServiceQuery)remoteService).FindOneByKey(wareneingang);
-				return result;
+				return ((JALRINIX.Contracts.ERP.Service.v1.IWareneingangsServiceQuery)remoteService).FindOneByKey(wareneingang);
 			}
 			catch (FaultException ex)
 			{
