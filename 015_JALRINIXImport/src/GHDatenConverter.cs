@@ -172,8 +172,8 @@ namespace JALRINIX.Import
 			foreach (KonditionStaffelPoco staffel in ghAktionen.StaffelPocos)
 			{
 				// A tier belongs either to a position condition or to a mix group condition; the
-				// cast makes the null-coalescing pick whichever is set.
-				KonditionPoco zuKondi =(KonditionPoco) staffel.ZuKPKondition ?? staffel.ZuMGKondition;
+				// null-coalescing picks whichever is set.
+				KonditionPoco zuKondi = staffel.ZuKPKondition ?? staffel.ZuMGKondition;
 				List<string> line = new List<string>();
 				line.Add(staffel.ZuKPKondition?.ZuKontraktPosition.Id.ToString() ?? "");
 				line.Add(staffel.ZuKPKondition?.Id.ToString() ?? "");
