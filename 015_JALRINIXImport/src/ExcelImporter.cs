@@ -464,13 +464,13 @@ namespace JALRINIX.Import
         /// </summary>
         public void ExportFavoriten(string[] args)
         {
-            string alternativenPfad = args[1];
+            string favoritenPfad = args[1];
             try
             {
                 _txManager.BeginTransaction(IsolationLevel.Serializable);
 
                 ExcelSource memorySource = (ExcelSource)_importService.ExportFavoriten(null);
-                memorySource.WriteFavoriten(alternativenPfad);
+                memorySource.WriteFavoriten(favoritenPfad);
 
                 _txManager.CommitTransaction();
             }
