@@ -104,17 +104,17 @@ namespace Obleza.DB.DAO
             // Picks the smallest configured size that still covers all keys in one batch, falling
             // back to the largest size. Example: sizes 1000, 100, 10, 1 with 50 keys give 100, so
             // the first pass runs one batch of 50.
-            var remainingBatchesSizes = batchSizes.Skip(1).TakeWhile(x => x >= pkCount).Select(x => (int?)x).LastOrDefault()
+            var batchSize = batchSizes.Skip(1).TakeWhile(x => x >= pkCount).Select(x => (int?)x).LastOrDefault()
                 ?? batchSizes.First();
             // Only sizes strictly smaller than the chosen one are left for retries, so each
             // recursion level uses a smaller size and the recursion ends.
-            var remainingBatches = batchSizes.SkipWhile(x => x >= remainingBatchesSizes).ToList();
+            var remainingBatches = batchSizes.SkipWhile(x => x >= batchSize).ToList();
 
             var intermediateResults = new LinkedList<IEnumerable<KeyQueryResult<P>>>();
 
             // Batches run in key order and results are appended in that order, so the output
             // follows the input keys, whatever order findByKey returns rows in.
-            foreach (var batch in primaryKeys.Batch(remainingBatchesSizes))
+            foreach (var batch in primaryKeys.Batch(batchSize))
             {
                 try
                 {
