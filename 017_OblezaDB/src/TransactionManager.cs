@@ -58,19 +58,19 @@ namespace Obleza.DB {
 		/// Weitere Einstellungen sind möglich.
 		/// </remarks>
 		public void BeginTransaction(OblezaDataSource dataSource, IsolationLevel iso) {
-			var transactionStore = this.transactionStore[dataSource];
+			var singleDataTx = transactionStore[dataSource];
             // Only the outermost call opens a real transaction; nested calls just raise the
             // counter.
-            if (GetCurrentTransaction(transactionStore) == null) {
+            if (GetCurrentTransaction(singleDataTx) == null) {
                 _logger.LogDebug("BeginTransaction: mit IsolationLevel " + iso.ToString());
                 // The connection reference taken here is held until the outermost commit or
                 // rollback.
                 IDbConnection conn = _connManager.GetOrCreateConnection(dataSource);
                 OleDbTransaction tx = conn.RawObject.BeginTransaction(iso);
-                transactionStore.Value = new TransactionLevel(tx, conn);
+                singleDataTx.Value = new TransactionLevel(tx, conn);
             }
             else {
-				transactionStore.Value.nestedTransactions++;
+				singleDataTx.Value.nestedTransactions++;
             }
 		}
 
