@@ -78,14 +78,14 @@ namespace ScanDAL
                     cmd.Parameters.Add("@Typ", SqlDbType.NVarChar, 10).Value = (object)sd.Typ;
                     cmd.Parameters.Add("@ImageBytes", SqlDbType.VarBinary).Value = (object)(sd.ImageBytes);
 
-                    cmd.Parameters.Add("@ImageBytesLowRes", SqlDbType.VarBinary).Value = (object)(sd.BitmapLowRes ?? (object)DBNull.Value);
-                    cmd.Parameters.Add("@ImageBytesHighRes", SqlDbType.VarBinary).Value = (object)(sd.BitmapHighRes ?? (object)DBNull.Value);
+                    cmd.Parameters.Add("@ImageBytesLowRes", SqlDbType.VarBinary).Value = sd.BitmapLowRes ?? (object)DBNull.Value;
+                    cmd.Parameters.Add("@ImageBytesHighRes", SqlDbType.VarBinary).Value = sd.BitmapHighRes ?? (object)DBNull.Value;
 
-                    cmd.Parameters.Add("@SVNr", SqlDbType.NVarChar, 50).Value = (object)(sd.SvNr ?? (object)DBNull.Value);
-                    cmd.Parameters.Add("@RezeptNr", SqlDbType.NVarChar, 50).Value = (object)(sd.RezeptNr ?? (object)DBNull.Value);
-                    cmd.Parameters.Add("@SGVignetteNr", SqlDbType.NVarChar, 50).Value = (object)(sd.SgNr ?? (object)DBNull.Value);
-                    cmd.Parameters.Add("@NAR", SqlDbType.NVarChar, 50).Value = (object)(sd.NAR ?? (object)DBNull.Value);
-                    cmd.Parameters.Add("@HERNAR", SqlDbType.NVarChar, 50).Value = (object)(sd.HERNAR ?? (object)DBNull.Value);
+                    cmd.Parameters.Add("@SVNr", SqlDbType.NVarChar, 50).Value = sd.SvNr ?? (object)DBNull.Value;
+                    cmd.Parameters.Add("@RezeptNr", SqlDbType.NVarChar, 50).Value = sd.RezeptNr ?? (object)DBNull.Value;
+                    cmd.Parameters.Add("@SGVignetteNr", SqlDbType.NVarChar, 50).Value = sd.SgNr ?? (object)DBNull.Value;
+                    cmd.Parameters.Add("@NAR", SqlDbType.NVarChar, 50).Value = sd.NAR ?? (object)DBNull.Value;
+                    cmd.Parameters.Add("@HERNAR", SqlDbType.NVarChar, 50).Value = sd.HERNAR ?? (object)DBNull.Value;
                     cmd.Parameters.Add("@Rotation", SqlDbType.Int).Value = sd.Rotation;
 
                     var res = cmd.ExecuteScalar();
