@@ -56,7 +56,7 @@ namespace JALRINIX.Scan
         {
           logger.LogError("Das Programm kann nicht ohne Argumente aufgerufen werden.");
           PrintUsage(logger);
-          return -1024;
+          return ScanExitCode.INVALID_ARGUMENTS;
         }
 
         var program = new Program(loggingCompartment.LoggerFactory, loggingCompartment.LoggerFactory.CreateLogger<Program>());
@@ -85,7 +85,7 @@ namespace JALRINIX.Scan
             {
               logger.LogError("Das Programm konnte das Argumente auf Index 1 nicht parsen.");
               PrintUsage(logger);
-              return -1024;
+              return ScanExitCode.INVALID_ARGUMENTS;
             }
           }
 
@@ -101,7 +101,7 @@ namespace JALRINIX.Scan
           {
             logger.LogError("Das Programm konnte die Argumente nicht verarbeiten.");
             PrintUsage(logger);
-            return -1024;
+            return ScanExitCode.INVALID_ARGUMENTS;
           }
         }
       }
@@ -153,7 +153,7 @@ namespace JALRINIX.Scan
           catch (Exception ex)
           {
             _logger.LogError(ex, "Fehler beim Speichern des ausgewählten Scanners in der Registry (Current User).");
-            return -1;
+            return ScanExitCode.GENERIC_ERROR;
           }
         }
 
@@ -182,7 +182,7 @@ namespace JALRINIX.Scan
       {
         _logger.LogError("Die angegebenen Argumente passen nicht für das Scannen.");
         PrintUsage(_logger);
-        return -1025;
+        return ScanExitCode.INVALID_ARGUMENTS_SCAN;
       }
       var scannerId = args[4];
       try
@@ -210,17 +210,17 @@ namespace JALRINIX.Scan
         _logger.LogError(ex, "Fehler beim Scannen, die Exception weist auf ein Problem mit dem Scannertreiber oder dem Scanner hin. --> Neustart/Neuinstallation des Treibers probieren?");
         // Driver problems are reported as -2052, whether they surface as FileNotFound or
         // InvalidOperation.
-        return -2052;  // neuer return code für File not Found Exception
+        return ScanExitCode.SCAN_MAYBE_DRIVER;  // neuer return code für File not Found Exception
       }
       catch (InvalidOperationException ex)
       {
         _logger.LogError(ex, "Fehler beim Scannen, die Exception weist auf ein Problem mit dem Scannertreiber oder dem Scanner hin. --> Neustart/Neuinstallation des Treibers probieren?");
-        return -2052;  // neuer return code für Invalid Operation Exception
+        return ScanExitCode.SCAN_MAYBE_DRIVER;  // neuer return code für Invalid Operation Exception
       }
       catch (Exception ex)
       {
         _logger.LogError(ex, "Fehler beim Scannen.");
-        return -2048;
+        return ScanExitCode.SCAN_GENERIC_ERROR;
       }
     }
 
@@ -239,7 +239,7 @@ namespace JALRINIX.Scan
       {
         _logger.LogError("Die angegebenen Argumente passen nicht für das Einlesen von Dateien.");
         PrintUsage(_logger);
-        return -1026;
+        return ScanExitCode.INVALID_ARGUMENTS_FILE;
       }
 
       var path = args[2];
@@ -287,12 +287,12 @@ namespace JALRINIX.Scan
       catch (NotSupportedImageException ex)
       {
         _logger.LogError(ex, "Fehler beim Verarbeiten der Datei '{path}'.", new[] { (object)path });
-        return -3073;
+        return ScanExitCode.FILE_NOT_SUPPORTED_FORMAT;
       }
       catch (Exception ex)
       {
         _logger.LogError(ex, "Fehler beim Verarbeiten der Datei '{path}'.", new[] { (object)path });
-        return -3072;
+        return ScanExitCode.FILE_GENERIC_ERROR;
       }
       return 0;
     }
@@ -343,26 +343,26 @@ namespace JALRINIX.Scan
       {
         case WiaScannerError.Offline:
         case WiaScannerError.NoDeviceAvailable:
-          num = -2049;
+          num = ScanExitCode.SCAN_NO_DEVICE_AVAILABLE;
           break;
         case WiaScannerError.Busy:
         case WiaScannerError.DeviceLocked:
-          num = -2055;
+          num = ScanExitCode.SCAN_DEVICE_BUSY;
           break;
         case WiaScannerError.ClassNotRegistered:
-          num = -2050;
+          num = ScanExitCode.SCAN_WIA_LIB_MISSING;
           break;
         case WiaScannerError.PaperJam:
-          num = -2051;
+          num = ScanExitCode.SCAN_PAPER_JAM;
           break;
         case WiaScannerError.PaperEmpty:
-          num = -2053;
+          num = ScanExitCode.SCAN_PAPER_EMPTY;
           break;
         case WiaScannerError.NoInternetOnline:
-          num = -2054;
+          num = ScanExitCode.SCAN_CANCELLED;
           break;
         default:
-          num = -2048;
+          num = ScanExitCode.SCAN_GENERIC_ERROR;
           break;
       }
       return new ScanExitCode(num);
@@ -379,7 +379,7 @@ namespace JALRINIX.Scan
       // Exit code -1 means the scanner could not be initialised, and nothing is scanned.
       if (!scanLogic.Init(scannerId, REGPATH, bDuplex))
       {
-        return new ScanExitCode(-1);
+        return new ScanExitCode(ScanExitCode.GENERIC_ERROR);
       }
       var (lstScanDaten, exitCode) = scanLogic.DoBelegScan(iDark, iRotate, iHelligkeitsOffset, bDuplex);
       // Bilder für Upload sortieren
@@ -474,7 +474,7 @@ namespace JALRINIX.Scan
           // -2053 (paper empty) and -2054 are treated as the normal end of a feeder run, not as
           // failures. The pages scanned so far still count, and the error code is returned only
           // when no page was scanned.
-          if (exitCode.Code == -2053 || exitCode.Code == -2054)
+          if (exitCode.Code == ScanExitCode.SCAN_PAPER_EMPTY || exitCode.Code == ScanExitCode.SCAN_CANCELLED)
           {
             _logger.LogInformation(ex, "Scanner hat das Ende der Scans gemeldet. " + exitCode.Message);
 
