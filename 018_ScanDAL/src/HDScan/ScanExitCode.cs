@@ -48,21 +48,21 @@ public class ScanExitCode
     /// </summary>
     private static readonly ImmutableDictionary<int, (string title, string message)> Codes = new Dictionary<int, (string, string)>
     {
-        { 0, ("", "") },
-        { -1, ("", GENERIC_ERROR_MESSAGE) },
-        { -1024, ("", "Der Aufruf des HD.Scan Programms hatte nicht die richtigen Argumente.") },
-        { -1025, ("", "Der Aufruf des HD.Scan Programms hatte nicht die richtigen Argumente.") },
-        { -1026, ("", "Der Aufruf des HD.Scan Programms hatte nicht die richtigen Argumente.") },
-        { -2048, ("Fehler beim Scannen", "Beim Scannen ist ein Fehler aufgetreten.") },
-        { -2049, ("Fehler beim Scannen", "Der Scanner ist nicht verfügbar.\r\nBitte stellen Sie sicher, dass der Scanner angeschlossen und eingeschaltet ist.") },
-        { -2050, ("Fehler beim Scannen", "Die erforderliche WIA-Bibliothek ist nicht installiert.\r\nBitte wenden Sie sich an Ihre Bridalin-Kundenbetreuer*in.") },
-        { -2051, ("Fehler beim Scannen", "Der Scanner meldet einen Papierstau. Bitte beheben Sie diesen und probieren es erneut.") },
-        { -2052, ("Fehler beim Scannen", "Beim Scannen ist ein Fehler aufgetreten.\r\nDer Fehlercode weist auf ein Problem mit dem Scannertreiber oder dem Scanner hin.\r\nMöglicherweise löst ein Neustart des Computers oder eine Deinstallation und neuerliche Installation des Scannertreibers das Problem.\r\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.") },
-        { -2053, ("Fehler beim Scannen", "Der Scanner meldet, dass kein Papier eingezogen wurde.") },
-        { -2054, ("Fehler beim Scannen", "Der Scanner meldet, dass der Scan abgebrochen wurde.") },
-        { -2055, ("Fehler beim Scannen", "Der Scanner meldet, dass gerade ein anderes Programm auf diesen zugreift.\r\nBitte schließen Sie gegebenenfalls andere Anwendungen oder warten kurz und probieren Sie es erneut.\r\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.") },
-        { -3072, ("Fehler beim Einlesen der Datei", "Beim Einlesen der Datei ist ein Fehler aufgetreten.\r\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.") },
-        { -3073, ("Fehler beim Einlesen der Datei", "Die Datei konnte nicht verarbeitet werden, da es sich um einen\r\nnicht unterstützten Dateityp handelt oder die Datei beschädigt ist.") }
+        { SUCCESS, ("", "") },
+        { GENERIC_ERROR, ("", GENERIC_ERROR_MESSAGE) },
+        { INVALID_ARGUMENTS, ("", "Der Aufruf des HD.Scan Programms hatte nicht die richtigen Argumente.") },
+        { INVALID_ARGUMENTS_SCAN, ("", "Der Aufruf des HD.Scan Programms hatte nicht die richtigen Argumente.") },
+        { INVALID_ARGUMENTS_FILE, ("", "Der Aufruf des HD.Scan Programms hatte nicht die richtigen Argumente.") },
+        { SCAN_GENERIC_ERROR, ("Fehler beim Scannen", "Beim Scannen ist ein Fehler aufgetreten.") },
+        { SCAN_NO_DEVICE_AVAILABLE, ("Fehler beim Scannen", "Der Scanner ist nicht verfügbar.\r\nBitte stellen Sie sicher, dass der Scanner angeschlossen und eingeschaltet ist.") },
+        { SCAN_WIA_LIB_MISSING, ("Fehler beim Scannen", "Die erforderliche WIA-Bibliothek ist nicht installiert.\r\nBitte wenden Sie sich an Ihre Bridalin-Kundenbetreuer*in.") },
+        { SCAN_PAPER_JAM, ("Fehler beim Scannen", "Der Scanner meldet einen Papierstau. Bitte beheben Sie diesen und probieren es erneut.") },
+        { SCAN_MAYBE_DRIVER, ("Fehler beim Scannen", "Beim Scannen ist ein Fehler aufgetreten.\r\nDer Fehlercode weist auf ein Problem mit dem Scannertreiber oder dem Scanner hin.\r\nMöglicherweise löst ein Neustart des Computers oder eine Deinstallation und neuerliche Installation des Scannertreibers das Problem.\r\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.") },
+        { SCAN_PAPER_EMPTY, ("Fehler beim Scannen", "Der Scanner meldet, dass kein Papier eingezogen wurde.") },
+        { SCAN_CANCELLED, ("Fehler beim Scannen", "Der Scanner meldet, dass der Scan abgebrochen wurde.") },
+        { SCAN_DEVICE_BUSY, ("Fehler beim Scannen", "Der Scanner meldet, dass gerade ein anderes Programm auf diesen zugreift.\r\nBitte schließen Sie gegebenenfalls andere Anwendungen oder warten kurz und probieren Sie es erneut.\r\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.") },
+        { FILE_GENERIC_ERROR, ("Fehler beim Einlesen der Datei", "Beim Einlesen der Datei ist ein Fehler aufgetreten.\r\nSollte dieser Fehler wiederholt auftreten, wenden Sie sich bitte an Ihre Bridalin-Kundenbetreuer*in.") },
+        { FILE_NOT_SUPPORTED_FORMAT, ("Fehler beim Einlesen der Datei", "Die Datei konnte nicht verarbeitet werden, da es sich um einen\r\nnicht unterstützten Dateityp handelt oder die Datei beschädigt ist.") }
     }.ToImmutableDictionary();
 
     public int Code { get; }
@@ -78,7 +78,7 @@ public class ScanExitCode
     public ScanExitCode(int code)
     {
         Code = code;
-        IsSuccess = code == 0;
+        IsSuccess = code == SUCCESS;
         // For a code not in the table GetValueOrDefault returns a tuple of two nulls, which is
         // what the null check below detects.
         var (text, text2) = Codes.GetValueOrDefault(code);
