@@ -3,6 +3,7 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
+using ScanDAL;
 
 namespace ScanWIA
 {
@@ -91,7 +92,7 @@ namespace ScanWIA
         public static WiaScanResult ScanImage(IDisposable ScannerAdapter, ImageFormat imageFormat, int iDark, int iRotate, int iHelligkeitsOffset, int iIteration)
         {
             var device = ((WiaScannerAdapter)ScannerAdapter).Device;
-            var helligkeit = iDark == 1 ? -HELLIGKEIT_SCHRITT : iDark == 2 ? HELLIGKEIT_SCHRITT : 0;
+            var helligkeit = iDark == DocumentScan.SCAN_DUNKEL ? -HELLIGKEIT_SCHRITT : iDark == DocumentScan.SCAN_HELL ? HELLIGKEIT_SCHRITT : 0;
             try
             {
                 device.Brightness = helligkeit + iHelligkeitsOffset;
