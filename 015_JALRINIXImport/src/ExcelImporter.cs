@@ -143,7 +143,7 @@ namespace JALRINIX.Import
 
                 // The document store connection and the per-year document databases are prepared
                 // before the transaction starts, so this work is outside the rollback.
-                var gloStr = Fixwerte.GetConnString(1);
+                var gloStr = Fixwerte.GetConnString(Fixwerte.NORM);
                 DocumentManagerConnector.ConnStr = gloStr;
 
                 if (DocumentStoreConnector.Instance == null)
