@@ -143,8 +143,7 @@ namespace JALRINIX.Import
 
                 // The document store connection and the per-year document databases are prepared
                 // before the transaction starts, so this work is outside the rollback.
-                var gloStr = Fixwerte.GetConnString(Fixwerte.NORM);
-                DocumentManagerConnector.ConnStr = gloStr;
+                DocumentManagerConnector.ConnStr = Fixwerte.GetConnString(Fixwerte.NORM);
 
                 if (DocumentStoreConnector.Instance == null)
                 {
