@@ -460,8 +460,7 @@ namespace ScanDAL
             }
             else if (fileName.EndsWith(".xps"))
             {
-                DocumentScan wiaResult = CreateXPSFile(() => data);
-                lstResultList.Add(wiaResult);
+                lstResultList.Add(CreateXPSFile(() => data));
             }
             else if (fileName.EndsWith(".pdf"))
             {
@@ -490,8 +489,7 @@ namespace ScanDAL
             }
             else
             {
-                DocumentScan wiaResult = CreateGifFile(() => data, zuschneiden);
-                lstResultList.Add(wiaResult);
+                lstResultList.Add(CreateGifFile(() => data, zuschneiden));
             }
 
             return lstResultList;
