@@ -143,8 +143,7 @@ namespace JALRINIX.Import
 
                 // The document store connection and the per-year document databases are prepared
                 // before the transaction starts, so this work is outside the rollback.
-                var gloStr = Fixwerte.GetConnString(1);
-                DocumentManagerConnector.ConnStr = gloStr;
+                DocumentManagerConnector.ConnStr = Fixwerte.GetConnString(Fixwerte.NORM);
 
                 if (DocumentStoreConnector.Instance == null)
                 {
@@ -464,13 +463,13 @@ namespace JALRINIX.Import
         /// </summary>
         public void ExportFavoriten(string[] args)
         {
-            string alternativenPfad = args[1];
+            string favoritenPfad = args[1];
             try
             {
                 _txManager.BeginTransaction(IsolationLevel.Serializable);
 
                 ExcelSource memorySource = (ExcelSource)_importService.ExportFavoriten(null);
-                memorySource.WriteFavoriten(alternativenPfad);
+                memorySource.WriteFavoriten(favoritenPfad);
 
                 _txManager.CommitTransaction();
             }
