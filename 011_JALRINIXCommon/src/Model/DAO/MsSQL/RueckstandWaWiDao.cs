@@ -347,10 +347,10 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             // created. The DBNull branch below is the only way Kopf becomes null.
             if (ordinals.Kopf_Id != null && result.Kopf != null)
             {
-                var tmpValue_0 = reader.GetValue(ordinals.Kopf_Id.Value);
-                if (tmpValue_0 != null && tmpValue_0 != DBNull.Value)
+                var kopfId = reader.GetValue(ordinals.Kopf_Id.Value);
+                if (kopfId != null && kopfId != DBNull.Value)
                 {
-                    result.Kopf.Id = (int)tmpValue_0;
+                    result.Kopf.Id = (int)kopfId;
                 }
                 else
                 {
@@ -371,24 +371,24 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             // added in the same order as the column list. OUTPUT INSERTED.[Id] returns the
             // generated key as a one-row result, which is why ExecuteReader is used instead of
             // ExecuteNonQuery.
-            using (IDbCommand cmd_3 = _cmdFactory.CreateOleDbCommand(@"Insert into [RueckstandWaWi]([ErpVorgangsnummer], [ErpPosNr], [Bestellnummer], [Bezeichnung], [Menge], [PZN], [EntstandenAm], [MengeBearbeitet], [Kopf_Id]) OUTPUT INSERTED.[Id] Values (?, ?, ?, ?, ?, ?, ?, ?, ?)"))
+            using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(@"Insert into [RueckstandWaWi]([ErpVorgangsnummer], [ErpPosNr], [Bestellnummer], [Bezeichnung], [Menge], [PZN], [EntstandenAm], [MengeBearbeitet], [Kopf_Id]) OUTPUT INSERTED.[Id] Values (?, ?, ?, ?, ?, ?, ?, ?, ?)"))
             {
-                cmd_3.Parameters.Add("[ErpVorgangsnummer]", OleDbType.VarWChar, 60).Value = ((object)poco.ErpVorgangsnummer) ?? DBNull.Value;
-                cmd_3.Parameters.Add("[ErpPosNr]", OleDbType.Integer).Value = poco.ErpPosNr;
-                cmd_3.Parameters.Add("[Bestellnummer]", OleDbType.VarWChar, 35).Value = ((object)poco.Bestellnummer) ?? DBNull.Value;
-                cmd_3.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 40).Value = ((object)poco.Bezeichnung) ?? DBNull.Value;
+                cmd.Parameters.Add("[ErpVorgangsnummer]", OleDbType.VarWChar, 60).Value = ((object)poco.ErpVorgangsnummer) ?? DBNull.Value;
+                cmd.Parameters.Add("[ErpPosNr]", OleDbType.Integer).Value = poco.ErpPosNr;
+                cmd.Parameters.Add("[Bestellnummer]", OleDbType.VarWChar, 35).Value = ((object)poco.Bestellnummer) ?? DBNull.Value;
+                cmd.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 40).Value = ((object)poco.Bezeichnung) ?? DBNull.Value;
                 // Precision 15 and scale 2 must match the column's decimal definition. Values with
                 // more fractional digits are rounded or rejected by the provider, not stored
                 // exactly.
-                cmd_3.Parameters.Add(new OleDbParameter("[Menge]", OleDbType.Decimal, 15) { Value = ((object)poco.Menge) ?? DBNull.Value, Precision = 15, Scale = 2 });
-                cmd_3.Parameters.Add("[PZN]", OleDbType.VarWChar, 7).Value = ((object)poco.PZN) ?? DBNull.Value;
-                cmd_3.Parameters.Add("[EntstandenAm]", OleDbType.Date).Value = ((object)poco.EntstandenAm) ?? DBNull.Value;
-                cmd_3.Parameters.Add(new OleDbParameter("[MengeBearbeitet]", OleDbType.Decimal, 15) { Value = ((object)poco.MengeBearbeitet) ?? DBNull.Value, Precision = 15, Scale = 2 });
-                cmd_3.Parameters.Add("[Kopf_Id]", OleDbType.Integer).Value = ((object)poco.Kopf?.Id) ?? DBNull.Value;
+                cmd.Parameters.Add(new OleDbParameter("[Menge]", OleDbType.Decimal, 15) { Value = ((object)poco.Menge) ?? DBNull.Value, Precision = 15, Scale = 2 });
+                cmd.Parameters.Add("[PZN]", OleDbType.VarWChar, 7).Value = ((object)poco.PZN) ?? DBNull.Value;
+                cmd.Parameters.Add("[EntstandenAm]", OleDbType.Date).Value = ((object)poco.EntstandenAm) ?? DBNull.Value;
+                cmd.Parameters.Add(new OleDbParameter("[MengeBearbeitet]", OleDbType.Decimal, 15) { Value = ((object)poco.MengeBearbeitet) ?? DBNull.Value, Precision = 15, Scale = 2 });
+                cmd.Parameters.Add("[Kopf_Id]", OleDbType.Integer).Value = ((object)poco.Kopf?.Id) ?? DBNull.Value;
 
-                cmd_3.CommandType = System.Data.CommandType.Text;
-                cmd_3.Prepare();
-                using (OleDbDataReader reader = cmd_3.ExecuteReader())
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.Prepare();
+                using (OleDbDataReader reader = cmd.ExecuteReader())
                 {
                     reader.Read();
                     // The new identity is written back into the poco so the caller can use it for
@@ -405,35 +405,35 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             // parameters are declared without values here. Each row is a separate statement, so a
             // failure partway through leaves the earlier rows inserted unless the caller's
             // transaction rolls them back.
-            using (IDbCommand cmd_4 = _cmdFactory.CreateOleDbCommand(@"Insert into [RueckstandWaWi]([ErpVorgangsnummer], [ErpPosNr], [Bestellnummer], [Bezeichnung], [Menge], [PZN], [EntstandenAm], [MengeBearbeitet], [Kopf_Id]) OUTPUT INSERTED.[Id] Values (?, ?, ?, ?, ?, ?, ?, ?, ?)"))
+            using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(@"Insert into [RueckstandWaWi]([ErpVorgangsnummer], [ErpPosNr], [Bestellnummer], [Bezeichnung], [Menge], [PZN], [EntstandenAm], [MengeBearbeitet], [Kopf_Id]) OUTPUT INSERTED.[Id] Values (?, ?, ?, ?, ?, ?, ?, ?, ?)"))
             {
-                cmd_4.Parameters.Add("[ErpVorgangsnummer]", OleDbType.VarWChar, 60);
-                cmd_4.Parameters.Add("[ErpPosNr]", OleDbType.Integer);
-                cmd_4.Parameters.Add("[Bestellnummer]", OleDbType.VarWChar, 35);
-                cmd_4.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 40);
-                cmd_4.Parameters.Add(new OleDbParameter("[Menge]", OleDbType.Decimal, 15) { Precision = 15, Scale = 2 });
-                cmd_4.Parameters.Add("[PZN]", OleDbType.VarWChar, 7);
-                cmd_4.Parameters.Add("[EntstandenAm]", OleDbType.Date);
-                cmd_4.Parameters.Add(new OleDbParameter("[MengeBearbeitet]", OleDbType.Decimal, 15) { Precision = 15, Scale = 2 });
-                cmd_4.Parameters.Add("[Kopf_Id]", OleDbType.Integer);
+                cmd.Parameters.Add("[ErpVorgangsnummer]", OleDbType.VarWChar, 60);
+                cmd.Parameters.Add("[ErpPosNr]", OleDbType.Integer);
+                cmd.Parameters.Add("[Bestellnummer]", OleDbType.VarWChar, 35);
+                cmd.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 40);
+                cmd.Parameters.Add(new OleDbParameter("[Menge]", OleDbType.Decimal, 15) { Precision = 15, Scale = 2 });
+                cmd.Parameters.Add("[PZN]", OleDbType.VarWChar, 7);
+                cmd.Parameters.Add("[EntstandenAm]", OleDbType.Date);
+                cmd.Parameters.Add(new OleDbParameter("[MengeBearbeitet]", OleDbType.Decimal, 15) { Precision = 15, Scale = 2 });
+                cmd.Parameters.Add("[Kopf_Id]", OleDbType.Integer);
 
-                cmd_4.CommandType = System.Data.CommandType.Text;
-                cmd_4.Prepare();
-                foreach (var poco_5 in pocos)
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.Prepare();
+                foreach (var poco in pocos)
                 {
-                    cmd_4.Parameters["[ErpVorgangsnummer]"].Value = ((object)poco_5.ErpVorgangsnummer) ?? DBNull.Value;
-                    cmd_4.Parameters["[ErpPosNr]"].Value = poco_5.ErpPosNr;
-                    cmd_4.Parameters["[Bestellnummer]"].Value = ((object)poco_5.Bestellnummer) ?? DBNull.Value;
-                    cmd_4.Parameters["[Bezeichnung]"].Value = ((object)poco_5.Bezeichnung) ?? DBNull.Value;
-                    cmd_4.Parameters["[Menge]"].Value = ((object)poco_5.Menge) ?? DBNull.Value;
-                    cmd_4.Parameters["[PZN]"].Value = ((object)poco_5.PZN) ?? DBNull.Value;
-                    cmd_4.Parameters["[EntstandenAm]"].Value = ((object)poco_5.EntstandenAm) ?? DBNull.Value;
-                    cmd_4.Parameters["[MengeBearbeitet]"].Value = ((object)poco_5.MengeBearbeitet) ?? DBNull.Value;
-                    cmd_4.Parameters["[Kopf_Id]"].Value = ((object)poco_5.Kopf?.Id) ?? DBNull.Value;
-                    using (OleDbDataReader reader = cmd_4.ExecuteReader())
+                    cmd.Parameters["[ErpVorgangsnummer]"].Value = ((object)poco.ErpVorgangsnummer) ?? DBNull.Value;
+                    cmd.Parameters["[ErpPosNr]"].Value = poco.ErpPosNr;
+                    cmd.Parameters["[Bestellnummer]"].Value = ((object)poco.Bestellnummer) ?? DBNull.Value;
+                    cmd.Parameters["[Bezeichnung]"].Value = ((object)poco.Bezeichnung) ?? DBNull.Value;
+                    cmd.Parameters["[Menge]"].Value = ((object)poco.Menge) ?? DBNull.Value;
+                    cmd.Parameters["[PZN]"].Value = ((object)poco.PZN) ?? DBNull.Value;
+                    cmd.Parameters["[EntstandenAm]"].Value = ((object)poco.EntstandenAm) ?? DBNull.Value;
+                    cmd.Parameters["[MengeBearbeitet]"].Value = ((object)poco.MengeBearbeitet) ?? DBNull.Value;
+                    cmd.Parameters["[Kopf_Id]"].Value = ((object)poco.Kopf?.Id) ?? DBNull.Value;
+                    using (OleDbDataReader reader = cmd.ExecuteReader())
                     {
                         reader.Read();
-                        poco_5.Id = reader.GetInt32(0);
+                        poco.Id = reader.GetInt32(0);
                     }
                     // Counts every processed poco. An insert that fails throws instead of being
                     // counted.
@@ -449,25 +449,25 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         /// </summary>
         public bool Update(RueckstandWaWiPoco poco)
         {
-            using (IDbCommand cmd_6 = _cmdFactory.CreateOleDbCommand(@"Update [RueckstandWaWi] Set [ErpVorgangsnummer]=?, [ErpPosNr]=?, [Bestellnummer]=?, [Bezeichnung]=?, [Menge]=?, [PZN]=?, [EntstandenAm]=?, [MengeBearbeitet]=?, [Kopf_Id]=?
+            using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(@"Update [RueckstandWaWi] Set [ErpVorgangsnummer]=?, [ErpPosNr]=?, [Bestellnummer]=?, [Bezeichnung]=?, [Menge]=?, [PZN]=?, [EntstandenAm]=?, [MengeBearbeitet]=?, [Kopf_Id]=?
   Where [Id]=?"))
             {
-                cmd_6.Parameters.Add("[ErpVorgangsnummer]", OleDbType.VarWChar, 60).Value = ((object)poco.ErpVorgangsnummer) ?? DBNull.Value;
-                cmd_6.Parameters.Add("[ErpPosNr]", OleDbType.Integer).Value = poco.ErpPosNr;
-                cmd_6.Parameters.Add("[Bestellnummer]", OleDbType.VarWChar, 35).Value = ((object)poco.Bestellnummer) ?? DBNull.Value;
-                cmd_6.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 40).Value = ((object)poco.Bezeichnung) ?? DBNull.Value;
-                cmd_6.Parameters.Add(new OleDbParameter("[Menge]", OleDbType.Decimal, 15) { Value = ((object)poco.Menge) ?? DBNull.Value, Precision = 15, Scale = 2 });
-                cmd_6.Parameters.Add("[PZN]", OleDbType.VarWChar, 7).Value = ((object)poco.PZN) ?? DBNull.Value;
-                cmd_6.Parameters.Add("[EntstandenAm]", OleDbType.Date).Value = ((object)poco.EntstandenAm) ?? DBNull.Value;
-                cmd_6.Parameters.Add(new OleDbParameter("[MengeBearbeitet]", OleDbType.Decimal, 15) { Value = ((object)poco.MengeBearbeitet) ?? DBNull.Value, Precision = 15, Scale = 2 });
-                cmd_6.Parameters.Add("[Kopf_Id]", OleDbType.Integer).Value = ((object)poco.Kopf?.Id) ?? DBNull.Value;
+                cmd.Parameters.Add("[ErpVorgangsnummer]", OleDbType.VarWChar, 60).Value = ((object)poco.ErpVorgangsnummer) ?? DBNull.Value;
+                cmd.Parameters.Add("[ErpPosNr]", OleDbType.Integer).Value = poco.ErpPosNr;
+                cmd.Parameters.Add("[Bestellnummer]", OleDbType.VarWChar, 35).Value = ((object)poco.Bestellnummer) ?? DBNull.Value;
+                cmd.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 40).Value = ((object)poco.Bezeichnung) ?? DBNull.Value;
+                cmd.Parameters.Add(new OleDbParameter("[Menge]", OleDbType.Decimal, 15) { Value = ((object)poco.Menge) ?? DBNull.Value, Precision = 15, Scale = 2 });
+                cmd.Parameters.Add("[PZN]", OleDbType.VarWChar, 7).Value = ((object)poco.PZN) ?? DBNull.Value;
+                cmd.Parameters.Add("[EntstandenAm]", OleDbType.Date).Value = ((object)poco.EntstandenAm) ?? DBNull.Value;
+                cmd.Parameters.Add(new OleDbParameter("[MengeBearbeitet]", OleDbType.Decimal, 15) { Value = ((object)poco.MengeBearbeitet) ?? DBNull.Value, Precision = 15, Scale = 2 });
+                cmd.Parameters.Add("[Kopf_Id]", OleDbType.Integer).Value = ((object)poco.Kopf?.Id) ?? DBNull.Value;
                 // Id is added last because the Where placeholder follows the nine Set
                 // placeholders.
-                cmd_6.Parameters.Add("[Id]", OleDbType.Integer).Value = poco.Id;
+                cmd.Parameters.Add("[Id]", OleDbType.Integer).Value = poco.Id;
 
-                cmd_6.CommandType = System.Data.CommandType.Text;
-                cmd_6.Prepare();
-                return cmd_6.ExecuteNonQuery() > 0;
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.Prepare();
+                return cmd.ExecuteNonQuery() > 0;
             }
         }
 
@@ -476,35 +476,35 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             int result = 0;
             // Same positional binding as the single update. The count returned is the number of
             // pocos whose Id matched a row, not the number of pocos passed in.
-            using (IDbCommand cmd_7 = _cmdFactory.CreateOleDbCommand(@"Update [RueckstandWaWi] Set [ErpVorgangsnummer]=?, [ErpPosNr]=?, [Bestellnummer]=?, [Bezeichnung]=?, [Menge]=?, [PZN]=?, [EntstandenAm]=?, [MengeBearbeitet]=?, [Kopf_Id]=?
+            using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(@"Update [RueckstandWaWi] Set [ErpVorgangsnummer]=?, [ErpPosNr]=?, [Bestellnummer]=?, [Bezeichnung]=?, [Menge]=?, [PZN]=?, [EntstandenAm]=?, [MengeBearbeitet]=?, [Kopf_Id]=?
   Where [Id]=?"))
             {
-                cmd_7.Parameters.Add("[ErpVorgangsnummer]", OleDbType.VarWChar, 60);
-                cmd_7.Parameters.Add("[ErpPosNr]", OleDbType.Integer);
-                cmd_7.Parameters.Add("[Bestellnummer]", OleDbType.VarWChar, 35);
-                cmd_7.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 40);
-                cmd_7.Parameters.Add(new OleDbParameter("[Menge]", OleDbType.Decimal, 15) { Precision = 15, Scale = 2 });
-                cmd_7.Parameters.Add("[PZN]", OleDbType.VarWChar, 7);
-                cmd_7.Parameters.Add("[EntstandenAm]", OleDbType.Date);
-                cmd_7.Parameters.Add(new OleDbParameter("[MengeBearbeitet]", OleDbType.Decimal, 15) { Precision = 15, Scale = 2 });
-                cmd_7.Parameters.Add("[Kopf_Id]", OleDbType.Integer);
-                cmd_7.Parameters.Add("[Id]", OleDbType.Integer);
+                cmd.Parameters.Add("[ErpVorgangsnummer]", OleDbType.VarWChar, 60);
+                cmd.Parameters.Add("[ErpPosNr]", OleDbType.Integer);
+                cmd.Parameters.Add("[Bestellnummer]", OleDbType.VarWChar, 35);
+                cmd.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 40);
+                cmd.Parameters.Add(new OleDbParameter("[Menge]", OleDbType.Decimal, 15) { Precision = 15, Scale = 2 });
+                cmd.Parameters.Add("[PZN]", OleDbType.VarWChar, 7);
+                cmd.Parameters.Add("[EntstandenAm]", OleDbType.Date);
+                cmd.Parameters.Add(new OleDbParameter("[MengeBearbeitet]", OleDbType.Decimal, 15) { Precision = 15, Scale = 2 });
+                cmd.Parameters.Add("[Kopf_Id]", OleDbType.Integer);
+                cmd.Parameters.Add("[Id]", OleDbType.Integer);
 
-                cmd_7.CommandType = System.Data.CommandType.Text;
-                cmd_7.Prepare();
-                foreach (var poco_8 in pocos)
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.Prepare();
+                foreach (var poco in pocos)
                 {
-                    cmd_7.Parameters["[ErpVorgangsnummer]"].Value = ((object)poco_8.ErpVorgangsnummer) ?? DBNull.Value;
-                    cmd_7.Parameters["[ErpPosNr]"].Value = poco_8.ErpPosNr;
-                    cmd_7.Parameters["[Bestellnummer]"].Value = ((object)poco_8.Bestellnummer) ?? DBNull.Value;
-                    cmd_7.Parameters["[Bezeichnung]"].Value = ((object)poco_8.Bezeichnung) ?? DBNull.Value;
-                    cmd_7.Parameters["[Menge]"].Value = ((object)poco_8.Menge) ?? DBNull.Value;
-                    cmd_7.Parameters["[PZN]"].Value = ((object)poco_8.PZN) ?? DBNull.Value;
-                    cmd_7.Parameters["[EntstandenAm]"].Value = ((object)poco_8.EntstandenAm) ?? DBNull.Value;
-                    cmd_7.Parameters["[MengeBearbeitet]"].Value = ((object)poco_8.MengeBearbeitet) ?? DBNull.Value;
-                    cmd_7.Parameters["[Kopf_Id]"].Value = ((object)poco_8.Kopf?.Id) ?? DBNull.Value;
-                    cmd_7.Parameters["[Id]"].Value = poco_8.Id;
-                    if (cmd_7.ExecuteNonQuery() > 0)
+                    cmd.Parameters["[ErpVorgangsnummer]"].Value = ((object)poco.ErpVorgangsnummer) ?? DBNull.Value;
+                    cmd.Parameters["[ErpPosNr]"].Value = poco.ErpPosNr;
+                    cmd.Parameters["[Bestellnummer]"].Value = ((object)poco.Bestellnummer) ?? DBNull.Value;
+                    cmd.Parameters["[Bezeichnung]"].Value = ((object)poco.Bezeichnung) ?? DBNull.Value;
+                    cmd.Parameters["[Menge]"].Value = ((object)poco.Menge) ?? DBNull.Value;
+                    cmd.Parameters["[PZN]"].Value = ((object)poco.PZN) ?? DBNull.Value;
+                    cmd.Parameters["[EntstandenAm]"].Value = ((object)poco.EntstandenAm) ?? DBNull.Value;
+                    cmd.Parameters["[MengeBearbeitet]"].Value = ((object)poco.MengeBearbeitet) ?? DBNull.Value;
+                    cmd.Parameters["[Kopf_Id]"].Value = ((object)poco.Kopf?.Id) ?? DBNull.Value;
+                    cmd.Parameters["[Id]"].Value = poco.Id;
+                    if (cmd.ExecuteNonQuery() > 0)
                         ++result;
                 }
             }
@@ -516,14 +516,14 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         /// </summary>
         public void Delete(RueckstandWaWiPoco poco)
         {
-            using (IDbCommand cmd_9 = _cmdFactory.CreateOleDbCommand(@"Delete From [RueckstandWaWi]
+            using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(@"Delete From [RueckstandWaWi]
   Where [Id]=?"))
             {
-                cmd_9.Parameters.Add("[Id]", OleDbType.Integer).Value = poco.Id;
+                cmd.Parameters.Add("[Id]", OleDbType.Integer).Value = poco.Id;
 
-                cmd_9.CommandType = System.Data.CommandType.Text;
-                cmd_9.Prepare();
-                cmd_9.ExecuteNonQuery();
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.Prepare();
+                cmd.ExecuteNonQuery();
             }
         }
 
@@ -534,17 +534,17 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         public int Delete(IEnumerable<RueckstandWaWiPoco> pocos)
         {
             int result = 0;
-            using (IDbCommand cmd_10 = _cmdFactory.CreateOleDbCommand(@"Delete From [RueckstandWaWi]
+            using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(@"Delete From [RueckstandWaWi]
   Where [Id]=?"))
             {
-                cmd_10.Parameters.Add("[Id]", OleDbType.Integer);
+                cmd.Parameters.Add("[Id]", OleDbType.Integer);
 
-                cmd_10.CommandType = System.Data.CommandType.Text;
-                cmd_10.Prepare();
-                foreach (var poco_11 in pocos)
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.Prepare();
+                foreach (var poco in pocos)
                 {
-                    cmd_10.Parameters["[Id]"].Value = poco_11.Id;
-                    if (cmd_10.ExecuteNonQuery() > 0)
+                    cmd.Parameters["[Id]"].Value = poco.Id;
+                    if (cmd.ExecuteNonQuery() > 0)
                         ++result;
                 }
             }
@@ -556,11 +556,11 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         /// </summary>
         public void DeleteAll()
         {
-            using (IDbCommand cmd_12 = _cmdFactory.CreateOleDbCommand(@"Delete From [RueckstandWaWi]"))
+            using (IDbCommand cmd = _cmdFactory.CreateOleDbCommand(@"Delete From [RueckstandWaWi]"))
             {
-                cmd_12.CommandType = System.Data.CommandType.Text;
-                cmd_12.Prepare();
-                cmd_12.ExecuteNonQuery();
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.Prepare();
+                cmd.ExecuteNonQuery();
             }
         }
 
