@@ -504,7 +504,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 {
                     // A null session, or a session without an Id, binds DBNull; "= NULL" in SQL
                     // matches no rows, so such a call returns an empty list.
-                    cmd.Parameters.Add("[ZuAktionenSession_Id]", OleDbType.Integer).Value = poco.ZuAktionenSession?.Id is int moin ? (object)moin : DBNull.Value;
+                    cmd.Parameters.Add("[ZuAktionenSession_Id]", OleDbType.Integer).Value = poco.ZuAktionenSession?.Id is int sessionId ? (object)sessionId : DBNull.Value;
                 }
                 return ReadAllFromCmd(cmd, includeRelations, null
                 );
@@ -627,7 +627,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             if (ordinals.AbruferZielmengenBerechnung != null)
             {
                 // NULL maps to a null enum; any stored integer is cast without range validation.
-                p.AbruferZielmengenBerechnung = reader.CheckForDBNull<int?>(ordinals.AbruferZielmengenBerechnung.Value) is int moin ? new AbruferZielmengenBerechnungEnum?((AbruferZielmengenBerechnungEnum)moin) : null;
+                p.AbruferZielmengenBerechnung = reader.CheckForDBNull<int?>(ordinals.AbruferZielmengenBerechnung.Value) is int berechnung ? new AbruferZielmengenBerechnungEnum?((AbruferZielmengenBerechnungEnum)berechnung) : null;
             }
 
             if (ordinals.Mindestwert != null)
@@ -701,7 +701,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             {
                 {
                     // A missing session, or one without an Id, is stored as NULL.
-                    cmd.Parameters.Add("[ZuAktionenSession_Id]", OleDbType.Integer).Value = poco.ZuAktionenSession?.Id is int moin ? (object)moin : DBNull.Value;
+                    cmd.Parameters.Add("[ZuAktionenSession_Id]", OleDbType.Integer).Value = poco.ZuAktionenSession?.Id is int sessionId ? (object)sessionId : DBNull.Value;
                 }
                 cmd.Parameters.Add("[SAPId]", OleDbType.VarWChar, 10).Value = (object)poco.SAPId ?? DBNull.Value;
                 cmd.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 100).Value = (object)poco.Bezeichnung ?? DBNull.Value;
@@ -715,7 +715,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 cmd.Parameters.Add("[AbruferWiederholungen]", OleDbType.Integer).Value = poco.AbruferWiederholungen;
                 {
                     // A null enum is stored as NULL; otherwise its integer value is stored.
-                    cmd.Parameters.Add("[AbruferZielmengenBerechnung]", OleDbType.Integer).Value = poco.AbruferZielmengenBerechnung is AbruferZielmengenBerechnungEnum moin ? (int)moin : (object)DBNull.Value;
+                    cmd.Parameters.Add("[AbruferZielmengenBerechnung]", OleDbType.Integer).Value = poco.AbruferZielmengenBerechnung is AbruferZielmengenBerechnungEnum berechnung ? (int)berechnung : (object)DBNull.Value;
                 }
                 // Precision 15 and scale 2 bind the value with two decimal places, so 1234.567 is
                 // sent with scale 2; the same settings are used for all decimal columns.
@@ -792,7 +792,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 foreach (var poco in pocos)
                 {
                     {
-                        cmd.Parameters["[ZuAktionenSession_Id]"].Value = poco.ZuAktionenSession?.Id is int moin ? (object)moin : DBNull.Value;
+                        cmd.Parameters["[ZuAktionenSession_Id]"].Value = poco.ZuAktionenSession?.Id is int sessionId ? (object)sessionId : DBNull.Value;
                     }
                     cmd.Parameters["[SAPId]"].Value = (object)poco.SAPId ?? DBNull.Value;
                     cmd.Parameters["[Bezeichnung]"].Value = (object)poco.Bezeichnung ?? DBNull.Value;
@@ -803,7 +803,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                     cmd.Parameters["[AbruferEinschreibungBis]"].Value = (object)poco.AbruferEinschreibungBis ?? DBNull.Value;
                     cmd.Parameters["[AbruferWiederholungen]"].Value = poco.AbruferWiederholungen;
                     {
-                        cmd.Parameters["[AbruferZielmengenBerechnung]"].Value = poco.AbruferZielmengenBerechnung is AbruferZielmengenBerechnungEnum moin ? (int)moin : (object)DBNull.Value;
+                        cmd.Parameters["[AbruferZielmengenBerechnung]"].Value = poco.AbruferZielmengenBerechnung is AbruferZielmengenBerechnungEnum berechnung ? (int)berechnung : (object)DBNull.Value;
                     }
                     cmd.Parameters["[Mindestwert]"].Value = poco.Mindestwert;
                     cmd.Parameters["[Ueberweiser]"].Value = (int)poco.Ueberweiser;
@@ -845,7 +845,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
   Where [Id]=?"))
             {
                 {
-                    cmd.Parameters.Add("[ZuAktionenSession_Id]", OleDbType.Integer).Value = poco.ZuAktionenSession?.Id is int moin ? (object)moin : DBNull.Value;
+                    cmd.Parameters.Add("[ZuAktionenSession_Id]", OleDbType.Integer).Value = poco.ZuAktionenSession?.Id is int sessionId ? (object)sessionId : DBNull.Value;
                 }
                 cmd.Parameters.Add("[SAPId]", OleDbType.VarWChar, 10).Value = (object)poco.SAPId ?? DBNull.Value;
                 cmd.Parameters.Add("[Bezeichnung]", OleDbType.VarWChar, 100).Value = (object)poco.Bezeichnung ?? DBNull.Value;
@@ -856,7 +856,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 cmd.Parameters.Add("[AbruferEinschreibungBis]", OleDbType.DBDate).Value = (object)poco.AbruferEinschreibungBis ?? DBNull.Value;
                 cmd.Parameters.Add("[AbruferWiederholungen]", OleDbType.Integer).Value = poco.AbruferWiederholungen;
                 {
-                    cmd.Parameters.Add("[AbruferZielmengenBerechnung]", OleDbType.Integer).Value = poco.AbruferZielmengenBerechnung is AbruferZielmengenBerechnungEnum moin ? (int)moin : (object)DBNull.Value;
+                    cmd.Parameters.Add("[AbruferZielmengenBerechnung]", OleDbType.Integer).Value = poco.AbruferZielmengenBerechnung is AbruferZielmengenBerechnungEnum berechnung ? (int)berechnung : (object)DBNull.Value;
                 }
                 cmd.Parameters.Add(new OleDbParameter("[Mindestwert]", OleDbType.Decimal, 15) { Value = poco.Mindestwert, Precision = 15, Scale = 2 });
                 cmd.Parameters.Add("[Ueberweiser]", OleDbType.Integer).Value = (int)poco.Ueberweiser;
@@ -919,7 +919,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 foreach (var poco in pocos)
                 {
                     {
-                        cmd.Parameters["[ZuAktionenSession_Id]"].Value = poco.ZuAktionenSession?.Id is int moin ? (object)moin : DBNull.Value;
+                        cmd.Parameters["[ZuAktionenSession_Id]"].Value = poco.ZuAktionenSession?.Id is int sessionId ? (object)sessionId : DBNull.Value;
                     }
                     cmd.Parameters["[SAPId]"].Value = (object)poco.SAPId ?? DBNull.Value;
                     cmd.Parameters["[Bezeichnung]"].Value = (object)poco.Bezeichnung ?? DBNull.Value;
@@ -930,7 +930,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                     cmd.Parameters["[AbruferEinschreibungBis]"].Value = (object)poco.AbruferEinschreibungBis ?? DBNull.Value;
                     cmd.Parameters["[AbruferWiederholungen]"].Value = poco.AbruferWiederholungen;
                     {
-                        cmd.Parameters["[AbruferZielmengenBerechnung]"].Value = poco.AbruferZielmengenBerechnung is AbruferZielmengenBerechnungEnum moin ? (int)moin : (object)DBNull.Value;
+                        cmd.Parameters["[AbruferZielmengenBerechnung]"].Value = poco.AbruferZielmengenBerechnung is AbruferZielmengenBerechnungEnum berechnung ? (int)berechnung : (object)DBNull.Value;
                     }
                     cmd.Parameters["[Mindestwert]"].Value = poco.Mindestwert;
                     cmd.Parameters["[Ueberweiser]"].Value = (int)poco.Ueberweiser;
