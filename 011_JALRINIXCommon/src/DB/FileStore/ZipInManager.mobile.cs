@@ -62,10 +62,10 @@ namespace JALRINIX.Common.DB.FileStore
                 ZipFileInfo info = new ZipFileInfo();
                 // Entry names use '/'; Folder is rebuilt with '\\' and is empty for root entries,
                 // which GetFilesFromFolder("") matches.
-                var x = entry.Name.Split('/');
+                var pathParts = entry.Name.Split('/');
 
-                info.FileName = x.Last();
-                info.Folder = string.Join("\\", x.Take(x.Length - 1));
+                info.FileName = pathParts.Last();
+                info.Folder = string.Join("\\", pathParts.Take(pathParts.Length - 1));
                 info.Entry = entry;
                 list.Add(info);
             }
