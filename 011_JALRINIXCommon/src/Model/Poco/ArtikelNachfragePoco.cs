@@ -253,7 +253,7 @@ namespace JALRINIX.Common.Model.Poco
       castedDestination.Kunde = this.Kunde;
       castedDestination.Bemerkung = this.Bemerkung;
       // The header is cloned through CopyDeep, so the copy owns its own Kopf; a null stays null.
-      castedDestination.Kopf = (RueckstandKopfPoco)this.Kopf?.CopyDeep();
+      castedDestination.Kopf = this.Kopf?.CopyDeep();
     }
 
 

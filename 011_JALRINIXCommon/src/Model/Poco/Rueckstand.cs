@@ -246,10 +246,10 @@ namespace JALRINIX.Common.Model.Poco
             otherTypeObj.Start = this.Start;
             otherTypeObj.ErledigtAm = this.ErledigtAm;
             otherTypeObj.Status = this.Status;
-            otherTypeObj.Vertriebsweg = (VertriebswegPoco)this.Vertriebsweg?.CopyDeep();
-            otherTypeObj.AngelegtVon = (UserPoco)this.AngelegtVon?.CopyDeep();
-            otherTypeObj.ErledigtVon = (UserPoco)this.ErledigtVon?.CopyDeep();
-            otherTypeObj.RekoLieferant = (ArchiveNodePoco)this.RekoLieferant?.CopyDeep();
+            otherTypeObj.Vertriebsweg = this.Vertriebsweg?.CopyDeep();
+            otherTypeObj.AngelegtVon = this.AngelegtVon?.CopyDeep();
+            otherTypeObj.ErledigtVon = this.ErledigtVon?.CopyDeep();
+            otherTypeObj.RekoLieferant = this.RekoLieferant?.CopyDeep();
         }
         #endregion // Cloneable
     }
@@ -553,7 +553,7 @@ namespace JALRINIX.Common.Model.Poco
             otherTypeObj.PZN = this.PZN;
             otherTypeObj.EntstandenAm = this.EntstandenAm;
             otherTypeObj.MengeBearbeitet = this.MengeBearbeitet;
-            otherTypeObj.Kopf = (RueckstandKopfPoco)this.Kopf?.CopyDeep();
+            otherTypeObj.Kopf = this.Kopf?.CopyDeep();
             otherTypeObj.RueckstandHC = this.RueckstandHC;
             otherTypeObj.RueckstandApo = this.RueckstandApo;
         }

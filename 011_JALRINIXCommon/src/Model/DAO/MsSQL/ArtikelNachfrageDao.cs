@@ -206,7 +206,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         {
             var list = new List<ArtikelNachfragePoco>();
 			
-            using (OleDbDataReader reader = (OleDbDataReader)cmd.ExecuteReader())
+            using (OleDbDataReader reader = cmd.ExecuteReader())
             {
 				// Evaluated once per reader, not per row. maxOrdinalOffset is the highest ordinal
 				// read by the standard mapping, so custom columns are expected beyond it.
@@ -295,7 +295,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 				   .Add("[Kopf_Id]", OleDbType.Integer).Value = (object)poco.Kopf?.Id ?? DBNull.Value;
 				cmd.CommandType = CommandType.Text;
 				cmd.Prepare();
-				using (OleDbDataReader reader = (OleDbDataReader)cmd.ExecuteReader())
+				using (OleDbDataReader reader = cmd.ExecuteReader())
 				{
 					reader.Read();
 					// The new Id is written back into the poco, so a following Update or Delete on
@@ -332,7 +332,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 					cmd.Parameters["[Bemerkung]"].Value = (object)poco.Bemerkung ?? DBNull.Value;
 					cmd.Parameters["[Kopf_Id]"].Value = (object)poco.Kopf?.Id ?? DBNull.Value;
 
-					using (OleDbDataReader reader = (OleDbDataReader)cmd.ExecuteReader())
+					using (OleDbDataReader reader = cmd.ExecuteReader())
 					{
 						reader.Read();
 						// Each inserted poco receives its own new Id in enumeration order.

@@ -255,7 +255,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 
         while (reader.Read())
         {
-          var poco = (JALRINIX.Common.Model.Poco.FavoritenPoco)ReaderToPoco(reader, includeRelations, ordinals);
+          var poco = ReaderToPoco(reader, includeRelations, ordinals);
           // A null from ReaderToPoco drops the row rather than adding a null entry.
           if (poco != null)
           {
@@ -281,7 +281,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
       // value.
       if (ordinals.Id != null)
       {
-        poco.Id = (System.Int32)reader.GetFieldValue<int>(ordinals.Id.Value);
+        poco.Id = reader.GetFieldValue<int>(ordinals.Id.Value);
       }
 
       if (ordinals.Bezeichnung != null)
@@ -289,12 +289,12 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
         // The text columns are read through CheckForDBNull, so they can hold NULL. The integer and
         // bit columns are read directly with GetFieldValue, which cannot turn a database NULL into
         // an int or bool.
-        poco.Bezeichnung = (System.String)DataReaderValueTools.CheckForDBNull<string>(reader, ordinals.Bezeichnung.Value);
+        poco.Bezeichnung = DataReaderValueTools.CheckForDBNull<string>(reader, ordinals.Bezeichnung.Value);
       }
 
       if (ordinals.SuchbegriffSammelrabatte != null)
       {
-        poco.SuchbegriffSammelrabatte = (System.String)DataReaderValueTools.CheckForDBNull<string>(reader, ordinals.SuchbegriffSammelrabatte.Value);
+        poco.SuchbegriffSammelrabatte = DataReaderValueTools.CheckForDBNull<string>(reader, ordinals.SuchbegriffSammelrabatte.Value);
       }
 
       if (ordinals.SchnellfilterSammelrabatte != null)
@@ -311,7 +311,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 
       if (ordinals.SuchbegriffAuftragsrabatte != null)
       {
-        poco.SuchbegriffAuftragsrabatte = (System.String)DataReaderValueTools.CheckForDBNull<string>(reader, ordinals.SuchbegriffAuftragsrabatte.Value);
+        poco.SuchbegriffAuftragsrabatte = DataReaderValueTools.CheckForDBNull<string>(reader, ordinals.SuchbegriffAuftragsrabatte.Value);
       }
 
       if (ordinals.SchnellfilterAuftragsrabatte != null)
@@ -326,7 +326,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 
       if (ordinals.SuchbegriffAbrufer != null)
       {
-        poco.SuchbegriffAbrufer = (System.String)DataReaderValueTools.CheckForDBNull<string>(reader, ordinals.SuchbegriffAbrufer.Value);
+        poco.SuchbegriffAbrufer = DataReaderValueTools.CheckForDBNull<string>(reader, ordinals.SuchbegriffAbrufer.Value);
       }
 
       if (ordinals.SchnellfilterAbrufer != null)
@@ -341,7 +341,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 
       if (ordinals.IstSanodatFavorit != null)
       {
-        poco.IstSanodatFavorit = (System.Boolean)reader.GetFieldValue<System.Boolean>(ordinals.IstSanodatFavorit.Value);
+        poco.IstSanodatFavorit = reader.GetFieldValue<System.Boolean>(ordinals.IstSanodatFavorit.Value);
       }
       return poco;
     }

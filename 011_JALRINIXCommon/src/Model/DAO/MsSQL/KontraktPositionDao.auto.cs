@@ -429,7 +429,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             // optional joined and custom column readers to that poco. The reader is closed before
             // post-processing.
             List<KontraktPositionPoco> result = new List<KontraktPositionPoco>();
-            using (var rdr = (OleDbDataReader)cmd.ExecuteReader())
+            using (var rdr = cmd.ExecuteReader())
             {
                 int joinedOrdinalsMaxOrdinal;
                 // Computed once per command, not per row, because the ordinals are the same for
@@ -680,7 +680,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 cmd.Prepare();
                 // OUTPUT INSERTED.[Id] returns the generated key as a one-row result set, so the
                 // command is read with a reader rather than ExecuteNonQuery.
-                using (var rdr = (OleDbDataReader) cmd.ExecuteReader())
+                using (var rdr = cmd.ExecuteReader())
                 {
                     rdr.Read();
                     // The new key is written back into the poco, so the caller's object refers to
@@ -782,7 +782,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                     cmd.Parameters["[LagerKennzeichen]"].Value = poco.LagerKennzeichen as object ?? DBNull.Value;
                     // A failure on one poco throws out of the loop. Pocos before it are already
                     // inserted and have their Ids set; the rest are not.
-                    using (var rdr = (OleDbDataReader) cmd.ExecuteReader())
+                    using (var rdr = cmd.ExecuteReader())
                     {
                         rdr.Read();
                         poco.Id = rdr.GetInt32(0);

@@ -336,7 +336,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 		{
 			var result = new OblezaDokumentPoco();
 			// Id is read as a non-null int. The other columns map DBNull to null.
-			if (ordinals.Id != null) result.Id = (int)reader.GetFieldValue<int>(ordinals.Id.Value);
+			if (ordinals.Id != null) result.Id = reader.GetFieldValue<int>(ordinals.Id.Value);
 			if (ordinals.ArchiveDocumentId != null) result.ArchiveDocumentId = reader.CheckForDBNull<string>(ordinals.ArchiveDocumentId.Value);
 			if (ordinals.ArchiveDocumentTyp != null) result.ArchiveDocumentTyp = reader.CheckForDBNull<string>(ordinals.ArchiveDocumentTyp.Value);
 			if (ordinals.ArchiveObjectTyp != null) result.ArchiveObjectTyp = reader.CheckForDBNull<string>(ordinals.ArchiveObjectTyp.Value);

@@ -339,7 +339,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             if (ordinals.Wert != null)
             {
                 // Wert is read without a DBNull check, so a NULL in this column throws.
-                poco.Wert = (Decimal)reader.GetFieldValue<Decimal>(ordinals.Wert.Value);
+                poco.Wert = reader.GetFieldValue<Decimal>(ordinals.Wert.Value);
             }
             return poco;
         }

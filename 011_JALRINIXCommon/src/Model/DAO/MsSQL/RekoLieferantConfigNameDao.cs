@@ -190,7 +190,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             poco.RekoLieferantConfig = new Poco.RekoLieferantConfigPoco() { IsKeyOnly = true };
 
             if (ordinals.Id != null)
-                poco.Id = (Int32)reader.GetFieldValue<Int32>((int)ordinals.Id);
+                poco.Id = reader.GetFieldValue<Int32>((int)ordinals.Id);
             if (ordinals.RekoLieferantConfig_Id != null && poco.RekoLieferantConfig != null)
             {
                 var value = reader.GetValue((int)ordinals.RekoLieferantConfig_Id);
@@ -200,9 +200,9 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                     poco.RekoLieferantConfig = null;
             }
             if (ordinals.SortIndex != null)
-                poco.SortIndex = (Int32)reader.GetFieldValue<Int32>((int)ordinals.SortIndex);
+                poco.SortIndex = reader.GetFieldValue<Int32>((int)ordinals.SortIndex);
             if (ordinals.Name != null)
-                poco.Name = (string)Obleza.DB.DataReaderValueTools.CheckForDBNull<string>(reader, (int)ordinals.Name);
+                poco.Name = Obleza.DB.DataReaderValueTools.CheckForDBNull<string>(reader, (int)ordinals.Name);
 
             return poco;
         }

@@ -423,7 +423,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             var result = new List<RetourePoco>();
        
             // The reader is disposed before post-processing, so all rows are materialised first.
-            using (var reader = (OleDbDataReader)cmd.ExecuteReader())
+            using (var reader = cmd.ExecuteReader())
             {
                 // Determined once per command, not per row. maxOrdinal is passed to
                 // readCustomColumns so custom readers know where the default columns end.
@@ -857,7 +857,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                     if (null != newRetoure.Vorgangsnummer)
                         cmd.Parameters.Add("[Vorgangsnummer]", OleDbType.VarWChar, 60).Value = newRetoure.Vorgangsnummer;
                     object result = null;
-                    using (var reader = (OleDbDataReader) cmd.ExecuteReader())
+                    using (var reader = cmd.ExecuteReader())
                     {
                         // The aggregate yields exactly one row. The loop simply keeps the last
                         // value read and leaves result null if no row arrives.

@@ -136,32 +136,32 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 
 			if (ordinals.Code.HasValue)
 			{
-				result.Code = (String)reader.CheckForDBNull<String>( ordinals.Code.Value);
+				result.Code = reader.CheckForDBNull<String>( ordinals.Code.Value);
 			}
 
 			if (ordinals.Text.HasValue)
 			{
-				result.Text = (String)reader.CheckForDBNull<String>( ordinals.Text.Value);
+				result.Text = reader.CheckForDBNull<String>( ordinals.Text.Value);
 			}
 
 			if (ordinals.ExternalText1.HasValue)
 			{
-				result.ExternalText1 = (String)reader.CheckForDBNull<String>( ordinals.ExternalText1.Value);
+				result.ExternalText1 = reader.CheckForDBNull<String>( ordinals.ExternalText1.Value);
 			}
 
 			if (ordinals.ExternalText2.HasValue)
 			{
-				result.ExternalText2 = (String)reader.CheckForDBNull<String>( ordinals.ExternalText2.Value);
+				result.ExternalText2 = reader.CheckForDBNull<String>( ordinals.ExternalText2.Value);
 			}
 
 			if (ordinals.ExternalText3.HasValue)
 			{
-				result.ExternalText3 = (String)reader.CheckForDBNull<String>( ordinals.ExternalText3.Value);
+				result.ExternalText3 = reader.CheckForDBNull<String>( ordinals.ExternalText3.Value);
 			}
 
 			if (ordinals.ExternalText4.HasValue)
 			{
-				result.ExternalText4 = (String)reader.CheckForDBNull<String>( ordinals.ExternalText4.Value);
+				result.ExternalText4 = reader.CheckForDBNull<String>( ordinals.ExternalText4.Value);
 			}
 
 			return result;

@@ -357,19 +357,19 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 			// GetFieldValue on a DBNull column throws InvalidCastException. The non-string columns
 			// read this way are therefore assumed to be non-nullable in the table.
 			if (ordinals.Id.HasValue)
-				poco.Id = (int)reader.GetFieldValue<int>(ordinals.Id.Value); //CAST:int
+				poco.Id = reader.GetFieldValue<int>(ordinals.Id.Value); //CAST:int
 			if (ordinals.Menge.HasValue)
-				poco.Menge = (decimal)reader.GetFieldValue<decimal>(ordinals.Menge.Value); //CAST:decimal
+				poco.Menge = reader.GetFieldValue<decimal>(ordinals.Menge.Value); //CAST:decimal
 			if (ordinals.Wert.HasValue)
-				poco.Wert = (decimal)reader.GetFieldValue<decimal>(ordinals.Wert.Value); //CAST:decimal
+				poco.Wert = reader.GetFieldValue<decimal>(ordinals.Wert.Value); //CAST:decimal
 			// String columns go through CheckForDBNull so that NULL values can be mapped rather
 			// than cast.
 			if (ordinals.Vorgangsnummer.HasValue)
 				poco.Vorgangsnummer = reader.CheckForDBNull<string>(ordinals.Vorgangsnummer.Value); //CAST:string
 			if (ordinals.DatumErstellt.HasValue)
-				poco.DatumErstellt = (DateTime)reader.GetFieldValue<DateTime>(ordinals.DatumErstellt.Value); //CAST:DateTime
+				poco.DatumErstellt = reader.GetFieldValue<DateTime>(ordinals.DatumErstellt.Value); //CAST:DateTime
 			if (ordinals.WawiBearbeitetAm.HasValue)
-				poco.WawiBearbeitetAm = (DateTime)reader.GetFieldValue<DateTime>(ordinals.WawiBearbeitetAm.Value); //CAST:DateTime
+				poco.WawiBearbeitetAm = reader.GetFieldValue<DateTime>(ordinals.WawiBearbeitetAm.Value); //CAST:DateTime
 			if (ordinals.LieferantenName.HasValue)
 				poco.LieferantenName = reader.CheckForDBNull<string>(ordinals.LieferantenName.Value); //CAST:string
 			if (ordinals.IDF.HasValue)
@@ -387,7 +387,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 					poco.RekoLieferant = null;
 			}
 			if (ordinals.IstDirektbestellung.HasValue)
-				poco.IstDirektbestellung = (bool)reader.GetFieldValue<bool>(ordinals.IstDirektbestellung.Value); //CAST:bool
+				poco.IstDirektbestellung = reader.GetFieldValue<bool>(ordinals.IstDirektbestellung.Value); //CAST:bool
 			if (ordinals.Auftragsnummer.HasValue)
 				poco.Auftragsnummer = reader.CheckForDBNull<string>(ordinals.Auftragsnummer.Value); //CAST:string
 			return poco;
@@ -544,7 +544,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 				using (OleDbDataReader reader = cmd.ExecuteReader())
 				{
 					reader.Read();
-					poco.Id = (int)reader.GetInt32(0); //CAST:int
+					poco.Id = reader.GetInt32(0); //CAST:int
 				}
 			}
 		}
@@ -568,7 +568,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
 					using (OleDbDataReader reader = cmd.ExecuteReader())
 					{
 						reader.Read();
-						poco.Id = (int)reader.GetInt32(0); //CAST:int
+						poco.Id = reader.GetInt32(0); //CAST:int
 					}
 					// Every poco in the sequence is counted, since each execution inserts one row.
 					// An exception from the database ends the loop, and rows inserted earlier
