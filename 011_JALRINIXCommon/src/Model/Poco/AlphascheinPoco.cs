@@ -129,8 +129,7 @@ namespace JALRINIX.Common.Model.Poco
 			// which keeps this symmetric with the other side's check.
 			if ((obj == null) || (this.GetType() != obj.GetType())) return false;
 			var that = obj as AlphascheinPoco;
-			var t = that.Id == this.Id;
-			return t;
+			return that.Id == this.Id;
 		}
 		/// <summary>
 		/// Vergleicht zwei Identitätsobjekte

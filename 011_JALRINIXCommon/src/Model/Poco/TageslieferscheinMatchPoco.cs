@@ -88,8 +88,7 @@ namespace JALRINIX.Common.Model.Poco
 
         public override int GetHashCode()
         {
-            int hashCode = this.Id.GetHashCode();
-            return hashCode;
+            return this.Id.GetHashCode();
         }
 
         public override List<ChangedPropertyPoco> GetChangedProperties(BasePoco oldObj, ChangedPropertyInclusionEnum propertyInclusion)

@@ -251,8 +251,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
 
             // One row per RekoLieferant Id and type, with a key-only node carrying just the Id,
             // e.g. three notes of one type for Id 5 give (5, type, 3).
-            var result = gutschriften.GroupBy(a => (a.RekoLieferant.Id, a.Typ)).Select(g => (new ArchiveNodePoco { Id = g.Key.Id, IsKeyOnly = true }, g.Key.Typ, g.Count())).ToList();
-            return result;
+            return gutschriften.GroupBy(a => (a.RekoLieferant.Id, a.Typ)).Select(g => (new ArchiveNodePoco { Id = g.Key.Id, IsKeyOnly = true }, g.Key.Typ, g.Count())).ToList();
         }
     }
 }

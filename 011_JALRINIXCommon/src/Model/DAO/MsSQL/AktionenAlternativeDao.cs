@@ -448,8 +448,7 @@ $@"Delete From {_table}
                 cmd.Parameters.Add("[Typ]", OleDbType.Integer).Value = typ;
                 cmd.CommandType = CommandType.Text;
                 cmd.Prepare();
-                var count = cmd.ExecuteNonQuery();
-                return count;
+                return cmd.ExecuteNonQuery();
             }
         }
 

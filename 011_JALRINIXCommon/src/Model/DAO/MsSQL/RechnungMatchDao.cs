@@ -122,8 +122,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 
                 // Returns null when no row has this Id. SingleOrDefault throws if more than one
                 // row comes back.
-                var pocoNullable = ReadAllFromCmd(cmd, includeRelations).SingleOrDefault();
-                return pocoNullable;
+                return ReadAllFromCmd(cmd, includeRelations).SingleOrDefault();
             }
         }
 
