@@ -330,11 +330,11 @@ namespace JALRINIX.Common
 
                 logger.LogDebug("Versuche Uninstall-Install mit Skript:{0}", commands.Select(l => $"{Environment.NewLine}  {l}"));
 
-                Process p2 = new Process();
-                p2.StartInfo.FileName = updDir + "reinstall.bat";
-                p2.StartInfo.CreateNoWindow = true;
-                p2.StartInfo.UseShellExecute = false;
-                p2.Start();
+                Process reinstallProcess = new Process();
+                reinstallProcess.StartInfo.FileName = updDir + "reinstall.bat";
+                reinstallProcess.StartInfo.CreateNoWindow = true;
+                reinstallProcess.StartInfo.UseShellExecute = false;
+                reinstallProcess.Start();
 
 
 
