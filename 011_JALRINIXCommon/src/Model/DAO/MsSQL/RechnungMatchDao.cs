@@ -122,8 +122,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
                 
                 // Returns null when no row has this Id. SingleOrDefault throws if more than one
                 // row comes back.
-                var pocoNullable = ReadAllFromCmd(cmd, includeRelations).SingleOrDefault();
-                return pocoNullable;
+                return ReadAllFromCmd(cmd, includeRelations).SingleOrDefault();
             }
         }
 
@@ -339,7 +338,7 @@ namespace JALRINIX.Common.Model.DAO.MsSQL
             if (ordinals.Wert != null)
             {
                 // Wert is read without a DBNull check, so a NULL in this column throws.
-                poco.Wert = (Decimal)reader.GetFieldValue<Decimal>(ordinals.Wert.Value);
+                poco.Wert = reader.GetFieldValue<Decimal>(ordinals.Wert.Value);
             }
             return poco;
         }
