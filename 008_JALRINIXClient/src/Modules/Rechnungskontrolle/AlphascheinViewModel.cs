@@ -162,7 +162,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             // _positionenCached so that CloseDialogCommand can restore it exactly. tcsDialog stays
             // non-null for as long as the dialog is open, and ExecuteConfirm, ExecuteCancel and
             // ExecuteCreateEvidenz check it for that reason.
-#if ALPHASCHEIN_DIALOG_OLD // repeat: AlphascheinViewModel.7.cs holds the newer CreateDialogAsync
+#if ALPHASCHEIN_DIALOG_OLD // repeat: AlphascheinViewModel.AsyncOperations.cs holds the newer CreateDialogAsync
             RegionContext.ShowAsDialogCommand = new AsyncDelegateCommand<object>(async (arg) =>
             {
                 IsDataGridFocused = false;
@@ -412,7 +412,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             IsDataGridFocused = true;
         }
 
-#if ALPHASCHEIN_EVIDENZ_OLD // repeat: AlphascheinViewModel.6.cs holds the newer CreateEvidenz and EvidenzStreichen
+#if ALPHASCHEIN_EVIDENZ_OLD // repeat: AlphascheinViewModel.Evidenz.cs holds the newer CreateEvidenz and EvidenzStreichen
         protected override async Task ExecuteCreateEvidenz(IFreigabeVM freigabeVM)
         {
             try

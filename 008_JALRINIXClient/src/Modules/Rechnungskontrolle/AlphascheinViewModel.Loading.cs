@@ -254,7 +254,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
         }
         
 
-#if ALPHASCHEIN_RELOAD_BY_PK_OLD // repeat: AlphascheinViewModel.6.cs holds the newer LoadPositionenReloadByPK
+#if ALPHASCHEIN_RELOAD_BY_PK_OLD // repeat: AlphascheinViewModel.Evidenz.cs holds the newer LoadPositionenReloadByPK
         private Task LoadPositionenReloadByPK(params AlphascheinPoco[] primaryKeys)
         {
             var oldPositions = Positionen; // need local copy for lambda capture
