@@ -458,40 +458,40 @@ namespace JALRINIX.Client.Modules.Einstellungen
             }
 
             var newVm = new ArchiveNodeVM(newNode);
-            var x = ArchiveNodeSettingsVM.Create(newVm,
+            var newSettingsVm = ArchiveNodeSettingsVM.Create(newVm,
                 ArchiveTreeModel.PreOrderList(newVm, p => p.Children).Where(n => !n.Poco.IsRekoLieferantSpecialLeaf), IsBridalinUser);
-            x.IsNewlyAddedNode = true;
+            newSettingsVm.IsNewlyAddedNode = true;
 
             switch (arg)
             {
                 case NodeAdd.Before:
                 {
-                    x.AddAsChild(target, target.DisplayedChildren.TakeWhile(x => x != ArchiveTreeActive).LastOrDefault());
+                    newSettingsVm.AddAsChild(target, target.DisplayedChildren.TakeWhile(x => x != ArchiveTreeActive).LastOrDefault());
                     break;
                 }
                 case NodeAdd.After:
                 {
-                    x.AddAsChild(target, ArchiveTreeActive);
+                    newSettingsVm.AddAsChild(target, ArchiveTreeActive);
                     break;
                 }
                 case NodeAdd.AsSubNode:
                 {
-                    x.AddAsChild(target, target.DisplayedChildren.LastOrDefault());
+                    newSettingsVm.AddAsChild(target, target.DisplayedChildren.LastOrDefault());
                     break;
                 }
             }
 
-            x.Node.Typ = (x.Parent!.Node.Typ == ArchiveNodeTyp.RekoGenericOrdnerArchiv
-                    ? x.ListArchiveNodeTyp.FirstOrDefault(x => x.Item1 == ArchiveNodeTyp.Lieferanten)?.Item1
-                    : x.ListArchiveNodeTyp.FirstOrDefault(x => x.Item1 == ArchiveNodeTyp.RekoGenericOrdnerRechnung)?.Item1)
-                    ?? x.ListArchiveNodeTyp.FirstOrDefault()?.Item1
+            newSettingsVm.Node.Typ = (newSettingsVm.Parent!.Node.Typ == ArchiveNodeTyp.RekoGenericOrdnerArchiv
+                    ? newSettingsVm.ListArchiveNodeTyp.FirstOrDefault(x => x.Item1 == ArchiveNodeTyp.Lieferanten)?.Item1
+                    : newSettingsVm.ListArchiveNodeTyp.FirstOrDefault(x => x.Item1 == ArchiveNodeTyp.RekoGenericOrdnerRechnung)?.Item1)
+                    ?? newSettingsVm.ListArchiveNodeTyp.FirstOrDefault()?.Item1
                     ?? ArchiveNodeTyp.Migrationsfehler;
 
-            if (x.Parent == _filteredArchiveTreeRootVm)
+            if (newSettingsVm.Parent == _filteredArchiveTreeRootVm)
             {
-                ArchiveTreeTopItems.Insert(_filteredArchiveTreeRootVm.DisplayedChildren.IndexOf(x), x);
+                ArchiveTreeTopItems.Insert(_filteredArchiveTreeRootVm.DisplayedChildren.IndexOf(newSettingsVm), newSettingsVm);
             }
-            ChangeNode(x);
+            ChangeNode(newSettingsVm);
 
             return Task.CompletedTask;
         }

@@ -1297,8 +1297,8 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
                 // Single() expects exactly one position on an invoice of delivery-note type; any
                 // other count throws.
                 var gut = lieferscheinRechnung.RechnungsPositionen.Single() as GutschriftPoco;
-                var préfix = gut == null ? "Sammellieferschein" : (gut.IsGutschriftTyp ? "Gutschrift" : "Lastschrift");
-                sb.AppendLine("   • " + préfix + " " + beleg.Belegnummer + " vom " + beleg.Belegdatum.ToString("dd.MM.yyy"));
+                var belegtyp = gut == null ? "Sammellieferschein" : (gut.IsGutschriftTyp ? "Gutschrift" : "Lastschrift");
+                sb.AppendLine("   • " + belegtyp + " " + beleg.Belegnummer + " vom " + beleg.Belegdatum.ToString("dd.MM.yyy"));
             }
             else
             {

@@ -567,7 +567,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                             }
                             else if (ts.Typ == TageslieferscheinTyp.Tageslieferschein)
                             {
-                                NochSammelrechnung1_2(out headerText, info);
+                                SetRechnungFuerLieferscheinHeaderText(out headerText, info);
                             }
                             else
                             {
@@ -683,7 +683,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             EventAggregator.GetEvent<RechnungskontrolleSearchTextChanged>().Publish(info.SearchText ?? "");
         }
 
-        private static void NochSammelrechnung1_2(out string headerText, BelegketteInfo info)
+        private static void SetRechnungFuerLieferscheinHeaderText(out string headerText, BelegketteInfo info)
         {
             headerText = "Rechnung für Lieferschein " + info.Tageslieferschein.Belegnummer;
         }

@@ -932,9 +932,9 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                         // position; it throws on zero or several.
                         var r2gutschrift = r2.RechnungsPositionen.Single() as GutschriftPoco;
 
-                        var fldbz2 = r2gutschrift == null ? "Sammellieferschein" : r2gutschrift.IsGutschriftTyp ? "Gutschrift" : "Lastschrift";
+                        var belegtyp = r2gutschrift == null ? "Sammellieferschein" : r2gutschrift.IsGutschriftTyp ? "Gutschrift" : "Lastschrift";
 
-                        message.AppendLine($"   • {fldbz2} " + beleg.Belegnummer + " vom " + beleg.Belegdatum.ToString("dd.MM.yyy"));
+                        message.AppendLine($"   • {belegtyp} " + beleg.Belegnummer + " vom " + beleg.Belegdatum.ToString("dd.MM.yyy"));
                     }
                     else
                         message.AppendLine("   • Erwartete Rechnung für Beleg " + beleg.Belegnummer + " vom " + beleg.Belegdatum.ToString("dd.MM.yyy"));

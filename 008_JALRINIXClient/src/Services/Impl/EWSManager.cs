@@ -237,12 +237,12 @@ namespace JALRINIX.Client.Services.Impl
             return true;
         }
 
-        private Account GetAccount(Microsoft.Office.Interop.Outlook.Application olkApp1, string name)
+        private Account GetAccount(Microsoft.Office.Interop.Outlook.Application olkApp, string name)
         {
-            if (olkApp1?.Session?.Accounts == null)
+            if (olkApp?.Session?.Accounts == null)
                 return null;
 
-            foreach (Account ac in olkApp1?.Session?.Accounts)
+            foreach (Account ac in olkApp?.Session?.Accounts)
                 if (ac.SmtpAddress != null)
                     if (ac.SmtpAddress.Contains(name))
                         return ac;
