@@ -278,9 +278,7 @@ namespace JALRINIX.Client.Controls
     public string OnDsiOnGetDocumentSelection()
     {
       // This returns an empty string when there is no container or no document viewer.
-      var result = _eContainer?.docAndQueue?.GetDocumentSelectedText() ?? "";
-
-      return result;
+      return _eContainer?.docAndQueue?.GetDocumentSelectedText() ?? "";
     }
 
     /// <summary>

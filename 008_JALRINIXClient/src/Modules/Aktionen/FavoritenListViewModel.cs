@@ -116,8 +116,7 @@ namespace JALRINIX.Client.Modules.Aktionen
             {
                 // Select is lazy, so the FavoritenVM objects are created when the collection
                 // constructor enumerates the result, not inside Task.Run.
-                var res = favoriten.Select(favorit => new FavoritenVM(favorit));
-                return res;
+                return favoriten.Select(favorit => new FavoritenVM(favorit));
             });
 
             Positionen = new ObservableCollection<FavoritenVM>(result);

@@ -27,8 +27,7 @@ namespace JALRINIX.Client.Modules.Common
             Zuschlaege = Poco.Zuschlaege != null
                 ? new ObservableCollection<AlphascheinPositionZuschlagVM>(Poco.Zuschlaege.Select(x =>
                 {
-                    var zuschlag = new AlphascheinPositionZuschlagVM(x);
-                    return zuschlag;
+                    return new AlphascheinPositionZuschlagVM(x);
                 }))
                 : null;
             _FreigegebenDurch = Poco.FreigegebenDurch != null ? new UserVM(Poco.FreigegebenDurch) : null;

@@ -292,8 +292,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle {
         }
 
         private async Task ExecuteAvpKalkulation() {
-            var x = ActivePosition;
-            if (x is AlphascheinPositionVM pos) {
+            if (ActivePosition is AlphascheinPositionVM pos) {
                 
                 var result = await AvpKalkulationViewRequest.Raise( new AvpKalkulationNotification() {
                     Menge = pos.Menge,
@@ -390,8 +389,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle {
         }
 
         protected override async Task ExecuteModifyBeleg() {
-            var x = ActivePosition;
-            if (!(x is AlphascheinVM alphaschein)) {
+            if (!(ActivePosition is AlphascheinVM alphaschein)) {
                 return;
             }
 
