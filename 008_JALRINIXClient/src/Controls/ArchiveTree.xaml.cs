@@ -191,14 +191,14 @@ namespace JALRINIX.Client.Controls
             EnableOnlyTreeLeafs = o =>
             {
                 var vm = o as ArchiveNodeVM;
-                return vm == null || ((BasePoco)vm.Poco).IsKeyOnly || vm.Children == null || vm.Children.Count == 0;
+                return vm == null || vm.Poco.IsKeyOnly || vm.Children == null || vm.Children.Count == 0;
             };
 
             // Same pass-through rule as above. Other nodes are enabled only when Typ is RekoLief.
             EnableOnlyRekoLiefNodes = o =>
             {
                 var vm = o as ArchiveNodeVM;
-                return vm == null || ((BasePoco)vm.Poco).IsKeyOnly || vm.Typ == ArchiveNodeTyp.Lieferanten;
+                return vm == null || vm.Poco.IsKeyOnly || vm.Typ == ArchiveNodeTyp.Lieferanten;
             };
 
             // Visibility starts as Hidden and is coerced from IsOpen, so a local Visibility value

@@ -440,7 +440,7 @@ namespace JALRINIX.Client.Controls
         eContainer.Container.VerticalAlignment = VerticalAlignment.Stretch;
       }
 
-      var thisToMainGrid = ctw.TransformToAncestor(dtw as Visual).Transform(new Point());
+      var thisToMainGrid = ctw.TransformToAncestor(dtw).Transform(new Point());
       // TransformToAncestor returns zoomed coordinates, while the grid lengths are unzoomed. For
       // example, Y = 300 at zoom 1.5 gives an overlay height of 200.
       double overlayTopHeight = thisToMainGrid.Y / _zoomService.ZoomFactor;

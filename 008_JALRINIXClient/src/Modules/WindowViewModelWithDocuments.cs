@@ -111,7 +111,7 @@ namespace JALRINIX.Client.Modules
             {
                 LoadDokumente();
 
-                ((DelegateCommandBase)PinDocumentCommand).RaiseCanExecuteChanged();
+                PinDocumentCommand.RaiseCanExecuteChanged();
             }
 
         }

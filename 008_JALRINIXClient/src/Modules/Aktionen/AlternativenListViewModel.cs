@@ -290,7 +290,7 @@ namespace JALRINIX.Client.Modules.Aktionen
                     // InsertAlternative returns the key used to find the new row in the reloaded
                     // list. If no row matches, the selection stays empty. If several rows match,
                     // SingleOrDefault throws, and the catch below reports it.
-                    ActivePosition = Positionen?.Where(u => ((BasePoco)u.Poco).EqualsKey(subsche)).SingleOrDefault();
+                    ActivePosition = Positionen?.Where(u => u.Poco.EqualsKey(subsche)).SingleOrDefault();
                     if (ActivePosition != null)
                     {
                         SelectedPositions = new object[] { ActivePosition };

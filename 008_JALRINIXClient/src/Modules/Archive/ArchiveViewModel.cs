@@ -402,7 +402,7 @@ namespace JALRINIX.Client.Modules.Archive
           // Selecting a folder includes every node below it, so records of all descendants are
           // listed; the set uses the key comparer so nodes from a rebuilt tree still match the
           // dictionary keys.
-          var selected = ((IEnumerable)selection).Cast<ArchiveNodeVM>().SelectMany(vm => ArchiveTreeModel.PreOrderList(vm.Poco)).ToImmutableHashSet(ArchiveNodePoco.KeyEqComparer);
+          var selected = selection.Cast<ArchiveNodeVM>().SelectMany(vm => ArchiveTreeModel.PreOrderList(vm.Poco)).ToImmutableHashSet(ArchiveNodePoco.KeyEqComparer);
           bool isFiltered = filterIsEnabled;
           // The 50 ms pause runs under the token, so a quick second selection cancels this pass; a
           // cancelled Task.Run throws out of the await instead of assigning Positionen.

@@ -14,7 +14,7 @@ namespace JALRINIX.Client.Modules.Common
         /// Tier of a mixed group: only a group condition.
         /// </summary>
         public KonditionStaffelVM(KonditionStaffelPoco poco, MischgruppeVM mischgruppe, Dictionary<KonditionPoco, KonditionVM> mgKondPoco2Vm)
-            : this(poco, (IKontraktZeileVM)mischgruppe, mgKondPoco2Vm, null)
+            : this(poco, mischgruppe, mgKondPoco2Vm, null)
         {
         }
 

@@ -40,7 +40,7 @@ namespace JALRINIX.Client.Modules.Common
 		{
 			// The poco's contract and the given contract view model must share the same key,
 			// otherwise this view model would show one contract while storing another.
-			if(!((BasePoco)Poco.ZuKontrakt).EqualsKey(kontraktVM.Poco))
+			if(!Poco.ZuKontrakt.EqualsKey(kontraktVM.Poco))
 			{
 				throw new Exception("Poco and VM for Kontrakt does not match.");
 			}

@@ -343,7 +343,7 @@ namespace JALRINIX.Client.Modules.Common
         {
             // Only instances of the exact same runtime type compare, so a subclass never equals a
             // RechnungVM; key comparison is delegated to the stored poco.
-            return other != null && other.GetType() == GetType() && ((BasePoco)(other as RechnungVM).Poco).EqualsKey(Poco);
+            return other != null && other.GetType() == GetType() && (other as RechnungVM).Poco.EqualsKey(Poco);
         }
 
         #region ***** UI-Eigenschaften, nicht persistent *****

@@ -27,7 +27,7 @@ namespace JALRINIX.Client.Modules.OffeneLieferungen
         /// Defaults to 0, meaning all rows. Each change rebuilds the grid's cross-field filter in
         /// StatusFilterChanged.
         /// </summary>
-        public static DependencyProperty StatusFilterProperty = DependencyProperty.Register("StatusFilter", typeof(int), typeof(OffeneLieferungenView), new PropertyMetadata((int)0, new PropertyChangedCallback(StatusFilterChanged)));
+        public static DependencyProperty StatusFilterProperty = DependencyProperty.Register("StatusFilter", typeof(int), typeof(OffeneLieferungenView), new PropertyMetadata(0, new PropertyChangedCallback(StatusFilterChanged)));
 
         private readonly DispatcherTimer _popupAutoClose;
 

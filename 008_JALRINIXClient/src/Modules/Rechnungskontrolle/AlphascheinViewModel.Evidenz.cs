@@ -36,7 +36,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                         ExcludeFromMatching = true
                     })
                     { KopfFull = alphaVM };
-                    var notification = (EvidenzNotification)await CreateEvidenzViewRequest.Raise(new EvidenzNotification
+                    var notification = await CreateEvidenzViewRequest.Raise(new EvidenzNotification
                     {
                         RekoLieferant = RekoLieferant,
                         Position = position
@@ -60,7 +60,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
                         return;
                     }
 
-                    var notification2 = (EvidenzNotification)await CreateEvidenzViewRequest.Raise(new EvidenzNotification
+                    var notification2 = await CreateEvidenzViewRequest.Raise(new EvidenzNotification
                     {
                         RekoLieferant = RekoLieferant,
                         Position = posVM

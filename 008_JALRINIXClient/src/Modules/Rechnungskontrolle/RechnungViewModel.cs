@@ -1797,7 +1797,7 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
         (var rechnungPoco, var tlPoco) = GetKopfPkPocoForActiveItem();
         if (rechnungPoco != null)
         {
-            var rv = Positionen.Where(x => x is RechnungVM).Cast<RechnungVM>().FirstOrDefault(x => ((BasePoco)x.Poco).EqualsKey(rechnungPoco));
+            var rv = Positionen.Where(x => x is RechnungVM).Cast<RechnungVM>().FirstOrDefault(x => x.Poco.EqualsKey(rechnungPoco));
             if (rv != null)
             {
                 // Id 0 marks a head that has not been saved yet, and no document chain can start
@@ -1807,7 +1807,7 @@ public class RechnungViewModel : BelegBaseViewModel<IRechnungVM>, IDnDBelegErste
         }
         else if (tlPoco != null)
         {
-            var tlv = Positionen.Where(x => x is TageslieferscheinVM).Cast<TageslieferscheinVM>().FirstOrDefault(x => ((BasePoco)x.Poco).EqualsKey(tlPoco));
+            var tlv = Positionen.Where(x => x is TageslieferscheinVM).Cast<TageslieferscheinVM>().FirstOrDefault(x => x.Poco.EqualsKey(tlPoco));
             if (tlv != null)
             {
                 return tlv.Id != 0;
