@@ -111,7 +111,7 @@ namespace JALRINIX.Client.Modules
             {
                 LoadDokumente();
 
-                PinDocumentCommand.RaiseCanExecuteChanged();
+                ((DelegateCommandBase)PinDocumentCommand).RaiseCanExecuteChanged();
             }
 
         }
