@@ -521,7 +521,7 @@ namespace JALRINIX.Client.Controls
                     {
                         field!.FixedLocation = FixedFieldLocation.FixedToNearEdge;
                         field.Width = new FieldLength(double.MaxValue);
-                        field.Width = new FieldLength(35.0);
+                        field.Width = new FieldLength(MARKED_RECORDS_WIDTH);
                         field.Column = 0;
 
                         // Die ActualPosition explizit setzen, denn sonst ist diese DEPRECATED und wird überschrieben von der Position, falls der Benutzer das Layout verändert hat.
