@@ -247,21 +247,21 @@ namespace JALRINIX.Common.Services.Impl
             var konditionen =
                 _konditionDao.FindByFKeyZuAktionenSession(session).ToList();
 
-            foreach (var k1 in konditionen)
+            foreach (var kondition in konditionen)
             {
                 // A condition matching both a group and a position would be added twice, and Add
                 // throws on the duplicate key.
-                if (k1.ZuMischgruppe != null && mgLookup.TryGetValue(k1.ZuMischgruppe, out var mg))
+                if (kondition.ZuMischgruppe != null && mgLookup.TryGetValue(kondition.ZuMischgruppe, out var mg))
                 {
-                    k1.ZuMischgruppe = mg;
-                    konditionLookup.Add(k1, k1);
+                    kondition.ZuMischgruppe = mg;
+                    konditionLookup.Add(kondition, kondition);
                 }
 
-                if (k1.ZuKontraktPosition != null &&
-                    kpLookup.TryGetValue(k1.ZuKontraktPosition, out var kp))
+                if (kondition.ZuKontraktPosition != null &&
+                    kpLookup.TryGetValue(kondition.ZuKontraktPosition, out var kp))
                 {
-                    k1.ZuKontraktPosition = kp;
-                    konditionLookup.Add(k1, k1);
+                    kondition.ZuKontraktPosition = kp;
+                    konditionLookup.Add(kondition, kondition);
                 }
                 //Die hinteren Referenzen hier sind Teil der owned_by_entity Mechanik der 
                 //Konditionen und beziehen sich nicht auf eine Property. Daher können wir
@@ -504,18 +504,18 @@ namespace JALRINIX.Common.Services.Impl
             // FilterEinschreiber may change the contract list; the steps below and the returned
             // model use only its result.
             kontrakte = FilterEinschreiber(kontrakte);
-            foreach (var kpStaffel in kontrakte.SelectMany(m => m.Mischgruppen))
+            foreach (var mg in kontrakte.SelectMany(m => m.Mischgruppen))
             {
                 // Tiers are sorted by value, then quantity, only after FilterEinschreiber so the
                 // order matches the final contract list.
-                kpStaffel.Staffeln = kpStaffel.Staffeln.OrderBy(s=>s.Staffelwert).ThenBy(s=>s.Staffelmenge).ToImmutableList();
+                mg.Staffeln = mg.Staffeln.OrderBy(s=>s.Staffelwert).ThenBy(s=>s.Staffelmenge).ToImmutableList();
             }
 
-            foreach (var kpStaffel in kontrakte.SelectMany(m => m.KontraktPositionen))
+            foreach (var kp in kontrakte.SelectMany(m => m.KontraktPositionen))
             {
                 // Tiers without an MG condition come first, then value and quantity ascending;
                 // nulls sort before any value.
-                kpStaffel.Staffeln = kpStaffel.Staffeln.OrderByDescending(s=>s.ZuMGKondition==null).ThenBy(s => s.Staffelwert).ThenBy(s => s.Staffelmenge).ToImmutableList();
+                kp.Staffeln = kp.Staffeln.OrderByDescending(s=>s.ZuMGKondition==null).ThenBy(s => s.Staffelwert).ThenBy(s => s.Staffelmenge).ToImmutableList();
             }
 
             // Positions are grouped by PZN across all contracts; every position shares one
