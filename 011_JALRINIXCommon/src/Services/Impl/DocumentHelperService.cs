@@ -791,7 +791,7 @@ namespace JALRINIX.Common.Services.Impl
             var result = new Dictionary<string, List<(DocumentAttached, string)>>();
 
             // Erstelle die Dateinamen
-            var tmp = new Dictionary<DocumentAttached, string>();
+            var fileNames = new Dictionary<DocumentAttached, string>();
             // Filename is the group key (the Beleg Bezeichnung), so every document of a group
             // shares one base name. A name used more than once across all groups is numbered from
             // 1. For example, two documents named "X" with extension pdf become "X(1).pdf" and
@@ -802,20 +802,20 @@ namespace JALRINIX.Common.Services.Impl
                 {
                     foreach (var (f, i) in g.WithIndex())
                     {
-                        tmp.Add(f, GetFileName(f, i + 1));
+                        fileNames.Add(f, GetFileName(f, i + 1));
                     }
                 }
                 else
                 {
                     // A name used only once keeps its plain form without an index.
-                    tmp.Add(g.Single(), GetFileName(g.Single(), null));
+                    fileNames.Add(g.Single(), GetFileName(g.Single(), null));
                 }
             }
 
             foreach (var pair in files)
             {
                 // Every document was named above, so the lookup by document always finds an entry.
-                result[pair.Key] = pair.Value.Select(da => (da, tmp[da])).ToList();
+                result[pair.Key] = pair.Value.Select(da => (da, fileNames[da])).ToList();
             }
 
             return result;

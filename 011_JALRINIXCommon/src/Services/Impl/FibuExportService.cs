@@ -196,7 +196,7 @@ namespace JALRINIX.Common.Services.Impl
 			var result =
 				new Dictionary<FibuExportBelegPoco, List<(DocumentAttached documentAttached, string fileName)>>(
 					FibuExportBelegPoco.KeyEqComparer);
-			var tmp = new Dictionary<DocumentAttached, string>();
+			var fileNames = new Dictionary<DocumentAttached, string>();
 
 			// Names are grouped across all receipts, not per receipt, because every file ends up
 			// in one flat zip.
@@ -212,18 +212,18 @@ namespace JALRINIX.Common.Services.Impl
 					{
 						// The same DocumentAttached instance must not appear twice in the input. A
 						// second Add with the same key throws ArgumentException.
-						tmp.Add(item.Item1, GetFileName(item.Item1, item.Item2 + 1));
+						fileNames.Add(item.Item1, GetFileName(item.Item1, item.Item2 + 1));
 					}
 				}
 				else
 				{
-					tmp.Add(group.Single(), GetFileName(group.Single(), null));
+					fileNames.Add(group.Single(), GetFileName(group.Single(), null));
 				}
 			}
 
 			foreach (var file in files)
 			{
-				result[file.Key] = file.Value.Select(da => (da, tmp[da])).ToList();
+				result[file.Key] = file.Value.Select(da => (da, fileNames[da])).ToList();
 			}
 
 			return result;
