@@ -1111,14 +1111,14 @@ namespace JALRINIX.Common.Services.Impl
                 throw new NotSupportedException();
             }
             var result = CalculateFolgeevidenz(evidenzArt, poco, selectedMatches);
-            var c = poco.Kopf.RekoLieferant ?? poco.Kopf.Gutschrift?.RekoLieferant;
-            if (c == null)
+            var rekoLieferant = poco.Kopf.RekoLieferant ?? poco.Kopf.Gutschrift?.RekoLieferant;
+            if (rekoLieferant == null)
             {
                 throw new ArgumentException();
             }
             //Retoureninformation in Folgeevidenz einbauen
             var retoure = selectedMatches.All(m => m.Evidenz.ZuRetoure != null) ? selectedMatches.FirstOrDefault()?.Evidenz.ZuRetoure : null;
-            EvidenzPoco folge = new EvidenzPoco { IstFolgeevidenz = true, ZuPosition = poco, ZuRetoure = retoure, RekoLieferant = c, Art = evidenzArt, Menge = result.menge, Betrag = retoure == null ? result.brutto : (decimal?)null };
+            EvidenzPoco folge = new EvidenzPoco { IstFolgeevidenz = true, ZuPosition = poco, ZuRetoure = retoure, RekoLieferant = rekoLieferant, Art = evidenzArt, Menge = result.menge, Betrag = retoure == null ? result.brutto : (decimal?)null };
             return folge;
         }
 
