@@ -421,14 +421,14 @@ namespace JALRINIX.Common.Services.Impl
         // wäre aktuell bei doppelter Zuordnung der Fall, wird jedoch nicht mehr geschehen, bei korrekter Implementierung ;)
         return null;
 
-      void CreatedHookManual(AgendaPoco g)
+      void CreatedHookManual(AgendaPoco ag)
       {
-        g.Status = AgendaStatusExtensions.ChangeToIsnotAutoProcessed(AgendaStatusExtensions.ChangeToCannotBeAutoProcessed(AgendaStatusExtensions.ChangeToCannotExecuteAction(AgendaStatusExtensions.ChangeToCannotGenerallyExecuteAction(g.Status))));
+        ag.Status = AgendaStatusExtensions.ChangeToIsnotAutoProcessed(AgendaStatusExtensions.ChangeToCannotBeAutoProcessed(AgendaStatusExtensions.ChangeToCannotExecuteAction(AgendaStatusExtensions.ChangeToCannotGenerallyExecuteAction(ag.Status))));
       }
 
-      void CreatedHookAuto(AgendaPoco i)
+      void CreatedHookAuto(AgendaPoco ag)
       {
-        i.Status = AgendaStatusExtensions.ChangeToIsnotAutoProcessed(AgendaStatusExtensions.ChangeToCanBeAutoProcessed(AgendaStatusExtensions.ChangeToCanExecuteAction(AgendaStatusExtensions.ChangeToCanGenerallyExecuteAction(i.Status))));
+        ag.Status = AgendaStatusExtensions.ChangeToIsnotAutoProcessed(AgendaStatusExtensions.ChangeToCanBeAutoProcessed(AgendaStatusExtensions.ChangeToCanExecuteAction(AgendaStatusExtensions.ChangeToCanGenerallyExecuteAction(ag.Status))));
       }
 
       // F0 prints the quantity without decimals, e.g. 3.00 becomes "3"; values are rounded, not
