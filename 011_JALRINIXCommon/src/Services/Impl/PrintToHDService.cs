@@ -276,12 +276,12 @@ namespace JALRINIX.Common.Services.Impl
             return false;
         }
 
-        private void ProcessFile(string name, int i)
+        private void ProcessFile(string name, int fileNumber)
         {
             try
             {
                 long? aliveId = ElroZo.DocumentManager.ClientAliveSystem_GetId_ForScan();
-                Task<ScanDAL.HDScan.ScanExitCode> task = ScanDAL.HDScan.ScanProcessHelper.DoFromFileAsync(ElroZo.DocumentManagerConnector.ConnStr, name, 400000 + 100 * i, 1, (long)aliveId, false);
+                Task<ScanDAL.HDScan.ScanExitCode> task = ScanDAL.HDScan.ScanProcessHelper.DoFromFileAsync(ElroZo.DocumentManagerConnector.ConnStr, name, 400000 + 100 * fileNumber, 1, (long)aliveId, false);
                 task.ContinueWith((t) =>
                 {
                     if (t.Status == TaskStatus.RanToCompletion)
