@@ -79,9 +79,7 @@ namespace JALRINIX.Common.Services.Impl
         }
         private int GetAbsatzInBevorratungsZeitraum(KontraktPositionPoco kp, EinstellungenAktionenPoco ekfEinstellungen, ImmutableDictionary<int, List<AbsatzstatistikPoco>> absatzstatistik, ImmutableDictionary<int, (AktionenAlternativeInSessionPoco rootAlternativePzn, List<AktionenAlternativeInSessionPoco> passendeAlternativen)> alternativenDictionary)
         {
-            var pzlInfo = new PZNInfoEntry(kp.PZN, ekfEinstellungen, GetActiveSession().Start, absatzstatistik, 0, GetAlternativenPZNFor(kp.PZN, alternativenDictionary));
-
-            return pzlInfo.MengeBevorratung;
+            return new PZNInfoEntry(kp.PZN, ekfEinstellungen, GetActiveSession().Start, absatzstatistik, 0, GetAlternativenPZNFor(kp.PZN, alternativenDictionary)).MengeBevorratung;
         }
         private ImmutableList<int> GetAlternativenPZNFor(int pzn, ImmutableDictionary<int, (AktionenAlternativeInSessionPoco rootAlternativePzn, List<AktionenAlternativeInSessionPoco> passendeAlternativen)> alternativenDictionary)
         {

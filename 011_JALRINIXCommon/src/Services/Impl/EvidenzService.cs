@@ -1118,8 +1118,7 @@ namespace JALRINIX.Common.Services.Impl
             }
             //Retoureninformation in Folgeevidenz einbauen
             var retoure = selectedMatches.All(m => m.Evidenz.ZuRetoure != null) ? selectedMatches.FirstOrDefault()?.Evidenz.ZuRetoure : null;
-            EvidenzPoco folge = new EvidenzPoco { IstFolgeevidenz = true, ZuPosition = poco, ZuRetoure = retoure, RekoLieferant = rekoLieferant, Art = evidenzArt, Menge = result.menge, Betrag = retoure == null ? result.brutto : (decimal?)null };
-            return folge;
+            return new EvidenzPoco { IstFolgeevidenz = true, ZuPosition = poco, ZuRetoure = retoure, RekoLieferant = rekoLieferant, Art = evidenzArt, Menge = result.menge, Betrag = retoure == null ? result.brutto : (decimal?)null };
         }
 
         /// <summary>

@@ -53,8 +53,7 @@ namespace JALRINIX.Common.Services.Impl
 
     public RetourePoco FindOneByKey(RetourePoco retourePk)
     {
-      RetourePoco retourePoco = _retoureDao.FindOneByKey(retourePk, true);
-      return retourePoco;
+      return _retoureDao.FindOneByKey(retourePk, true);
     }
 
 
