@@ -338,9 +338,8 @@ namespace JALRINIX.Common.Services.Impl
         "Retoure kann nicht automatisch exportiert werden.",
         (autoExport) =>
         {
-          // The cast assumes FindByKey returns a collection; the loaded retouren are updated in
-          // bulk after their number is set.
-          var retouren = (ICollection<RetourePoco>) _retoureDao.FindByKey(autoExport.Select(x => x.ZuRetoure), true);
+          // The loaded retouren are updated in bulk after their number is set.
+          var retouren = _retoureDao.FindByKey(autoExport.Select(x => x.ZuRetoure), true);
 
           // Every retoure in one automatic export gets the same fresh ExterneNummer, which later
           // groups them as one batch.
