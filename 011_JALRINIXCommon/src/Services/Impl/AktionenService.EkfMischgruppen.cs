@@ -243,27 +243,27 @@ namespace JALRINIX.Common.Services.Impl
 					else
 					{
 						kp.Ekf = ekf;
-						// -1_000_000_000 marks the whole group. It replaces the sum and is kept
+						// ERROR_EKF marks the whole group. It replaces the sum and is kept
 						// unscaled by the check below.
-						if (ekf == -1_000_000_000)
+						if (ekf == ERROR_EKF)
 						{
 							mg.Ekf = ekf;
 						}
-						else if (mg.Ekf != -1_000_000_000) mg.Ekf += kp.Ekf;
+						else if (mg.Ekf != ERROR_EKF) mg.Ekf += kp.Ekf;
 					}
 				}
 
-				if(mg.Ekf != -1_000_000_000)
+				if(mg.Ekf != ERROR_EKF)
 				{
 					mg.Ekf *= mgEkfZusatzFaktor;
 				}
 
-				// Caps the result at 1_000_000_000 after scaling by mgEkfZusatzFaktor.
-				if (mg.Ekf > 1_000_000_000)
+				// Caps the result at MAX_EKF after scaling by mgEkfZusatzFaktor.
+				if (mg.Ekf > MAX_EKF)
 				{
 					_logger.LogWarning(
 						$"Ekf-Maximalwert für Mischgruppe überschritten: Kontrakt: {mg.ZuKontrakt.Bezeichnung} MG: {mg.Bezeichnung ?? "-"} mgEkfZusatzFaktor: {mgEkfZusatzFaktor} ekf: {mg.Ekf}");
-					mg.Ekf = 1_000_000_000;
+					mg.Ekf = MAX_EKF;
 				}
 			}
 
