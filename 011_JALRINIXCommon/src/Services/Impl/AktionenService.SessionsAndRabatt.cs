@@ -211,9 +211,9 @@ namespace JALRINIX.Common.Services.Impl
             HashSet<AktionenAuftragPoco> rabatteTauschen = new HashSet<AktionenAuftragPoco>();
             foreach(IGrouping<int, KontraktPositionPoco> grp in positionGroupsByPZN)
             {
-                HashSet<AktionenAuftragPoco>? temp = UpdateRabattInternal(kontrakte, grp.Key, model);
-                if (temp != null)
-                    rabatteTauschen.UnionWith(temp);
+                HashSet<AktionenAuftragPoco>? auftraege = UpdateRabattInternal(kontrakte, grp.Key, model);
+                if (auftraege != null)
+                    rabatteTauschen.UnionWith(auftraege);
             }
 
             DetermineGlobalRabatt(aktionsModel, model, rabatteTauschen);
