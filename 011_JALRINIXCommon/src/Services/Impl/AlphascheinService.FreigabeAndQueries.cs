@@ -115,15 +115,15 @@ namespace JALRINIX.Common.Services.Impl
                                     // gives the daily delivery notes, Item2 the credit notes.
                                     var finalize = _tageslieferscheinDao.FindByKey(_rechnungService.Value.FindVorgaenger(new[] { r }).Item1, true);
                                     var finalizeGutschrift = _gutschriftDao.FindByKey(_rechnungService.Value.FindVorgaenger(new[] { r }).Item2, true);
-                                    var tmpNoEager = _gutschriftDao.FindEager(finalizeGutschrift.Where(x => x.IsGutschriftTyp).ToArray());
-                                    var tmpNoEagerErstattung = _gutschriftDao.FindEager(finalizeGutschrift.Where(x => x.IsLastschriftTyp).ToArray());
+                                    var gutschriftenEager = _gutschriftDao.FindEager(finalizeGutschrift.Where(x => x.IsGutschriftTyp).ToArray());
+                                    var erstattungenEager = _gutschriftDao.FindEager(finalizeGutschrift.Where(x => x.IsLastschriftTyp).ToArray());
 
                                     // Die Rechnung muss auch wieder freigegeben werden. wenn der releatede AS freigegeben wird und andere GS genau so auf freigegeben
                                     // oder direkt auf Rechnung freigegebenen (weil FAs auf Taglieferschein freigegebenen) Taglieferschein übergehen sollten.
                                     // Wenn die Menge der Gutschriften fehlt (weil diese keine Positionen mit dem gleichen Lieferanten haben als der AS), wird die Rechnung nicht freigegeben.
-                                    if (tmpNoEager.All(gutschrift => gutschrift.FreigegebenAm.HasValue))
+                                    if (gutschriftenEager.All(gutschrift => gutschrift.FreigegebenAm.HasValue))
                                     {
-                                        if (tmpNoEagerErstattung.All(l => l.FreigegebenAm.HasValue))
+                                        if (erstattungenEager.All(l => l.FreigegebenAm.HasValue))
                                         {
                                             if (finalize.All(a => a.FreigegebenAm.HasValue))
                                             {
@@ -194,8 +194,8 @@ namespace JALRINIX.Common.Services.Impl
                                 if (_alphascheinDao.FindByKey(_tageslieferscheinService.Value.FindVorgaenger(new[] { tPoco }), true).All(a => a.FreigegebenAm.HasValue))
                                 {
                                     // Sobald AS auf Freigegeben wechseln, und der vorherige (der im java impl. die freigabe aufgehoben hatte) in andern vorgaengern schon freigegeben ist, wird dieser Auch Freigegeben!
-                                    var t1 = _tageslieferscheinService.Value.FindByPkEager(tPoco);
-                                    _tageslieferscheinService.Value.Freigeben(t1, freigegebenDurch, false, ref matchInfo);
+                                    var tEager = _tageslieferscheinService.Value.FindByPkEager(tPoco);
+                                    _tageslieferscheinService.Value.Freigeben(tEager, freigegebenDurch, false, ref matchInfo);
                                 }
                             }
                         }
