@@ -318,12 +318,12 @@ namespace JALRINIX.Common.Services.Impl
                 }
 
                 // create new match 
-                var tmpMatch = aPos.Copy();
-                tmpMatch.WareneingangPosition = wPos.WareneingangPosition;
-                tmpMatch.Menge = menge;
+                var newMatch = aPos.Copy();
+                newMatch.WareneingangPosition = wPos.WareneingangPosition;
+                newMatch.Menge = menge;
 
-                _alphascheinMatchDao.Insert(mlh.LogInsert(MethodName(), LineNumber(), tmpMatch));
-                _lieferant.createdMatches.Add(tmpMatch);
+                _alphascheinMatchDao.Insert(mlh.LogInsert(MethodName(), LineNumber(), newMatch));
+                _lieferant.createdMatches.Add(newMatch);
 
                 // decrement amount on matches
                 aPos.Menge -= menge;
