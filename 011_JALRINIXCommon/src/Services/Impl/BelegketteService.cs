@@ -184,7 +184,7 @@ namespace JALRINIX.Common.Services.Impl
                         }
                         else
                         {
-                            ResultStruct tmp;
+                            ResultStruct belege;
                             // The branches are tried in order. The start document's type wins
                             // first, and changeToTab only decides when no earlier type matches.
                             // The only effect is the order in which result tasks complete, so the
@@ -192,38 +192,38 @@ namespace JALRINIX.Common.Services.Impl
                             // collections.
                             if (startPoco is AlphascheinPoco || changeToTab == 0)
                             {
-                                tmp = DoAlphascheinm();
+                                belege = DoAlphascheinm();
                             }
                             else if (startPoco is TageslieferscheinPoco || changeToTab == 1)
                             {
-                                tmp = DoTageslieferschein();
+                                belege = DoTageslieferschein();
                             }
                             else if (startPoco is GutschriftPoco || changeToTab == 2 || changeToTab == 3)
                             {
-                                tmp = DoGutschrift();
+                                belege = DoGutschrift();
                             }
                             else if (startPoco is IRechnungPoco || changeToTab == 4)
                             {
-                                tmp = DoRechnung();
+                                belege = DoRechnung();
                             }
                             else
                             {
                                 // A start document of another IRechnungPoco-free type with no
                                 // matching tab falls back to the invoice order.
-                                tmp = DoRechnung();
+                                belege = DoRechnung();
                             }
 
                             // Credit and debit notes are merged, as are day delivery notes and
                             // single invoices, because the evidence lookup takes one list per
                             // document family.
-                            var lgtmp = new List<GutschriftPoco>(tmp.GutschriftPocos);
-                            lgtmp.AddRange(tmp.LastschriftPocos);
-                            var ltltmp = new List<TageslieferscheinPoco>(tmp.TageslieferscheinPocos);
-                            ltltmp.AddRange(tmp.EinzelrechnungPocos);
+                            var gutschriften = new List<GutschriftPoco>(belege.GutschriftPocos);
+                            gutschriften.AddRange(belege.LastschriftPocos);
+                            var tageslieferscheine = new List<TageslieferscheinPoco>(belege.TageslieferscheinPocos);
+                            tageslieferscheine.AddRange(belege.EinzelrechnungPocos);
                             // Evidence is set last, after all six loaded collections are already
                             // published, so EvidenzResult completing means every other result task
                             // is done too.
-                            evidenzResult.SetResult(_evidenzService.FindByBelegkette(tmp.AlphascheinPocos, ltltmp, lgtmp, tmp.SammelRechnungPocos).ToList());
+                            evidenzResult.SetResult(_evidenzService.FindByBelegkette(belege.AlphascheinPocos, tageslieferscheine, gutschriften, belege.SammelRechnungPocos).ToList());
                         }
 
                         _logger.LogInformation("Belegkette für " + logMsgBeleg + " abgeschlossen");
