@@ -662,11 +662,11 @@ namespace JALRINIX.Common.Services.Impl
 			try
 			{
 				_txManager.BeginTransaction(IsolationLevel.RepeatableRead);
-				var tmp = _rechnungDao.FindOneByKey(poco, true);
+				var persistedPoco = _rechnungDao.FindOneByKey(poco, true);
 
-				tmp.FreigabeBemerkung = poco.FreigabeBemerkung;
+				persistedPoco.FreigabeBemerkung = poco.FreigabeBemerkung;
 
-				_rechnungDao.Update(tmp);
+				_rechnungDao.Update(persistedPoco);
 
 				_txManager.CommitTransaction();
 			}
