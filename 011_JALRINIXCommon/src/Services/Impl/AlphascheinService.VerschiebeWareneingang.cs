@@ -492,14 +492,14 @@ namespace JALRINIX.Common.Services.Impl
 
                         if (alleDieAmAlphaMatchedErwartetenWEPosHaben.Count == 1)
                         {
-                            var tmpMatch = alleDieAmAlphaMatchedErwartetenWEPosHaben.Single();
-                            toDelete.Add(tmpMatch);
+                            var existingMatch = alleDieAmAlphaMatchedErwartetenWEPosHaben.Single();
+                            toDelete.Add(existingMatch);
                             // A released position that loses its match must have its release
                             // lifted after the write.
-                            if (tmpMatch.AlphascheinPosition?.FreigegebenAm != null)
-                                deletedAlphascheinPositions.Add(tmpMatch.AlphascheinPosition);
-                            match.AlphascheinPosition = tmpMatch.AlphascheinPosition;
-                            match.Menge += tmpMatch.Menge;
+                            if (existingMatch.AlphascheinPosition?.FreigegebenAm != null)
+                                deletedAlphascheinPositions.Add(existingMatch.AlphascheinPosition);
+                            match.AlphascheinPosition = existingMatch.AlphascheinPosition;
+                            match.Menge += existingMatch.Menge;
                         }
                     }
                 }
