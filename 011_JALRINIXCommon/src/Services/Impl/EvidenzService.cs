@@ -450,10 +450,10 @@ namespace JALRINIX.Common.Services.Impl
                     // When the match struck another evidence, that partner is also marked as done
                     // and points back to this one, so both sides of the pair stay consistent.
                     if (evidenz.ErledigtDurchEvidenz == null) continue;
-                    var temp = evidenz;
-                    evidenz = _evidenzDao.FindOneByKey(temp.ErledigtDurchEvidenz);
+                    var ausgangsEvidenz = evidenz;
+                    evidenz = _evidenzDao.FindOneByKey(ausgangsEvidenz.ErledigtDurchEvidenz);
                     evidenz.ErledigtDurch = null;
-                    evidenz.ErledigtDurchEvidenz = temp;
+                    evidenz.ErledigtDurchEvidenz = ausgangsEvidenz;
                     evidenz.ErledigtVon = _loginService.LoggedInUser;
                     evidenz.ErledigtAm = DateTime.Now;
                     _evidenzDao.Update(evidenz);
