@@ -148,8 +148,8 @@ namespace JALRINIX.Common.Services.Impl
                 return (session: session, refusal: null);
             }
             catch (Exception e) {
-                // Session is non-null here only once the insert has happened, because line 70
-                // guarantees null beforehand. Only that fresh session is closed. A failure while
+                // Session is non-null here only once the insert has happened, because the check
+                // before the try guarantees null. Only that fresh session is closed. A failure while
                 // closing is logged so the original error still produces the Failed result.
                 if (session != null) {
                     try {
