@@ -52,7 +52,7 @@ namespace JALRINIX.Common.Services.Impl
             }
             // Matches are redirected before deletion so none still point at the removed position.
             _alphascheinPositionDao.Delete(alphaPos);
-            // Id 0 marks the object as no longer stored; IsEmptyAlphascheinPoition treats Id <= 0
+            // Id 0 marks the object as no longer stored; IsEmptyAlphascheinPosition treats Id <= 0
             // as empty.
             alphaPos.Id = 0;
         }
@@ -67,7 +67,7 @@ namespace JALRINIX.Common.Services.Impl
             return false;
         }
 
-        public bool IsEmptyAlphascheinPoition(AlphascheinPositionPoco position)
+        public bool IsEmptyAlphascheinPosition(AlphascheinPositionPoco position)
         {
             if (position.Id <= 0)
                 return true;
