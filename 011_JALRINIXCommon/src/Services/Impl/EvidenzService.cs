@@ -450,10 +450,10 @@ namespace JALRINIX.Common.Services.Impl
                     // When the match struck another evidence, that partner is also marked as done
                     // and points back to this one, so both sides of the pair stay consistent.
                     if (evidenz.ErledigtDurchEvidenz == null) continue;
-                    var temp = evidenz;
-                    evidenz = _evidenzDao.FindOneByKey(temp.ErledigtDurchEvidenz);
+                    var ausgangsEvidenz = evidenz;
+                    evidenz = _evidenzDao.FindOneByKey(ausgangsEvidenz.ErledigtDurchEvidenz);
                     evidenz.ErledigtDurch = null;
-                    evidenz.ErledigtDurchEvidenz = temp;
+                    evidenz.ErledigtDurchEvidenz = ausgangsEvidenz;
                     evidenz.ErledigtVon = _loginService.LoggedInUser;
                     evidenz.ErledigtAm = DateTime.Now;
                     _evidenzDao.Update(evidenz);
@@ -1111,15 +1111,14 @@ namespace JALRINIX.Common.Services.Impl
                 throw new NotSupportedException();
             }
             var result = CalculateFolgeevidenz(evidenzArt, poco, selectedMatches);
-            var c = poco.Kopf.RekoLieferant ?? poco.Kopf.Gutschrift?.RekoLieferant;
-            if (c == null)
+            var rekoLieferant = poco.Kopf.RekoLieferant ?? poco.Kopf.Gutschrift?.RekoLieferant;
+            if (rekoLieferant == null)
             {
                 throw new ArgumentException();
             }
             //Retoureninformation in Folgeevidenz einbauen
             var retoure = selectedMatches.All(m => m.Evidenz.ZuRetoure != null) ? selectedMatches.FirstOrDefault()?.Evidenz.ZuRetoure : null;
-            EvidenzPoco folge = new EvidenzPoco { IstFolgeevidenz = true, ZuPosition = poco, ZuRetoure = retoure, RekoLieferant = c, Art = evidenzArt, Menge = result.menge, Betrag = retoure == null ? result.brutto : (decimal?)null };
-            return folge;
+            return new EvidenzPoco { IstFolgeevidenz = true, ZuPosition = poco, ZuRetoure = retoure, RekoLieferant = rekoLieferant, Art = evidenzArt, Menge = result.menge, Betrag = retoure == null ? result.brutto : (decimal?)null };
         }
 
         /// <summary>

@@ -53,8 +53,7 @@ namespace JALRINIX.Common.Services.Impl
 
     public RetourePoco FindOneByKey(RetourePoco retourePk)
     {
-      RetourePoco retourePoco = _retoureDao.FindOneByKey(retourePk, true);
-      return retourePoco;
+      return _retoureDao.FindOneByKey(retourePk, true);
     }
 
 
@@ -339,9 +338,8 @@ namespace JALRINIX.Common.Services.Impl
         "Retoure kann nicht automatisch exportiert werden.",
         (autoExport) =>
         {
-          // The cast assumes FindByKey returns a collection; the loaded retouren are updated in
-          // bulk after their number is set.
-          var retouren = (ICollection<RetourePoco>) _retoureDao.FindByKey(autoExport.Select(x => x.ZuRetoure), true);
+          // The loaded retouren are updated in bulk after their number is set.
+          var retouren = _retoureDao.FindByKey(autoExport.Select(x => x.ZuRetoure), true);
 
           // Every retoure in one automatic export gets the same fresh ExterneNummer, which later
           // groups them as one batch.
@@ -421,14 +419,14 @@ namespace JALRINIX.Common.Services.Impl
         // wäre aktuell bei doppelter Zuordnung der Fall, wird jedoch nicht mehr geschehen, bei korrekter Implementierung ;)
         return null;
 
-      void CreatedHookManual(AgendaPoco g)
+      void CreatedHookManual(AgendaPoco ag)
       {
-        g.Status = AgendaStatusExtensions.ChangeToIsnotAutoProcessed(AgendaStatusExtensions.ChangeToCannotBeAutoProcessed(AgendaStatusExtensions.ChangeToCannotExecuteAction(AgendaStatusExtensions.ChangeToCannotGenerallyExecuteAction(g.Status))));
+        ag.Status = AgendaStatusExtensions.ChangeToIsnotAutoProcessed(AgendaStatusExtensions.ChangeToCannotBeAutoProcessed(AgendaStatusExtensions.ChangeToCannotExecuteAction(AgendaStatusExtensions.ChangeToCannotGenerallyExecuteAction(ag.Status))));
       }
 
-      void CreatedHookAuto(AgendaPoco i)
+      void CreatedHookAuto(AgendaPoco ag)
       {
-        i.Status = AgendaStatusExtensions.ChangeToIsnotAutoProcessed(AgendaStatusExtensions.ChangeToCanBeAutoProcessed(AgendaStatusExtensions.ChangeToCanExecuteAction(AgendaStatusExtensions.ChangeToCanGenerallyExecuteAction(i.Status))));
+        ag.Status = AgendaStatusExtensions.ChangeToIsnotAutoProcessed(AgendaStatusExtensions.ChangeToCanBeAutoProcessed(AgendaStatusExtensions.ChangeToCanExecuteAction(AgendaStatusExtensions.ChangeToCanGenerallyExecuteAction(ag.Status))));
       }
 
       // F0 prints the quantity without decimals, e.g. 3.00 becomes "3"; values are rounded, not
