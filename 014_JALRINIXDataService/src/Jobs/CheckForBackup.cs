@@ -96,7 +96,7 @@ namespace JALRINIX.DataService.Jobs
 			// so it is not picked up again on the next run.
 			if (settings != null && settings.SicherungsstreckeAktiv && bProgramDBRunning)
 			{
-				using (SqlConnection con = new SqlConnection(Fixwerte.GetConnString(1, true)))
+				using (SqlConnection con = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
 				{
 					con.Open();
 					var LateCopyDBs = DB.GetSicherungsstreckeToDo();
@@ -192,7 +192,7 @@ namespace JALRINIX.DataService.Jobs
 
 					try
 					{
-						using (SqlConnection con = new SqlConnection(Fixwerte.GetConnString(1, true)))
+						using (SqlConnection con = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
 						{
 							con.Open();
 

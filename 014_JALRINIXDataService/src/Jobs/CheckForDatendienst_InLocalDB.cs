@@ -24,7 +24,7 @@ namespace JALRINIX.DataService.Jobs
 			{
 				byte[] ba = null;
 
-				using (var con = new System.Data.SqlClient.SqlConnection(Fixwerte.GetConnString(1, false)))
+				using (var con = new System.Data.SqlClient.SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
 				{
 					con.Open();
 

@@ -270,7 +270,7 @@ namespace JALRINIX.DataService.DAL.DBM
                 return;
             }
 
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 using (SqlCommand cmd = new SqlCommand("DROP DATABASE " + QuoteIdentifier(name)))
@@ -293,7 +293,7 @@ namespace JALRINIX.DataService.DAL.DBM
                 Console.WriteLine("Name enthielt ungültige Zeichen!");
                 return;
             }
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 // ChangeDatabase makes the script below run inside the target database and not in
@@ -406,7 +406,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         /// </summary>
         public static string GetSQLHostName()
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 using (SqlCommand cmd = new SqlCommand("SELECT SERVERPROPERTY('MachineName')", cn))
@@ -418,7 +418,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static DateTime GetLastDatendienstInfo()
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec spGetLastEingespieltenDatendienst", cn))
@@ -437,7 +437,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static DateTime DeleteDownloadInfo(int DownloadInfoId)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec spDeleteDownloadInfo @DownloadInfoId", cn))
@@ -454,7 +454,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         /// </summary>
         public static DDownloadInfo GetLastDownloadInfo(char Typ)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec spGetLastDownloadInfo @Typ", cn))
@@ -481,7 +481,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static void SetLastDownloadInfo(DDownloadInfo di)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec spSetLastDownloadInfo @Typ, @FileSize, @FileName, @LastModifiedDate, @CheckedTime, @ResultText", cn))
@@ -505,7 +505,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         {
             List<DBBackupStatus> rc = new List<DBBackupStatus>();
 
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec spBackup_GetBackupHistory ", cn))
@@ -534,7 +534,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         {
             List<DBBackupStatus> rc = new List<DBBackupStatus>();
 
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec spGetSicherungsstreckeToDo ", cn))
@@ -563,7 +563,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         /// </summary>
         public static BackupSettings GetBackupSettings()
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec spBackup_GetSettings ", cn))
@@ -622,7 +622,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         {
             List<DSQLBackupFile> rc = new List<DSQLBackupFile>();
 
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec spBackup_GetBackupFiles @Path", cn))
@@ -651,7 +651,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         {
             List<DSQLDatabase> rc = new List<DSQLDatabase>();
 
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand(
@@ -708,7 +708,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         /// </summary>
         public static string GetApoSummary()
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand(
@@ -725,7 +725,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         /// </summary>
         public static void AttachDB(string strDBName, string strMDF, string strLDF)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("CREATE DATABASE " + QuoteIdentifier(strDBName) + " ON PRIMARY ( FILENAME = " + QuoteLiteral(strMDF) + ") LOG ON ( FILENAME = " + QuoteLiteral(strLDF) + " ) FOR ATTACH", cn))
@@ -737,7 +737,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static void DetachDB(string strDBName)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 // SINGLE_USER WITH ROLLBACK IMMEDIATE cuts off other connections first, otherwise
@@ -758,7 +758,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static string RestoreDB(string strDBName, string BackupFileName, string targetPath, bool withReplace)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
 
@@ -814,7 +814,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static string BackupDB(string strDBName, string targetPath)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
 
@@ -833,7 +833,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static void RepairUserPermissions(string strDBName)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 // Wir wiederholen den USE Versuch, weil die DB evtl. Garade einen
@@ -893,7 +893,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static void DeleteFile(string sPath)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec spBackup_DeleteBackupFile @Path", cn))
@@ -910,7 +910,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         /// </summary>
         public static bool CreateSubFolder(string sPath)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand("exec master.dbo.xp_create_subdir @Path", cn))
@@ -965,7 +965,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         // die Datenbank nachträglich in die Instanz importiert.
         public static void ChangeUserFromDB(string strDBName)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 // Database users are mapped again to the server logins of the same name after an
@@ -981,7 +981,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static void SetSingleUserMode(string strDBName)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 // ROLLBACK IMMEDIATE ends other sessions' open transactions at once.
@@ -995,7 +995,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         }
         public static void SetMultiUserMode(string strDBName)
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 using (var cmd = new SqlCommand(@"USE " + QuoteIdentifier(strDBName) + @" ALTER DATABASE " + QuoteIdentifier(strDBName) + " SET MULTI_USER"))
@@ -1008,7 +1008,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
 
         public static void ResetSAPZugangsdaten()
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(4, true)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.MASTER, true)))
             {
                 cn.Open();
                 // The statement always works on the database named HD, whatever the connection's
@@ -1022,7 +1022,7 @@ CLOSE DropSeqCursor DEALLOCATE DropSeqCursor
         }
         public static string GetReleaseChannel()
         {
-            using (var cn = new SqlConnection(Fixwerte.GetConnString(1)))
+            using (var cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM)))
             {
                 cn.Open();
                 // Reads Channel from database HD regardless of the connection's catalog. It
