@@ -18,7 +18,7 @@ internal class StartCommand : ICommand
         // true normally.
         if (ExecuteInternal())
         {
-            throw new CommandException(1);
+            throw new CommandException(Constants.EXITCODE_SERVICE_STARTED);
         }
 
         return true;

@@ -25,10 +25,10 @@ namespace JALRINIX.DataService.Commands
                 var retBesonders = _adminService.TestSicherungsstrecke();
                 if (retBesonders.Item1 == true)
                 { //success
-                    throw new CommandException(0);
+                    throw new CommandException(Consts.EXITCODE_SICHERUNGSSTRECKETEST_OK);
                 }else
                 {
-                    throw new CommandException(101 + retBesonders.Item2);
+                    throw new CommandException(Consts.EXITCODE_SICHERUNGSSTRECKETEST_ERROR2 + retBesonders.Item2);
                 }
             }
             catch (CommandException)
@@ -40,7 +40,7 @@ namespace JALRINIX.DataService.Commands
             catch (Exception)
             {
                 throw new CommandException(
-                        100, 
+                        Consts.EXITCODE_SICHERUNGSSTRECKETEST_ERROR, 
                         "Keine Antwort erhalten! Dienst nicht gestartet?"
                     );
             }

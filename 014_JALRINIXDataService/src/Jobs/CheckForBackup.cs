@@ -73,7 +73,7 @@ namespace JALRINIX.DataService.Jobs
 
 			// Returns before any database access, so even pending mirror copies are skipped while
 			// blocked.
-			if (!args.Force && ErrorCounter >= 3)
+			if (!args.Force && ErrorCounter >= JobHelper.MAX_ERRORCOUNT)
 			{
 				_shouldUpdateSyncState = false;
 				return new JobResult() { MarkAsCompleted = true, ActionResult = false, BeSilent = false, Status = $"Aufgrund von zu vielen Fehlern beendet" };
