@@ -48,7 +48,7 @@ namespace JALRINIX.DataService.Jobs
         #endregion
         
         protected override OblezaSyncTypeEnum OblezaSyncType { get { return OblezaSyncTypeEnum.PendingBackorderCancelling; } }
-        protected override SyncStatePoco.SyncTypeEnum? SyncType => (SyncStatePoco.SyncTypeEnum?)null; //Daten werden separat abgerufen, benötigt somit zum Testen auch keinen SyncDatum- / SyncState-Eintrag
+        protected override SyncStatePoco.SyncTypeEnum? SyncType => null; //Daten werden separat abgerufen, benötigt somit zum Testen auch keinen SyncDatum- / SyncState-Eintrag
 
         BackorderCancelClient _backorderCancelClient;
 

@@ -47,7 +47,7 @@ namespace JALRINIX.DataService.Jobs
         #endregion
 
         protected override OblezaSyncTypeEnum OblezaSyncType { get { return OblezaSyncTypeEnum.Backorderupload; } }
-        protected override SyncStatePoco.SyncTypeEnum? SyncType => (SyncStatePoco.SyncTypeEnum?)null; //Daten werden separat abgerufen, benötigt somit zum Testen auch keinen SyncDatum- / SyncState-Eintrag
+        protected override SyncStatePoco.SyncTypeEnum? SyncType => null; //Daten werden separat abgerufen, benötigt somit zum Testen auch keinen SyncDatum- / SyncState-Eintrag
 
         BackorderOverviewClient _backorderOverviewClient;
 

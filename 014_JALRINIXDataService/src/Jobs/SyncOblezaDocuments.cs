@@ -179,7 +179,7 @@ namespace JALRINIX.DataService.Jobs
                     byte[] Ar;
                     // DocumentSource is expected to hold Base64 text. A malformed value throws a
                     // FormatException, which is logged by the catch below as an unknown error.
-                    Ar = Convert.FromBase64String((string)docResult.DocumentSource);
+                    Ar = Convert.FromBase64String(docResult.DocumentSource);
 
                     if (!IsPdf(Ar))
                     {

@@ -1037,7 +1037,7 @@ namespace JALRINIX.DataService.Jobs
 
                             //Skonto wird nur Brutto geliefert. Der Betrag ist ggf. Netto, aber auf jeden Fall mit MWst aufgeschlagen
                             //Netto kann fehlen, also Bruttobetrag / (Steuer / 100 + 1)
-                            skonto.Netto = skonto.Brutto / (((decimal)taxSegmentation.Percentage / 100) + 1);
+                            skonto.Netto = skonto.Brutto / ((taxSegmentation.Percentage / 100) + 1);
                             skonto.USt = skonto.Brutto - skonto.Netto;
                             KopfZuordnen(skonto);
                             _belegSummenDao.Insert(skonto);
