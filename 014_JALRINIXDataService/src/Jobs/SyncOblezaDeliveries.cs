@@ -137,10 +137,7 @@ namespace JALRINIX.DataService.Jobs
             var res = DoRetry(req.FromDate, () =>
             {
                 Logger.LogInformation("Alphascheine Frage Alphascheine im Zeitraum " + req.FromDate.ToString("dd.MM.yyyy") + " - " + req.ToDate.ToString("dd.MM.yyyy") + " ab...");
-                var overview = _delOverview.DeliveryOverview_O(req);
-
-
-                return overview;
+                return _delOverview.DeliveryOverview_O(req);
             });
 
             if (res == null)
@@ -405,8 +402,7 @@ namespace JALRINIX.DataService.Jobs
             res = DoRetry("O" + req.FromDate.ToString("yyyy-MM-dd"), () =>
             {
                 Logger.LogInformation("Alphascheine Frage offene Alphascheine im Zeitraum " + req.FromDate.ToString("dd.MM.yyyy") + " - " + req.ToDate.ToString("dd.MM.yyyy") + " ab...");
-                var overview = _delOverview.DeliveryOverview_O(req);
-                return overview;
+                return _delOverview.DeliveryOverview_O(req);
             });
 
             // A missing result or any open delivery keeps the day open. Releasing and success are
