@@ -112,7 +112,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("MatchAll", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("MatchAll", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -123,7 +123,7 @@ namespace JALRINIX.DataService.Jobs
 
             // The method name and the job name differ. The container is keyed by the string, so
             // renaming the method does not change which job runs.
-            return ExecuteTask("SyncOblezaDocuments", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncOblezaDocuments", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -132,7 +132,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncOblezaDeliveries", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncOblezaDeliveries", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -141,7 +141,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncOblezaInvoices", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncOblezaInvoices", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -150,7 +150,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncWareneingaenge", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncWareneingaenge", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -159,7 +159,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncApoInfo", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncApoInfo", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -168,7 +168,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncRetouren", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncRetouren", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -177,7 +177,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncRetourenPush", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncRetourenPush", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -197,7 +197,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncOblezaBackorders", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncOblezaBackorders", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -206,7 +206,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncOblezaBackorderCancellations", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncOblezaBackorderCancellations", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -224,7 +224,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncRueckstaendeERP", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncRueckstaendeERP", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -242,7 +242,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncRueckstaendePushERP", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncRueckstaendePushERP", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -260,7 +260,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncOblezaBatchRecalls", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncOblezaBatchRecalls", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -269,7 +269,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncWaWiTyp", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncWaWiTyp", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -278,7 +278,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncRetourenGutschreibenPush", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncRetourenGutschreibenPush", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -296,7 +296,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("CheckNewDatendienstHTTPs", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("CheckNewDatendienstHTTPs", new PeriodicJobArgs(force: false));
         }
 
 
@@ -305,7 +305,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("CheckForDatendienst_InLocalDB", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("CheckForDatendienst_InLocalDB", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -314,7 +314,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncAktionenERP", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncAktionenERP", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -332,7 +332,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncAktionenPushERP", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncAktionenPushERP", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -350,7 +350,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("SyncOblezaAktionen", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("SyncOblezaAktionen", new PeriodicJobArgs(force: false));
         }
 
         /// <inheritdoc/>
@@ -368,12 +368,12 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("CheckNewVersionHTTPs", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("CheckNewVersionHTTPs", new PeriodicJobArgs(force: false));
         }
 
         /// <summary>
         /// These overloads pass the caller's args through unchanged. A null args reaches the job as
-        /// null here, whereas the serialized scheduler replaces it with silent: false.
+        /// null here, whereas the serialized scheduler replaces it with force: false.
         /// </summary>
         public JobResult CheckNewVersionHTTPs(PeriodicJobArgs args)
         {
@@ -388,7 +388,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("CheckForUpdate_InLocalDB", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("CheckForUpdate_InLocalDB", new PeriodicJobArgs(force: false));
         }
 
         public JobResult CheckForUpdate_InLocalDB(PeriodicJobArgs args)
@@ -404,7 +404,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("CheckForBackup", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("CheckForBackup", new PeriodicJobArgs(force: false));
         }
 
         public JobResult CheckForBackup(PeriodicJobArgs args)
@@ -420,7 +420,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("ClearOldSessions", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("ClearOldSessions", new PeriodicJobArgs(force: false));
         }
 
         public JobResult AutoFreigabeSonstige()
@@ -428,7 +428,7 @@ namespace JALRINIX.DataService.Jobs
             if (_isCanceled)
                 return JobResult.CreateFailed(null, "Job-Ausführung wurde beendet.");
 
-            return ExecuteTask("AutoFreigabeSonstige", new PeriodicJobArgs(silent: false));
+            return ExecuteTask("AutoFreigabeSonstige", new PeriodicJobArgs(force: false));
         }
 
         public JobResult AutoFreigabeSonstige(PeriodicJobArgs args)

@@ -47,8 +47,8 @@ namespace JALRINIX.DataService.Jobs
             try
             {
                 // The job is queued behind any job already waiting, then this thread blocks until
-                // it completes. A null args becomes silent: false at execution time.
-                var task = _singleThreadExecutor.Queue(() => ExecuteTask(name, args ?? new PeriodicJobArgs(silent: false)));
+                // it completes. A null args becomes force: false at execution time.
+                var task = _singleThreadExecutor.Queue(() => ExecuteTask(name, args ?? new PeriodicJobArgs(force: false)));
                 task.Wait();
                 return task.Result;
             }
@@ -262,7 +262,7 @@ namespace JALRINIX.DataService.Jobs
 
         public JobResult CheckNewVersionHTTPs()
         {
-            return RunJob("CheckNewVersionHTTPs", new PeriodicJobArgs(silent: false));
+            return RunJob("CheckNewVersionHTTPs", new PeriodicJobArgs(force: false));
         }
 
         public JobResult CheckNewVersionHTTPs(PeriodicJobArgs args)
@@ -272,7 +272,7 @@ namespace JALRINIX.DataService.Jobs
 
         public JobResult CheckForUpdate_InLocalDB()
         {
-            return RunJob("CheckForUpdate_InLocalDB", new PeriodicJobArgs(silent: false));
+            return RunJob("CheckForUpdate_InLocalDB", new PeriodicJobArgs(force: false));
         }
 
         public JobResult CheckForUpdate_InLocalDB(PeriodicJobArgs args)

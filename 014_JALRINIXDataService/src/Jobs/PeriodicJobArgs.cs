@@ -10,9 +10,9 @@ namespace JALRINIX.DataService.Jobs
     /// </summary>
     public class PeriodicJobArgs
     {
-        public PeriodicJobArgs(bool silent)
+        public PeriodicJobArgs(bool force)
         {
-            Force = silent;
+            Force = force;
         }
         /// <summary>
         /// Set when a run is requested explicitly rather than by the schedule.
@@ -31,9 +31,9 @@ namespace JALRINIX.DataService.Jobs
         /// <summary>
         /// Ties a run to one supplier, identified by its GUID.
         /// </summary>
-        public PeriodicEPharmJobArgs(bool ignoreNachtmodus, Guid Phbxxxxx) : base(ignoreNachtmodus)
+        public PeriodicEPharmJobArgs(bool force, Guid rekoLieferantGuid) : base(force)
         {
-            RekoLieferantGuid = Phbxxxxx;
+            RekoLieferantGuid = rekoLieferantGuid;
         }
 
         public Guid RekoLieferantGuid { get; set; }
