@@ -142,11 +142,11 @@ namespace JALRINIX.DataService.Modules.ERP.AIT2_AIT
         // The conversion may yield several ERP returns. All positions are gathered onto the first
         // one, and that single merged return is sent, so the header data of the other returns is
         // dropped.
-        var lie = RetoureConverter.Convert(retoure);
-        var pos = lie.SelectMany(k => k.Positionen).ToList();
+        var dtoList = RetoureConverter.Convert(retoure);
+        var pos = dtoList.SelectMany(k => k.Positionen).ToList();
         // First cannot throw here, provided the conversion yields at least one return for a
         // non-empty list.
-        var rtn = lie.First();
+        var rtn = dtoList.First();
         rtn.Positionen = pos;
         // The failure list is always empty; an error from the ERP call escapes as an exception
         // rather than being reported per return.

@@ -491,7 +491,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVSRest
         public IErpServiceData.RetoureCreated CreateLieferantenRetoureOhneEntgelt(List<RetourePoco> retoure, string erpUserId)
         {
             // An empty list sends nothing and returns the empty result, which also keeps
-            // tmp.First() below from being called on an empty sequence.
+            // dtoList.First() below from being called on an empty sequence.
             if (retoure.Count < 1)
             {
                 return IErpServiceData.RetoureCreated.Empty;
@@ -505,8 +505,8 @@ namespace JALRINIX.DataService.Modules.ERP.AVSRest
             {
                 retourePoco.Positionsnummer = i;
             }
-            var tmp = RetoureConverter.Convert(retoureNew);
-            var positionen = tmp.SelectMany(k => k.Positionen).ToList();
+            var dtoList = RetoureConverter.Convert(retoureNew);
+            var positionen = dtoList.SelectMany(k => k.Positionen).ToList();
             
             var resultUnchecked = AvsRequest<CreateRetoureResultResultDtoV1, CreateRetoureResultDtoV1>(
                 DataEndpointPraefix(nameof(CreateLieferantenRetoureOhneEntgelt)),
@@ -516,7 +516,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVSRest
                     // positions of all of them. This sends a single return carrying every position
                     // in one request, and any header data of the other converted returns is
                     // dropped.
-                    var createRetourDto = tmp.First();
+                    var createRetourDto = dtoList.First();
                     createRetourDto.Positionen = positionen;
 
                     request.AddJsonBody(new CreateLieferantenRetoureOhneEntgeltRequestDtoV1
@@ -567,7 +567,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVSRest
 
         public IErpServiceData.RetoureCreated CreateLieferantenRetoureRueckruf(List<RetourePoco> retoure, string erpUserId)
         {
-            // Empty input returns without a request, and tmp.First() below is never reached with
+            // Empty input returns without a request, and dtoList.First() below is never reached with
             // nothing to take.
             if (retoure.Count < 1)
             {
@@ -581,8 +581,8 @@ namespace JALRINIX.DataService.Modules.ERP.AVSRest
             {
                 retourePoco.Positionsnummer = i;
             }
-            var tmp = RetoureConverter.Convert(retoureNew);
-            var positionen = tmp.SelectMany(k => k.Positionen).ToList();
+            var dtoList = RetoureConverter.Convert(retoureNew);
+            var positionen = dtoList.SelectMany(k => k.Positionen).ToList();
             
             var resultUnchecked = AvsRequest<CreateRetoureResultResultDtoV1, CreateRetoureResultDtoV1>(
                 DataEndpointPraefix("CreateRueckrufRetoure"),
@@ -590,7 +590,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVSRest
                 {
                     // All converted returns are sent as one return: the first one carries the
                     // positions of all of them.
-                    var createRetourDto = tmp.First();
+                    var createRetourDto = dtoList.First();
                     createRetourDto.Positionen = positionen;
 
                     request.AddJsonBody(new CreateRueckrufRetoureRequestDtoV1
