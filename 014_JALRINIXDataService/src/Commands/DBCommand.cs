@@ -269,31 +269,31 @@ namespace JALRINIX.DataService.Commands
             }
             // A missing value defaults to an empty string, which the checks below treat as an
             // error.
-            var sPath1 = key.GetValue("DefaultData", "").ToString();
-            var sPath2 = key.GetValue("DefaultLog", "").ToString();
+            var dataPath = key.GetValue("DefaultData", "").ToString();
+            var logPath = key.GetValue("DefaultLog", "").ToString();
 
-            if (string.IsNullOrEmpty(sPath1))
+            if (string.IsNullOrEmpty(dataPath))
             {
                 throw new CommandException(88003, "Fehler 3 beim Auslesen des SQL-Server-Pfades!");
             }
 
-            if (string.IsNullOrEmpty(sPath2))
+            if (string.IsNullOrEmpty(logPath))
             {
                 throw new CommandException(88004, "Fehler 4 beim Auslesen des SQL-Server-Pfades!");
             }
 
             _logger.LogInformation(Constants.LogEvent_Out, "");
             _logger.LogInformation(Constants.LogEvent_Out, "SQL-Server-Daten-Pfad ermittelt: ");
-            _logger.LogInformation(Constants.LogEvent_Out, sPath1);
+            _logger.LogInformation(Constants.LogEvent_Out, dataPath);
 
             // Data and log files are required to share one directory; a different log path aborts
             // with 88005.
-            if (sPath1 != sPath2)
+            if (dataPath != logPath)
             {
-                throw new CommandException(88005, "Abweichenden SQL-Server-Log-Pfad ermittelt:\r\n " + sPath2 + "\r\nFehler 5 beim Auslesen des SQL-Server-Pfades!");
+                throw new CommandException(88005, "Abweichenden SQL-Server-Log-Pfad ermittelt:\r\n " + logPath + "\r\nFehler 5 beim Auslesen des SQL-Server-Pfades!");
             }
 
-            return sPath1;
+            return dataPath;
 
         }
 

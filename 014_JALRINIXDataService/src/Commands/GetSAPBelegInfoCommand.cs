@@ -71,18 +71,18 @@ namespace JALRINIX.DataService.Commands
 
                 try
                 {
-                    var t = _delDetail.DeliveryDetail_O(reqDel);
+                    var respDel = _delDetail.DeliveryDetail_O(reqDel);
                     // An empty delivery result means the number is not a delivery note, so it is
                     // tried as an invoice instead.
-                    if (t.Rows?.Row?.Any() == true)
+                    if (respDel.Rows?.Row?.Any() == true)
                     {
-                        var o = t.Rows.Row[0];
+                        var delivery = respDel.Rows.Row[0];
 
                         if (jsonExport)
-                            SyncOblezaJob.WriteRespToJson(nr, t, einstellungenPoco.WebserviceIDF, _logger);
+                            SyncOblezaJob.WriteRespToJson(nr, respDel, einstellungenPoco.WebserviceIDF, _logger);
 
-                        dt = o.DeliveryDate.Date;
-                        var arch = o.ArchiveDocuments.ArchiveDocument.Length;
+                        dt = delivery.DeliveryDate.Date;
+                        var arch = delivery.ArchiveDocuments.ArchiveDocument.Length;
 
                         _logger.LogInformation($"{nr} -> {dt:dd.MM.yyyy} - Alphaschein - {arch} Dokument(e)");
                     }

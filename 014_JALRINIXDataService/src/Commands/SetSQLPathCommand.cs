@@ -56,23 +56,23 @@ internal class SetSqlPathCommand : ICommand
         }
 
         // Missing values read as an empty string, so logging never sees null.
-        var value = registryKey2.GetValue(@"DefaultData", "").ToString();
-        var value2 = registryKey2.GetValue(@"DefaultLog", "").ToString();
+        var dataPath = registryKey2.GetValue(@"DefaultData", "").ToString();
+        var logPath = registryKey2.GetValue(@"DefaultLog", "").ToString();
         _logger.LogInformation(Constants.LogEvent_Out, @"Datenpfad:");
-        _logger.LogInformation(Constants.LogEvent_Out, value);
+        _logger.LogInformation(Constants.LogEvent_Out, dataPath);
         _logger.LogInformation(Constants.LogEvent_Out, @"Logpfad:");
-        _logger.LogInformation(Constants.LogEvent_Out, value2);
+        _logger.LogInformation(Constants.LogEvent_Out, logPath);
         // args[1] is required; without it this throws IndexOutOfRangeException after the old paths
         // are logged. Data and log share the same path.
         registryKey2.SetValue(@"DefaultData", args[1]);
         registryKey2.SetValue(@"DefaultLog", args[1]);
         _logger.LogInformation(Constants.LogEvent_Out, @"Pfad gesetzt - neue Werte:");
-        value = registryKey2.GetValue(@"DefaultData", "").ToString();
-        value2 = registryKey2.GetValue(@"DefaultLog", "").ToString();
+        dataPath = registryKey2.GetValue(@"DefaultData", "").ToString();
+        logPath = registryKey2.GetValue(@"DefaultLog", "").ToString();
         _logger.LogInformation(Constants.LogEvent_Out, @"Datenpfad:");
-        _logger.LogInformation(Constants.LogEvent_Out, value);
+        _logger.LogInformation(Constants.LogEvent_Out, dataPath);
         _logger.LogInformation(Constants.LogEvent_Out, @"Logpfad:");
-        _logger.LogInformation(Constants.LogEvent_Out, value2);
+        _logger.LogInformation(Constants.LogEvent_Out, logPath);
         return false;
     }
 }

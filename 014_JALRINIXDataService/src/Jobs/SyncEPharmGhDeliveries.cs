@@ -336,22 +336,22 @@ namespace JALRINIX.DataService.Jobs
                         switch (document.DocType)
                         {
                             case enumDocType.NarcoticNote:
-                                var tuple1 = GetArgeInfoData<typNarcoticNote>(document.DocType, document.DocNr, supplier);
-                                deliveryDocRefNr = tuple1.typTyp.DeliveryDocRefNr;
-                                dateFromData = tuple1.documentData.DocDate;
-                                suppDocInfo = tuple1.typTyp.SuppDocInfo;
+                                var narcoticData = GetArgeInfoData<typNarcoticNote>(document.DocType, document.DocNr, supplier);
+                                deliveryDocRefNr = narcoticData.typTyp.DeliveryDocRefNr;
+                                dateFromData = narcoticData.documentData.DocDate;
+                                suppDocInfo = narcoticData.typTyp.SuppDocInfo;
                                 break;
                             case enumDocType.AlcoholNote:
-                                var tuple2 = GetArgeInfoData<typAlcoholNote>(document.DocType, document.DocNr, supplier);
-                                deliveryDocRefNr = tuple2.typTyp.DeliveryDocRefNr;
-                                dateFromData = tuple2.documentData.DocDate;
-                                suppDocInfo = tuple2.typTyp.SuppDocInfo;
+                                var alcoholData = GetArgeInfoData<typAlcoholNote>(document.DocType, document.DocNr, supplier);
+                                deliveryDocRefNr = alcoholData.typTyp.DeliveryDocRefNr;
+                                dateFromData = alcoholData.documentData.DocDate;
+                                suppDocInfo = alcoholData.typTyp.SuppDocInfo;
                                 break;
                             case enumDocType.PoisonNote:
-                                var tuple3 = GetArgeInfoData<typPoisonNote>(document.DocType, document.DocNr, supplier);
-                                deliveryDocRefNr = tuple3.typTyp.DeliveryDocRefNr;
-                                dateFromData = tuple3.documentData.DocDate;
-                                suppDocInfo = tuple3.typTyp.SuppDocInfo;
+                                var poisonData = GetArgeInfoData<typPoisonNote>(document.DocType, document.DocNr, supplier);
+                                deliveryDocRefNr = poisonData.typTyp.DeliveryDocRefNr;
+                                dateFromData = poisonData.documentData.DocDate;
+                                suppDocInfo = poisonData.typTyp.SuppDocInfo;
                                 break;
                             default:
                                 throw new ArgumentOutOfRangeException();

@@ -115,12 +115,12 @@ namespace JALRINIX.DataService.Jobs
                 var bci = new BackorderCancel.ct_BackorderCancelRequestBackorderCancelItem();
                 // Replaces the stored reference with the full backorder record. The order and
                 // position numbers are needed for the request and for matching the response.
-                var r = ag.ZuRueckstandSAP = _rueckstandSAPDao.FindOneByKey(ag.ZuRueckstandSAP);
-                bci.OrderNumber = r.BestellnummerSAP;
-                bci.OrderPosition = r.BestellPosNrSAP;
+                var rueckstand = ag.ZuRueckstandSAP = _rueckstandSAPDao.FindOneByKey(ag.ZuRueckstandSAP);
+                bci.OrderNumber = rueckstand.BestellnummerSAP;
+                bci.OrderPosition = rueckstand.BestellPosNrSAP;
                 backorderCancelItems.Add(bci);
 
-                Logger.LogInformation($"Füge Rückstand ({r.BestellnummerSAP}, {r.BestellPosNrSAP}) zu Absage hinzu.");
+                Logger.LogInformation($"Füge Rückstand ({rueckstand.BestellnummerSAP}, {rueckstand.BestellPosNrSAP}) zu Absage hinzu.");
             }
 
             // With nothing to cancel, the job ends successfully and the web service is not called.

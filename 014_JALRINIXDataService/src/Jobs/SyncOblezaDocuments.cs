@@ -81,10 +81,10 @@ namespace JALRINIX.DataService.Jobs
             }
             foreach (var herbadok in dokumente)
             {
-                var dokumente1 = _dokDao.FindByFKeyOblezaDokument(herbadok);
+                var verknuepfteDokumente = _dokDao.FindByFKeyOblezaDokument(herbadok);
                 // One OblezaDokument can be linked to several DokumentPoco rows, and each of them
                 // is downloaded and stored separately.
-                foreach (var dok in dokumente1.ToList())
+                foreach (var dok in verknuepfteDokumente.ToList())
                 {
                     try
                     {
