@@ -16,7 +16,7 @@ namespace JALRINIX.DataService
         private readonly Microsoft.Extensions.Logging.ILogger _logger;
         private bool _bShutdown;
         private System.ComponentModel.IContainer components;
-        private Label label1;
+        private Label lblTitle;
         private TextBox txtHD;
 
         [DllImport("USER32.DLL")]
@@ -178,19 +178,19 @@ namespace JALRINIX.DataService
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Updatestatus));
-            label1 = new Label();
+            lblTitle = new Label();
             txtHD = new TextBox();
             SuspendLayout();
             // 
-            // label1
+            // lblTitle
             // 
-            label1.AutoSize = true;
-            label1.Font = new System.Drawing.Font("Verdana", 14.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
-            label1.Location = new System.Drawing.Point(19, 9);
-            label1.Name = "label1";
-            label1.Size = new System.Drawing.Size(340, 23);
-            label1.TabIndex = 0;
-            label1.Text = "Obleza Digital Aktualisierung...";
+            lblTitle.AutoSize = true;
+            lblTitle.Font = new System.Drawing.Font("Verdana", 14.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
+            lblTitle.Location = new System.Drawing.Point(19, 9);
+            lblTitle.Name = "lblTitle";
+            lblTitle.Size = new System.Drawing.Size(340, 23);
+            lblTitle.TabIndex = 0;
+            lblTitle.Text = "Obleza Digital Aktualisierung...";
             // 
             // txtHD
             // 
@@ -206,7 +206,7 @@ namespace JALRINIX.DataService
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new System.Drawing.Size(519, 200);
             Controls.Add(txtHD);
-            Controls.Add(label1);
+            Controls.Add(lblTitle);
             Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
             MaximumSize = new System.Drawing.Size(535, 239);
             MinimumSize = new System.Drawing.Size(535, 239);
