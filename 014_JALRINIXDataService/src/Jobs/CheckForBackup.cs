@@ -73,7 +73,7 @@ namespace JALRINIX.DataService.Jobs
 
 			// Returns before any database access, so even pending mirror copies are skipped while
 			// blocked.
-			if (!args.Force && ErrorCounter >= 3)
+			if (!args.Force && ErrorCounter >= JobHelper.MAX_ERRORCOUNT)
 			{
 				_shouldUpdateSyncState = false;
 				return new JobResult() { MarkAsCompleted = true, ActionResult = false, BeSilent = false, Status = $"Aufgrund von zu vielen Fehlern beendet" };
@@ -96,7 +96,7 @@ namespace JALRINIX.DataService.Jobs
 			// so it is not picked up again on the next run.
 			if (settings != null && settings.SicherungsstreckeAktiv && bProgramDBRunning)
 			{
-				using (SqlConnection con = new SqlConnection(Fixwerte.GetConnString(1, true)))
+				using (SqlConnection con = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
 				{
 					con.Open();
 					var LateCopyDBs = DB.GetSicherungsstreckeToDo();
@@ -192,7 +192,7 @@ namespace JALRINIX.DataService.Jobs
 
 					try
 					{
-						using (SqlConnection con = new SqlConnection(Fixwerte.GetConnString(1, true)))
+						using (SqlConnection con = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
 						{
 							con.Open();
 

@@ -81,10 +81,10 @@ namespace JALRINIX.DataService.Jobs
             }
             foreach (var herbadok in dokumente)
             {
-                var dokumente1 = _dokDao.FindByFKeyOblezaDokument(herbadok);
+                var verknuepfteDokumente = _dokDao.FindByFKeyOblezaDokument(herbadok);
                 // One OblezaDokument can be linked to several DokumentPoco rows, and each of them
                 // is downloaded and stored separately.
-                foreach (var dok in dokumente1.ToList())
+                foreach (var dok in verknuepfteDokumente.ToList())
                 {
                     try
                     {
@@ -179,7 +179,7 @@ namespace JALRINIX.DataService.Jobs
                     byte[] Ar;
                     // DocumentSource is expected to hold Base64 text. A malformed value throws a
                     // FormatException, which is logged by the catch below as an unknown error.
-                    Ar = Convert.FromBase64String((string)docResult.DocumentSource);
+                    Ar = Convert.FromBase64String(docResult.DocumentSource);
 
                     if (!IsPdf(Ar))
                     {
