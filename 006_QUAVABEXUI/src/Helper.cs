@@ -108,26 +108,26 @@ namespace QUAVABEX.UI
             var retVal = new List<PflegeListBoxItem>();
             for (int i = 0; i < list.Count; i++)
             {
-                PflegeListBoxItem tmp = new PflegeListBoxItem();
-                tmp.Content = list[i];
-                tmp.DisplayMemberPropertyName = DisplayMemberPropertyName;
-                tmp.DisplayMember2ToolTipPropertyName = DisplayMember2ToolTipPropertyName;
-                tmp.IstDeaktiviertFunc = deaktiviert;
-                tmp.IstDurchgestrichenFunc = durchgestrichen;
-                tmp.CheckBox1Func = CheckBox1Fkt;
-                tmp.CheckBox2Func = CheckBox2Fkt;
-                tmp.CheckBox3Func = CheckBox3Fkt;
+                PflegeListBoxItem item = new PflegeListBoxItem();
+                item.Content = list[i];
+                item.DisplayMemberPropertyName = DisplayMemberPropertyName;
+                item.DisplayMember2ToolTipPropertyName = DisplayMember2ToolTipPropertyName;
+                item.IstDeaktiviertFunc = deaktiviert;
+                item.IstDurchgestrichenFunc = durchgestrichen;
+                item.CheckBox1Func = CheckBox1Fkt;
+                item.CheckBox2Func = CheckBox2Fkt;
+                item.CheckBox3Func = CheckBox3Fkt;
                 // Keeps the position in the source list, so the first element gets 0.
-                tmp.DefaultOrder = i;
+                item.DefaultOrder = i;
 
                 if (mybackground != null)
                 {
                     // Reads Background through its first accessor. The value must be a Brush, or
                     // the cast throws.
-                    tmp.Background = (Brush)mybackground.GetAccessors()[0].Invoke(tmp.Content, null);
+                    item.Background = (Brush)mybackground.GetAccessors()[0].Invoke(item.Content, null);
                 }
 
-                retVal.Add(tmp);
+                retVal.Add(item);
             }
             return retVal;
         }

@@ -26,10 +26,10 @@ namespace QUAVABEX.UI
 
           // Only FrameworkElement and other Visuals are asked for a visual parent; a
           // FrameworkContentElement has none, so it always falls through to the logical parent.
-          DependencyObject obj2 = (item as FrameworkElement) == null ? ((item as FrameworkContentElement) == null ? (((item as Visual) == null) ? null : VisualTreeHelper.GetParent(item)) : null) : VisualTreeHelper.GetParent(item);
-          if (obj2 != null)
+          DependencyObject visualParent = (item as FrameworkElement) == null ? ((item as FrameworkContentElement) == null ? (((item as Visual) == null) ? null : VisualTreeHelper.GetParent(item)) : null) : VisualTreeHelper.GetParent(item);
+          if (visualParent != null)
           {
-              return obj2;
+              return visualParent;
           }
           // Also reached when a visual has no visual parent yet, such as a popup root, so its
           // logical owner is used instead.

@@ -47,8 +47,8 @@ namespace QUAVABEX.UI.Base
 			}
 			else if ((view as FrameworkElement)?.DataContext is T1 && (view as FrameworkElement)?.DataContext is T2)
 			{
-				var tmp = ((FrameworkElement)view).DataContext;
-				return ((T1)tmp, (T2)tmp);
+				var dataContext = ((FrameworkElement)view).DataContext;
+				return ((T1)dataContext, (T2)dataContext);
 			}
 
 			return (null, null);

@@ -122,10 +122,10 @@ namespace QUAVABEX.UI.Controls
         public void AddText(string add, bool addSpaceBefore, bool checkContains = true, bool addSpaceAfterWhenNotEnd = true)
         {
             _logger.LogDebug("Searchbox.AddText " + add);
-            var test = (addSpaceBefore ? " " : "") + add;
+            var insertion = (addSpaceBefore ? " " : "") + add;
             // The check is a case-insensitive substring test on the trimmed text. With Text "foo
             // bar", adding "BAR" or even "ba" is skipped.
-            if (checkContains && Text.ToLower().Contains(test.Trim().ToLower()))
+            if (checkContains && Text.ToLower().Contains(insertion.Trim().ToLower()))
             {
                 return;
             }
@@ -133,14 +133,14 @@ namespace QUAVABEX.UI.Controls
             string after = Text.Substring(CaretIndex, Text.Length - CaretIndex);
             if (addSpaceAfterWhenNotEnd && after != null && after.Length > 0 && after[0] != ' ')
             {
-                test += " ";
+                insertion += " ";
             }
 
             // Example: Text "abcd" with the caret at 2, add "x", addSpaceBefore true. That gives
-            // before "ab", test " x", after "cd". "cd" does not start with a space, so a trailing
+            // before "ab", insertion " x", after "cd". "cd" does not start with a space, so a trailing
             // space is added: "ab x cd", and the caret ends at 5.
-            Text = before + test + after;
-            CaretIndex = before.Length + test.Length;
+            Text = before + insertion + after;
+            CaretIndex = before.Length + insertion.Length;
         }
 
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)

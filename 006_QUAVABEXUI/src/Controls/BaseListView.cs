@@ -361,9 +361,9 @@ namespace QUAVABEX.UI.Controls
             {
                 // When the hit lands on the ScrollViewer itself, the test is repeated from the
                 // ScrollViewer to reach the element inside it.
-                if (element is ScrollViewer element1)
+                if (element is ScrollViewer scrollViewer)
                 {
-                    element = element1.InputHitTest(atPoint) as DependencyObject;
+                    element = scrollViewer.InputHitTest(atPoint) as DependencyObject;
                     lviRetn = element.FindVisualParent<ListViewItem>();
                 }
             }

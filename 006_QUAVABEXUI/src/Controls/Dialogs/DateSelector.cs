@@ -20,14 +20,14 @@ namespace QUAVABEX.UI.Controls.Dialogs
         {
             var sel = new DateSelectorNotification(selectionSingle, minCalendarMode, minDate, maxDate);
 
-            var res2 = Show(hwndOwner, sizeFactor, sel);
+            var result = Show(hwndOwner, sizeFactor, sel);
 
-            if (res2.Confirmed)
+            if (result.Confirmed)
             {
-                selectionSingle = res2.SelectionSingle;
+                selectionSingle = result.SelectionSingle;
             }
 
-            return res2.Confirmed;
+            return result.Confirmed;
         }
 
         /// <summary>
@@ -37,16 +37,16 @@ namespace QUAVABEX.UI.Controls.Dialogs
         {
             var sel = new DateSelectorNotification(selectionFrom, selectionTo, minCalendarMode, minDate, maxDate);
 
-            var res2 = Show(hwndOwner, sizeFactor, sel);
+            var result = Show(hwndOwner, sizeFactor, sel);
 
-            if (res2.Confirmed)
+            if (result.Confirmed)
             {
 
-                selectionFrom = res2.SelectionFrom;
-                selectionTo = res2.SelectionTo;
+                selectionFrom = result.SelectionFrom;
+                selectionTo = result.SelectionTo;
             }
 
-            return res2.Confirmed;
+            return result.Confirmed;
 
         }
 
@@ -112,8 +112,8 @@ namespace QUAVABEX.UI.Controls.Dialogs
 
                     // The zoom factor is clamped to 1..3, so 0.5 becomes 1 and 4 becomes 3; values
                     // inside the range pass through unchanged.
-                    var sizeFactor2 = Math.Max(Math.Min(sizeFactor, 3d), 1d);
-                    dateSelector.SetAit2ZoomFactor(sizeFactor2, viewModel.Mode);
+                    var clampedSizeFactor = Math.Max(Math.Min(sizeFactor, 3d), 1d);
+                    dateSelector.SetAit2ZoomFactor(clampedSizeFactor, viewModel.Mode);
 
                     dateSelector.RecalcWindowSize2(false);
 

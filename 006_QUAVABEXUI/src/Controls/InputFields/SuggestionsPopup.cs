@@ -102,25 +102,25 @@ namespace QUAVABEX.UI.Controls.InputFields
         {
             if (obj is SuggestionsPopup<T>)
             {
-                var this1 = obj as SuggestionsPopup<T>;
+                var popup = obj as SuggestionsPopup<T>;
 
-                this1.actionTextBox = null;
-                this1.textBox = null;
-                this1.caretIndexTextBox = null;
+                popup.actionTextBox = null;
+                popup.textBox = null;
+                popup.caretIndexTextBox = null;
 
                 if (args.NewValue != null)
                 {
                     if (args.NewValue is ActionTextBox)
                     {
-                        this1.actionTextBox = args.NewValue as ActionTextBox;
+                        popup.actionTextBox = args.NewValue as ActionTextBox;
                     }
                     else if (args.NewValue is TextBox)
                     {
-                        this1.textBox = args.NewValue as TextBox;
+                        popup.textBox = args.NewValue as TextBox;
                     }
                     else if (args.NewValue is CaretIndexTextBox)
                     {
-                        this1.caretIndexTextBox = args.NewValue as  CaretIndexTextBox;
+                        popup.caretIndexTextBox = args.NewValue as  CaretIndexTextBox;
                     }
                     else
                         throw new NotSupportedException($"Der Typ {args.NewValue.GetType().Name} wird von {nameof(SuggestionsPopup<T>)} nicht als {nameof(SearchBox)} unterstützt.");
@@ -150,15 +150,15 @@ namespace QUAVABEX.UI.Controls.InputFields
         }
         private static void SelectionPickerUIChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var this1 = d as SuggestionsPopup<T>;
-            if (this1 == null)
+            var popup = d as SuggestionsPopup<T>;
+            if (popup == null)
                 return;
 
             // A picker UI that also implements IPicker<T> becomes the picker whose selection
             // events are handled below.
             if (e.NewValue is IPicker<T>)
             {
-                this1.SelectionPicker = e.NewValue as IPicker<T>;
+                popup.SelectionPicker = e.NewValue as IPicker<T>;
             }
             var fromValue = e.OldValue as FrameworkElement;
             // This resets the width so the old UI stops following the placement target's width
@@ -166,14 +166,14 @@ namespace QUAVABEX.UI.Controls.InputFields
             if (fromValue != null)
                 fromValue.Width = double.NaN;
 
-            this1.Child = null;
-            var to1 = e.NewValue as FrameworkElement;
-            if (to1 != null)
+            popup.Child = null;
+            var toValue = e.NewValue as FrameworkElement;
+            if (toValue != null)
             {
                 // The picker UI matches the width of the element the popup is placed under.
-                to1.SetBinding(WidthProperty, new Binding("PlacementTarget.ActualWidth") { Source = this1 });
-                this1.Child = to1;
-                to1.DataContext = this1.viewModel;
+                toValue.SetBinding(WidthProperty, new Binding("PlacementTarget.ActualWidth") { Source = popup });
+                popup.Child = toValue;
+                toValue.DataContext = popup.viewModel;
             }
         }
 
@@ -193,8 +193,8 @@ namespace QUAVABEX.UI.Controls.InputFields
         /// </summary>
         private static void SelectionPickerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var this1 = d as SuggestionsPopup<T>;
-            if (this1 == null)
+            var popup = d as SuggestionsPopup<T>;
+            if (popup == null)
                 return;
 
             if (e.OldValue != null)
@@ -202,17 +202,17 @@ namespace QUAVABEX.UI.Controls.InputFields
                 var fromValue = e.OldValue as IPicker<T>;
                 if (fromValue != null)
                 {
-                    fromValue.SelectionChanged -= this1.SelectionPicker_SelectionChanged;
-                    fromValue.SelectionConfirmed -= this1.SelectionPicker_SelectionConfirmed;
+                    fromValue.SelectionChanged -= popup.SelectionPicker_SelectionChanged;
+                    fromValue.SelectionConfirmed -= popup.SelectionPicker_SelectionConfirmed;
                 }
             }
             if (e.NewValue != null)
             {
-                var toOthers = e.NewValue as IPicker<T>;
-                if (toOthers != null)
+                var toValue = e.NewValue as IPicker<T>;
+                if (toValue != null)
                 {
-                    toOthers.SelectionChanged += this1.SelectionPicker_SelectionChanged;
-                    toOthers.SelectionConfirmed += this1.SelectionPicker_SelectionConfirmed;
+                    toValue.SelectionChanged += popup.SelectionPicker_SelectionChanged;
+                    toValue.SelectionConfirmed += popup.SelectionPicker_SelectionConfirmed;
                 }
             }
         }
@@ -393,8 +393,8 @@ namespace QUAVABEX.UI.Controls.InputFields
             if (_parentWindow != null)
             {
                 _parentWindow.Deactivated += ParentWindow_Deactivated;
-                var win1 = _parentWindow as BaseWindow;
-                if (win1 != null) win1.ZoomChanged += Wnd_ZoomChanged;
+                var baseWindow = _parentWindow as BaseWindow;
+                if (baseWindow != null) baseWindow.ZoomChanged += Wnd_ZoomChanged;
             }
         }
 
@@ -439,8 +439,8 @@ namespace QUAVABEX.UI.Controls.InputFields
             if (_parentWindow != null)
             {
                 _parentWindow.Deactivated -= ParentWindow_Deactivated;
-                var win1 = _parentWindow as BaseWindow;
-                if (win1 != null) win1.ZoomChanged -= Wnd_ZoomChanged;
+                var baseWindow = _parentWindow as BaseWindow;
+                if (baseWindow != null) baseWindow.ZoomChanged -= Wnd_ZoomChanged;
             }
         }
 
