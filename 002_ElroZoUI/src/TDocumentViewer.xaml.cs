@@ -764,10 +764,10 @@ namespace ElroZo.UI {
 			if (ToolBarSet == false && this.FindVisualChildren<ToolBar>().Any()) {
 				var tb = this.FindVisualChildren<ToolBar>().FirstOrDefault();
 
-				Button cmd1 = tb.FindName("TwoPagesButton") as Button;
-				cmd1.Click += new RoutedEventHandler(cmdTwoPagesButton_Click);
-				Button cmd2 = tb.FindName("WholePageButton") as Button;
-				cmd2.Click += new RoutedEventHandler(cmdWholePageButton_Click);
+				Button twoPagesButton = tb.FindName("TwoPagesButton") as Button;
+				twoPagesButton.Click += new RoutedEventHandler(cmdTwoPagesButton_Click);
+				Button wholePageButton = tb.FindName("WholePageButton") as Button;
+				wholePageButton.Click += new RoutedEventHandler(cmdWholePageButton_Click);
 
 				cmdActualSizeButton = tb.FindName("ActualSizeButton") as Button;
 				cmdPageWidthButton = tb.FindName("PageWidthButton") as Button;
@@ -885,9 +885,9 @@ namespace ElroZo.UI {
 					tb.Items.Add(cmdOpenInNewWindow);
 				}
 
-				var xxx = this.FindVisualChildren<Menu>().Where(n => n.Name == "OptionsMenu");
-				if (xxx.Any()) {
-					var mnu = xxx.FirstOrDefault();
+				var optionsMenus = this.FindVisualChildren<Menu>().Where(n => n.Name == "OptionsMenu");
+				if (optionsMenus.Any()) {
+					var mnu = optionsMenus.FirstOrDefault();
 					mnu.Visibility = Visibility.Collapsed;
 				}
 

@@ -17,7 +17,7 @@ namespace ElroZo.UI
 		private double _left;
 		private double _zoom;
 		private bool bSetZoom = false;
-		private int bSetZoom2 = 0;
+		private int zoomReapplyCount = 0;
 		private bool bSetMaxPages = false;
 		private int _MaxPagesAcross = 1;
 
@@ -110,7 +110,7 @@ namespace ElroZo.UI
 				{
 					bSetMaxPages = false;
 					bSetZoom = true;
-					bSetZoom2 = 0;
+					zoomReapplyCount = 0;
 					if (_MaxPagesAcross > 1)
 					{
 						docViewer.docViewer.FitToMaxPagesAcross(_MaxPagesAcross);
@@ -135,7 +135,7 @@ namespace ElroZo.UI
 				//daher nach dem Ändern der Layouts, den zoom setzen
 				bSetMaxPages = false;
 				bSetZoom = true;
-				bSetZoom2 = 0;
+				zoomReapplyCount = 0;
 				if (_MaxPagesAcross > 1)
 				{
 					docViewer.docViewer.FitToMaxPagesAcross(_MaxPagesAcross);
@@ -160,10 +160,10 @@ namespace ElroZo.UI
 			{
 				// With several pages across, zoom is re-applied on up to three layout passes
 				// because the layout can reset it.
-				if ((_MaxPagesAcross > 1) && (bSetZoom2 < 3))
+				if ((_MaxPagesAcross > 1) && (zoomReapplyCount < 3))
 				{
 					docViewer.Zoom = _zoom;
-					bSetZoom2++;
+					zoomReapplyCount++;
 				}
 				else
 				{
