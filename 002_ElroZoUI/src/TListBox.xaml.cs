@@ -74,8 +74,7 @@ namespace ElroZo.UI
 		{
 			get
 			{
-				PreviewListBox plb = this.FindVisualParent<PreviewListBox>();
-				return plb;
+				return this.FindVisualParent<PreviewListBox>();
 			}
 		}
 

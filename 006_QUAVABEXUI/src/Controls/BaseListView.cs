@@ -160,8 +160,7 @@ namespace QUAVABEX.UI.Controls
         {
             // An unset Width is NaN and fails both tests. Max throws if no scroll bar has an
             // explicit width between 0 and 50.
-            double width = GetScrollViewer().FindVisualChildren<ScrollBar>().Where(n => n.Width > 0 && n.Width < 50).Max(n => n.Width);
-            return width;
+            return GetScrollViewer().FindVisualChildren<ScrollBar>().Where(n => n.Width > 0 && n.Width < 50).Max(n => n.Width);
         }
 
         void ListView_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

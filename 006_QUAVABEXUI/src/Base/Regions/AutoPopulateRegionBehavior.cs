@@ -106,8 +106,7 @@ using Prism.Common;
                 {
                     // Asks the found region manager for the contents registered under this
                     // region's name.
-                    var views = regionManager.GetContents(Region.Name);
-                    return views;
+                    return regionManager.GetContents(Region.Name);
                 }
                 catch (Exception ex)
                 {

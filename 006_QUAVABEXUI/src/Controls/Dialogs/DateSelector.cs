@@ -212,8 +212,7 @@ namespace QUAVABEX.UI.Controls.Dialogs
                 if (ServiceLocator.IsLocationProviderSet)
                 {
                     var serviceLocator = ServiceLocator.Current;
-                    var iconService = serviceLocator?.GetInstance<IWindowIconService>();
-                    return iconService;
+                    return serviceLocator?.GetInstance<IWindowIconService>();
                 }
             }
             catch (Exception e)
