@@ -480,8 +480,8 @@ namespace ElroZo.UI {
 			// Pages are fitted into 810 x 1140 while keeping the aspect ratio. Example: a 1620 x
 			// 1140 scan gives ratios 0.5 and 1.0, so it is decoded at 810 x 570. Images already
 			// smaller than both limits keep their own size.
-			hMax = 1140;
-			wMax = 810;
+			hMax = MAX_HEIGHT;
+			wMax = MAX_WIDTH;
 
 			double ratioh = hMax / hFrame;
 			double ratiow = wMax / wFrame;
@@ -490,7 +490,7 @@ namespace ElroZo.UI {
 			double newH = ratio * hFrame;
 			double newW = ratio * wFrame;
 
-			if ((hFrame < 1140) && wFrame < 810) {
+			if ((hFrame < MAX_HEIGHT) && wFrame < MAX_WIDTH) {
 				newH = hFrame;
 				newW = wFrame;
 			}
