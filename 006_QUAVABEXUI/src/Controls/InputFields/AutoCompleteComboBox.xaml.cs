@@ -705,7 +705,7 @@ namespace QUAVABEX.UI.Controls.InputFields
 			if (comboItem != null)
 			{
 				int filterErg = comboItem.Filter(_filterText);
-				if (filterErg.Between(0, 10000))
+				if (filterErg.Between(PflegeListBoxItem.MATCH_RANGESTART, PflegeListBoxItem.MATCH_RANGEEND))
 				{
 					if (firstMatch == null || firstMatchFilterErg < filterErg)
 					{
@@ -718,7 +718,7 @@ namespace QUAVABEX.UI.Controls.InputFields
 
 					return true;
 				}
-				else if (filterErg.Between(40000, 50000))
+				else if (filterErg.Between(PflegeListBoxItem.START_MATCH_RANGESTART, PflegeListBoxItem.START_MATCH_RANGEEND))
 				{
 					if (startMatch == null || startMatchFilterErg < filterErg)
 					{
@@ -727,7 +727,7 @@ namespace QUAVABEX.UI.Controls.InputFields
 					}
 					return true;
 				}
-				else if (filterErg.Between(20000, 30000))
+				else if (filterErg.Between(PflegeListBoxItem.EXACT_MATCH_RANGESTART, PflegeListBoxItem.EXACT_MATCH_RANGEEND))
 				{
 					if (bestMatch == null || bestMatchFilterErg < filterErg)
 					{
