@@ -563,9 +563,9 @@ namespace QUAVABEX.UI.Controls
             }
         }
 
-        private void CollapseChild(Panel cp, string v)
+        private void CollapseChild(Panel cp, string name)
         {
-            var fe = FindVisualChildByName(cp, v);
+            var fe = FindVisualChildByName(cp, name);
             if (fe != null)
                 fe.Visibility = Visibility.Collapsed;
         }
@@ -574,18 +574,18 @@ namespace QUAVABEX.UI.Controls
         /// Depth-first, descending only into Panels. Every child must be a FrameworkElement,
         /// because the foreach casts each one.
         /// </summary>
-        private FrameworkElement FindVisualChildByName(Panel cp, string v)
+        private FrameworkElement FindVisualChildByName(Panel cp, string name)
         {
             foreach (FrameworkElement fe in cp.Children)
             {
-                if (fe.Name == v)
+                if (fe.Name == name)
                 {
                     return fe;
                 }
                 var cpChild = fe as Panel;
                 if (cpChild != null)
                 {
-                    var subFe = FindVisualChildByName(cpChild, v);
+                    var subFe = FindVisualChildByName(cpChild, name);
                     if (subFe != null)
                     {
                         return subFe;

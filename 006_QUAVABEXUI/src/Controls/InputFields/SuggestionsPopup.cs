@@ -340,7 +340,7 @@ namespace QUAVABEX.UI.Controls.InputFields
         /// <summary>
         /// Called through the property descriptor whenever IsOpen changes.
         /// </summary>
-        private void IsPropertyChangeHandler(object a, EventArgs __)
+        private void IsPropertyChangeHandler(object sender, EventArgs __)
         {
             IsOpenProperty_Changed();
         }
