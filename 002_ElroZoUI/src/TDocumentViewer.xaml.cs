@@ -480,8 +480,8 @@ namespace ElroZo.UI {
 			// Pages are fitted into 810 x 1140 while keeping the aspect ratio. Example: a 1620 x
 			// 1140 scan gives ratios 0.5 and 1.0, so it is decoded at 810 x 570. Images already
 			// smaller than both limits keep their own size.
-			hMax = 1140;
-			wMax = 810;
+			hMax = MAX_HEIGHT;
+			wMax = MAX_WIDTH;
 
 			double ratioh = hMax / hFrame;
 			double ratiow = wMax / wFrame;
@@ -490,7 +490,7 @@ namespace ElroZo.UI {
 			double newH = ratio * hFrame;
 			double newW = ratio * wFrame;
 
-			if ((hFrame < 1140) && wFrame < 810) {
+			if ((hFrame < MAX_HEIGHT) && wFrame < MAX_WIDTH) {
 				newH = hFrame;
 				newW = wFrame;
 			}
@@ -764,10 +764,10 @@ namespace ElroZo.UI {
 			if (ToolBarSet == false && this.FindVisualChildren<ToolBar>().Any()) {
 				var tb = this.FindVisualChildren<ToolBar>().FirstOrDefault();
 
-				Button cmd1 = tb.FindName("TwoPagesButton") as Button;
-				cmd1.Click += new RoutedEventHandler(cmdTwoPagesButton_Click);
-				Button cmd2 = tb.FindName("WholePageButton") as Button;
-				cmd2.Click += new RoutedEventHandler(cmdWholePageButton_Click);
+				Button twoPagesButton = tb.FindName("TwoPagesButton") as Button;
+				twoPagesButton.Click += new RoutedEventHandler(cmdTwoPagesButton_Click);
+				Button wholePageButton = tb.FindName("WholePageButton") as Button;
+				wholePageButton.Click += new RoutedEventHandler(cmdWholePageButton_Click);
 
 				cmdActualSizeButton = tb.FindName("ActualSizeButton") as Button;
 				cmdPageWidthButton = tb.FindName("PageWidthButton") as Button;
@@ -885,9 +885,9 @@ namespace ElroZo.UI {
 					tb.Items.Add(cmdOpenInNewWindow);
 				}
 
-				var xxx = this.FindVisualChildren<Menu>().Where(n => n.Name == "OptionsMenu");
-				if (xxx.Any()) {
-					var mnu = xxx.FirstOrDefault();
+				var optionsMenus = this.FindVisualChildren<Menu>().Where(n => n.Name == "OptionsMenu");
+				if (optionsMenus.Any()) {
+					var mnu = optionsMenus.FirstOrDefault();
 					mnu.Visibility = Visibility.Collapsed;
 				}
 
