@@ -698,11 +698,11 @@ namespace ScanDAL
             tmpBitmap.Dispose();
             imageStream.Dispose();
 
-            int x_top = scaleHeight;
-            int x_bottom = 0;
+            int top = scaleHeight;
+            int bottom = 0;
 
-            int y_left = scaleWidth;
-            int y_right = 0;
+            int left = scaleWidth;
+            int right = 0;
 
             Rectangle r = new Rectangle(0, 0, auswahl.Width, auswahl.Height);
             BitmapData bd = auswahl.LockBits(r, ImageLockMode.ReadWrite, auswahl.PixelFormat);
@@ -735,7 +735,7 @@ namespace ScanDAL
                 }
 
                 // redundantPixel counts columns in the current row and wraps to 0 every scaleWidth
-                // pixels. A row is counted as finished only at that wrap. x_top is taken from the
+                // pixels. A row is counted as finished only at that wrap. top is taken from the
                 // first finished row that holds at least one pure black pixel, so it is the row
                 // index plus one.
                 redundantPixel = (redundantPixel + 1) % scaleWidth;
@@ -744,7 +744,7 @@ namespace ScanDAL
                     redundantCount++;
                     if (countRedundat != 0)
                     {
-                        x_top = redundantCount;
+                        top = redundantCount;
                         break;
                     }
                 }
@@ -775,7 +775,7 @@ namespace ScanDAL
                     {
                         // A row counts as border when more than 20% of its pixels are black, for
                         // example more than 200 pixels when scaleWidth is 1000. Each border row
-                        // spends one of the 10 skips, and the 11th border row fixes x_bottom
+                        // spends one of the 10 skips, and the 11th border row fixes bottom
                         // there.
                         if (countRedundat > scaleWidth * 0.20)
                         {
@@ -784,7 +784,7 @@ namespace ScanDAL
                             //wenn skip-Counter überschritten wird, dann wird die Zeile letztendlich als Scanbereich (Endbereich) verwendet
                             if (skipDist < 0)
                             {
-                                x_bottom = ipY;
+                                bottom = ipY;
                                 break;
                             }
                         }
@@ -797,7 +797,7 @@ namespace ScanDAL
                             breakCount--;
                             if (breakCount < 0 || skipDist != 10)
                             {
-                                x_bottom = ipY;
+                                bottom = ipY;
                                 break;
                             }
                         }
@@ -812,24 +812,24 @@ namespace ScanDAL
             // These are the fallbacks when nothing was found. A top still at scaleHeight means no
             // black pixel was seen, so the crop starts at 0. A bottom of 0 means the whole height
             // is used.
-            if (x_top == scaleHeight)
-                x_top = 0;
+            if (top == scaleHeight)
+                top = 0;
 
-            if (x_bottom == 0)
-                x_bottom = scaleHeight;
+            if (bottom == 0)
+                bottom = scaleHeight;
 
             // A 10-row margin is added below the found bottom and clamped to scaleHeight. With
             // scale 2 this is 20 rows of the full image.
-            if (x_bottom + 10 < scaleHeight)
-                x_bottom += 10;
+            if (bottom + 10 < scaleHeight)
+                bottom += 10;
             else
-                x_bottom = scaleHeight;
+                bottom = scaleHeight;
 
-            // Columns are scanned only between x_top and x_bottom. The leftmost and rightmost
-            // columns holding any black pixel become y_left and y_right.
+            // Columns are scanned only between top and bottom. The leftmost and rightmost
+            // columns holding any black pixel become left and right.
             for (int ipX = 0; ipX < scaleWidth; ipX++)
             {
-                for (int ipY = x_top; ipY < x_bottom; ipY++)
+                for (int ipY = top; ipY < bottom; ipY++)
                 {
                     Color c = Color.FromArgb(data[((ipY * scaleWidth) + ipX) * 4], data[((ipY * scaleWidth) + ipX) * 4 + 1],
                                     data[((ipY * scaleWidth) + ipX) * 4 + 2]);
@@ -851,10 +851,10 @@ namespace ScanDAL
 
                 if (countRedundat != 0)
                 {
-                    if (ipX > y_right)
-                        y_right = ipX;
-                    if (ipX < y_left)
-                        y_left = ipX;
+                    if (ipX > right)
+                        right = ipX;
+                    if (ipX < left)
+                        left = ipX;
                 }
 
                 histo = new float[histo.Length];
@@ -862,22 +862,22 @@ namespace ScanDAL
             }
             auswahl.Dispose();
             //Zuruecksetzen falls nicht gefunden..
-            if (y_left == scaleWidth)
-                y_left = 0;
-            if (y_right == 0)
-                y_right = scaleWidth;
+            if (left == scaleWidth)
+                left = 0;
+            if (right == 0)
+                right = scaleWidth;
 
 
             //y/x Werte vom thumbnail zu originalem maßstab schieben
-            int width_Viewport = y_right - y_left + 1;
-            int height_Viewport = x_bottom - x_top + 1;
+            int width_Viewport = right - left + 1;
+            int height_Viewport = bottom - top + 1;
 
             // Multiplying by scale maps the edges from the reduced image back to the full-size
-            // result. With scale 2, x_top 37 becomes 74.
-            x_top = (int)(x_top * scale);
-            x_bottom = (int)(x_bottom * scale);
-            y_right = (int)(y_right * scale);
-            y_left = (int)(y_left * scale);
+            // result. With scale 2, top 37 becomes 74.
+            top = (int)(top * scale);
+            bottom = (int)(bottom * scale);
+            right = (int)(right * scale);
+            left = (int)(left * scale);
             width_Viewport = (int)(width_Viewport * scale);
             height_Viewport = (int)(height_Viewport * scale);
 
@@ -905,9 +905,9 @@ namespace ScanDAL
             workDocGraphics.FillRectangle(System.Drawing.Brushes.White, 0, 0, workbitmap.Width, workbitmap.Height);
             // The negative offsets move the crop's top-left corner to half the margin inside the
             // white canvas. Anything outside the rectangle is clipped away.
-            workDocGraphics.DrawImageUnscaledAndClipped(result, new System.Drawing.Rectangle(-y_left + (borderMargine / 2),
-                    -x_top + (borderMargine / 2), width_Viewport + y_left + (borderMargine / 2),
-                    height_Viewport + x_top));
+            workDocGraphics.DrawImageUnscaledAndClipped(result, new System.Drawing.Rectangle(-left + (borderMargine / 2),
+                    -top + (borderMargine / 2), width_Viewport + left + (borderMargine / 2),
+                    height_Viewport + top));
             result.Dispose();
             using (MemoryStream myMemoryStream = new MemoryStream())
             {
@@ -937,7 +937,7 @@ namespace ScanDAL
             // null until that thread finishes, and DocumentScanPostProcessing polls for exactly
             // that.
             FindBarcodesAsync(workbitmap, this);
-            return new Int32Rect(y_left, x_top, width_Viewport, height_Viewport);
+            return new Int32Rect(left, top, width_Viewport, height_Viewport);
         }
 
         private void FindBarcodesAsync(Bitmap bmp, DocumentScan self)
