@@ -49,7 +49,7 @@ namespace QUAVABEX.UI.Controls
     private void DetailView_Loaded(object sender, RoutedEventArgs e)
     {
       IWindowViewModel vm = this.DataContext as IWindowViewModel;
-      ((this.FindVisualParent<Window>() as BaseWindow))?.RecalcWindowSize2(false);
+      ((this.FindVisualParent<Window>() as BaseWindow))?.RecalcWindowSize(false);
 
       // Throws if the DataContext is not an IWindowViewModel.
       _isOwnWindow = vm.IsOwnWindow;

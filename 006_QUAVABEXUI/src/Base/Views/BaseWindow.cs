@@ -139,19 +139,19 @@ namespace QUAVABEX.UI.Base.Views
 				Icon = IconService.GetDefaultIcon();
 			if (Content is FrameworkElement content)
 				content.LayoutTransform = _zoomTransform;
-			RecalcWindowSize2(false);
+			RecalcWindowSize(false);
 			WindowService.OnWindowInitialized(this, ViewModel);
 		}
 
 		private void ZoomService_ZoomFactorChanged(object sender, EventArgs e)
 		{
-			RecalcWindowSize2(true);
+			RecalcWindowSize(true);
 		}
 
 		/// <summary>
 		/// Wendet den Zoomfaktor an. Mit ZoomWindowSize wächst die Fenstergröße mit (bezogen auf die ungezoomte Größe).
 		/// </summary>
-		public void RecalcWindowSize2(bool zoomChanged)
+		public void RecalcWindowSize(bool zoomChanged)
 		{
 			double factor = _zoomService?.ZoomFactor ?? 1d;
 			if (Content is FrameworkElement content && content.LayoutTransform != _zoomTransform)
@@ -181,9 +181,9 @@ namespace QUAVABEX.UI.Base.Views
 			foreach (var window in windows)
 			{
 				if (window.Dispatcher.CheckAccess())
-					window.RecalcWindowSize2(true);
+					window.RecalcWindowSize(true);
 				else
-					window.Dispatcher.BeginInvoke(new Action(() => window.RecalcWindowSize2(true)));
+					window.Dispatcher.BeginInvoke(new Action(() => window.RecalcWindowSize(true)));
 			}
 		}
 

@@ -115,7 +115,7 @@ namespace QUAVABEX.UI.Controls.Dialogs
                     var clampedSizeFactor = Math.Max(Math.Min(sizeFactor, 3d), 1d);
                     dateSelector.SetAit2ZoomFactor(clampedSizeFactor, viewModel.Mode);
 
-                    dateSelector.RecalcWindowSize2(false);
+                    dateSelector.RecalcWindowSize(false);
 
                     var windowHelper = new System.Windows.Interop.WindowInteropHelper(dateSelectorView);
                     var handle = windowHelper.Handle;
