@@ -29,6 +29,8 @@ namespace QUAVABEX.Tests
             Assert.Equal(("09012345678901", "CH123", "SN1", (DateTime?)new DateTime(2025, 12, 31), true),
                 (gs1.GTIN, gs1.Chargenbezeichnung, gs1.Seriennummer, gs1.Verfalldatum, gs1.HasVerfalldatumTag));
             Assert.Empty(errors);
+            // Fixed-length fields (best before, net weight) are skipped by their data length.
+            Assert.Equal("CH123", DataMatrixCodeParser.Parse("0109012345678901" + "15261231" + "3103000250" + "10CH123", false, out _).Chargenbezeichnung);
 
             var asc = DataMatrixCodeParser.Parse("[)>" + (char)30 + "06" + gs + "9N110375286414" + gs + "1TABC" + gs + "D271100" + gs + "SXYZ" + (char)30 + (char)4, false, out _);
             // Day 00 stands for the last day of the month, without a day tag.

@@ -194,20 +194,20 @@ namespace QUAVABEX.Text
 							// The identifiers below are skipped by a fixed count. Any unlisted
 							// identifier is read as variable length up to the next separator.
 							case "00":
-								pos += 20;
+								pos += 18;
 								break;
 							case "02":
 							case "03":
-								pos += 16;
+								pos += 14;
 								break;
 							case "04":
-								pos += 18;
+								pos += 16;
 								break;
 							case "11": //Fertigungsdatum
 								pos += 6;
 								break;
 							case "20":
-								pos += 4;
+								pos += 2;
 								break;
 							case "12":
 							case "13":
@@ -216,7 +216,7 @@ namespace QUAVABEX.Text
 							case "16":
 							case "18":
 							case "19":
-								pos += 8;
+								pos += 6;
 								break;
 							case "31":
 							case "32":
@@ -224,10 +224,10 @@ namespace QUAVABEX.Text
 							case "34":
 							case "35":
 							case "36":
-								pos += 10;
+								pos += 8;
 								break;
 							case "41":
-								pos += 16;
+								pos += 14;
 								break;
 							case "8005":
 								pos += 6;
