@@ -96,6 +96,7 @@ namespace QUAVABEX.UI.Base.Interactions
                 if (result.Error != null)
                 {
                     _logger.LogErrorWC(result.Error, "Error in RequestNavigate");
+                    showCallback?.Invoke(false);
                     throw new Exception("Fehler bei der Navigation", result.Error);
                 }
 
