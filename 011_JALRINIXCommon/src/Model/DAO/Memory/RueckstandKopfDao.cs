@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JALRINIX.Common.Model.DAO.Memory;
 using JALRINIX.Common.Model.Poco;
+using QUAVABEX.DataModel;
 
 namespace JALRINIX.Common.Model.DAO.Memory
 {
@@ -28,10 +29,8 @@ namespace JALRINIX.Common.Model.DAO.Memory
 
         public ICollection<RueckstandKopfPoco> FindByFKeyZuRueckstandSession(RueckstandSessionPoco foreignKey, bool includeRelations)
         {
-            // Returns the first stored header whatever session is passed. Returns null, not an
-            // empty list, when there are none.
-            RueckstandKopfPoco kopf = _memorySource.RueckstandKopfPocos.FirstOrDefault();
-            return kopf == null ? null : new List<RueckstandKopfPoco> { kopf };
+            // Returns copies of the headers of the given session, an empty list when it has none.
+            return _memorySource.RueckstandKopfPocos.Where(x => x.ZuRueckstandSession != null && x.ZuRueckstandSession.EqualsKey(foreignKey)).Select(x => x.Copy()).ToList();
         }
     }
 }
