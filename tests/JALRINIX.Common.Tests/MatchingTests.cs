@@ -14,7 +14,7 @@ namespace JALRINIX.Common.Tests
         /// The supplier nodes the matching looks up (wholesaler channels, other suppliers, recycle
         /// bin), each with its standard sub-folders, under one root.
         /// </summary>
-        private static void BuildArchiveTree(ServiceContainer c)
+        internal static void BuildArchiveTree(ServiceContainer c)
         {
             var id = 1;
             var root = new ArchiveNodePoco(null, "Archivwurzel", ArchiveNodeTyp.Node, ArchiveNodeAktivStatus.Aktiv) { Id = id++ };

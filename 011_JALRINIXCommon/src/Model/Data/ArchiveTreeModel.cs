@@ -68,14 +68,14 @@ namespace JALRINIX.Common.Model.Data
 
             var allRekoLiefNodeTypes = new[] {ArchiveNodeTyp.RekoLieferantNode};
             RekoLiefNodes = allElements.Where(n => allRekoLiefNodeTypes.Contains(n.Typ)).ToImmutableHashSet(ArchiveNodePoco.KeyEqComparer);
-            // First() throws when no RekoLieferantNode is visible and has at least one visible
-            // child of a RekoTabTypes type, so such a tree cannot be loaded.
-            DefaultRekoLiefNode = RekoLiefNodesNotAusgeblendet.First();
 
             // Global sort indices are set before the coerced status is pushed down. Both steps
             // need the final Children lists and parent links.
             this.UpdateSortIndexGlobal();
             UpdateAktivStatusCoerced(RootNode);
+            // First() throws when no RekoLieferantNode is visible and has at least one visible
+            // child of a RekoTabTypes type, so such a tree cannot be loaded.
+            DefaultRekoLiefNode = RekoLiefNodesNotAusgeblendet.First();
         }
 
         public static readonly ArchiveNodeTyp[] RekoTabTypes = {
