@@ -203,18 +203,28 @@ namespace JALRINIX.Common
                 StringBuilder sb = new StringBuilder();
                 Thread thread = new Thread(() =>
                 {
-                    Process proc = new Process();
-                    proc.StartInfo.FileName = strFilename;
-                    proc.StartInfo.Arguments = strArguments;
-                    proc.StartInfo.CreateNoWindow = true;
-                    proc.StartInfo.RedirectStandardOutput = true;
-                    proc.StartInfo.UseShellExecute = false;
-                    proc.Start();
-                    while (!proc.StandardOutput.EndOfStream)
+                    try
+                    {
+                        Process proc = new Process();
+                        proc.StartInfo.FileName = strFilename;
+                        proc.StartInfo.Arguments = strArguments;
+                        proc.StartInfo.CreateNoWindow = true;
+                        proc.StartInfo.RedirectStandardOutput = true;
+                        proc.StartInfo.UseShellExecute = false;
+                        proc.Start();
+                        while (!proc.StandardOutput.EndOfStream)
+                        {
+                            lock (sb)
+                            {
+                                sb.AppendLine(proc.StandardOutput.ReadLine());
+                            }
+                        }
+                    }
+                    catch (Exception ex)
                     {
                         lock (sb)
                         {
-                            sb.AppendLine(proc.StandardOutput.ReadLine());
+                            sb.AppendLine("Fehler beim Ausführen des Prozesses: \r\n" + ex.ToString());
                         }
                     }
                 });
