@@ -1656,23 +1656,24 @@ namespace JALRINIX.Common.Services.Impl
         {
             var compressedBelegBytes = File.ReadAllBytes(belegDateiPfad);
 
+            OblezaDokumentPoco heb = null;
             if (archiveObjectTyp != null)
             {
-                var heb = new OblezaDokumentPoco {ArchiveObjectTyp = archiveObjectTyp};
+                heb = new OblezaDokumentPoco {ArchiveObjectTyp = archiveObjectTyp};
                 _oblezaDokDao.Insert(heb);
-                var test = ElroZo.DocumentStore.AddToStore(compressedBelegBytes, Jahr, _dokDBInfoDao);
-
-                var dok = new DokumentPoco
-                {
-                    DokumentDBInfoNr = _dokDBInfoDao.FindOneByName(test.DokumentDB.Name).DokumentDBInfoNr,
-                    DokumentdatenId = test.DokumentId,
-                    Beleg = beleg,
-                    OblezaDokument = heb,
-                    Typ = dokTyp,
-                    Zeitpunkt = dtNow
-                };
-                _dokDao.Insert(dok);
             }
+            var test = ElroZo.DocumentStore.AddToStore(compressedBelegBytes, Jahr, _dokDBInfoDao);
+
+            var dok = new DokumentPoco
+            {
+                DokumentDBInfoNr = _dokDBInfoDao.FindOneByName(test.DokumentDB.Name).DokumentDBInfoNr,
+                DokumentdatenId = test.DokumentId,
+                Beleg = beleg,
+                OblezaDokument = heb,
+                Typ = dokTyp,
+                Zeitpunkt = dtNow
+            };
+            _dokDao.Insert(dok);
         }
 
         /// <summary>
