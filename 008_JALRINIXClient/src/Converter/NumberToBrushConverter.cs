@@ -88,12 +88,12 @@ namespace JALRINIX.Client.Converter
       }
       if (number < 0)
       {
-        return positiveBrush;
+        return negativeBrush;
       }
 
       if (number > 0)
       {
-        return negativeBrush;
+        return positiveBrush;
       }
 
       return zeroBrush;
