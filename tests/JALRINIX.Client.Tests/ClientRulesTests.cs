@@ -116,5 +116,22 @@ namespace JALRINIX.Client.Tests
 
             Assert.False(match.IsOKEnabled);
         }
+
+        /// <summary>
+        /// A tree node whose coerced status changes announces its display names, which put an
+        /// inactive node's name in brackets.
+        /// </summary>
+        [Fact]
+        public void ArchiveNodeStatusChangeAnnouncesItsDisplayNames()
+        {
+            var node = new ArchiveNodeVM(new ArchiveNodePoco { Name = "Muster", AktivStatusCoerced = ArchiveNodeAktivStatus.Aktiv });
+            var changed = new List<string>();
+            node.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            node.AktivStatusCoerced = ArchiveNodeAktivStatus.Inaktiv;
+
+            Assert.Contains(nameof(ArchiveNodeVM.NameGui), changed);
+            Assert.Contains(nameof(ArchiveNodeVM.NameGuiWithCount), changed);
+        }
     }
 }

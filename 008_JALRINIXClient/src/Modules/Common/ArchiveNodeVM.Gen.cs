@@ -206,10 +206,10 @@ namespace JALRINIX.Client.Modules.Common {
             Parent = value;
         }
 
-        [DataDependency(nameof(Name))]
+        [DataDependency(nameof(Name))][DataDependency(nameof(AktivStatusCoerced))]
         public string NameGui => AktivStatusCoerced == ArchiveNodeAktivStatus.Aktiv ? Name : $@"({Name})";
 
-        [DataDependency(nameof(Name))][DataDependency(nameof(Count))]
+        [DataDependency(nameof(Name))][DataDependency(nameof(Count))][DataDependency(nameof(AktivStatusCoerced))]
         public String NameGuiWithCount => Count.GetValueOrDefault() == 0 ? NameGui : $@"{NameGui} ({Count.Value})";
 
         public int? Count {
