@@ -149,12 +149,13 @@ namespace JALRINIX.Client.Modules.Filter {
         ClearEnabled = !_filterApplied.EqualsFull(_filterDefault);
       }
 
-      SubscribePropertyChanged();
-
       // A stored preset is recalculated against today, so relative ranges don't keep stale dates.
+      // This runs before subscribing, so the date writes don't clear the preset.
       if ( this.Filter.GetSelectedPreset() != null) {
         UpdateDate();
       }
+
+      SubscribePropertyChanged();
     }
 
     protected override void OnUnloadContent() {
