@@ -409,7 +409,7 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
             {
                 Content = "Exportiere Dokumente...",
                 Title = "Dokumente exportieren",
-                Work = DoDokumenteExport(treeModel, rekoLieferant, dialogResult.VonDatum ?? DateTime.MaxValue, dialogResult.BisDatum ?? DateTime.MinValue, dialogResult.ExportPfad),
+                Work = DoDokumenteExport(treeModel, rekoLieferant, dialogResult.VonDatum ?? DateTime.MinValue, dialogResult.BisDatum ?? DateTime.MaxValue, dialogResult.ExportPfad),
                 CanCancel = true,
             };
             var result = await request.Raise(notification);
