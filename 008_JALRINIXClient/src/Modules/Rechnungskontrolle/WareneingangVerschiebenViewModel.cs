@@ -49,10 +49,11 @@ namespace JALRINIX.Client.Modules.Rechnungskontrolle
 
       // The default quantity is the open difference if it is positive, otherwise the matched
       // quantity. For example, Diff 3 and Matches 10 gives 3; Diff 0 and Matches 10 gives 10.
+      // VonPosition is set first, so the Menge setter caps the quantity at the matched quantity.
       int? diffMenge = (int?)NotificationTyped.VonPosition.Diff_Menge;
       int? matchesMenge = (int?)NotificationTyped.VonPosition.Matches_Menge;
-      Menge = diffMenge > 0 ? diffMenge : matchesMenge;
       VonPosition = NotificationTyped.VonPosition;
+      Menge = diffMenge > 0 ? diffMenge : matchesMenge;
       ZuPosition = NotificationTyped.ZuPosition;
       IstVorschlag = NotificationTyped.IstVorschlag;
       IsHerausloesenEnabled = NotificationTyped.VonPosition.KopfFull.Typ != AlphascheinTyp.WARENEINGANGSJOURNAL;
