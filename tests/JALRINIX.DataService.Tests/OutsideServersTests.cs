@@ -109,6 +109,7 @@ namespace JALRINIX.DataService.Tests
             var positionen = _s.Dao<IAlphascheinPositionDao>().FindByFKeyKopf(lieferscheine[0]).OrderBy(p => p.PosNr).ToList();
             Assert.Equal(new int?[] { 4400, 916638 }, positionen.Select(p => p.PZN));
             Assert.Equal(new[] { 3m, 2m }, positionen.Select(p => p.Menge));
+            Assert.Equal(MWStEnum.MWSt20, _s.Dao<IAlphascheinPositionDao>().FindByFKeyKopf(lieferscheine[1]).Single().MWSt);
             var dokumente = _s.Dao<IDokumentDao>().ReadAll(true).ToList();
             Assert.Equal(new[] { "LS-1001", "LS-1002", "SG-1001" }, dokumente.Select(d => d.EPharmGhDocumentRef).OrderBy(r => r));
             Assert.All(dokumente, d => Assert.NotNull(d.DokumentdatenId));

@@ -1151,7 +1151,7 @@ namespace JALRINIX.DataService.Jobs
 
                         if (vat == 20.00m)
                         {
-                            return MWStEnum.Null;
+                            return MWStEnum.MWSt20;
                         }
 
                         Logger.LogWarning($"Ungültige VAT {vat}, setze auf 0.");
