@@ -115,7 +115,7 @@ namespace JALRINIX.DataService.Tests
             var rueckstaende = Dao<IRueckstandSAPDao>().ReadAll(false);
             Assert.Equal(new[] { "000010", "000020" }, rueckstaende.Where(r => r.BestellnummerSAP == "4500012345").Select(r => r.BestellPosNrSAP).OrderBy(p => p));
             Assert.Contains(Dao<IRueckstandSessionDao>().ReadAll(false), s => s.Status == RueckstandSessionStatus.Aktiv);
-            Assert.Contains(Dao<IRueckrufDao>().ReadAll(false), r => r.PZN == 5678901);
+            Assert.Contains(Dao<IRueckrufDao>().ReadAll(false), r => r.PZN == 5678901 && r.DatumBis == new DateTime(2026, 12, 31));
             Assert.Contains(Dao<IKontraktDao>().ReadAll(false), k => k.SAPId == "7000001");
         }
 

@@ -274,9 +274,8 @@ namespace JALRINIX.DataService.Jobs
             if (row.ValidDateFromSpecified)
             {
                 // With a start date, DatumBis is set only when RetAccTo is specified and is then
-                // always seven days after the start, e.g. start 03.05. gives end 10.05.; the
-                // RetAcc value itself is not used.
-                rückruf.DatumBis = row.RetAccToSpecified ? row.ValidDateFrom.AddDays(7) : (DateTime?)null;
+                // the RetAccTo date, the end of the return acceptance.
+                rückruf.DatumBis = row.RetAccToSpecified ? row.RetAccTo : (DateTime?)null;
             }
             else
             {
