@@ -49,7 +49,7 @@ namespace JALRINIX.DataService.Modules.ERP.AVSRest
         private readonly string _password;
         private readonly string _endpoint;
         private readonly string _mandant;
-        private readonly int _apiRetryCount;
+        private readonly int _apiRetryCount = 3;
         private readonly BaseRequestDtoV1 _baseRequest;
         private readonly bool _avsTraceEnabled;
 
