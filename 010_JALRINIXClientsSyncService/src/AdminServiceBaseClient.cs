@@ -46,11 +46,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.FindSQL");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.FindSQL");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -72,11 +76,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ListSQL");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ListSQL");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -98,11 +106,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.DoWork");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.DoWork");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -124,11 +136,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceDoWork");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceDoWork");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -150,11 +166,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.UpgradeDB");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.UpgradeDB");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -176,11 +196,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceGetUpdate");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceGetUpdate");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -202,11 +226,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceAutoFreigabeSonstige");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceAutoFreigabeSonstige");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -228,11 +256,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ChangeReleaseChannelCommand");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ChangeReleaseChannelCommand");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -254,11 +286,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceUpdate");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceUpdate");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -280,11 +316,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.TryUpdateIgnoring");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.TryUpdateIgnoring");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -306,11 +346,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceBackup");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ForceBackup");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -332,11 +376,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.TestSicherungsstrecke");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.TestSicherungsstrecke");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -358,11 +406,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ImportUpdateZIP");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ImportUpdateZIP");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -384,11 +436,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ResetUpdFlag");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "AdminServiceBaseClient.ResetUpdFlag");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }

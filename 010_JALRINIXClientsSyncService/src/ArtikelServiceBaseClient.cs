@@ -52,11 +52,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(cex, "ArtikelServiceBaseClient.FindErpInfoByKey");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(cex);
                 throw;
             }
             catch (TimeoutException tex)
             {
                 _logger.LogError(tex, "ArtikelServiceBaseClient.FindErpInfoByKey");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(tex);
                 throw;
             }
         }
@@ -87,11 +91,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(cex, "ArtikelServiceBaseClient.FindOneErpInfoByKey");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(cex);
                 throw;
             }
             catch (TimeoutException tex)
             {
                 _logger.LogError(tex, "ArtikelServiceBaseClient.FindOneErpInfoByKey");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(tex);
                 throw;
             }
         }

@@ -46,11 +46,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(cex, "SideInfoServiceBaseClient.ReadAllGHLieferanten");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(cex);
                 throw;
             }
             catch (TimeoutException tex)
             {
                 _logger.LogError(tex, "SideInfoServiceBaseClient.ReadAllGHLieferanten");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(tex);
                 throw;
             }
         }

@@ -47,11 +47,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "StatusServiceBaseClient.GetMode");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "StatusServiceBaseClient.GetMode");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }
@@ -73,11 +77,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(ex, "StatusServiceBaseClient.GetStatus");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
             catch (TimeoutException ex)
             {
                 _logger.LogError(ex, "StatusServiceBaseClient.GetStatus");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(ex);
                 throw;
             }
         }

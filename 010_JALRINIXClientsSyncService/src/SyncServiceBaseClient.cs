@@ -51,11 +51,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(cex, "SyncServiceBaseClient.SyncAll");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(cex);
                 throw;
             }
             catch (TimeoutException tex)
             {
                 _logger.LogError(tex, "SyncServiceBaseClient.SyncAll");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(tex);
                 throw;
             }
         }
@@ -86,11 +90,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(cex, "SyncServiceBaseClient.Sync");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(cex);
                 throw;
             }
             catch (TimeoutException tex)
             {
                 _logger.LogError(tex, "SyncServiceBaseClient.Sync");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(tex);
                 throw;
             }
         }
@@ -117,11 +125,15 @@ namespace JALRINIX.Clients.SyncService
             {
                 _logger.LogError(cex, "SyncServiceBaseClient.GetVersionedCaps");
                 Close();
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(cex);
                 throw;
             }
             catch (TimeoutException tex)
             {
                 _logger.LogError(tex, "SyncServiceBaseClient.GetVersionedCaps");
+                if (_useLostConnectionHandler)
+                    ServiceClientConfig.LostConnectionHandler(tex);
                 throw;
             }
         }

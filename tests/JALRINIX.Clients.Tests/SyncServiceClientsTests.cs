@@ -83,6 +83,27 @@ namespace JALRINIX.Clients.Tests
             Assert.IsAssignableFrom<FaultException>(ex.InnerException);
             // the channel was rebuilt after the fault: the next call works
             Assert.Equal(_host.Service.Status, client.GetStatus());
+        }
+
+        [Fact]
+        public void Lost_connection_calls_the_configured_handler()
+        {
+            Exception handled = null;
+            ServiceClientConfig.LostConnectionHandler = ex => handled = ex;
+            try
+            {
+                var host = new SyncStatusHost();
+                using var client = Container(host.BaseUri).Resolve<IStatusServiceClient>();
+                client.GetStatus();
+                host.Dispose();
+                // a dropped connection shows as a CommunicationException, or under Mono as a timeout
+                var ex = Assert.ThrowsAny<Exception>(() => client.GetStatus());
+                Assert.Same(ex, handled);
+            }
+            finally
+            {
+                ServiceClientConfig.LostConnectionHandler = null;
+            }
 
         }
     }
