@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using JALRINIX.Common.Model;
+using JALRINIX.Common.Model.DAO;
 using JALRINIX.Common.Model.Poco;
 using JALRINIX.Common.Services;
 using JALRINIX.Common.Services.Impl;
@@ -97,6 +98,25 @@ namespace JALRINIX.Common.Tests
                 var match = Assert.Single(c.Source.AlphascheinMatchPocos, m => m.AlphascheinPosition != null && m.WareneingangPosition != null);
                 Assert.Equal(2, match.WareneingangPosition.Id);
                 Assert.Equal(5m, match.Menge);
+            }
+        }
+
+        [Fact]
+        public void Invoice_and_credit_note_searches_keep_to_the_types_and_the_date_range()
+        {
+            using (var c = new ServiceContainer())
+            {
+                var alpha = new AlphascheinPoco { Id = 1 };
+                c.Source.GutschriftPocos.Add(new GutschriftPoco { Id = 1, Belegnummer = "G1", Belegdatum = new DateTime(2026, 1, 5), Typ = GutschriftTyp.GutschriftReceived, Alphaschein = alpha });
+                c.Source.GutschriftPocos.Add(new GutschriftPoco { Id = 2, Belegnummer = "G1", Belegdatum = new DateTime(2026, 3, 5), Typ = GutschriftTyp.GutschriftReceived, Alphaschein = alpha });
+                c.Source.RechnungPocos.Add(new RechnungPoco { Id = 1, Belegnummer = "R1", Belegdatum = new DateTime(2026, 3, 5), Typ = RechnungTyp.Invoiced });
+                c.Source.RechnungPocos.Add(new RechnungPoco { Id = 2, Belegnummer = "R2", Belegdatum = new DateTime(2026, 3, 5), Typ = RechnungTyp.Manual });
+                c.Source.RechnungPocos.Add(new RechnungPoco { Id = 3, Belegnummer = "R3", Belegdatum = new DateTime(2026, 1, 5), Typ = RechnungTyp.Invoiced });
+
+                var gutschrift = Assert.Single(c.Resolve<IGutschriftDao>().FindByBelegnummer("G1", new[] { GutschriftTyp.GutschriftReceived }, null, new DateTime(2026, 3, 1), null));
+                Assert.Equal(2, gutschrift.Id);
+                var rechnung = Assert.Single(c.Resolve<IRechnungDao>().FindEager(null, new[] { RechnungTyp.Invoiced }, null, new DateTime(2026, 3, 1), new DateTime(2026, 3, 31), null));
+                Assert.Equal(1, rechnung.Id);
             }
         }
     }

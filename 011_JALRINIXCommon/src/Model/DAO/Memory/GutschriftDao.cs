@@ -112,8 +112,11 @@ namespace JALRINIX.Common.Model.DAO.Memory
                 result = result.Where(p => typen.Contains(p.Typ));
             }
 
+            // Both ends of the date range are inclusive.
+            result = result.Where(p => (von == null || p.Belegdatum >= von) && (bis == null || p.Belegdatum <= bis));
+
             // Copies are filled with Positionen so stored entries are never altered by this
-            // lookup; von and bis are not applied.
+            // lookup.
             result = result.Select(p => p.Copy()).ToList();
             result.ForEach(p =>
             {

@@ -61,9 +61,9 @@ namespace JALRINIX.Common.Model.DAO.Memory
         }
 
         /// <summary>
-        /// Filters by supplier and release state and returns copies, so callers can change results
-        /// without touching the stored list. The types, date range and difference flag are accepted
-        /// but not applied here.
+        /// Filters by supplier, release state, types and date range and returns copies, so callers
+        /// can change results without touching the stored list. The difference flag is accepted but
+        /// not applied here.
         /// </summary>
         public ICollection<RechnungPoco> FindEager(ArchiveNodePoco rekoLieferant, RechnungTyp[] typen, bool? freigegeben,
             DateTime? von, DateTime? bis, bool? nurMitDifferenzen)
@@ -88,6 +88,7 @@ namespace JALRINIX.Common.Model.DAO.Memory
                     pocos = pocos.Where(p => p.FreigegebenAm == null).ToList();
                 }
             }
+            pocos = AddBaseCnfClauses(pocos, null, typen, null, von, bis).ToList();
 
             // Copy after filtering, so the positions attached below land on the copies only and
             // never on the stored invoices.
@@ -100,10 +101,10 @@ namespace JALRINIX.Common.Model.DAO.Memory
                 // not null.
                 rg.RechnungsPositionen = Enumerable.Empty<ISammelRechnungPositionPoco>()
                 .Concat(
-                    MemorySource.TageslieferscheinPocos.Where(tl => tl.Kopf.EqualsKey(rg)).Select(x => x.Copy())
+                    MemorySource.TageslieferscheinPocos.Where(tl => tl.Kopf?.EqualsKey(rg) ?? false).Select(x => x.Copy())
                 )
                 .Concat(
-                    MemorySource.GutschriftPocos.Where(tl => tl.Kopf.EqualsKey(rg)).Select(x => x.Copy())
+                    MemorySource.GutschriftPocos.Where(tl => tl.Kopf?.EqualsKey(rg) ?? false).Select(x => x.Copy())
                 )
                 .ToList();
             }
