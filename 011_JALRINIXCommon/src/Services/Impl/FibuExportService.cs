@@ -434,9 +434,9 @@ namespace JALRINIX.Common.Services.Impl
 					bsP.BetragBrutto = belegSummenPoco.Brutto;
 					bsP.BetragUst = belegSummenPoco.USt;
 
-					// Only GS amounts are sign-inverted here: brutto 120 becomes -120, and netto
+					// GS and LS amounts are sign-inverted here: brutto 120 becomes -120, and netto
 					// and USt follow.
-					if (buchungssatz.Belegtyp == BuchungssatzEingangsrechnung.BelegTyp.GS)
+					if (buchungssatz.Belegtyp == BuchungssatzEingangsrechnung.BelegTyp.GS || buchungssatz.Belegtyp == BuchungssatzEingangsrechnung.BelegTyp.LS)
 					{
 						//Gutschriften and Lastschriften need negative buchungssummen
 						bsP.BetragBrutto = bsP.BetragBrutto * -1;
