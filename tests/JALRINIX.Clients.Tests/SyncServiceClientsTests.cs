@@ -83,6 +83,7 @@ namespace JALRINIX.Clients.Tests
             Assert.IsAssignableFrom<FaultException>(ex.InnerException);
             // the channel was rebuilt after the fault: the next call works
             Assert.Equal(_host.Service.Status, client.GetStatus());
+
         }
 
         [Fact]
@@ -104,7 +105,6 @@ namespace JALRINIX.Clients.Tests
             {
                 ServiceClientConfig.LostConnectionHandler = null;
             }
-
         }
     }
 }
